@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace Assets.Adventure.Sripts {
+    internal class MapLock : MapItem {
+        public GameObject[] LockUnlock;//0-lock state; 1-unlock state
+
+        internal override void SetComplete(bool value) {
+            LockUnlock[0].SetActive(!value);
+            LockUnlock[1].SetActive(value);//включен если(true)
+            base.SetComplete(value);
+        }
+
+        internal override void Refresh() {
+            base.Refresh();
+        }
+    }
+}

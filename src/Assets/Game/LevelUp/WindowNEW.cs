@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+internal class NEWSHAPE : MonoBehaviour {
+    public Text text;
+
+    public void AnimComplete() {
+        gameObject.SetActive(false);
+    }
+}

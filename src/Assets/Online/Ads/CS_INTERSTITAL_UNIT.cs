@@ -1,0 +1,6 @@
+    internal class INTERSTITAL_ADAPTER
+  {
+    internal void Destroy()
+    {
+    }
+  }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+abstract class GameExtension_Abstract : MonoBehaviour
+{
+    internal abstract void LevelCacheCompleted(GameAbstract game);
+}

@@ -1,0 +1,5 @@
+using GoogleMobileAds.Api;
+
+internal class LevelEndBanner : StaticField<LevelEndBanner> {
+
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+internal class SoundPlayer : MonoBehaviour
+{
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+// Class for implementing static instance
+public class StaticField<T> : MonoBehaviour where T : MonoBehaviour
+{
+    private static T _get;
+
+    internal static bool init = false;
+
+    public static T get
+    {
+        get { return _get; }
+    }
+
+    public virtual void Awake()
+    {
+        Initialize(this);
+    }
+
+    internal void Initialize(StaticField<T> ob)
+    {
+        _get = ob as T;
+        init = true;
+    }
+}

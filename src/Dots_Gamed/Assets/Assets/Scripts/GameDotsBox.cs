@@ -1,0 +1,2196 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Assets.Scripts.Utils;
+using Assets.SimpleLocalization;
+using EVENTS;
+using Protection;
+
+[ExecuteInEditMode]
+internal class GameDotsBox : GameAbstract
+{
+    public readonly Dictionary<int, DotInfoStruct> currentDotInfo = new Dictionary<int, DotInfoStruct>();
+    public readonly Dictionary<string, int> currentDotInfoToLocal = new Dictionary<string, int>();
+    public DYNAMIC_FABRIC DYNAMIC;
+    public GameExtension_Abstract[] Extensions;
+    public GameTouchZone gameTouchZone;
+    public GameObject ConnectLine;
+    public Transform RotationAnchor;
+    public GameObject EXTENSION_PARENT;
+    public GameObject waterparticsprefab;
+    private float[] currentRandomChance;
+    private int[,] cahceGrid;
+    private Dot[,] grid;
+    private float[] normalizeRandom;
+    private bool[] normalizeRandomExlude;
+    private int width;
+    internal int height;
+    private Vector3 __nousetv3 = new Vector3();
+    private Vector3 tv3;
+    private int[] DropSpace;
+    private int[] DropSpaceSumBefore;
+    internal int DotsCount;
+    private static VectorI tvDrop;
+
+    [NonSerialized]
+    internal bool wasAwake = false;
+
+    internal DifficultStruct currentDifficult;
+    private bool WasMapRead = false;
+    internal int PlayerRotation;
+    internal Quaternion QuaternionIdenty;
+
+    private int preCacheScreens = 2;
+    private int[,] _tttg;
+    internal float DotScaleDivider;
+    private bool GoalHaveTransfer;
+    private bool GoalHaveDestroy;
+    private int[] CurrentTypeOnScreen;
+    internal int[] exclIndexes;
+    private int[] excludeArray = new int[0];
+    private int[] excludeSecond = new int[0];
+    private int LINE_LENGTH;
+    private int LINE_COUNT;
+    private static VectorI EVI = new VectorI();
+
+    private IEnumerable<VectorI> AllowCoordinates;
+    private Func<int, VectorI, bool> ValidCoordiante;
+
+    private static VectorI __v3inouse2 = new VectorI();
+    private VectorI[] _tempDirs = default(VectorI[]);
+    private VectorI tvi = new VectorI();
+
+    private SortedList<int, int> ControlIntList = new SortedList<int, int>();
+    private SortedList<VectorI, int> ControlTempList = new SortedList<VectorI, int>();
+    private SortedList<VectorI, int> tempList = new SortedList<VectorI, int>();
+    private List<VectorI> maxList = new List<VectorI>();
+    private VectorI tcoord = VectorI.zero;
+    private static Dictionary<int, List<int>> NearLines = new Dictionary<int, List<int>>();
+    private static Dictionary<int, int> PTRTypes = new Dictionary<int, int>();
+    private static Dictionary<int, List<VectorI>> PTRCoords = new Dictionary<int, List<VectorI>>();
+    internal bool NoLifeCache;
+    internal bool NoLife;
+
+    private readonly Dictionary<int, int>[] DropDotsCoordinates = new Dictionary<int, int>[]
+    {
+        new Dictionary<int, int>(),
+        new Dictionary<int, int>(),
+        new Dictionary<int, int>(),
+        new Dictionary<int, int>()
+    };
+
+    private Stack<ConnectionLine> connectLine = new Stack<ConnectionLine>();
+    internal SortedDictionary<ulong, VectorI[]> ForeverIDs = new SortedDictionary<ulong, VectorI[]>();
+
+    private float time_Rrot = 0;
+
+    internal void SetCache(int x, int y, int val)
+    {
+        cahceGrid[x, y] = val;
+    }
+
+    internal float GetNormRandomize(int CompareID)
+    {
+        return normalizeRandom[CompareID];
+    }
+
+    internal Dot GetDotPrefab(int localID)
+    {
+        return currentDotInfo[localID].Prefab[currentSession.PlayersDotSkin[currentSession.currentPlayerIndex]].Prefab;
+    }
+
+    internal override GameType GetGameType => GameType.DotsBox;
+
+    internal int MIN_LINE_LENGTH => (int) map.MapParamsStruct.CurrentDifficult.MinLenghtLine;
+    internal MoveDirections LINE_DIR => map.MapParamsStruct.CurrentDifficult.MoveDirectionsTarget;
+
+    internal bool NoDots { get; set; }
+
+    internal int CACHE(VectorI vi)
+    {
+        return cahceGrid[vi.x, vi.y];
+    }
+
+    internal int CACHE(int x, int y)
+    {
+        return cahceGrid[x, y];
+    }
+
+    internal int CellForces(int x, int y)
+    {
+        if (map.Cells[x, y].Forces == -1)
+        {
+            return -1;
+        }
+
+        if (map.Cells[x, y].Forces > 3)
+        {
+            return map.Cells[x, y].Forces;
+        }
+
+        return (map.MapRotation + map.Cells[x, y].Forces) % 4;
+    }
+
+    internal Dot GRID(VectorI vi)
+    {
+        return grid[vi.x, vi.y];
+    }
+
+    internal Dot GRID(int x, int y)
+    {
+        return grid[x, y];
+    }
+
+    internal void ASSIGN_GRID(int x, int y, Dot dot)
+    {
+        if (dot != null)
+        {
+            grid[x, y] = dot;
+            dot.x = x;
+            dot.y = y;
+            cahceGrid[x, y] = dot.CompareID;
+            if (dot.CompareID < 100)
+            {
+                CurrentTypeOnScreen[dot.CompareID]++;
+            }
+        }
+        else
+        {
+            if ((cahceGrid[x, y] < 100) && (cahceGrid[x, y] > -1) && (grid[x, y] != null))
+            {
+                CurrentTypeOnScreen[grid[x, y].CompareID]--;
+            }
+            grid[x, y] = null;
+            cahceGrid[x, y] = -1;
+        }
+    }
+
+    internal int LazyDysplayDots => CurrentTypeOnScreen.Sum();
+
+    internal bool DropDot(int x)
+    {
+        if (DotsCount == 0)
+        {
+            return false;
+        }
+
+        var y = DropDotsCoordinates[map.MapRotation][x] - 1;
+        tvDrop.Set(x, y);
+        if (!ValidCoordiante_AllGrid(0, tvDrop) || !map.Cells[x, y].AllowDots || grid[x, y] != null)
+        {
+            return false;
+        }
+
+        DotsCount--;
+        cahceGrid[x, y] = GetCacheLine(x);
+        CreateDot(x, y, VectorI.up);
+        grid[x, y].UpdateDrop();
+        return true;
+    }
+
+    internal int PeekCacheLine_Deepth(int x, int depth)
+    {
+        return cahceLine[x, depth];
+    }
+
+    private int GetCacheLine(int x)
+    {
+        if (cahceGrid[x, height + 1] == -1)
+        {
+            FillEmplyCacheGrid();
+        }
+
+        var t = cahceLine[x, 0];
+        cahceLine[x, 0] = cahceGrid[x, height];
+        cahceLine[x, 1] = cahceGrid[x, height + 1];
+        for (var i = height; i < height * 2 - 1; i++)
+        {
+            cahceGrid[x, i] = cahceGrid[x, i + 1];
+        }
+
+        cahceGrid[x, height * 2 - 1] = -1;
+        worldGenerator.UpdateDropLine();
+        return t;
+    }
+
+    public override List<object> Save()
+    {
+        var list = new List<object>();
+        list.Add(time_Rrot);
+        var list2 = new List<object>();
+        for (var i = 0; i < height; i++)
+        {
+            for (var j = 0; j < width; j++)
+            {
+                if (grid[j, i] == null)
+                {
+                    continue;
+                }
+
+                list2.Add(currentDotInfo[grid[j, i].CompareID].Name);
+                list2.Add(j);
+                list2.Add(i);
+                list2.Add(grid[j, i].Save());
+            }
+        }
+
+        list.Add(list2);
+        list.Add(RotationAnchor.transform.localRotation.z);
+        return list;
+    }
+
+    public override void Load(List<object> loadLine)
+    {
+        var num = 0;
+        time_Rrot = (float) loadLine[num++];
+        var list = (List<object>) loadLine[num++];
+        for (var i = 0; i < list.Count; i += 4)
+        {
+            var nm = (string) list[i];
+            var x = (int) list[i + 1];
+            var y = (int) list[i + 2];
+            var loadLine2 = (List<object>) list[i + 3];
+            cahceGrid[x, y] = currentDotInfoToLocal[nm];
+            CreateDot(x, y, null, true);
+            grid[x, y].Load(loadLine2);
+        }
+
+        var localEulerAngles = RotationAnchor.transform.localRotation.eulerAngles;
+        localEulerAngles.z = (float) loadLine[num++];
+        RotationAnchor.transform.localRotation = Quaternion.Euler(localEulerAngles);
+    }
+
+    public override void Refresh()
+    {
+        for (var i = 0; i < height; i++)
+        {
+            for (var j = 0; j < width; j++)
+            {
+                if (grid[j, i] == null)
+                {
+                    continue;
+                }
+
+                grid[j, i].Refresh();
+            }
+        }
+    }
+
+    internal void Awake()
+    {
+        base.Awake();
+        if (MainManager.wasInit)
+        {
+            AwakeManual();
+        }
+    }
+
+    internal void AwakeManual()
+    {
+        if (wasAwake == true)
+        {
+            return;
+        }
+
+        wasAwake = true;
+        base.AwakeManual();
+    }
+
+    internal override void Initialize()
+    {
+        gameObject.SetActive(false);
+        GameEvents.OnUIUpdate += OnUIUpdate;
+        GameEvents.OnGRIDBlockCellsChange += OnGridBlockCellsChange;
+    }
+
+    private void OnGridBlockCellsChange(object sender, EventArgs eventArgs)
+    {
+        RefreshDropSpace();
+    }
+
+    internal override void CacheLevel(object sender, SessionData sessData)
+    {
+        GameEvents.OnLocalGameEnd += OnLocalGameEnd;
+        DotScaleDivider = sessData.DotsScaleDivider;
+        PlayerRotation = sessData.GePlayerRotation;
+        QuaternionIdenty = Quaternion.Euler(0, 0, PlayerRotation * 90);
+        m_Win = false;
+        WasMapRead = false;
+        currentSession = sessData;
+        RotationAnchor.transform.localRotation = Quaternion.identity;
+        DotsCount = currentSession.DotsCount;
+        NoLife = false;
+        gameObject.SetActive(true);
+        map = sessData.map;
+        currentDifficult = sessData.map.MapParamsStruct.CurrentDifficult;
+        var dotTypesList = currentDifficult.DotTypesList;
+        currentDotInfo.Clear();
+        currentDotInfoToLocal.Clear();
+        var num = 0;
+        foreach (var dotInfoStruct in StaticField<GameManager>.get.DotInfo)
+        {
+            if (dotTypesList.Contains(dotInfoStruct.Name))
+            {
+                currentDotInfo.Add(num, dotInfoStruct);
+                currentDotInfoToLocal.Add(dotInfoStruct.Name, num);
+                num++;
+            }
+        }
+
+        currentRandomChance = currentDifficult.DotChance.ToArray();
+        if (currentRandomChance.Length != dotTypesList.Count)
+        {
+            Debug.LogError("Error equals dotinfo and dotrandom seqence");
+        }
+
+        if (dotTypesList.Count == 0)
+        {
+            StaticField<SessionManager>.get.EscapeCloseLevels();
+            return;
+        }
+
+        normalizeRandom = new float[currentDotInfo.Count];
+        normalizeRandomExlude = new bool[currentDotInfo.Count];
+        var num2 = currentRandomChance.Sum();
+        for (var j = 0; j < normalizeRandom.Length; j++)
+        {
+            normalizeRandom[j] = currentRandomChance[j] / num2;
+            normalizeRandomExlude[j] = normalizeRandom[j] < 1f / normalizeRandom.Length / 2f;
+        }
+
+        width = sessData.map.CellsWidth;
+        height = sessData.map.CellsHeight;
+        DropSpace = new int[width];
+        DropSpaceSumBefore = new int[width];
+        VectorI[][] array = null;
+        switch (currentDifficult.MoveDirectionsTarget)
+        {
+            case MoveDirections.M8_HVDzigzag:
+                array = _Dirs_HVDZigZag;
+                break;
+            case MoveDirections.M4_HVzigzag:
+                array = _Dirs_HVZigZag;
+                break;
+            case MoveDirections.M4_Dzigzag:
+                array = _Dirs_DZigZag;
+                break;
+            case MoveDirections.M8_HVD:
+                array = _Dirs_HVD;
+                break;
+            case MoveDirections.M4_HV:
+                array = _Dirs_HV;
+                break;
+            case MoveDirections.M4_D:
+                array = _Dirs_D;
+                break;
+            case MoveDirections.M2_V:
+                array = _Dirs_V;
+                break;
+            default:
+                throw new ArgumentOutOfRangeException();
+        }
+
+        VectorI.Dirs = new Dictionary<VectorI, VectorI[]>();
+        VectorI.DirsKeys = new List<VectorI[]>();
+        VectorI.SeparateDirsKeys = new VectorI[0];
+        VectorI.DirsNegativeOnlyKeys = new List<VectorI[]>();
+        for (var i = 0; i < array.Length; i++)
+        {
+            VectorI.DirsKeys.Add(array[i]);
+            VectorI.DirsNegativeOnlyKeys.Add(array[i].Where(v => (v.x <= 0 && v.y <= 0) || (v.x == 1 && v.y == -1))
+                .ToArray());
+            for (var k = 0; k < array[i].Length; k++)
+            {
+                VectorI.Dirs.Add(array[i][k], array[i]);
+                if (!VectorI.SeparateDirsKeys.Contains(array[i][k]))
+                {
+                    ArrayUtility.Add(ref VectorI.SeparateDirsKeys, array[i][k]);
+                }
+            }
+        }
+
+        LINE_COUNT = (int) currentDifficult.MinLinesCountOnStart;
+        LINE_LENGTH = (int) currentDifficult.MinLenghtLine;
+        var goalType = map.MapParamsStruct.goal[0];
+        for (var l = 0; l < 4; l++)
+        {
+            DropDotsCoordinates[l].Clear();
+        }
+
+        for (var m = 0; m < height; m++)
+        {
+            for (var n = 0; n < width; n++)
+            {
+                if (!sessData.map.Cells[n, m].Generate(goalType))
+                {
+                    continue;
+                }
+
+                if (sessData.map.Cells[n, m].Generate(0, goalType))
+                {
+                    DropDotsCoordinates[0].Add(n, m);
+                }
+
+                if (sessData.map.Cells[n, m].Generate(1, goalType))
+                {
+                    DropDotsCoordinates[3].Add(height - 1 - m, n);
+                }
+
+                if (sessData.map.Cells[n, m].Generate(2, goalType))
+                {
+                    DropDotsCoordinates[2].Add(height - 1 - n, width - 1 - m);
+                }
+
+                if (sessData.map.Cells[n, m].Generate(3, goalType))
+                {
+                    DropDotsCoordinates[1].Add(m, width - 1 - n);
+                }
+            }
+        }
+
+        foreach (var gameExtension_Abstract in Extensions)
+        {
+            gameExtension_Abstract.LevelCacheCompleted(this);
+        }
+    }
+
+    private void OnLocalGameEnd(object sender, EventArgs eventArgs)
+    {
+        if (map != null)
+        {
+            RotationAnchor.transform.localRotation = Quaternion.Euler(0, 0, -map.MapRotation * 90);
+        }
+    }
+
+    internal override void CreateLevel(object sender)
+    {
+        worldGenerator.GenerateWorld(map, true, null, currentSession);
+        InitDots();
+        GenerateGrid(currentSession.SnapShot, currentSession.precacheGrid);
+        for (var i = 0; i < 20; i++)
+        {
+            CreateLine();
+        }
+
+        EXTENSION_PARENT.gameObject.SetActive(true);
+        GameEvents.OnLevelCreated(this, EventTargetGame.Args(this, currentSession.allowLost));
+    }
+
+    private void CreateLine()
+    {
+        var component = ScriptExtensions.GamePoolInstantiate(ConnectLine, this).GetComponent<ConnectionLine>();
+        component.transform.SetParent(DotRoot.transform, false);
+        component.gameObject.SetActive(false);
+        connectLine.Push(component);
+    }
+
+    private void ClearLine()
+    {
+        foreach (var connectionLine in connectLine)
+        {
+            Destroy(connectionLine.gameObject);
+        }
+
+        connectLine.Clear();
+    }
+
+    internal ConnectionLine GetLine()
+    {
+        if (connectLine.Count == 0)
+        {
+            CreateLine();
+        }
+
+        var connectionLine = connectLine.Pop();
+        connectionLine.gameObject.SetActive(true);
+        return connectionLine;
+    }
+
+    internal void PutLine(ConnectionLine line)
+    {
+        line.gameObject.SetActive(false);
+        connectLine.Push(line);
+    }
+
+    internal override void CloseLevel()
+    {
+        ClearLine();
+        EXTENSION_PARENT.gameObject.SetActive(false);
+        m_Win = false;
+        WasMapRead = false;
+        LOST = false;
+        worldGenerator.DestructWorld();
+        gameTouchZone.OnCloseLevel();
+        RotationAnchor.transform.localRotation = Quaternion.identity;
+        foreach (var obj in m_otherDic.Keys.ToList())
+        {
+            if (!obj)
+            {
+                continue;
+            }
+
+            Destroy(obj);
+        }
+
+        m_otherDic.Clear();
+        foreach (var entity in m_enityDic.Keys.ToArray())
+        {
+            if (entity == null)
+            {
+                continue;
+            }
+
+            Destroy(entity.gameObject);
+        }
+
+        m_enityDic.Clear();
+    }
+
+    internal override void ManualUpdate()
+    {
+        foreach (var keyValuePair in DropDotsCoordinates[map.MapRotation])
+        {
+            tvDrop.Set(keyValuePair.Key, keyValuePair.Value - 1);
+            if (!ValidCoordiante_AllGrid(0, tvDrop) || cahceGrid[tvDrop.x, tvDrop.y] != -1)
+            {
+                continue;
+            }
+
+            while (DropDot(keyValuePair.Key))
+            {
+            }
+        }
+
+        CheckLife();
+        uimanager.ManualUpdate();
+    }
+
+    private void Update()
+    {
+        if (map == null || WasMapRead == false)
+        {
+            return;
+        }
+
+        RotationAnchor.transform.localRotation = Quaternion.RotateTowards(
+            RotationAnchor.transform.localRotation,
+            Quaternion.Euler(0, 0, -map.MapRotation * 90),
+            (LOST ? Time.unscaledDeltaTime : GameDeltaTime) * 300f);
+    }
+
+    internal bool RotateRight()
+    {
+        if (Math.Abs(time_Rrot - GameTime) < 0.3f)
+        {
+            return false;
+        }
+
+        map.MapRotation = (map.MapRotation + 1) % 4;
+        time_Rrot = GameTime;
+        var array = grid;
+        var array2 = map.Cells;
+        grid = new Dot[map.CellsWidth, map.CellsHeight];
+        map.Cells = new MapCell[map.CellsWidth, map.CellsHeight];
+        CurrentTypeOnScreen = new int[StaticField<GameManager>.get.DotInfo.Length];
+        for (var i = 0; i < height; i++)
+        {
+            for (var j = 0; j < width; j++)
+            {
+                ASSIGN_GRID(i, width - j - 1, array[j, i]);
+                if (!worldGenerator.AnchorParentedToEnviroment && array[j, i] != null)
+                {
+                    array[j, i]._TargetLocapPosition = GetGridLocalPos(i, width - j - 1);
+                    array[j, i].IsAnimating = true;
+                    array[j, i].VelocityAdd(
+                        MathFix.Normalize_FIX(array[j, i]._TargetLocapPosition - array[j, i].localPosition) * 0.15f);
+                }
+
+                map.Cells[i, width - j - 1] = array2[j, i];
+            }
+        }
+
+        GameEvents.OnGRIDBlockCellsChange(this, null);
+        GameEvents.OnGridRotate(this, null);
+        for (var k = 0; k < height; k++)
+        {
+            for (var l = 0; l < width; l++)
+            {
+                if (GRID(l, k) != null)
+                {
+                    GRID(l, k).UpdateDrop();
+                }
+            }
+        }
+
+        return true;
+    }
+
+    internal bool RotateLeft()
+    {
+        if (Math.Abs(time_Rrot - GameTime) < 0.3f)
+        {
+            return false;
+        }
+
+        map.MapRotation = (map.MapRotation + 3) % 4;
+        time_Rrot = GameTime;
+        var array = grid;
+        var array2 = map.Cells;
+        grid = new Dot[map.CellsWidth, map.CellsHeight];
+        map.Cells = new MapCell[map.CellsWidth, map.CellsHeight];
+        CurrentTypeOnScreen = new int[StaticField<GameManager>.get.DotInfo.Length];
+        for (var i = 0; i < height; i++)
+        {
+            for (var j = 0; j < width; j++)
+            {
+                ASSIGN_GRID(height - i - 1, j, array[j, i]);
+                if (!worldGenerator.AnchorParentedToEnviroment && array[j, i] != null)
+                {
+                    array[j, i]._TargetLocapPosition = GetGridLocalPos(height - i - 1, j);
+                    array[j, i].IsAnimating = true;
+                    array[j, i].VelocityAdd(
+                        MathFix.Normalize_FIX(array[j, i]._TargetLocapPosition - array[j, i].localPosition) * 0.15f);
+                }
+
+                map.Cells[height - i - 1, j] = array2[j, i];
+            }
+        }
+
+        GameEvents.OnGRIDBlockCellsChange(this, null);
+        GameEvents.OnGridRotate(this, null);
+        for (var k = 0; k < height; k++)
+        {
+            for (var l = 0; l < width; l++)
+            {
+                if (GRID(l, k) != null)
+                {
+                    GRID(l, k).UpdateDrop();
+                }
+            }
+        }
+
+        return true;
+    }
+
+    internal void UseBomb(VectorI coord, ref VectorI[] dirs)
+    {
+        if (!worldGenerator.AnchorParentedToEnviroment)
+        {
+            int x;
+            int y;
+            worldGenerator.__DirtyWorldToLocal(coord.x, coord.y, out x, out y, map.MapRotation);
+            uimanager.PlayParticInCell(GoalParts.Bomb, new VectorI(x, y));
+        }
+        else
+        {
+            uimanager.PlayParticInCell(GoalParts.Bomb, coord);
+        }
+
+        var num = 0;
+        for (var i = 0; i < dirs.Length; i++)
+        {
+            tvi = coord + dirs[i];
+            if (!ValidCoordiante_AllowDots(0, tvi))
+            {
+                continue;
+            }
+
+            if (grid[tvi.x, tvi.y] == null || !grid[tvi.x, tvi.y].BombEffect || grid[tvi.x, tvi.y].IsFar)
+            {
+                continue;
+            }
+
+            if (grid[tvi.x, tvi.y].Extension != null)
+            {
+                num = 1;
+            }
+            uimanager.PlayDestrouPartics(this, grid[tvi.x, tvi.y].transform.position - MyVector3.forward);
+
+            grid[tvi.x, tvi.y].DestroyEntity();
+            ASSIGN_GRID(tvi.x, tvi.y, null);
+        }
+
+        BlastFlow(GetGridLocalPos(coord.x, coord.y), 5f);
+        GameEvents.OnBombLine_USE(this, EventInt.Args(num));
+    }
+
+    private void OnUIUpdate(object sender, EventArgs eventArgs)
+    {
+    }
+
+    internal Vector3 GetGridLocalPos(int x, int y, float ZoffsetPercent)
+    {
+        return worldGenerator.GetGridLocalPos(x, y, ZoffsetPercent);
+    }
+
+    internal Vector3 GetGridLocalPos(int x, int y)
+    {
+        return worldGenerator.GetGridLocalPos(x, y);
+    }
+
+    private Vector2 GetRespawnLocalPos(int x)
+    {
+        if (!DropDotsCoordinates[map.MapRotation].ContainsKey(x))
+        {
+            Debug.LogError("Cannot respawn in " + x);
+        }
+
+        __nousetv3 = worldGenerator.GetGridLocalPos(x, DropDotsCoordinates[map.MapRotation][x]);
+        return __nousetv3;
+    }
+
+    private void FillEmplyCacheGrid()
+    {
+        if (_tttg == null || _tttg.Length != cahceGrid.Length)
+        {
+            _tttg = new int[width, height];
+        }
+
+        for (var i = height; i < height * 2; i++)
+        {
+            for (var j = 0; j < width; j++)
+            {
+                if (cahceGrid[j, i] < 100)
+                {
+                    _tttg[j, i - height] = cahceGrid[j, i];
+                    cahceGrid[j, i] = -1;
+                }
+                else
+                {
+                    _tttg[j, i - height] = -1;
+                }
+            }
+        }
+
+        GenerateScreenGrid(1);
+        for (var k = height; k < height * 2; k++)
+        {
+            for (var l = 0; l < width; l++)
+            {
+                if (_tttg[l, k - height] != -1)
+                {
+                    cahceGrid[l, k] = _tttg[l, k - height];
+                }
+            }
+        }
+    }
+
+    private void InitDots()
+    {
+    }
+
+    internal Dot CreateDot(int x, int y, VectorI? offset = null, bool DisableExtension = false)
+    {
+        NoDots = false;
+        Dot dot;
+        if (cahceGrid[x, y] > 99)
+        {
+            if (cahceGrid[x, y] == 101)
+            {
+                var dot_Transfer = ScriptExtensions.GamePoolInstantiate(
+                        StaticField<GameManager>.get.dot_transferPrefab.gameObject, this)
+                    .GetComponent<Dot_Transfer>();
+                dot_Transfer.transform.rotation = StaticField<GameManager>.get.dot_transferPrefab.transform.rotation;
+                dot_Transfer.CompareID = cahceGrid[x, y];
+                ForeverIDs.Add(dot_Transfer.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
+                dot = dot_Transfer;
+            }
+            else if (DYNAMIC.GenerateDot(cahceGrid[x, y]) != null)
+            {
+                var dot2 = ScriptExtensions.GamePoolInstantiate(DYNAMIC.GenerateDot(cahceGrid[x, y]).gameObject, this)
+                    .GetComponent<Dot>();
+                dot2.EnableRotation = false;
+                dot2.transform.rotation = Quaternion.identity;
+                dot = dot2;
+                dot.CompareID = cahceGrid[x, y];
+                ForeverIDs.Add(dot.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
+            }
+            else
+            {
+                var dot_GoalDestruct = ScriptExtensions
+                    .GamePoolInstantiate(StaticField<GameManager>.get.dot_destructPredab.gameObject, this)
+                    .GetComponent<Dot_GoalDestruct>();
+                dot_GoalDestruct.transform.rotation =
+                    StaticField<GameManager>.get.dot_destructPredab.transform.rotation;
+                var count = cahceGrid[x, y] % 100;
+                dot = dot_GoalDestruct;
+                dot_GoalDestruct.SetCount(new intCS(count));
+                Dot dot3 = dot;
+                int compareID;
+                cahceGrid[x, y] = compareID = (cahceGrid[x, y] - 1000) / 100;
+                dot3.CompareID = compareID;
+                ForeverIDs.Add(dot.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
+            }
+        }
+        else
+        {
+            if (cahceGrid[x, y] >= currentDotInfo.Count)
+            {
+                cahceGrid[x, y] = 1;
+            }
+
+            var dotInfoStructPrefab = currentDotInfo[cahceGrid[x, y]].Prefab[
+                currentSession.PlayersDotSkin[currentSession.currentPlayerIndex]];
+            var asDot = dotInfoStructPrefab.Prefab;
+            dot = ScriptExtensions.GamePoolInstantiate(asDot.gameObject, this).GetComponent<Dot>();
+            dot.transform.localScale =  dot.transform.localScale / DotScaleDivider;
+            dot.refScale = dot.transform.localScale;
+            dot.divScale = dot.refScale / 1.1f;
+            dot.transform.rotation = asDot.transform.rotation;
+            dot.CompareID = cahceGrid[x, y];
+            dot.SetEffects(dotInfoStructPrefab.EffectsCOM);
+            dot.SetAbilities(currentDotInfo[cahceGrid[x, y]].AbilsCOM, ref currentRandomChance);
+            GameEvents.OnDotGenerated(null, EventDotFall.Args(dot, DisableExtension));
+        }
+
+        RegistrateGridObject(dot, x, y, offset);
+        return dot;
+    }
+
+    internal Dot CreateGridObject(Dot prefab, int x, int y, VectorI? offset = null)
+    {
+        var dot = ScriptExtensions.GamePoolInstantiate(prefab.gameObject, this).GetComponent<Dot>();
+        dot.transform.rotation = prefab.transform.rotation;
+        dot.EnableRotation = false;
+        cahceGrid[x, y] = prefab.CompareID;
+        RegistrateGridObject(dot, x, y, offset);
+        return dot;
+    }
+
+    private void RegistrateGridObject(Dot newDot, int x, int y, VectorI? offset = null)
+    {
+        newDot.transform.SetParent(DotRoot.transform, false);
+        newDot.IsAnimating = true;
+        newDot.CompareID = cahceGrid[x, y];
+        newDot.map = map;
+        ASSIGN_GRID(x, y, newDot);
+        grid[x, y].SetLocalPosition(x, y, offset);
+        gameTouchZone.AddDot(newDot);
+    }
+
+    private int[] RefreshDropSpace()
+    {
+        for (var i = 0; i < DropSpace.Length; i++)
+        {
+            DropSpace[i] = 0;
+        }
+
+        for (var j = 0; j < width; j++)
+        {
+            if (!DropDotsCoordinates[map.MapRotation].ContainsKey(j))
+            {
+                continue;
+            }
+
+            var num = DropDotsCoordinates[map.MapRotation][j];
+            DropSpaceSumBefore[j] = DropSpace.Sum();
+            for (var k = num - 1; k >= 0; k--)
+            {
+                if (!map.Cells[j, k].AllowDots || CellForces(j, k) == 15 || CellForces(j, k) == 2)
+                {
+                    break;
+                }
+
+                DropSpace[j]++;
+            }
+        }
+
+        return DropSpace;
+    }
+
+    private int GetDropSpaceColumn(int spaceValue)
+    {
+        for (var i = 0; i < DropSpace.Length; i++)
+        {
+            if (spaceValue - DropSpace[i] < 0)
+            {
+                return i;
+            }
+
+            spaceValue -= DropSpace[i];
+        }
+
+        return -1;
+    }
+
+    internal void DestroyGrid()
+    {
+        if (grid != null)
+        {
+            var dictionary = new Dictionary<VectorI, Dot>();
+            for (var i = 0; i < map.CellsHeight; i++)
+            {
+                for (var j = 0; j < map.CellsWidth; j++)
+                {
+                    if (!grid[j, i])
+                    {
+                        continue;
+                    }
+
+                    if (WasMapRead && ForeverIDs.ContainsKey(grid[j, i].ForeverID))
+                    {
+                        dictionary.Add(ForeverIDs[grid[j, i].ForeverID][0], grid[j, i]);
+                        ASSIGN_GRID(j, i, null);
+                    }
+                    else
+                    {
+                        if (DotsCount != -1 && grid[j, i].CompareID < 100)
+                        {
+                            DotsCount++;
+                        }
+
+                        grid[j, i].DestroyEntity();
+                        if (map.Cells[j, i].OnRestart != null)
+                        {
+                            map.Cells[j, i].OnRestart();
+                        }
+                    }
+                }
+            }
+
+            var array = map.Cells;
+            map.Cells = new MapCell[map.CellsWidth, map.CellsHeight];
+            for (var k = 0; k < map.CellsHeight; k++)
+            {
+                for (var l = 0; l < map.CellsWidth; l++)
+                {
+                    int x;
+                    int y;
+                    worldGenerator.WorldToLocalCoord(l, k, out x, out y, map.MapRotation);
+                    map.Cells[x, y] = array[l, k];
+                }
+            }
+
+            if (map.MapRotation != 0)
+            {
+                GameEvents.OnGridRotate(this, null);
+            }
+
+            map.MapRotation = 0;
+            GameEvents.OnGRIDBlockCellsChange(this, null);
+            GenerateScreenGrid(0);
+            if (currentSession.precacheGrid != null)
+            {
+                for (int m = 0, n = Math.Min(height, currentSession.precacheGrid.GetLength(1)); m < n; m++)
+                for (int o = 0, p = Math.Min(width, currentSession.precacheGrid.GetLength(0)); o < p; o++)
+                {
+                    if ((currentSession.precacheGrid[o, m] != -1) && (map.Cells[o, m].AllowDots) &&
+                        (cahceGrid[o, m] < 100))
+                    {
+                        cahceGrid[o, m] = currentSession.precacheGrid[o, m];
+                    }
+                }
+            }
+
+            for (var q = 0; q < height; q++)
+            {
+                for (var r = 0; r < width; r++)
+                {
+                    tvi.Set(r, q);
+                    if (dictionary.ContainsKey(tvi))
+                    {
+                        var dot = dictionary[tvi];
+                        var vectorI = ForeverIDs[dot.ForeverID][1];
+                        dot.ResetValues();
+                        ASSIGN_GRID(r, q, dot);
+                        grid[r, q].IsAnimating = true;
+                        grid[r, q].SetLocalPosition(r, q, vectorI);
+                    }
+                    else if (cahceGrid[r, q] != -1)
+                    {
+                        if (cahceGrid[r, q] < 100)
+                        {
+                            if (DotsCount == 0)
+                            {
+                                continue;
+                            }
+
+                            DotsCount--;
+                        }
+
+                        if (!DropDotsCoordinates[map.MapRotation].ContainsKey(r) ||
+                            DropSpace[r] < DropDotsCoordinates[map.MapRotation][r] - q)
+                        {
+                            if (cahceGrid[r, q] < 100)
+                            {
+                                tvi.Set(0, height - q - 1);
+                                CreateDot(r, q, tvi);
+                            }
+                            else
+                            {
+                                tvi.Set(0, 0);
+                                CreateDot(r, q, tvi);
+                            }
+                        }
+                        else
+                        {
+                            var num2 = DropDotsCoordinates[map.MapRotation][r] - q;
+                            tvi.Set(0, num2);
+                            CreateDot(r, q, tvi);
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    private int EnCodeType(int type, int count)
+    {
+        return 1000 + (type * 100) + count;
+    }
+
+    private int DeCodeType(int val, out int count)
+    {
+        count = val % 100;
+        return (val - 1000) / 100;
+    }
+
+    private void GenerateGrid(SessionManager.SessionLevelSnapShot mSessionLevelSnapShot, int[,] fillStartCache = null)
+    {
+        if (grid != null)
+        {
+            for (int i = 0, n = grid.GetLength(0); i < n; i++)
+            for (int j = 0, n1 = grid.GetLength(1); j < n1; j++)
+            {
+                if (grid[i, j] == null)
+                {
+                    continue;
+                }
+
+                grid[i, j].DestroyEntity();
+            }
+        }
+
+        CurrentTypeOnScreen = new int[StaticField<GameManager>.get.DotInfo.Length];
+        cahceGrid = new int[width, height * preCacheScreens];
+        grid = new Dot[width, height];
+        lifePTR = new int[width, height];
+        lifeCounter = new int[width * height];
+        lifeCounterAnyPtr = new int[width * height];
+        cahceLine = new int[width, 2];
+        var goal = map.MapParamsStruct.goal;
+        GoalHaveTransfer = goal.Any(g => g == GoalType.Supply);
+        GoalHaveDestroy = goal.Any(g => g == GoalType.Destroy);
+        NoDots = true;
+        RefreshDropSpace();
+        exclIndexes = ArrayUtility.IndexOfAll(normalizeRandomExlude, n => n);
+        for (int k = 0; k < height; k++)
+        {
+            for (var l = 0; l < width; l++)
+            {
+                if (map.Cells[l, k].HaveOnRestart)
+                {
+                    map.Cells[l, k].OnRestart();
+                }
+
+                if (WasMapRead == false)
+                {
+                    cahceGrid[l, k] = -1;
+                    if (GoalHaveTransfer && map.Cells[l, k].MissionTransferObjectHave == true)
+                    {
+                        uimanager.SupplyAmmount[0].Set((int)uimanager.SupplyAmmount[0] + 1);
+                        cahceGrid[l, k] = 101;
+                    }
+
+                    if (GoalHaveDestroy && map.Cells[l, k].MissionDestroyCount != 0)
+                    {
+                        map.Cells[l, k].MissionDestroyCountGAME = map.Cells[l, k].MissionDestroyCount *
+                                                                  map.MapParamsStruct.goalValue[0];
+                        uimanager.DestrAmmount[0].Set((int)uimanager.DestrAmmount[0] +
+                                                      map.Cells[l, k].MissionDestroyCountGAME);
+                        var num = map.Cells[l, k].MissionDestroyType;
+                        var result = (num == 15);
+                        if (!result && currentDotInfoToLocal.ContainsKey(StaticField<GameManager>.get.DotInfo[num].Name))
+                        {
+                            cahceGrid[l, k] =
+                                currentDotInfoToLocal[StaticField<GameManager>.get.DotInfo[num].Name];
+                        }
+                        else if (exclIndexes.Length == 0)
+                        {
+                            cahceGrid[l, k] = MyRandom.Range(0, currentDotInfo.Count);
+                        }
+                        else
+                        {
+                            cahceGrid[l, k] = exclIndexes[MyRandom.Range(0, exclIndexes.Length)];
+                        }
+                    }
+                }
+                else if (grid[l, k] == null)
+                {
+                    cahceGrid[l, k] = -1;
+                }
+            }
+        }
+
+        if (preCacheScreens > 1)
+        {
+            for (int k = height, n = height * preCacheScreens; k < n; k++)
+            for (var l = 0; l < width; l++)
+            {
+                cahceGrid[l, k] = -1;
+            }
+        }
+
+        var flag = mSessionLevelSnapShot == null;
+        if (!flag)
+        {
+            try
+            {
+                StaticField<GameManager>.get.LoadGame(mSessionLevelSnapShot);
+                RefreshDropSpace();
+            }
+            catch (Exception ex)
+            {
+                Debug.Log("ERROR LOAD SAVE " + ex.StackTrace);
+                flag = true;
+            }
+        }
+
+        if (flag)
+        {
+            for (var m = 0; m < preCacheScreens; m++)
+            {
+                GenerateScreenGrid(m);
+                if (m == 0)
+                {
+                    if (!WasMapRead && GoalHaveDestroy)
+                    {
+                        for (var n = 0; n < height; n++)
+                        for (var num2 = 0; num2 < width; num2++)
+                        {
+                            if (map.Cells[num2, n].MissionDestroyCountGAME != 0)
+                            {
+                                cahceGrid[num2, n] = (cahceGrid[num2, n] * 100) + 1000 +
+                                                     map.Cells[num2, n].MissionDestroyCountGAME;
+                            }
+                        }
+                    }
+
+                    if (fillStartCache != null)
+                    {
+                        for (int n = 0, n1 = Math.Min(height, fillStartCache.GetLength(1)); n < n1; n++)
+                        for (int num2 = 0, n2 = Math.Min(width, fillStartCache.GetLength(0)); num2 < n2; num2++)
+                        {
+                            if (fillStartCache[num2, n] != -1 && map.Cells[num2, n].AllowDots &&
+                                cahceGrid[num2, n] < 100)
+                            {
+                                cahceGrid[num2, n] = fillStartCache[num2, n];
+                            }
+                        }
+                    }
+                }
+            }
+
+            for (var n = 0; n < height; n++)
+            {
+                for (var num2 = 0; num2 < width; num2++)
+                {
+                    if (cahceGrid[num2, n] != -1)
+                    {
+                        if (cahceGrid[num2, n] < 100)
+                        {
+                            if (DotsCount == 0)
+                            {
+                                continue;
+                            }
+
+                            DotsCount--;
+                        }
+
+                        if (!DropDotsCoordinates[map.MapRotation].ContainsKey(num2) ||
+                            DropSpace[num2] < DropDotsCoordinates[map.MapRotation][num2] - n)
+                        {
+                            if (cahceGrid[num2, n] < 100)
+                            {
+                                tvi.Set(0, height - n - 1);
+                                CreateDot(num2, n, tvi);
+                            }
+                            else
+                            {
+                                tvi.Set(0, 0);
+                                CreateDot(num2, n, tvi);
+                            }
+                        }
+                        else
+                        {
+                            var num3 = DropDotsCoordinates[map.MapRotation][num2] - n;
+                            tvi.Set(0, num3);
+                            CreateDot(num2, n, tvi);
+                        }
+                    }
+                }
+            }
+
+            for (var num4 = 0; num4 < width; num4++)
+            {
+                GetCacheLine(num4);
+            }
+        }
+
+        WasMapRead = true;
+    }
+
+    private int[] GetScreenTypeCount(int size)
+    {
+        var array = new int[size];
+        switch (StaticField<GameManager>.get.RandomType)
+        {
+            case DotGenerationType.LinearRandom:
+                for (int i = 0, n = cahceGrid.Length; i < n; i++)
+                {
+                    array[MyRandom.NextInt(currentRandomChance)]++;
+                }
+
+                break;
+            case DotGenerationType.NormalizeRandom:
+            {
+                var num = 0;
+                for (var j = 0; j < array.Length; j++)
+                {
+                    var num2 = (int) Mathf.Ceil(grid.Length * normalizeRandom[j]);
+                    if (CurrentTypeOnScreen[j] > LINE_LENGTH)
+                    {
+                        num2 -= CurrentTypeOnScreen[j];
+                    }
+
+                    if (num2 < 0)
+                    {
+                        num2 = 0;
+                    }
+
+                    array[j] = num2;
+                    num += array[j];
+                }
+
+                var num3 = Math.Max((float) grid.Length / num, 1f);
+                for (var k = 0; k < array.Length; k++)
+                {
+                    array[k] = Mathf.CeilToInt(array[k] * num3);
+                }
+
+                break;
+            }
+            default:
+                throw new ArgumentOutOfRangeException();
+        }
+
+        return array;
+    }
+
+    [ContextMenu("asd")]
+    public void wer()
+    {
+        foreach (var image in ScriptExtensions.FindObjectsOfTypeAll<UnityEngine.UI.Image>())
+        {
+            if (image.material.name.Contains("Sprite_additive"))
+            {
+                Debug.Log(image.gameObject.name);
+            }
+        }
+    }
+
+
+    internal bool ValidCoordiante_AllowDots(int offset, VectorI coord)
+    {
+        if (coord.x < 0 || coord.y < 0 || coord.x >= width || coord.y >= height)
+        {
+            return false;
+        }
+
+        if (!map.Cells[coord.x, coord.y].AllowDots)
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    internal bool ValidCoordiante_DropBlock(int offset, VectorI coord)
+    {
+        if (coord.x < 0 || coord.y < 0 || coord.x >= width || coord.y >= height)
+        {
+            return false;
+        }
+
+        if (!map.Cells[coord.x, coord.y].AllowDots)
+        {
+            return false;
+        }
+
+        if (!DropDotsCoordinates[map.MapRotation].ContainsKey(coord.x))
+        {
+            return false;
+        }
+
+        var num = DropDotsCoordinates[map.MapRotation][coord.x];
+        var num2 = DropSpace[coord.x];
+        return coord.y < num && coord.y >= num - num2;
+    }
+
+    internal bool ValidCoordiante_AllGrid(int cacheOffset, int x, int y)
+    {
+        return x >= 0 && y >= height * cacheOffset && x < width && y < height * cacheOffset + height;
+    }
+
+    internal bool ValidCoordiante_AllGrid(int cacheOffset, VectorI coord)
+    {
+        return coord.x >= 0 && coord.y >= height * cacheOffset && coord.x < width &&
+               coord.y < height * cacheOffset + height;
+    }
+
+    private IEnumerable<VectorI> m_AllowCoordinates_BlockDrops(int cacheOffset)
+    {
+        for (var x = 0; x < width; x++)
+        {
+            if (!DropDotsCoordinates[map.MapRotation].ContainsKey(x))
+            {
+                continue;
+            }
+
+            var DropY = DropDotsCoordinates[map.MapRotation][x];
+            for (var y = DropY - DropSpace[x]; y < DropY; y++)
+            {
+                EVI.Set(x, y);
+                yield return EVI;
+            }
+        }
+    }
+
+    private IEnumerable<VectorI> m_AllowCoordinates_AllGrid(int cacheOffset)
+    {
+        for (var y = height * cacheOffset; y < height * cacheOffset + height; y++)
+        {
+            for (var x = 0; x < width; x++)
+            {
+                EVI.Set(x, y);
+                yield return EVI;
+            }
+        }
+    }
+
+    private void GenerateScreenGrid(int cacheOffset)
+    {
+        var array = GetScreenTypeCount(currentDotInfo.Count);
+        var num = Math.Min(LINE_COUNT,
+            cacheOffset == 0 ? DropSpace.Sum() : width * height / LINE_LENGTH);
+        NearLines = new Dictionary<int, List<int>>();
+        PTRTypes = new Dictionary<int, int>();
+        PTRCoords = new Dictionary<int, List<VectorI>>();
+        if (cacheOffset > 0)
+        {
+            ValidCoordiante = ValidCoordiante_AllGrid;
+        }
+        else
+        {
+            ValidCoordiante = ValidCoordiante_DropBlock;
+        }
+
+        if (cacheOffset > 0)
+        {
+            AllowCoordinates = m_AllowCoordinates_AllGrid(cacheOffset);
+        }
+        else
+        {
+            AllowCoordinates = m_AllowCoordinates_BlockDrops(0);
+        }
+
+        for (int i = LINE_LENGTH, j = 0; (i >= 2) && (j < 3); i--, j++)
+        {
+            GenerateCacheLines(cacheOffset, i, num, ref array);
+        }
+
+        ReplacePTROnType(ref array);
+        FullFill(cacheOffset, ref array);
+    }
+
+    private void GenerateCacheLines(int cacheOffset, int LINE_LENGTH, int LINE_COUNT,
+        ref int[] tempDotInfoTypes)
+    {
+        var array = new int[0];
+        ControlIntList.Clear();
+        bool flag;
+        do
+        {
+            array = new int[0];
+            if (cacheOffset == 0)
+            {
+                for (int i = DropSpace.Sum(), j = 0; j < LINE_COUNT || array.Length == i; j++)
+                {
+                    if (ControlIntList.Count == i)
+                    {
+                        return;
+                    }
+
+                    var num = MyRandom.RangeEx(0, i, ControlIntList);
+                    var dropSpaceColumn = GetDropSpaceColumn(num);
+                    var num2 = DropDotsCoordinates[map.MapRotation][dropSpaceColumn] - DropSpace[dropSpaceColumn] + num -
+                               DropSpaceSumBefore[dropSpaceColumn];
+                    ArrayUtility.Add(ref array, (grid.Length * cacheOffset) + (num2 * width) + dropSpaceColumn);
+                    if (!ControlIntList.ContainsKey(num))
+                    {
+                        ControlIntList.Add(num, 0);
+                    }
+                }
+            }
+            else
+            {
+                var num3 = grid.Length * cacheOffset;
+                var num4 = num3 + grid.Length;
+                for (var k = 0; k < LINE_COUNT; k++)
+                {
+                    if (ControlIntList.Count == num4 - num3)
+                    {
+                        return;
+                    }
+
+                    var num5 = MyRandom.RangeEx(num3, num4, ControlIntList);
+                    ArrayUtility.Add(ref array, num5);
+                    if (!ControlIntList.ContainsKey(num5))
+                    {
+                        ControlIntList.Add(num5, 0);
+                    }
+                }
+            }
+
+            flag = false;
+            var count = NearLines.Count;
+            for (var l = count; l < array.Length + count; l++)
+            {
+                if (!NearLines.ContainsKey(l))
+                {
+                    NearLines.Add(l, new List<int>());
+                    PTRCoords.Add(l, new List<VectorI>());
+                    PTRTypes.Add(l, -1);
+                }
+
+                tempList.Clear();
+                maxList.Clear();
+                Action<VectorI, bool> getNear = null;
+                getNear = delegate(VectorI coord, bool first)
+                {
+                    if (tempList.ContainsKey(coord) || maxList.Count == LINE_LENGTH || cahceGrid[coord.x, coord.y] != -1)
+                    {
+                        return;
+                    }
+
+                    tempList.Add(coord, 0);
+                    if (!ControlTempList.ContainsKey(coord))
+                    {
+                        ControlTempList.Add(coord, 0);
+                    }
+
+                    if (tempList.Count > maxList.Count)
+                    {
+                        maxList.Clear();
+                        foreach (var keyValuePair in tempList)
+                        {
+                            maxList.Add(keyValuePair.Key);
+                        }
+                    }
+
+                    if (maxList.Count == LINE_LENGTH)
+                    {
+                        return;
+                    }
+
+                    var b = 0;
+                    var num6 = 0;
+                    if (first)
+                    {
+                        num6 = MyRandom.Range(0, VectorI.DirsKeys.Count);
+                    }
+
+                    do
+                    {
+                        if (first)
+                        {
+                            _tempDirs = VectorI.DirsKeys[(b + num6) % VectorI.DirsKeys.Count];
+                        }
+
+                        var j = MyRandom.Range(0, _tempDirs.Length);
+                        for (var k = 0; k < _tempDirs.Length; k++)
+                        {
+                            var coord2 = _tempDirs[(j + k) % _tempDirs.Length];
+                            if (!ValidCoordiante(cacheOffset, coord2 + coord))
+                            {
+                                continue;
+                            }
+
+                            getNear(coord2 + coord, false);
+                        }
+
+                        b++;
+                    } while (first && b < VectorI.DirsKeys.Count);
+
+                    tempList.Remove(coord);
+                };
+                tcoord.Set(array[l - count] % width, array[l - count] / width);
+                getNear(tcoord, true);
+                if (maxList.Count == LINE_LENGTH)
+                {
+                    flag = true;
+                }
+
+                _tempDirs = maxList.Count > 1 ? GetDIRS(maxList) : VectorI.SeparateDirsKeys;
+                PTRCoords[l].AddRange(maxList);
+                for (var num7 = 0; num7 < maxList.Count; num7++)
+                {
+                    cahceGrid[maxList[num7].x, maxList[num7].y] = l;
+                    for (var m = 0; m < _tempDirs.Length; m++)
+                    {
+                        if (!ValidCoordiante(cacheOffset, _tempDirs[m] + maxList[num7]))
+                        {
+                            continue;
+                        }
+
+                        var num8 = cahceGrid[maxList[num7].x + _tempDirs[m].x, maxList[num7].y + _tempDirs[m].y];
+                        if (!NearLines.ContainsKey(num8))
+                        {
+                            NearLines.Add(num8, new List<int>());
+                            PTRCoords.Add(num8, new List<VectorI>());
+                            PTRTypes.Add(num8, -1);
+                        }
+
+                        if ((num8 == l) || (num8 == -1) || (num8 >= 100))
+                        {
+                            continue;
+                        }
+
+                        if (!NearLines[l].Contains(num8))
+                        {
+                            NearLines[l].Add(num8);
+                        }
+
+                        if (!NearLines[num8].Contains(l))
+                        {
+                            NearLines[num8].Add(l);
+                        }
+                    }
+                }
+            }
+        } while (!flag);
+    }
+
+    private VectorI[] GetDIRS(List<VectorI> connectLine)
+    {
+        if (connectLine.Count < 2)
+        {
+            return VectorI.SeparateDirsKeys;
+        }
+
+        __v3inouse2.Set(connectLine[1].x - connectLine[0].x,
+            connectLine[1].y - connectLine[0].y);
+        if (!VectorI.Dirs.ContainsKey(__v3inouse2))
+        {
+            return VectorI.EmptyDirs;
+        }
+
+        return VectorI.Dirs[__v3inouse2];
+    }
+
+    private void ReplacePTROnType(ref int[] tempDotInfoTypes)
+    {
+        foreach (var keyValuePair in PTRCoords)
+        {
+            foreach (var vectorI in keyValuePair.Value)
+            {
+                if (cahceGrid[vectorI.x, vectorI.y] < 100)
+                {
+                    cahceGrid[vectorI.x, vectorI.y] = -1;
+                }
+            }
+        }
+
+        var num = 0;
+        foreach (var keyValuePair2 in NearLines)
+        {
+            if (keyValuePair2.Value.Count > num)
+            {
+                num = keyValuePair2.Value.Count;
+            }
+        }
+
+        for (; num >= 0; num--)
+        {
+            ArrayUtility.Clear(ref excludeArray);
+            foreach (var keyValuePair3 in NearLines)
+            {
+                ArrayUtility.Clear(ref excludeSecond);
+                if (keyValuePair3.Value.Count != num)
+                {
+                    continue;
+                }
+
+                if (PTRTypes[keyValuePair3.Key] != -1)
+                {
+                    continue;
+                }
+
+                var flag = false;
+                if (excludeArray.Length == currentDotInfo.Count)
+                {
+                    flag = true;
+                    ArrayUtility.Clear(ref excludeArray);
+                }
+
+                for (var j = 0; j < tempDotInfoTypes.Length; j++)
+                {
+                    if ((tempDotInfoTypes[j] < keyValuePair3.Value.Count) && !excludeArray.Contains(j))
+                    {
+                        ArrayUtility.Add(ref excludeArray, j);
+                    }
+                }
+
+                foreach (var num2 in keyValuePair3.Value)
+                {
+                    if ((PTRTypes[num2] != -1) && !excludeSecond.Contains(PTRTypes[num2]) &&
+                        !excludeArray.Contains(PTRTypes[num2]))
+                    {
+                        ArrayUtility.Add(ref excludeSecond, PTRTypes[num2]);
+                    }
+                }
+
+                while ((excludeArray.Length != 0) && (excludeSecond.Length + excludeArray.Length >= currentDotInfo.Count))
+                {
+                    var num3 = 0;
+                    var num4 = -1;
+                    for (var k = 0; k < excludeArray.Length; k++)
+                    {
+                        if (normalizeRandomExlude[excludeArray[k]])
+                        {
+                            continue;
+                        }
+
+                        if (num3 >= tempDotInfoTypes[excludeArray[k]])
+                        {
+                            continue;
+                        }
+
+                        num3 = tempDotInfoTypes[excludeArray[k]];
+                        num4 = k;
+                    }
+
+                    if (num4 != -1)
+                    {
+                        ArrayUtility.RemoveAt(ref excludeArray, num4);
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+
+                if (flag && (excludeArray.Length == currentDotInfo.Count))
+                {
+                    break;
+                }
+
+                if (excludeArray.Length + excludeSecond.Length >= currentDotInfo.Count)
+                {
+                    PTRTypes[keyValuePair3.Key] = MyRandom.Range(0, currentDotInfo.Count);
+                }
+                else
+                {
+                    PTRTypes[keyValuePair3.Key] =
+                        MyRandom.RangeEx(0, currentDotInfo.Count, excludeArray, excludeSecond);
+                }
+
+                for (var l = 0; l < PTRCoords[keyValuePair3.Key].Count; l++)
+                {
+                    var vectorI2 = PTRCoords[keyValuePair3.Key][l];
+                    if (cahceGrid[vectorI2.x, vectorI2.y] == -1)
+                    {
+                        cahceGrid[vectorI2.x, vectorI2.y] = PTRTypes[keyValuePair3.Key];
+                        tempDotInfoTypes[PTRTypes[keyValuePair3.Key]]--;
+                    }
+                }
+            }
+        }
+    }
+
+    private void FullFillGetNear(int cacheOffset, VectorI coord, int searchType, bool first = false)
+    {
+        if (cahceGrid[coord.x, coord.y] != searchType || tempList.ContainsKey(coord))
+        {
+            return;
+        }
+
+        tempList.Add(coord, 0);
+        maxList.Add(coord);
+        var b = 0;
+        do
+        {
+            if (first)
+            {
+                _tempDirs = VectorI.DirsKeys[b];
+            }
+
+            for (var i = 0; i < _tempDirs.Length; i++)
+            {
+                var coord2 = _tempDirs[i];
+                if (!ValidCoordiante(cacheOffset, coord2 + coord))
+                {
+                    continue;
+                }
+
+                FullFillGetNear(cacheOffset, coord2 + coord, searchType);
+            }
+
+            b++;
+        } while (first && b < VectorI.DirsKeys.Count);
+    }
+
+    private void FullFill(int cacheOffset, ref int[] tempDotInfoTypes)
+    {
+        tempList.Clear();
+        var array = new int[width, height];
+        foreach (var vectorI in AllowCoordinates)
+        {
+            if ((cahceGrid[vectorI.x, vectorI.y] == -1) || (cahceGrid[vectorI.x, vectorI.y] > 99))
+            {
+                continue;
+            }
+
+            tvi.Set(vectorI.x, vectorI.y);
+            if (tempList.ContainsKey(tvi))
+            {
+                continue;
+            }
+
+            maxList.Clear();
+            FullFillGetNear(cacheOffset, tvi, cahceGrid[vectorI.x, vectorI.y], true);
+            foreach (var vectorI2 in maxList)
+            {
+                array[vectorI2.x, vectorI2.y - (height * cacheOffset)] = maxList.Count;
+            }
+        }
+
+        var array2 = new int[0];
+        for (var i = 0; i < tempDotInfoTypes.Length; i++)
+        {
+            if (tempDotInfoTypes[i] <= 0)
+            {
+                ArrayUtility.Add(ref array2, i);
+            }
+        }
+
+        var array3 = new int[VectorI.SeparateDirsKeys.Length];
+        var array4 = new int[VectorI.SeparateDirsKeys.Length];
+        var array5 = new int[tempDotInfoTypes.Length];
+        var flag = false;
+        foreach (var vectorI3 in AllowCoordinates)
+        {
+            if (cahceGrid[vectorI3.x, vectorI3.y] != -1)
+            {
+                continue;
+            }
+
+            tvi.Set(vectorI3.x, vectorI3.y);
+            for (var j = 0; j < VectorI.SeparateDirsKeys.Length; j++)
+            {
+                var coord2 = VectorI.SeparateDirsKeys[j];
+                if (!ValidCoordiante(cacheOffset, coord2 + tvi))
+                {
+                    array3[j] = -1;
+                    array4[j] = 0;
+                }
+                else
+                {
+                    array3[j] = cahceGrid[vectorI3.x + coord2.x, vectorI3.y + coord2.y];
+                    array4[j] = array[vectorI3.x + coord2.x, vectorI3.y + coord2.y - (height * cacheOffset)];
+                }
+            }
+
+            if (array2.Length == tempDotInfoTypes.Length)
+            {
+                ArrayUtility.Clear(ref array2);
+                flag = true;
+            }
+
+            for (var k = 0; k < tempDotInfoTypes.Length; k++)
+            {
+                array5[k] = 0;
+                if (array2.Contains(k))
+                {
+                    array5[k] = 999999;
+                }
+                else
+                {
+                    for (var l = 1; l < array3.Length; l++)
+                    {
+                        if (array3[l] == k)
+                        {
+                            array5[k] += array4[l];
+                        }
+                    }
+                }
+            }
+
+            var num = 0;
+            num = array5.Min();
+            var array6 = ArrayUtility.IndexOfAll(array5, e => e == num);
+            var num2 = MyRandom.Range(0, array6.Length);
+            var num3 = array6[num2];
+            tempDotInfoTypes[num3]--;
+            if (!flag && tempDotInfoTypes[num3] <= 0)
+            {
+                ArrayUtility.Add(ref array2, num3);
+            }
+
+            cahceGrid[vectorI3.x, vectorI3.y] = num3;
+        }
+    }
+
+    internal void BlastFlow(Vector2 localPos, float Multy = 2f)
+    {
+        worldGenerator.LocalPointToCoord(localPos, out tvi);
+        var num = Math.Max(0, tvi.x - 5);
+        var num2 = Math.Min(map.CellsWidth - 1, tvi.x + 5);
+        var num3 = Math.Max(0, tvi.y - 5);
+        var num4 = Math.Min(map.CellsHeight - 1, tvi.y + 5);
+        var num5 = cellHeigh * 5f;
+        num5 *= num5;
+        tv3.z = 0f;
+        for (var i = num3; i < num4; i++)
+        {
+            for (var j = num; j < num2; j++)
+            {
+                if (grid[j, i] == null)
+                {
+                    continue;
+                }
+
+                var a = localPos - grid[j, i].localPosition2;
+                if (a.x > 1f)
+                {
+                    a.x = 1f;
+                }
+
+                if (a.x < -1f)
+                {
+                    a.x = -1f;
+                }
+
+                if (a.y > 1f)
+                {
+                    a.y = 1f;
+                }
+
+                if (a.y < -1f)
+                {
+                    a.y = -1f;
+                }
+
+                var num6 = MathFix.SqrDistanceTo32_FIX(localPos, grid[j, i].localPosition2);
+                var num7 = num6 / num5;
+                if (num7 > 1f)
+                {
+                    num7 = 1f;
+                }
+
+                if (num7 < 0f)
+                {
+                    num7 = 0f;
+                }
+
+                num7 = 1f - num7;
+                a *= num7 * num7 * num7 * num7 * 0.2f * Multy;
+                tv3.x = a.x;
+                tv3.y = a.y;
+                grid[j, i].AddForce -= tv3;
+            }
+        }
+    }
+
+    private void SeparatePTRS(int P1, int P2)
+    {
+        lifeCounter[P1] += lifeCounter[P2];
+        lifeCounter[P2] = 0;
+        for (var i = 0; i < height; i++)
+        {
+            for (var j = 0; j < width; j++)
+            {
+                if (lifePTR[j, i] == P2)
+                {
+                    lifePTR[j, i] = P1;
+                }
+            }
+        }
+    }
+
+    private void CheckLife()
+    {
+        FindDotType = -1;
+        foreach (var vectorIs in VectorI.DirsNegativeOnlyKeys)
+        {
+            var num = 0;
+            for (int j = 0; j < height; j++)
+            {
+                for (var k = 0; k < width; k++)
+                {
+                    if (grid[k, j] == null)
+                    {
+                        continue;
+                    }
+
+                    lifePTR[k, j] = -1;
+                    foreach (var vectorI in vectorIs)
+                    {
+                        if (k + vectorI.x < 0 || j + vectorI.y < 0 || k + vectorI.x >= width ||
+                            j + vectorI.y >= height)
+                        {
+                            continue;
+                        }
+
+                        if (((cahceGrid[k, j] != cahceGrid[k + vectorI.x, j + vectorI.y]) || (cahceGrid[k, j] >= 100)))
+                        {
+                            continue;
+                        }
+
+                        if ((lifePTR[k, j] != -1) && (lifePTR[k, j] != lifePTR[k + vectorI.x, j + vectorI.y]))
+                        {
+                            SeparatePTRS(lifePTR[k, j], lifePTR[k + vectorI.x, j + vectorI.y]);
+                        }
+                        else
+                        {
+                            lifePTR[k, j] = lifePTR[k + vectorI.x, j + vectorI.y];
+                        }
+                    }
+
+                    if (lifePTR[k, j] == -1)
+                    {
+                        lifePTR[k, j] = num++;
+                        lifeCounter[lifePTR[k, j]] = 0;
+                    }
+
+                    lifeCounter[lifePTR[k, j]]++;
+                    lifeCounterAnyPtr[lifePTR[k, j]] = k + (j * width);
+                }
+            }
+
+            for (var i = 0; i < num; i++)
+            {
+                if (lifeCounter[i] < LINE_LENGTH)
+                {
+                    continue;
+                }
+
+                ControlTempList.Clear();
+                tvi.Set(lifeCounterAnyPtr[i] % width, lifeCounterAnyPtr[i] / width);
+                LifeGsearchType = grid[tvi.x, tvi.y].CompareID;
+                LifeGetNear(tvi, true);
+                foreach (var vectorI2 in ControlTempList.Keys)
+                {
+                    maxList.Clear();
+                    tempList.Clear();
+                    LifeCheckCombinations(vectorI2, true);
+                    if (maxList.Count < LINE_LENGTH)
+                    {
+                        continue;
+                    }
+
+                    FindDotType = grid[maxList[0].x, maxList[0].y].CompareID;
+                    NoLifeCache = false;
+                    return;
+                }
+            }
+        }
+
+        if (uimanager.Health <= 0 && !uimanager.allowLost)
+        {
+            FindDotType = -1;
+            NoLifeCache = false;
+            return;
+        }
+
+        NoLifeCache = true;
+        NoLife = true;
+    }
+
+    private void LifeCheckCombinations(VectorI coord, bool first)
+    {
+        if (grid[coord.x, coord.y] == null || (grid[coord.x, coord.y].CompareID != LifeGsearchType) ||
+            tempList.ContainsKey(coord) || maxList.Count == LINE_LENGTH)
+        {
+            return;
+        }
+
+        tempList.Add(coord, 0);
+        if (tempList.Count > maxList.Count)
+        {
+            maxList.Clear();
+            foreach (var keyValuePair in tempList)
+            {
+                maxList.Add(keyValuePair.Key);
+            }
+        }
+
+        if (maxList.Count == LINE_LENGTH)
+        {
+            return;
+        }
+
+        var b = 0;
+        do
+        {
+            if (first)
+            {
+                Lifedirs = VectorI.DirsKeys[b];
+            }
+
+            for (var i = 0; i < Lifedirs.Length; i++)
+            {
+                var coord2 = Lifedirs[i];
+                if (!ValidCoordiante_AllowDots(0, coord2 + coord))
+                {
+                    continue;
+                }
+
+                LifeCheckCombinations(coord2 + coord, false);
+            }
+
+            b++;
+        } while (first && b < VectorI.DirsKeys.Count);
+
+        tempList.Remove(coord);
+    }
+
+    private void LifeGetNear(VectorI coord, bool first)
+    {
+        if (grid[coord.x, coord.y] == null || (grid[coord.x, coord.y].CompareID != LifeGsearchType) ||
+            ControlTempList.ContainsKey(coord))
+        {
+            return;
+        }
+
+        ControlTempList.Add(coord, 0);
+        var b = 0;
+        do
+        {
+            if (first)
+            {
+                Lifedirs = VectorI.DirsKeys[b];
+            }
+
+            for (var i = 0; i < Lifedirs.Length; i++)
+            {
+                var coord2 = Lifedirs[i];
+                if (!ValidCoordiante_AllowDots(0, coord2 + coord))
+                {
+                    continue;
+                }
+
+                LifeGetNear(coord2 + coord, false);
+            }
+
+            b++;
+        } while (first && b < VectorI.DirsKeys.Count);
+    }
+
+    private static VectorI[][] _Dirs_HVDZigZag = new[]
+    {
+        new[]
+        {
+            VectorI.up,
+            VectorI.up + VectorI.right,
+            VectorI.right,
+            VectorI.right + VectorI.down,
+            VectorI.down,
+            VectorI.down + VectorI.left,
+            VectorI.left,
+            VectorI.left + VectorI.up
+        }
+    };
+
+    private static VectorI[][] _Dirs_HVZigZag = new[]
+    {
+        new[]
+        {
+            VectorI.up,
+            VectorI.right,
+            VectorI.down,
+            VectorI.left
+        }
+    };
+
+    private static VectorI[][] _Dirs_DZigZag = new[]
+    {
+        new[]
+        {
+            VectorI.up + VectorI.right,
+            VectorI.down + VectorI.left,
+            VectorI.up + VectorI.left,
+            VectorI.down + VectorI.right
+        }
+    };
+
+    private static VectorI[][] _Dirs_HVD = new[]
+    {
+        new[]
+        {
+            VectorI.up,
+            VectorI.down
+        },
+        new[]
+        {
+            VectorI.left,
+            VectorI.right
+        },
+        new[]
+        {
+            VectorI.up + VectorI.right,
+            VectorI.down + VectorI.left
+        },
+        new[]
+        {
+            VectorI.up + VectorI.left,
+            VectorI.down + VectorI.right
+        }
+    };
+
+    private static VectorI[][] _Dirs_HV = new[]
+    {
+        new[]
+        {
+            VectorI.up,
+            VectorI.down
+        },
+        new[]
+        {
+            VectorI.left,
+            VectorI.right
+        }
+    };
+
+    private static VectorI[][] _Dirs_D = new[]
+    {
+        new[]
+        {
+            VectorI.up + VectorI.right,
+            VectorI.down + VectorI.left
+        },
+        new[]
+        {
+            VectorI.up + VectorI.left,
+            VectorI.down + VectorI.right
+        }
+    };
+
+    private static VectorI[][] _Dirs_V = new[]
+    {
+        new[]
+        {
+            VectorI.left,
+            VectorI.right
+        }
+    };
+
+    private static int[,] lifePTR = null;
+    private static int[] lifeCounter = null;
+    private static int[] lifeCounterAnyPtr = null;
+    private static int LifeGsearchType = -1;
+    private static VectorI[] Lifedirs = null;
+    private int[,] cahceLine;
+    internal int FindDotType = -1;
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[Serializable]
+internal class LocalAchiveList : ScriptableObject
+{
+    [SerializeField]
+    internal List<LocalAchive> localAchives = new List<LocalAchive>();
+}

@@ -1,0 +1,62 @@
+using UnityEngine;
+using System;
+
+[ExecuteInEditMode]
+class UIscaler : MonoBehaviour {
+
+    [Space]
+    public float TargetWidth = 450;
+    public float TargetHeigh = 587;
+    public UIDotsBox uimanager;
+
+    public Transform[] ScaleObjects, ScaleY;
+    public RectTransform thisRect;
+
+    static Vector3 tv;
+    internal void SetRectScreen(Rect CameraRect, int Rotate) {
+
+        var real = CameraRect;
+        real.y = (1f - real.y) - real.height;
+
+        uimanager.TargetCamera.rect = real;
+
+        var game = uimanager.TargetGame;
+        Vector2 fixSize = new Vector2(MainManager.get.canvasRect.rect.width, MainManager.get.canvasRect.rect.height);
+        var rotation = Rotate;
+
+        Vector2 poxXy = new Vector2((CameraRect.x + CameraRect.width / 2f) * fixSize.x, -(CameraRect.y + CameraRect.height / 2f) * fixSize.y);
+        Vector2 size = new Vector2(CameraRect.width * fixSize.x, CameraRect.height * fixSize.y);
+        if (rotation % 2 == 1) {
+            ScriptExtensions.Swap(ref size.x, ref size.y);
+        }
+
+        game.uimanager.transform.rotation = Quaternion.Euler(0f, 0f, 90 * rotation);
+        game.uimanager.uiscaler.thisRect.anchoredPosition = poxXy;
+        game.uimanager.uiscaler.thisRect.sizeDelta = size;
+
+        uimanager.TargetGame.spriteCameraFit.SetRotation(rotation);
+
+        UpdateScreen();
+    }
+
+    public void UpdateScreen() {
+        if (!thisRect)
+            return;
+
+        var mathed = Math.Min(1f, thisRect.rect.width / TargetWidth);
+
+        mathed = Math.Min(mathed, thisRect.rect.height / TargetHeigh);
+
+        tv.Set(mathed, mathed, 1f);
+
+        foreach (var s in ScaleObjects) {
+            s.localScale = tv;
+        }
+
+
+        tv.x = 1;
+        foreach (var s in ScaleY) {
+            s.localScale = tv;
+        }
+    }
+}
