@@ -13,6 +13,7 @@ class UIscaler : MonoBehaviour {
     public RectTransform thisRect;
 
     static Vector3 tv;
+    internal void SetRectScreen(Rect CameraRect) { SetRectScreen(CameraRect, 0); }
     internal void SetRectScreen(Rect CameraRect, int Rotate) {
 
         var real = CameraRect;

@@ -87,7 +87,7 @@ class ShopWindow : SubMenu<ShopWindow>
                 if (m >= (int)tempItm.cost)
                 {
                     Store.I.OffsetMoneyM100(-(int)tempItm.cost * 100);
-                    Store.I.SetPaid(itemsItems[currentSelection].UniqueID);
+                    Store.I.SetPaid(Store.I)(itemsItems[currentSelection].UniqueID);
                     playPartID = itemsItems[currentSelection].UniqueID;
                     RefreshWindow();
                     playPartID = null;

@@ -185,6 +185,7 @@ namespace Assets.Online
         return k;
       }
     }
+    internal void OffsetMoneyM100(int money) { Set(money); }
     internal Action<int> OffsetMoneyM100(Store store)
     {
       if (store != this)

@@ -87,6 +87,8 @@ internal class CameraManager : StaticField<CameraManager>
 		shakers = new ShakerAdditionalVector[0];
 	}
 
+	internal float GetBannerSize () { return GetBannerSize (1); }
+
 	internal float GetBannerSize (int cameraCount)
 	{
 		AdSize ad = cameraCount == 1 ? StaticField<AdsManager>.@get.TOP100_SIZE : StaticField<AdsManager>.@get.TOP50_SIZE;

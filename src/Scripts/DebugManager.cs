@@ -205,6 +205,8 @@ internal class BlastArgs : System.EventArgs
 	internal int Power;
 	internal EventBlastGame eventBlastGame;
 	
+	internal static BlastArgs Args (int Power) { return Args (Power, null); }
+
 	internal static BlastArgs Args (int Power, EventBlastGame eventBlastGame)
 	{
 		BlastArgs args = new BlastArgs ();

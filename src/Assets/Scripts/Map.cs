@@ -655,6 +655,7 @@ class MapCell : ICloneable
     {
         return ((SQ & (1 << direction)) != 0);
     }
+    internal void Generate(int direction) { Generate(direction, true); }
     internal void Generate(int direction, bool value)
     {
         if (value)
@@ -726,6 +727,7 @@ class MapCell : ICloneable
     [NonSerialized] internal bool HaveOnRestart;
     [NonSerialized] internal Action<Dot> DotPassEvent;
     [NonSerialized] internal Action OnRestart;
+    internal MapSprite AddSprite(Map map, int x, int y, int layer, string name) { return AddSprite(map, x, y, layer, name, false, Color.white); }
     internal MapSprite AddSprite(Map map, int x, int y, int layer, string name, bool isDestroy, Color color)
     {
         if (layer < 3)

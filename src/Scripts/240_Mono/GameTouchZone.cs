@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MyTouchModule;
+using static MyTouchModule;
 using UnityEngine;
 
 [ExecuteInEditMode]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CS;
 using UnityEngine.EventSystems;
 
 internal abstract class GameAbstract : MonoBehaviour, ISnapShotData, IRegistrateAdapter
@@ -87,7 +86,7 @@ internal abstract class GameAbstract : MonoBehaviour, ISnapShotData, IRegistrate
     public abstract void Refresh();
 
     internal float _GameTime;
-    internal CS.Protection.floatCS GameTimeCS;
+    internal Protection.floatCS GameTimeCS;
     internal float GameTime
     {
         get

@@ -67,7 +67,7 @@ class Menu_TOUR_NAMES : SubMenu<Menu_TOUR_NAMES> {
          items[i].transform.localScale = ItemPrefab.transform.localScale;
          items[i].nameInput.SetText(tour_Data.activePlayerData.PlayersList[i].name);
          if (!items[i].skinSelector.wasInit)
-            items[i].skinSelector.Initialize(StaticField<DotsSkinManager>.get.skinData.Select(s => s.sprite).ToArray(), null, StaticField<DotsSkinManager>.get.skinData.Select(s => s.DisableSprite && StaticField<Assets.Online.Store>.get.GetPaid(s.SkinName) != EnumPaid.Paid).ToArray(), StaticField<DotsSkinManager>.get.skinData.Select(s => s.scale).ToArray());
+            items[i].skinSelector.Initialize(StaticField<DotsSkinManager>.get.skinData.Select(s => s.sprite).ToArray(), null, StaticField<DotsSkinManager>.get.skinData.Select(s => s.DisableSprite && StaticField<Assets.Online.Store>.get.GetPaid(s.SkinName) != (int)EnumPaid.Paid).ToArray(), StaticField<DotsSkinManager>.get.skinData.Select(s => s.scale).ToArray());
          items[i].skinSelector.SetValue(tour_Data.activePlayerData.PlayersList[i].dotSkin);
          items[i].thisRect.anchoredPosition = GetItemPosition(i);
          if (currentHighlights.Length != 0) {

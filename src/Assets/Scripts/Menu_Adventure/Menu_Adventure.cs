@@ -5,17 +5,11 @@ using System.Text;
 
 using UnityEngine;
 using Assets.Adventure.Sripts;
-using TMPro;
-using Assets.Scripts.UI.SlidingMenus;
-using SKCell;
 using Object = UnityEngine.Object;
-using Lean.Touch;
 using UnityEngine.UI;
-using SKCellFTUEUI;
 using Protection;
 using Assets.Online;
-using Assets.ObjectsMenu.menu_Adventure;
-using ScriptExtensions;
+using static ScriptExtensions;
 
 class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
     {

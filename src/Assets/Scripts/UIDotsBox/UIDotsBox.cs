@@ -742,6 +742,7 @@ class UIDotsBox : UIAbstract
         lastBlastTime = TargetGame.GameTime;
         rage.UsedPoint = 0;
     }
+    internal void CompleteBlast() { CompleteBlast(null); }
     internal void CompleteBlast(EventBlastGame eventArgs)
     {
         if(rage.gameObject.activeInHierarchy)

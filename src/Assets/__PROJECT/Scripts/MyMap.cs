@@ -4,6 +4,8 @@ using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
+static class MapData
+{
 internal class MapGenerator
 {
     internal struct MapBonusTemp
@@ -78,6 +80,7 @@ internal class MapGenerator
         }
         return bonus;
     }
+    internal Map GenerateMap(MapCreateParams IN) { return GenerateMap(IN, null); }
     internal Map GenerateMap(MapCreateParams IN, MapBonus? bonuses, int addSize = 0)
     {
         Map SET = new Map();
@@ -468,4 +471,5 @@ internal class MapGenerator
         }
         return false;
     }
+}
 }

@@ -12,6 +12,10 @@ public class StaticField<T> : MonoBehaviour where T : MonoBehaviour
         get { return _get; }
     }
 
+    public static T instance => _get;
+    public static T Instance => _get;
+    public static T I => _get;
+
     public virtual void Awake()
     {
         Initialize(this);

@@ -14,6 +14,8 @@ internal class BonusSequence : MonoBehaviour
 
     internal GoalType? goalOverride;
 
+    public static Dictionary<string, int> GetValues(MapBonus fsMapBonus, GoalType? goalOverride) { return GetValues(fsMapBonus, goalOverride, null); }
+
     public static Dictionary<string, int> GetValues(MapBonus fsMapBonus, GoalType? goalOverride, Map map)
     {
         var Values = fsMapBonus.list.ToDictionary(v => v.Key, v => v.Value.CurrentValue);

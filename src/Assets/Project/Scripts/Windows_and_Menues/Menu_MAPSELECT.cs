@@ -1,4 +1,3 @@
-using GOAL;
 using UnityEngine;
 using System;
 using UnityEngine.UI;
@@ -6,8 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using TMPro;
-using MyTouchModule;
+using static MyTouchModule;
 
 using static ScriptExtensions;
 using System.Text.RegularExpressions;
@@ -630,7 +628,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
         {
             StaticField<WindowsManager>.get.EnterPassword((s) =>
             {
-                if ((string)DESERIALIZE_SINGLE(map.Lock, Compress.CoderAndCompress) == s)
+                if ((string)ScriptExtensions.DESERIALIZE_SINGLE(map.Lock, Compress.CoderAndCompress) == s)
                 {
                     release();
                 }
@@ -842,7 +840,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
         {
             StaticField<WindowsManager>.get.EnterPassword((s) =>
             {
-                if ((string)DESERIALIZE_SINGLE(currentSelected.Lock, Compress.CoderAndCompress) == s)
+                if ((string)ScriptExtensions.DESERIALIZE_SINGLE(currentSelected.Lock, Compress.CoderAndCompress) == s)
                 {
                     release();
                 }

@@ -22,7 +22,7 @@ class ADD_ONDOT_SCORE : GameExtension_Abstract
     int targetResetValues = -1;
     private void OnDestroy()
     {
-        SweetSugar.Scripts.System.EventsManager.Instance.OtherEvents.OnSessionClose -= OnSessionClose;
+        EventsManager.Instance.OtherEvents.OnSessionClose -= OnSessionClose;
     }
 
     internal override void LevelCacheCompleted(GameAbstract game)
@@ -37,8 +37,8 @@ class ADD_ONDOT_SCORE : GameExtension_Abstract
         game.EVENTS.GameEvents.OnLevelCreated += OnLevelCreated;
         game.EVENTS.GameEvents.BlastLine += BlastLine;
         game.EVENTS.GameEvents.OnLockGrid += OnLockGrid;
-        SweetSugar.Scripts.System.EventsManager.Instance.OtherEvents.OnSessionClose -= OnSessionClose;
-        SweetSugar.Scripts.System.EventsManager.Instance.OtherEvents.OnSessionClose += OnSessionClose;
+        EventsManager.Instance.OtherEvents.OnSessionClose -= OnSessionClose;
+        EventsManager.Instance.OtherEvents.OnSessionClose += OnSessionClose;
 
         AllowTypes.Clear();
         for (int i = 0; i < TargetGame.currentDotInfo.Count; i++)

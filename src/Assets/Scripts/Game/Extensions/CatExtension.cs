@@ -66,7 +66,7 @@ class CatExtension : GameExtension_Abstract
         float targetLength = Animators.Max(a => a.enabled ? a.GetCurrentAnimatorStateInfo(0).length : 0);
         float currentTime = 0;
 
-        MainManager.instance.AddPredAction(TargetGame, SweetSugar.Scripts.System.ActionType.INPUT_EVENT,
+        MainManager.instance.AddPredAction(TargetGame, ActionType.INPUT_EVENT,
          () => currentTime >= 1, () => { currentTime += TargetGame.GameDeltaTime / targetLength; }, null, () =>
          {
              if (oldPlaneID == planeID)

@@ -29,12 +29,12 @@ class EffectTimeOut : MonoBehaviour
 
         wasInit = true;
 
-        SweetSugar.Scripts.System.EventsManager.Instance.OtherEvents.OnSessionOpen += OnSessionOpen;
+        EventsManager.Instance.OtherEvents.OnSessionOpen += OnSessionOpen;
     }
 
     void OnDestroy()
     {
-        SweetSugar.Scripts.System.EventsManager.Instance.OtherEvents.OnSessionOpen -= OnSessionOpen;
+        EventsManager.Instance.OtherEvents.OnSessionOpen -= OnSessionOpen;
     }
 
     void OnSessionOpen(object sender, SessionData sessionData)

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static MapData;
-using static WorldManager;
 class MapFiller : MonoBehaviour
 {
     public BonusSequence bonusSequence;

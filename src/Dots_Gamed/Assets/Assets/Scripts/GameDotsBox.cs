@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Assets.Scripts.Utils;
-using Assets.SimpleLocalization;
-using EVENTS;
 using Protection;
 
 [ExecuteInEditMode]
 internal class GameDotsBox : GameAbstract
 {
+    GameEvents GameEvents { get { return EVENTS.GameEvents; } }
     public readonly Dictionary<int, DotInfoStruct> currentDotInfo = new Dictionary<int, DotInfoStruct>();
     public readonly Dictionary<string, int> currentDotInfoToLocal = new Dictionary<string, int>();
     public DYNAMIC_FABRIC DYNAMIC;
@@ -779,6 +777,8 @@ internal class GameDotsBox : GameAbstract
     private void InitDots()
     {
     }
+
+    internal Dot CreateDot(int x, int y, bool temp) { return CreateDot(x, y, null, temp); }
 
     internal Dot CreateDot(int x, int y, VectorI? offset = null, bool DisableExtension = false)
     {

@@ -345,8 +345,10 @@ class MainManager : StaticField<MainManager>
             null,
             () => ac.Invoke());
     }
-    internal System.Action AddPredAction(GameAbstract game, ActionType Type, Func<bool> ExitPredicate, System.Action Body, System.Action ReleaseAction = null, System.Action PostAction = null, CheckType checkType = CheckType.After)
+    internal System.Action AddPredAction(GameAbstract game, ActionType Type, Func<bool> checkCall, System.Action action, System.Action post_Action = null, System.Action destroy_action = null, CheckType check_method = CheckType.After)
     {
+        Func<bool> ExitPredicate = checkCall; CheckType checkType = check_method;
+        System.Action Body = action, ReleaseAction = post_Action, PostAction = destroy_action;
         Func<bool> BreakPFunc;
         System.Action RET = null;
         //container
@@ -422,6 +424,7 @@ class MainManager : StaticField<MainManager>
         return RET;
     }
 
+    internal void EventBraker(object sender = null) { EventBraker(sender, null); }
     public void EventBraker(object sender, System.EventArgs eventArgs)
     {
         m_EventBraker = true;

@@ -49,6 +49,7 @@ class MenuManager : StaticField<MenuManager>
     {
         FadeAnimatorHash = Animator.StringToHash("ANIM1");
     }
+    internal void RefreshWindows() { RefreshWindows(-1); }
     internal void RefreshWindows(string arg0) { RefreshWindows(-1); }
     internal void RefreshWindows(int arg0)
     {

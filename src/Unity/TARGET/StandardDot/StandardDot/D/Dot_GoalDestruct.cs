@@ -1,10 +1,9 @@
-using CS;
 
 internal class Dot_GoalDestruct : Dot
 {
     public TextMeshIntOvveride textMesh;
    
-    private CS.Protection.intCS count;
+    private Protection.intCS count;
     internal override int MaxBlastPower { get { return count; } }
 
     internal override bool OnBlast(object sender, BlastArgs eventArgs)
@@ -60,7 +59,7 @@ internal class Dot_GoalDestruct : Dot
         HUE(h, s * 1.5f);
     }
 
-    internal void SetCount(CS.Protection.intCS count)
+    internal void SetCount(Protection.intCS count)
     {
         textMesh.text = count;
         this.count = count;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CS;
 
 internal class Dot_Transfer : Dot
 {

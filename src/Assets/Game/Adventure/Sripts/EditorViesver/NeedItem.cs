@@ -1,0 +1,6 @@
+// Which counter a star lock checks.
+public enum NeedItem
+{
+    Star,
+    Exp
+}

@@ -1,0 +1,7 @@
+// What an adventure lock asks for.
+public enum NeedType
+{
+    Star,
+    Item,
+    Pay
+}

@@ -1,0 +1,7 @@
+// What an adventure level limits (MapParamsStruct.goalBack).
+public enum GoalBack
+{
+    Moves,
+    Time,
+    Dots
+}

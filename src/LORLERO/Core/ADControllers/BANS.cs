@@ -1,0 +1,6 @@
+// Which ad service a banner comes from.
+public enum BANS
+{
+    ADMOB,
+    UNITY
+}

@@ -1,0 +1,7 @@
+// Difficulty, in the order of the difficulty drop-down (index 2 is the hard one).
+public enum Difficult
+{
+    Easy,
+    Normal,
+    Hard
+}

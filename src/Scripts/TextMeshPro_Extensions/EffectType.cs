@@ -1,0 +1,7 @@
+// Text effect drawn by NicerOutline.
+public enum EffectType
+{
+    Outline,
+    OutlineX4,
+    Shadow
+}

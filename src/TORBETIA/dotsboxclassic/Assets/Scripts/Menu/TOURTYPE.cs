@@ -1,0 +1,5 @@
+// Tournament format.
+public enum TOURTYPE
+{
+    bestof
+}
