@@ -25,6 +25,8 @@ namespace UnityEngine
 		{
 			string text = message == null ? "Null" : message.ToString();
 			Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
+			if (type == LogType.Exception && Environment.GetEnvironmentVariable("UNITY_STACK") == "1")
+				Console.WriteLine(stackTrace);
 			Application.Log(text, stackTrace ?? new StackTrace(2, false).ToString(), type);
 		}
 	}

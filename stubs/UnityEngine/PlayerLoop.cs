@@ -16,9 +16,19 @@ namespace UnityEngine
 
 		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 
+		// Roots the host holds as project assets (prefabs, art): not scene objects.
+		public static readonly List<GameObject> AssetRoots = new List<GameObject>();
+
 		public static GameObject[] AllObjects
 		{
-			get { return gameObjects.Where(go => !go.destroyed).ToArray(); }
+			get { return gameObjects.Where(go => !go.destroyed && !IsAsset(go.transform)).ToArray(); }
+		}
+
+		static bool IsAsset(Transform t)
+		{
+			while (t.parent != null)
+				t = t.parent;
+			return AssetRoots.Contains(t.gameObject);
 		}
 
 		public static GameObject[] Roots
@@ -70,6 +80,7 @@ namespace UnityEngine
 					c.destroyed = true;
 			}
 			gameObjects.Clear();
+			AssetRoots.Clear();
 			behaviours.Clear();
 			pendingDestroy.Clear();
 			Time.Reset();

@@ -22,7 +22,7 @@ class MainManager : StaticField<MainManager>
     public GraphicRaycaster graphicRaycaster;
     private bool m_ESCAPE = false;
     private bool m_EventBraker;
-    internal System.Action OnAfterManualStart;
+    internal System.Action OnAfterManualStart = () => get.C_ACTIVATE = true;
     public bool BLOCK = false;
     private float errorTime;
     private MyTouchModule m_myTouchModule = new MyTouchModule();
@@ -360,6 +360,7 @@ class MainManager : StaticField<MainManager>
         //delegate init
         switch (Type)
         {
+            case ActionType.INPUT_EVENT:
             case ActionType.Abstract:
                 BreakPFunc = () => m_EventBraker || (haveGame && game.LOST);
                 break;
@@ -395,6 +396,7 @@ class MainManager : StaticField<MainManager>
                     }
                 };
                 break;
+            case CheckType.DoubleCheck:
             case CheckType.Both:
                 RET = () =>
                 {
@@ -446,11 +448,11 @@ class MainManager : StaticField<MainManager>
         return m_myTouchModule.MyTouchesArray.First((t) => t.fingerId == pointerId);
     }
     internal static bool wasInit = false;
-    internal System.Action UpdateAction;
+    internal System.Action UpdateAction = delegate { };
     internal System.Action LateUpdateOneFrameAction;
     internal System.Action LateUpdateAction;
     private ControledList<System.Action> EventList = new ControledList<System.Action>();
-    internal System.Action<object, System.EventArgs> eventBrakerEvent;
+    internal System.Action<object, System.EventArgs> eventBrakerEvent = delegate { };
     internal bool C_ACTIVATE;
 }
 

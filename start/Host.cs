@@ -1,0 +1,317 @@
+// The start: does the Unity player's part. It builds the scene the scripts expect (one object per singleton script,
+// blank placeholders in their serialized reference fields, the JSON data in their data fields), calls the messages
+// through the stand-in's PlayerLoop, runs frames and takes typed commands.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static class Host
+{
+	const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+	const int MaxDepth = 12, ArrayDepth = 4, ArrayLength = 4;
+	static readonly Assembly Game = typeof(MainManager).Assembly;
+	static readonly Dictionary<Type, Component> singletons = new Dictionary<Type, Component>();
+	static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+	static readonly Dictionary<Type, Component> sceneScripts = new Dictionary<Type, Component>();
+	static readonly HashSet<(object, FieldInfo)> fromData = new HashSet<(object, FieldInfo)>();
+	static GameObject canvas, prefabs, assetRoot;
+	public static TextWriter Out = Console.Out;
+
+	// Builds the scene and runs the first frames; dataPath is the folder for PlayerPrefs and saved files.
+	public static void Boot(string dataPath)
+	{
+		PlayerLoop.Reset();
+		singletons.Clear();
+		assets.Clear();
+		fromData.Clear();
+		sceneScripts.Clear();
+		MainManager.wasInit = false;
+		Application.persistentDataPath = dataPath;
+		canvas = new GameObject("Canvas", typeof(RectTransform));
+		canvas.SetActive(false);
+		prefabs = new GameObject("Prefabs", typeof(RectTransform));
+		prefabs.SetActive(false);
+		assetRoot = new GameObject("Assets", typeof(RectTransform));
+		assetRoot.SetActive(false);
+		PlayerLoop.AssetRoots.Add(prefabs);
+		PlayerLoop.AssetRoots.Add(assetRoot);
+		foreach (var type in Game.GetTypes().Where(IsSceneScript).OrderBy(t => t.Name))
+		{
+			var go = new GameObject(type.Name, typeof(RectTransform));
+			go.transform.SetParent(canvas.transform, false);
+			singletons[type] = go.AddComponent(type);
+		}
+		foreach (var c in singletons.Values)
+			LoadData(c);
+		foreach (var c in singletons.Values.ToList())
+			Fill(c, 0);
+		canvas.SetActive(true);
+		Frames(2);
+	}
+
+	static bool IsSceneScript(Type t)
+	{
+		if (t.IsAbstract || t.IsGenericType)
+			return false;
+		for (var b = t.BaseType; b != null; b = b.BaseType)
+			if (b.IsGenericType && b.GetGenericTypeDefinition().Name.StartsWith("StaticField") && b.GetGenericArguments()[0] == t)
+				return true;
+		return false;
+	}
+
+	static bool IsScene(Transform t)
+	{
+		while (t.parent != null)
+			t = t.parent;
+		return t == canvas.transform;
+	}
+
+	public static T Get<T>() where T : Component
+	{
+		return (T)singletons[typeof(T)];
+	}
+
+	static IEnumerable<FieldInfo> Serialized(Type t)
+	{
+		for (; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+			foreach (var f in t.GetFields(All | BindingFlags.DeclaredOnly))
+				if (!f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeFieldAttribute))))
+					yield return f;
+	}
+
+	// Unity never leaves a serialized field null: references get blank placeholders, the rest empty values.
+	static void Fill(object owner, int depth, Transform parent = null)
+	{
+		var holder = owner as Component;
+		parent = holder ? holder.transform : parent;
+		foreach (var f in Serialized(owner.GetType()))
+		{
+			if (fromData.Contains((owner, f)))
+				continue;
+			var value = f.GetValue(owner);
+			var ft = f.FieldType;
+			if (value is Object o ? o == null : value == null || value is Array { Length: 0 })
+				f.SetValue(owner, value = Blank(ft, f.Name, parent, depth));
+			else if (depth < MaxDepth && ft.IsValueType && !ft.IsPrimitive && !ft.IsEnum && ft.Namespace == null)
+			{
+				Fill(value, depth + 1, parent);
+				f.SetValue(owner, value);
+			}
+			else if (depth < MaxDepth && value is IList list && !(value is Object))
+				for (int i = 0; i < list.Count; i++)
+					if (list[i] != null && !(list[i] is Object) && !list[i].GetType().IsPrimitive && list[i].GetType().IsSerializable && !(list[i] is string))
+						Fill(list[i], depth + 1, parent);
+		}
+	}
+
+	static object Blank(Type t, string name, Transform parent, int depth)
+	{
+		if (t == typeof(string))
+			return "";
+		if (t.IsArray)
+		{
+			// a scene's array of objects: a few blank ones, unless the data says otherwise
+			var e = t.GetElementType();
+			var a = Array.CreateInstance(e, typeof(Object).IsAssignableFrom(e) && depth <= ArrayDepth ? ArrayLength : 0);
+			for (int i = 0; i < a.Length; i++)
+				a.SetValue(Placeholder(e, name + i, parent, depth), i);
+			return a;
+		}
+		if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			return Activator.CreateInstance(t);
+		if (typeof(Object).IsAssignableFrom(t))
+			return depth < MaxDepth ? Placeholder(t, name, parent, depth) : null;
+		if (depth < MaxDepth && t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+		{
+			var v = Activator.CreateInstance(t);
+			Fill(v, depth + 1, parent);
+			return v;
+		}
+		return null;
+	}
+
+	static Object Placeholder(Type t, string name, Transform parent, int depth)
+	{
+		var single = singletons.FirstOrDefault(s => t.IsAssignableFrom(s.Key)).Value;
+		if (single != null && t != typeof(Component) && t != typeof(MonoBehaviour) && t != typeof(Behaviour))
+			return single;
+		bool prefab = name.ToLower().Contains("prefab") || name.ToLower().Contains("predab");
+		// a script that MainManager starts by hand (AwakeManual) stands once in the scene
+		if (!prefab && t.GetMethod("AwakeManual", All) != null && sceneScripts.TryGetValue(t, out var known))
+			return known;
+		if (typeof(MonoBehaviour).IsAssignableFrom(t) && !prefab)
+			for (var p = parent; p != null; p = p.parent)
+			{
+				var up = p.GetComponent(t);
+				if (up != null)
+					return up;
+			}
+		if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			go.transform.SetParent(prefab ? prefabs.transform : parent ?? assetRoot.transform, false);
+			if (t == typeof(GameObject))
+				return go;
+			var c = t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : go.GetComponent(t) ?? go.AddComponent(t.IsAbstract ? Game.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(s => t.IsAssignableFrom(s) && !s.IsAbstract) : t);
+			if (!prefab && t.GetMethod("AwakeManual", All) != null && IsScene(go.transform))
+				sceneScripts[t] = c;
+			LoadData(c);
+			Fill(c, depth + 1);
+			return c;
+		}
+		return Asset(t, name);
+	}
+
+	// Sprites, clips, materials, textures and scriptable objects: blank, by name (the art is not here).
+	static Object Asset(Type t, string name)
+	{
+		if (assets.TryGetValue(t.Name + "/" + name, out var a))
+			return a;
+		if (typeof(ScriptableObject).IsAssignableFrom(t))
+			a = ScriptableObject.CreateInstance(t);
+		else if (typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject))
+			a = Placeholder(t, name, assetRoot.transform, MaxDepth - 1);
+		else if (t.GetConstructor(All, null, Type.EmptyTypes, null) != null)
+			a = (Object)Activator.CreateInstance(t, true);
+		else
+			a = (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+		a.name = name;
+		return assets[t.Name + "/" + name] = a;
+	}
+
+	static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter(), new AssetConverter() } };
+
+	class AssetConverter : JsonConverterFactory
+	{
+		public override bool CanConvert(Type t) { return typeof(Object).IsAssignableFrom(t); }
+		public override JsonConverter CreateConverter(Type t, JsonSerializerOptions o) { return (JsonConverter)Activator.CreateInstance(typeof(ByName<>).MakeGenericType(t)); }
+	}
+
+	// A scene object in the data: {"name": "...", "with": ["Animator", ...], "children": [ ... ]}, made under the script it fills.
+	class Spec { public string name = ""; public string[] with = new string[0]; public Spec[] children = new Spec[0]; }
+
+	static Transform loading;
+
+	static GameObject Build(Spec spec, Transform parent)
+	{
+		var go = new GameObject(spec.name, typeof(RectTransform));
+		go.transform.SetParent(parent, false);
+		foreach (var w in spec.with)
+			go.AddComponent(Game.GetType(w) ?? typeof(Object).Assembly.GetTypes().First(x => x.Name == w));
+		foreach (var child in spec.children)
+			Build(child, go.transform);
+		foreach (var c in go.GetComponents<MonoBehaviour>())
+			Fill(c, 1);
+		return go;
+	}
+
+	class ByName<T> : JsonConverter<T> where T : Object
+	{
+		public override T Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o)
+		{
+			if (r.TokenType == JsonTokenType.String)
+				return (T)Asset(t, r.GetString());
+			var go = Build(JsonSerializer.Deserialize<Spec>(ref r, o), loading);
+			return t == typeof(GameObject) ? (T)(Object)go : (T)(Object)(go.GetComponent(t) ?? go.AddComponent(t));
+		}
+		public override void Write(Utf8JsonWriter w, T v, JsonSerializerOptions o) { w.WriteStringValue(v.name); }
+	}
+
+	// Data/<Script>.json holds values for that script's fields, by field name.
+	static void LoadData(Component c)
+	{
+		var file = Path.Combine(AppContext.BaseDirectory, "Data", c.GetType().Name + ".json");
+		if (!File.Exists(file))
+			return;
+		using var doc = JsonDocument.Parse(File.ReadAllText(file));
+		loading = c.transform;
+		foreach (var p in doc.RootElement.EnumerateObject())
+		{
+			if (p.Name == "children")
+			{
+				foreach (var child in p.Value.Deserialize<Spec[]>(Json))
+					Build(child, c.transform);
+				continue;
+			}
+			var f = Serialized(c.GetType()).First(x => x.Name == p.Name);
+			f.SetValue(c, p.Value.Deserialize(f.FieldType, Json));
+			fromData.Add((c, f));
+		}
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n && !Application.quitRequested; i++)
+			PlayerLoop.RunFrame();
+	}
+
+	// A button of the scene: calls the public method on the script, as the button's onClick would.
+	public static object Press(string target, params string[] args)
+	{
+		int dot = target.LastIndexOf('.');
+		var type = singletons.Keys.First(t => t.Name == target.Substring(0, dot));
+		var method = type.GetMethods(All).First(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
+		var values = method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType)).ToArray();
+		var ret = method.Invoke(singletons[type], values);
+		Frames(1);
+		return ret;
+	}
+
+	public static void Escape()
+	{
+		Input.SetKeyUp(KeyCode.Escape);
+		Frames(1);
+	}
+
+	// A finger on the screen: down at the first point, moved through the others, up at the last.
+	public static void Drag(params Vector2[] points)
+	{
+		for (int i = 0; i < points.Length; i++)
+		{
+			Input.SetTouches(new Touch { fingerId = 0, position = points[i], phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved });
+			Frames(1);
+		}
+		Input.SetTouches(new Touch { fingerId = 0, position = points[points.Length - 1], phase = TouchPhase.Ended });
+		Frames(1);
+	}
+
+	// What is on the screen: the current menu and every visible text.
+	public static string Screen()
+	{
+		var sb = new StringBuilder();
+		sb.AppendLine("menu: " + MenuManager.get.currentMenuState?.GetType().Name + (MenuManager.get.isOpen ? "" : " (closed)"));
+		foreach (var t in canvas.GetComponentsInChildren<Text>())
+			if (!string.IsNullOrEmpty(t.text))
+				sb.AppendLine("  " + t.transform.parent?.name + "." + t.name + ": " + t.text.Replace("\n", " / "));
+		return sb.ToString();
+	}
+
+	// One typed command; returns false on quit.
+	public static bool Command(string line)
+	{
+		var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length == 0 || w[0].StartsWith("#"))
+			return true;
+		switch (w[0])
+		{
+			case "press": Press(w[1], w.Skip(2).ToArray()); break;
+			case "frames": Frames(int.Parse(w[1])); break;
+			case "escape": Escape(); break;
+			case "drag": Drag(w.Skip(1).Select(p => p.Split(',')).Select(p => new Vector2(float.Parse(p[0]), float.Parse(p[1]))).ToArray()); break;
+			case "screen": Out.Write(Screen()); break;
+			case "quit": return false;
+			default: Out.WriteLine("commands: press Script.Method [args], frames N, escape, drag x,y x,y ..., screen, quit"); break;
+		}
+		return !Application.quitRequested;
+	}
+}
