@@ -8,7 +8,7 @@ class TranslateManager : StaticField<TranslateManager> {
     public TextManager textMan;
     public TextShop textShop;
     [SerializeField] internal TranslateItem translate = new TranslateItem();
-    internal System.EventHandler OnChangeTranslate;
+    internal System.EventHandler OnChangeTranslate = delegate { };
 
     MyDoubleList<SystemLanguage, string> EnumToStr = new MyDoubleList<SystemLanguage, string>(){
         { SystemLanguage.Belarusian, "RU" },

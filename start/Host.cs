@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -36,6 +37,7 @@ public static class Host
 		fromData.Clear();
 		sceneScripts.Clear();
 		MainManager.wasInit = false;
+		DebugManager.ERROR = false;
 		Application.persistentDataPath = dataPath;
 		canvas = new GameObject("Canvas", typeof(RectTransform));
 		canvas.SetActive(false);
@@ -189,7 +191,22 @@ public static class Host
 		return assets[t.Name + "/" + name] = a;
 	}
 
-	static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter(), new AssetConverter() } };
+	static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter(), new AssetConverter() },
+		TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SerializeFields } } };
+
+	// The data may also set the fields a script keeps private with [SerializeField], as Unity's scene does.
+	static void SerializeFields(JsonTypeInfo info)
+	{
+		if (info.Kind != JsonTypeInfoKind.Object)
+			return;
+		foreach (var f in info.Type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.IsDefined(typeof(SerializeFieldAttribute))))
+		{
+			var p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
+			p.Get = f.GetValue;
+			p.Set = f.SetValue;
+			info.Properties.Add(p);
+		}
+	}
 
 	class AssetConverter : JsonConverterFactory
 	{
@@ -267,6 +284,17 @@ public static class Host
 		return ret;
 	}
 
+	// Picks option n of a drop-down that a script holds, as a finger on the list would.
+	public static void Choose(string target, int n)
+	{
+		int dot = target.LastIndexOf('.');
+		var owner = singletons.First(s => s.Key.Name == target.Substring(0, dot)).Value;
+		var field = owner.GetType().GetField(target.Substring(dot + 1), All).GetValue(owner);
+		var drop = field as Dropdown ?? ((Component)field).GetComponentInChildren<Dropdown>(true);
+		drop.value = n;
+		Frames(1);
+	}
+
 	public static void Escape()
 	{
 		Input.SetKeyUp(KeyCode.Escape);
@@ -293,6 +321,15 @@ public static class Host
 		foreach (var t in canvas.GetComponentsInChildren<Text>())
 			if (!string.IsNullOrEmpty(t.text))
 				sb.AppendLine("  " + t.transform.parent?.name + "." + t.name + ": " + t.text.Replace("\n", " / "));
+		if (MenuManager.get.currentMenuState is Component menu)
+		{
+			foreach (var d in menu.GetComponentsInChildren<Dropdown>())
+				if (d.options.Count > 0)
+					sb.AppendLine("  " + d.transform.parent?.name + ": [" + d.options[d.value].text + "] of " + d.options.Count);
+			foreach (var b in menu.GetComponentsInChildren<Button>())
+				if (!b.interactable)
+					sb.AppendLine("  " + b.transform.parent?.name + ": disabled");
+		}
 		return sb.ToString();
 	}
 
@@ -306,11 +343,12 @@ public static class Host
 		{
 			case "press": Press(w[1], w.Skip(2).ToArray()); break;
 			case "frames": Frames(int.Parse(w[1])); break;
+			case "choose": Choose(w[1], int.Parse(w[2])); break;
 			case "escape": Escape(); break;
 			case "drag": Drag(w.Skip(1).Select(p => p.Split(',')).Select(p => new Vector2(float.Parse(p[0]), float.Parse(p[1]))).ToArray()); break;
 			case "screen": Out.Write(Screen()); break;
 			case "quit": return false;
-			default: Out.WriteLine("commands: press Script.Method [args], frames N, escape, drag x,y x,y ..., screen, quit"); break;
+			default: Out.WriteLine("commands: press Script.Method [args], choose Script.field N, frames N, escape, drag x,y x,y ..., screen, quit"); break;
 		}
 		return !Application.quitRequested;
 	}
