@@ -16,7 +16,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-public static class Host
+public static partial class Host
 {
 	const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 	const int MaxDepth = 12, ArrayDepth = 4, ArrayLength = 4;
