@@ -58,7 +58,7 @@ public static partial class Host
 		foreach (var c in singletons.Values.ToList())
 			Fill(c, 0);
 		canvas.SetActive(true);
-		Frames(2);
+		Frames(60);
 	}
 
 	static bool IsSceneScript(Type t)
@@ -180,7 +180,14 @@ public static partial class Host
 		if (assets.TryGetValue(t.Name + "/" + name, out var a))
 			return a;
 		if (typeof(ScriptableObject).IsAssignableFrom(t))
+		{
+			// a data asset named in the data takes its fields from Data/<Type>.json
 			a = ScriptableObject.CreateInstance(t);
+			assets[t.Name + "/" + name] = a;
+			var file = Path.Combine(AppContext.BaseDirectory, "Data", t.Name + ".json");
+			if (File.Exists(file))
+				SetFields(a, JsonDocument.Parse(File.ReadAllText(file)).RootElement);
+		}
 		else if (typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject))
 			a = Placeholder(t, name, assetRoot.transform, MaxDepth - 1);
 		else if (t.GetConstructor(All, null, Type.EmptyTypes, null) != null)
@@ -238,6 +245,12 @@ public static partial class Host
 		{
 			if (r.TokenType == JsonTokenType.String)
 				return (T)Asset(t, r.GetString());
+			if (typeof(ScriptableObject).IsAssignableFrom(t))
+			{
+				var so = ScriptableObject.CreateInstance(t);
+				SetFields(so, JsonDocument.ParseValue(ref r).RootElement);
+				return (T)(Object)so;
+			}
 			var go = Build(JsonSerializer.Deserialize<Spec>(ref r, o), loading);
 			return t == typeof(GameObject) ? (T)(Object)go : (T)(Object)(go.GetComponent(t) ?? go.AddComponent(t));
 		}
@@ -266,6 +279,15 @@ public static partial class Host
 		}
 	}
 
+	static void SetFields(object target, JsonElement data)
+	{
+		foreach (var p in data.EnumerateObject())
+		{
+			var f = Serialized(target.GetType()).First(x => x.Name == p.Name);
+			f.SetValue(target, p.Value.Deserialize(f.FieldType, Json));
+		}
+	}
+
 	public static void Frames(int n)
 	{
 		for (int i = 0; i < n && !Application.quitRequested; i++)
@@ -279,7 +301,15 @@ public static partial class Host
 		var type = singletons.Keys.First(t => t.Name == target.Substring(0, dot));
 		var method = type.GetMethods(All).First(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
 		var values = method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType)).ToArray();
-		var ret = method.Invoke(singletons[type], values);
+		object ret = null;
+		try
+		{
+			ret = method.Invoke(singletons[type], values);
+		}
+		catch (TargetInvocationException e)
+		{
+			Debug.LogException(e.InnerException);
+		}
 		Frames(1);
 		return ret;
 	}
@@ -321,6 +351,12 @@ public static partial class Host
 		foreach (var t in canvas.GetComponentsInChildren<Text>())
 			if (!string.IsNullOrEmpty(t.text))
 				sb.AppendLine("  " + t.transform.parent?.name + "." + t.name + ": " + t.text.Replace("\n", " / "));
+		foreach (var w in canvas.GetComponentsInChildren<WindowsBackwardAnimator>())
+			if (w.NowOpen)
+				sb.AppendLine("  window: " + w.transform.parent?.name);
+		for (int i = 0; i < WindowsManager.get.transform.childCount; i++)
+			if (WindowsManager.get.transform.GetChild(i).gameObject.activeSelf)
+				sb.AppendLine("  window: " + WindowsManager.get.transform.GetChild(i).name);
 		if (MenuManager.get.currentMenuState is Component menu)
 		{
 			foreach (var d in menu.GetComponentsInChildren<Dropdown>())

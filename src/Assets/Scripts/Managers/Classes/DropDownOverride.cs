@@ -34,6 +34,7 @@ internal class DropDownOverride : MonoBehaviour
     private void OnValueChanged(int value)
     {
         __unclampedIndex = value;
+        MenuManager.get.RefreshWindows(value);
     }
 
     internal void SetDropList(string[] names, Sprite[] sprites)
