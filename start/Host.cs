@@ -222,7 +222,7 @@ public static partial class Host
 	}
 
 	// A scene object in the data: {"name": "...", "with": ["Animator", ...], "children": [ ... ]}, made under the script it fills.
-	class Spec { public string name = ""; public string[] with = new string[0]; public Spec[] children = new Spec[0]; }
+	class Spec { public string name = ""; public string[] with = new string[0]; public Spec[] children = new Spec[0]; public Dictionary<string, JsonElement> set = new Dictionary<string, JsonElement>(); }
 
 	static Transform loading;
 
@@ -234,6 +234,8 @@ public static partial class Host
 			go.AddComponent(Game.GetType(w) ?? typeof(Object).Assembly.GetTypes().First(x => x.Name == w));
 		foreach (var child in spec.children)
 			Build(child, go.transform);
+		foreach (var c in go.GetComponents<Component>())
+			SetFields(c, spec.set);
 		foreach (var c in go.GetComponents<MonoBehaviour>())
 			Fill(c, 1);
 		return go;
@@ -273,6 +275,12 @@ public static partial class Host
 					Build(child, c.transform);
 				continue;
 			}
+			if (p.Name == "with")
+			{
+				foreach (var w in p.Value.Deserialize<string[]>(Json))
+					Fill(c.gameObject.AddComponent(Game.GetType(w) ?? typeof(Object).Assembly.GetTypes().First(x => x.Name == w)), 1);
+				continue;
+			}
 			var f = Serialized(c.GetType()).First(x => x.Name == p.Name);
 			f.SetValue(c, p.Value.Deserialize(f.FieldType, Json));
 			fromData.Add((c, f));
@@ -286,6 +294,21 @@ public static partial class Host
 			var f = Serialized(target.GetType()).First(x => x.Name == p.Name);
 			f.SetValue(target, p.Value.Deserialize(f.FieldType, Json));
 		}
+	}
+
+	// The "set" of a scene object: values for the fields of its components that have them, by field name.
+	static void SetFields(Component c, Dictionary<string, JsonElement> values)
+	{
+		var before = loading;
+		loading = c.transform;
+		foreach (var f in Serialized(c.GetType()).Where(f => values.ContainsKey(f.Name)))
+		{
+			f.SetValue(c, values[f.Name].Deserialize(f.FieldType, Json));
+			fromData.Add((c, f));
+		}
+		foreach (var p in c.GetType().GetProperties().Where(p => p.CanWrite && p.DeclaringType.Namespace?.StartsWith("UnityEngine") == true && values.ContainsKey(p.Name)))
+			p.SetValue(c, values[p.Name].Deserialize(p.PropertyType, Json));
+		loading = before;
 	}
 
 	public static void Frames(int n)
