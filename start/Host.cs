@@ -35,6 +35,7 @@ public static partial class Host
 		singletons.Clear();
 		assets.Clear();
 		fromData.Clear();
+		built.Clear();
 		sceneScripts.Clear();
 		MainManager.wasInit = false;
 		DebugManager.ERROR = false;
@@ -221,24 +222,85 @@ public static partial class Host
 		public override JsonConverter CreateConverter(Type t, JsonSerializerOptions o) { return (JsonConverter)Activator.CreateInstance(typeof(ByName<>).MakeGenericType(t)); }
 	}
 
-	// A scene object in the data: {"name": "...", "with": ["Animator", ...], "children": [ ... ]}, made under the script it fills.
-	class Spec { public string name = ""; public string[] with = new string[0]; public Spec[] children = new Spec[0]; public Dictionary<string, JsonElement> set = new Dictionary<string, JsonElement>(); }
-
+	// A scene object in the data: {"name": "...", "with": ["Animator", ...], "children": [ ... ], "set": { ... }, "position":
+	// [x, y, z] (local), "layer": n}, made under
+	// the script it fills. "set" gives field values: {"field": value} for every component of the object that has that field
+	// (or a public property of a Unity type, e.g. "text"), or {"Component": {"field": value}} for one component. A string
+	// "#Name" is the object built under that name in the same data, linked once the whole value is read.
 	static Transform loading;
+	static int reading;
+	static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
+	static readonly List<Action> linking = new List<Action>();
+	static readonly List<MonoBehaviour> filling = new List<MonoBehaviour>();
 
-	static GameObject Build(Spec spec, Transform parent)
+	static GameObject Build(JsonElement e, Transform parent)
 	{
-		var go = new GameObject(spec.name, typeof(RectTransform));
-		go.transform.SetParent(parent, false);
-		foreach (var w in spec.with)
-			go.AddComponent(Game.GetType(w) ?? typeof(Object).Assembly.GetTypes().First(x => x.Name == w));
-		foreach (var child in spec.children)
-			Build(child, go.transform);
-		foreach (var c in go.GetComponents<Component>())
-			SetFields(c, spec.set);
-		foreach (var c in go.GetComponents<MonoBehaviour>())
-			Fill(c, 1);
+		reading++;
+		var go = BuildOne(e, parent);
+		if (--reading == 0)
+		{
+			while (linking.Count > 0)
+			{
+				var now = linking.ToArray();
+				linking.Clear();
+				foreach (var set in now)
+					set();
+			}
+			var fill = filling.ToArray();
+			filling.Clear();
+			foreach (var c in fill)
+				Fill(c, 1);
+		}
 		return go;
+	}
+
+	static GameObject BuildOne(JsonElement e, Transform parent)
+	{
+		var go = new GameObject(e.GetProperty("name").GetString(), typeof(RectTransform));
+		go.transform.SetParent(parent, false);
+		built[go.name] = go;
+		if (e.TryGetProperty("position", out var at))
+			go.transform.localPosition = new Vector3(at[0].GetSingle(), at[1].GetSingle(), at.GetArrayLength() > 2 ? at[2].GetSingle() : 0);
+		if (e.TryGetProperty("layer", out var layer))
+			go.layer = layer.GetInt32();
+		if (e.TryGetProperty("with", out var with))
+			foreach (var w in with.EnumerateArray())
+				go.AddComponent(TypeNamed(w.GetString()));
+		if (e.TryGetProperty("children", out var children))
+			foreach (var child in children.EnumerateArray())
+				BuildOne(child, go.transform);
+		if (e.TryGetProperty("set", out var values))
+			linking.Add(() =>
+			{
+				var before = loading;
+				loading = go.transform;
+				foreach (var c in go.GetComponents<Component>())
+					foreach (var p in values.EnumerateObject())
+					{
+						if (p.Value.ValueKind == JsonValueKind.Object && p.Name == c.GetType().Name)
+							SetFields(c, p.Value);
+						else if (Serialized(c.GetType()).FirstOrDefault(f => f.Name == p.Name) is FieldInfo f)
+						{
+							f.SetValue(c, p.Value.Deserialize(f.FieldType, Json));
+							fromData.Add((c, f));
+						}
+						else if (c.GetType().GetProperty(p.Name) is PropertyInfo pi && pi.CanWrite && pi.DeclaringType.Namespace?.StartsWith("UnityEngine") == true)
+							pi.SetValue(c, p.Value.Deserialize(pi.PropertyType, Json));
+					}
+				loading = before;
+			});
+		filling.AddRange(go.GetComponents<MonoBehaviour>());
+		return go;
+	}
+
+	static Type TypeNamed(string name)
+	{
+		return Game.GetType(name) ?? Game.GetTypes().Concat(typeof(Object).Assembly.GetTypes()).First(x => x.Name == name);
+	}
+
+	static Object Linked(GameObject go, Type t)
+	{
+		return t == typeof(GameObject) ? go : go.GetComponent(t) ?? go.AddComponent(t);
 	}
 
 	class ByName<T> : JsonConverter<T> where T : Object
@@ -246,15 +308,29 @@ public static partial class Host
 		public override T Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o)
 		{
 			if (r.TokenType == JsonTokenType.String)
-				return (T)Asset(t, r.GetString());
+			{
+				var name = r.GetString();
+				return (T)(name.StartsWith("#") ? Linked(built[name.Substring(1)], t) : Asset(t, name));
+			}
+			var e = JsonElement.ParseValue(ref r);
 			if (typeof(ScriptableObject).IsAssignableFrom(t))
 			{
 				var so = ScriptableObject.CreateInstance(t);
-				SetFields(so, JsonDocument.ParseValue(ref r).RootElement);
+				SetFields(so, e);
 				return (T)(Object)so;
 			}
-			var go = Build(JsonSerializer.Deserialize<Spec>(ref r, o), loading);
-			return t == typeof(GameObject) ? (T)(Object)go : (T)(Object)(go.GetComponent(t) ?? go.AddComponent(t));
+			if (t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t))
+			{
+				// an asset with values, e.g. an animator's controller with its clips
+				var a = Asset(t, e.GetProperty("name").GetString());
+				foreach (var p in e.EnumerateObject().Where(p => p.Name != "name"))
+					t.GetField(p.Name).SetValue(a, p.Value.Deserialize(t.GetField(p.Name).FieldType, Json));
+				return (T)a;
+			}
+			var at = loading;
+			var go = Build(e, at);
+			loading = at;
+			return (T)Linked(go, t);
 		}
 		public override void Write(Utf8JsonWriter w, T v, JsonSerializerOptions o) { w.WriteStringValue(v.name); }
 	}
@@ -266,25 +342,27 @@ public static partial class Host
 		if (!File.Exists(file))
 			return;
 		using var doc = JsonDocument.Parse(File.ReadAllText(file));
+		var before = loading;
 		loading = c.transform;
 		foreach (var p in doc.RootElement.EnumerateObject())
 		{
 			if (p.Name == "children")
 			{
-				foreach (var child in p.Value.Deserialize<Spec[]>(Json))
+				foreach (var child in p.Value.EnumerateArray())
 					Build(child, c.transform);
 				continue;
 			}
 			if (p.Name == "with")
 			{
-				foreach (var w in p.Value.Deserialize<string[]>(Json))
-					Fill(c.gameObject.AddComponent(Game.GetType(w) ?? typeof(Object).Assembly.GetTypes().First(x => x.Name == w)), 1);
+				foreach (var w in p.Value.EnumerateArray())
+					Fill(c.gameObject.AddComponent(TypeNamed(w.GetString())), 1);
 				continue;
 			}
 			var f = Serialized(c.GetType()).First(x => x.Name == p.Name);
 			f.SetValue(c, p.Value.Deserialize(f.FieldType, Json));
 			fromData.Add((c, f));
 		}
+		loading = before;
 	}
 
 	static void SetFields(object target, JsonElement data)
@@ -293,22 +371,8 @@ public static partial class Host
 		{
 			var f = Serialized(target.GetType()).First(x => x.Name == p.Name);
 			f.SetValue(target, p.Value.Deserialize(f.FieldType, Json));
+			fromData.Add((target, f));
 		}
-	}
-
-	// The "set" of a scene object: values for the fields of its components that have them, by field name.
-	static void SetFields(Component c, Dictionary<string, JsonElement> values)
-	{
-		var before = loading;
-		loading = c.transform;
-		foreach (var f in Serialized(c.GetType()).Where(f => values.ContainsKey(f.Name)))
-		{
-			f.SetValue(c, values[f.Name].Deserialize(f.FieldType, Json));
-			fromData.Add((c, f));
-		}
-		foreach (var p in c.GetType().GetProperties().Where(p => p.CanWrite && p.DeclaringType.Namespace?.StartsWith("UnityEngine") == true && values.ContainsKey(p.Name)))
-			p.SetValue(c, values[p.Name].Deserialize(p.PropertyType, Json));
-		loading = before;
 	}
 
 	public static void Frames(int n)
@@ -321,13 +385,13 @@ public static partial class Host
 	public static object Press(string target, params string[] args)
 	{
 		int dot = target.LastIndexOf('.');
-		var type = singletons.Keys.First(t => t.Name == target.Substring(0, dot));
-		var method = type.GetMethods(All).First(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
+		var script = Script(target.Substring(0, dot));
+		var method = script.GetType().GetMethods(All).First(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
 		var values = method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType)).ToArray();
 		object ret = null;
 		try
 		{
-			ret = method.Invoke(singletons[type], values);
+			ret = method.Invoke(script, values);
 		}
 		catch (TargetInvocationException e)
 		{
@@ -337,11 +401,18 @@ public static partial class Host
 		return ret;
 	}
 
+	// The singleton script of that name, or else the first active one in the scene (a button or an animation's event on it).
+	static Component Script(string name)
+	{
+		return singletons.FirstOrDefault(s => s.Key.Name == name).Value
+			?? canvas.GetComponentsInChildren<MonoBehaviour>().First(c => c.GetType().Name == name);
+	}
+
 	// Picks option n of a drop-down that a script holds, as a finger on the list would.
 	public static void Choose(string target, int n)
 	{
 		int dot = target.LastIndexOf('.');
-		var owner = singletons.First(s => s.Key.Name == target.Substring(0, dot)).Value;
+		var owner = Script(target.Substring(0, dot));
 		var field = owner.GetType().GetField(target.Substring(dot + 1), All).GetValue(owner);
 		var drop = field as Dropdown ?? ((Component)field).GetComponentInChildren<Dropdown>(true);
 		drop.value = n;
@@ -364,6 +435,33 @@ public static partial class Host
 		}
 		Input.SetTouches(new Touch { fingerId = 0, position = points[points.Length - 1], phase = TouchPhase.Ended });
 		Frames(1);
+	}
+
+	// A finger on a UI object: the event system's pointer down reaches it, the finger moves through the points, then up.
+	public static void Touch(GameObject target, params Vector2[] points)
+	{
+		Input.SetTouches(new Touch { fingerId = 0, position = points[0], phase = TouchPhase.Began });
+		Frames(1);
+		EventSystem.PointerDown(target, 0, points[0]);
+		foreach (var p in points.Concat(points.Skip(points.Length - 1)))
+		{
+			Input.SetTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Moved });
+			Frames(1);
+		}
+		Input.SetTouches(new Touch { fingerId = 0, position = points[points.Length - 1], phase = TouchPhase.Ended });
+		Frames(1);
+		EventSystem.PointerUp(target, 0, points[points.Length - 1]);
+		Frames(1);
+	}
+
+	// The object a script's field holds, e.g. "Menu_FREESTYLE.mapSelector.buttonOverride" (a ButtonOverride's button).
+	public static GameObject Target(string path)
+	{
+		var names = path.Split('.');
+		object o = Script(names[0]);
+		foreach (var n in names.Skip(1))
+			o = o.GetType().GetField(n, All).GetValue(o);
+		return o is ButtonOverride b ? b.button.gameObject : o as GameObject ?? ((Component)o).gameObject;
 	}
 
 	// What is on the screen: the current menu and every visible text.
@@ -392,6 +490,11 @@ public static partial class Host
 		return sb.ToString();
 	}
 
+	static Vector2[] Points(IEnumerable<string> words)
+	{
+		return words.Select(p => p.Split(',')).Select(p => new Vector2(float.Parse(p[0]), float.Parse(p[1]))).ToArray();
+	}
+
 	// One typed command; returns false on quit.
 	public static bool Command(string line)
 	{
@@ -404,10 +507,12 @@ public static partial class Host
 			case "frames": Frames(int.Parse(w[1])); break;
 			case "choose": Choose(w[1], int.Parse(w[2])); break;
 			case "escape": Escape(); break;
-			case "drag": Drag(w.Skip(1).Select(p => p.Split(',')).Select(p => new Vector2(float.Parse(p[0]), float.Parse(p[1]))).ToArray()); break;
+			case "tap": EventSystem.Tap(Target(w[1])); Frames(1); break;
+			case "touch": Touch(Target(w[1]), Points(w.Skip(2))); break;
+			case "drag": Drag(Points(w.Skip(1))); break;
 			case "screen": Out.Write(Screen()); break;
 			case "quit": return false;
-			default: Out.WriteLine("commands: press Script.Method [args], choose Script.field N, frames N, escape, drag x,y x,y ..., screen, quit"); break;
+			default: Out.WriteLine("commands: press Script.Method [args], choose Script.field N, tap Script.field, touch Script.field x,y ..., frames N, escape, drag x,y x,y ..., screen, quit"); break;
 		}
 		return !Application.quitRequested;
 	}

@@ -116,7 +116,7 @@ class Menu_2PLAYERS_SpleetScreen : SubMenu<Menu_2PLAYERS_SpleetScreen>
 
             activePlayers.PlayersList[i].dotSkin = (byte)items[i].skinSelector.Value;
 
-            activePlayers.PlayersList[i].SibildPos(activePlayers.PlayersList.Length - 1, Array.IndexOf(items, workParent.positions[i].currentItem));
+            activePlayers.PlayersList[i].SibildPos(activePlayers.PlayersList.Length - 1, Array.FindIndex(workParent.positions, p => p.currentItem == items[i]));
         }
 
         for (int i = 0; i < workParent.positions.Length; i++)

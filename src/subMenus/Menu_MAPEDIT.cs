@@ -1029,7 +1029,7 @@ internal class Menu_MAPEDIT : SubMenu<Menu_MAPEDIT>
         if (lastChanges == null)
             lastChanges = m_map.CloneWithSameID();
         m_undoPos--;
-        m_map = (Map) m_undoRedoList[m_undoPos];
+        m_map = ((Map) m_undoRedoList[m_undoPos]).CloneWithSameID();
         RebuildMap();
     }
 
@@ -1041,11 +1041,11 @@ internal class Menu_MAPEDIT : SubMenu<Menu_MAPEDIT>
 
         if (HaveRedo)
         {
-            m_map = (Map) m_undoRedoList[m_undoPos];
+            m_map = ((Map) m_undoRedoList[m_undoPos]).CloneWithSameID();
         }
         else
         {
-            m_map = (Map) lastChanges;
+            m_map = ((Map) lastChanges).CloneWithSameID();
         }
 
         RebuildMap();

@@ -129,7 +129,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
                     Game = game,
                     PlayerName = game.currentSession.PlayerNames[game.currentSession.currentPlayerIndex],
                     firstValue = MP_1V(game, goal),
-                    secondValue = MP_1V(game, goal),
+                    secondValue = MP_2V(game, goal),
                     thirdValue = MP_2V(game, goal).ValueName,
                     fourthValue = MP_2V(game, goal),
                 };
@@ -140,7 +140,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
         var candidatesFirst = candidates.Where(l => l.firstValue.value == first.firstValue.value).ToArray();
         if (useTime)
         {
-            candidatesFirst = candidates.Where(l => l.secondValue.value == first.secondValue.value).ToArray();
+            candidatesFirst = candidatesFirst.Where(l => l.secondValue.value == first.secondValue.value).ToArray();
             var minTime = candidatesFirst.Min(c => c.Game.GameTime);
             candidatesFirst = candidatesFirst.Where(c => c.Game.GameTime == minTime).ToArray();
         }

@@ -110,7 +110,7 @@ class Map : ICloneable, IEquatable<Map>
                 }
             }
         }
-        OnDes(null);
+        OnDes(default);
     }
     public float WaterSpeed
     {
@@ -128,7 +128,7 @@ class Map : ICloneable, IEquatable<Map>
         }
     }
     [System.Runtime.Serialization.OnDeserialized]
-    void OnDes(object o)
+    void OnDes(System.Runtime.Serialization.StreamingContext o)
     {
         SkinSpriteNameToID = new Dictionary<string, byte>();
         for (int i = 0; i < IDToSkinSpriteName.Length; i++)

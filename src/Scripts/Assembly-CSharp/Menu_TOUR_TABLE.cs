@@ -220,7 +220,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
                     ArrayUtility.RemoveAt(ref currentSelectPlayerRotation, 2);
                 }
 
-                IEnumerable<ActivePlayers> playersForWin = this.STAGES[nextRound.StageIndex].Rounds[nextRound.RoundLocalIndex].PlayerLines.Select(l => tour_data.activePlayerData.PlayersList[l.fallBackPlayerId]).Take(nextRound.PlayersCount).Reverse();
+                IEnumerable<ActivePlayers> playersForWin = this.STAGES[nextRound.StageIndex].Rounds[nextRound.RoundLocalIndex].PlayerLines.Select(l => tour_data.activePlayerData.PlayersList.First(p => p.PTRtoGlobal == l.fallBackPlayerId)).Take(nextRound.PlayersCount).Reverse();
 
 
                 SessionData sd = new SessionData()

@@ -32,7 +32,7 @@ class Menu_TOUR_NAMES : SubMenu<Menu_TOUR_NAMES> {
             items[i].nameInput.SetText(tour_Data.activePlayerData.PlayersList[i].name);
          }
          tour_Data.activePlayerData.PlayersList[i].dotSkin = (byte)items[i].skinSelector.Value;
-         tour_Data.activePlayerData.PlayersList[i].SibildPos(tour_Data.activePlayerData.PlayersList.Length - 1, ArrayUtility.IndexOf(items, currentHighlights[i].currentItem));
+         tour_Data.activePlayerData.PlayersList[i].SibildPos(tour_Data.activePlayerData.PlayersList.Length - 1, System.Array.FindIndex(currentHighlights, h => h.currentItem == items[i]));
       }
       StaticField<SessionManager>.get.MenuStates = stat;
    }

@@ -1,0 +1,343 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public class MapEditorTests : Game
+{
+	public MapEditorTests()
+	{
+		Layout();
+	}
+
+	// The scene's layout: the UI camera stands before the canvas, the copy and trash buttons below the map list,
+	// the editor's board 10 units wide.
+	static void Layout()
+	{
+		CameraManager.get.UICamera.transform.position = new Vector3(0, 0, -10);
+		Menu_MAPSELECT.get.DublicateOnDown.thisRect.anchoredPosition = new Vector2(-60, -160);
+		Menu_MAPSELECT.get.DeleteOnDown.thisRect.anchoredPosition = new Vector2(60, -160);
+		Menu_MAPEDIT.get.mapWorldGenerator.borderMaxLocalPos = new Vector3(10, 10, -1);
+	}
+
+	// A finger on a UI object: down on it (the event system's pointer down reaches it), through the points, up.
+	static void Touch(Component target, params Vector2[] points)
+	{
+		Input.SetTouches(new Touch { fingerId = 0, position = points[0], phase = TouchPhase.Began });
+		Host.Frames(1);
+		EventSystem.PointerDown(target.gameObject, 0, points[0]);
+		foreach (var p in points.Concat(points.Skip(points.Length - 1)))
+		{
+			Input.SetTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Moved });
+			Host.Frames(1);
+		}
+		Input.SetTouches(new Touch { fingerId = 0, position = points[points.Length - 1], phase = TouchPhase.Ended });
+		Host.Frames(1);
+		EventSystem.PointerUp(target.gameObject, 0, points[points.Length - 1]);
+		Host.Frames(1);
+	}
+
+	static Vector2 Screen(RectTransform rect, Vector3 local)
+	{
+		return CameraManager.get.UICamera.WorldToScreenPoint(rect.TransformPoint(local));
+	}
+
+	// Slot i of the map list's 4x4 page.
+	static Vector2 Slot(int i)
+	{
+		var r = Menu_MAPSELECT.get.ItemParent.rect;
+		return Screen(Menu_MAPSELECT.get.ItemParent, new Vector3(r.x + (i % 4 + 0.5f) * r.width / 4, r.y + r.height - (i / 4 + 0.5f) * r.height / 4, 0));
+	}
+
+	// Cell x, y of the editor's board.
+	static Vector2 Cell(int x, int y)
+	{
+		var world = Menu_MAPEDIT.get.mapWorldGenerator;
+		return world.TargetGame.gameCamera.WorldToScreenPoint(world.GetGridWorldPos(new VectorI(x, y)));
+	}
+
+	static void Tap(ButtonOverride b)
+	{
+		EventSystem.Tap(b.button.gameObject);
+		Host.Frames(30);
+	}
+
+	static void Back()
+	{
+		Host.Press("MenuManager.CloseCurrent");
+		Host.Frames(30);
+	}
+
+	static void OpenMaps()
+	{
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Frames(60);
+		Tap(Menu_FREESTYLE.get.mapSelector.buttonOverride);
+	}
+
+	// "+" makes a map and opens it in the editor with its parameters window.
+	static void Plus()
+	{
+		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(MapDataManager.get.loadedMaps.Count + 1));
+		Host.Frames(30);
+	}
+
+	static Map Edited { get { return Menu_MAPEDIT.get.m_map; } }
+
+	static void Tool(Menu_MAPEDIT.EditMode mode)
+	{
+		Tap(Menu_MAPEDIT.get.buttSelector.buttons[mode.FlagToInt()]);
+	}
+
+	[Fact]
+	public void PlusMakesAMapThatIsSavedAndLoadedAgain()
+	{
+		OpenMaps();
+		Plus();
+		Assert.Same(Menu_MAPPARAMS.get, MenuManager.get.currentMenuState);
+		Host.Choose("Menu_MAPPARAMS.DropDown_Size", 2);
+		Back();
+		Assert.Equal(7, Edited.CellsWidth);
+		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(3, 3));
+		Menu_MAPEDIT.get.inputMapName.input.text = "Ring";
+		Back();
+		Assert.True(File.Exists(Path.Combine(Folder, "Maps", "Ring.map")));
+		Restart();
+		var map = MapDataManager.get.loadedMaps.Single();
+		Assert.Equal("Ring", map.DysplayName);
+		Assert.Equal(7, map.CellsHeight);
+		Assert.False(map.Cells[3, 3].AllowDots);
+		Assert.NotEmpty(map.m_screenBytes);
+	}
+
+	static void NewMap()
+	{
+		Plus();
+		Back();
+		Back();
+	}
+
+	static string[] Names { get { return MapDataManager.get.loadedMaps.Select(m => m.DysplayName).ToArray(); } }
+
+	[Fact]
+	public void TheListSelectsReordersCopiesAndDeletes()
+	{
+		OpenMaps();
+		NewMap();
+		Menu_MAPSELECT.get.currentSelected.DysplayName = "A";
+		NewMap();
+		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
+		Assert.Equal("A", Menu_MAPSELECT.get.currentSelected.DysplayName);
+		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(2), Slot(1));
+		Assert.Equal(new[] { "New Map", "A" }, Names);
+		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1), Screen(Menu_MAPSELECT.get.DublicateOnDown.thisRect, Vector3.zero));
+		Assert.Equal(new[] { "New Map", "New Map", "A" }, Names);
+		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(3), Screen(Menu_MAPSELECT.get.DeleteOnDown.thisRect, Vector3.zero));
+		Assert.Contains("Do you want to Delete A ?", Host.Screen());
+		WindowsManager.get.ConformWindow.Conform();
+		Host.Frames(2);
+		Assert.Equal(new[] { "New Map", "New Map" }, Names);
+		Assert.Equal(2, Directory.GetFiles(Path.Combine(Folder, "Maps")).Length);
+	}
+
+	[Fact]
+	public void RandomSlotHideTextsAndPages()
+	{
+		OpenMaps();
+		for (int i = 0; i < 15; i++)
+			NewMap();
+		var items = Menu_MAPSELECT.get.GetComponentsInChildren<MapPage_Item>();
+		Assert.False(items[1].Text_MapName.gameObject.activeSelf);
+		Host.Press("Menu_MAPSELECT.ShowHideText");
+		Assert.True(items[1].Text_MapName.gameObject.activeSelf);
+		// a page holds the random map slot and 15 maps: the 16th map's "+" is on the next page
+		Host.Press("Menu_MAPSELECT.PageRight_DO");
+		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
+		Host.Frames(30);
+		Assert.Same(Menu_MAPPARAMS.get, MenuManager.get.currentMenuState);
+		Back();
+		Back();
+		Assert.Equal(16, MapDataManager.get.loadedMaps.Count);
+		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(0));
+		Host.Frames(30);
+		Assert.False(Menu_MAPSELECT.get.nowOpen);
+		Assert.Null(Menu_FREESTYLE.get.mapSelector.mapSelected);
+		Assert.Contains("mapSelector.TILE: MAPS", Host.Screen());
+	}
+
+	[Fact]
+	public void ALockedMapAsksForItsPassword()
+	{
+		OpenMaps();
+		NewMap();
+		Menu_MAPSELECT.get.currentSelected.Lock = "1234".SERIALIZE_SINGLE(ScriptExtensions.Compress.CoderAndCompress);
+		Menu_MAPSELECT.get.BackAction();
+		Host.Frames(30);
+		Menu_FREESTYLE.get.mapSelector.OpenEnitor();
+		Host.Frames(2);
+		WindowsManager.get.PasswordWindow.inputs[0].text = "12";
+		WindowsManager.get.PasswordWindow.Conform();
+		Host.Frames(2);
+		Assert.NotSame(Menu_MAPEDIT.get, MenuManager.get.currentMenuState);
+		Menu_FREESTYLE.get.mapSelector.OpenEnitor();
+		Host.Frames(2);
+		WindowsManager.get.PasswordWindow.inputs[0].text = "1234";
+		WindowsManager.get.PasswordWindow.Conform();
+		Host.Frames(30);
+		Assert.Same(Menu_MAPEDIT.get, MenuManager.get.currentMenuState);
+	}
+
+	static void Editor()
+	{
+		OpenMaps();
+		Plus();
+		Back();
+	}
+
+	static void Use(Menu_MAPEDIT.EditMode mode, int item, int x, int y)
+	{
+		Tool(mode);
+		Menu_MAPEDIT.get.addSelector.SetItemIndex(item);
+		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(x, y));
+	}
+
+	static string[] Sprites(int x, int y, int layer)
+	{
+		return Edited.Cells[x, y].SP.Where(s => s.SpriteAllign == layer).Select(s => s.ApproxyIDToName(Edited)).ToArray();
+	}
+
+	[Fact]
+	public void ToolsPaintEraseWaterAndMove()
+	{
+		Editor();
+		Use(Menu_MAPEDIT.EditMode.Paint, 1, 2, 2);
+		Assert.Equal(new[] { "W2" }, Sprites(2, 2, 0));
+		Assert.False(Edited.Cells[2, 2].AllowDots);
+		Use(Menu_MAPEDIT.EditMode.Erase, 0, 2, 2);
+		Assert.Empty(Sprites(2, 2, 0));
+		Assert.True(Edited.Cells[2, 2].AllowDots);
+		Use(Menu_MAPEDIT.EditMode.Bg, 2, 1, 2);
+		Assert.Equal(new[] { "WATER1" }, Sprites(1, 2, 2));
+		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(1, 2));
+		Assert.Equal(1, Edited.Cells[1, 2].SP.Single(s => s.SpriteAllign == 2).Direction);
+		Use(Menu_MAPEDIT.EditMode.Dynamic, 1, 3, 3);
+		Assert.Equal(new[] { "MOVE1" }, Sprites(3, 3, 3));
+		Host.Press("Menu_MAPEDIT.Undo");
+		Assert.Empty(Sprites(3, 3, 3));
+		Host.Press("Menu_MAPEDIT.Redo");
+		Assert.Equal(new[] { "MOVE1" }, Sprites(3, 3, 3));
+	}
+
+	[Fact]
+	public void GoalMarkersAndSpawners()
+	{
+		Editor();
+		Host.Press("Menu_MAPEDIT.OpenMapParamWindow");
+		Host.Frames(30);
+		Host.Choose("Menu_MAPPARAMS.DropDown_Goal", 3);
+		Back();
+		Assert.Equal(GoalType.Destroy, Edited.MapParamsStruct.goal[0]);
+		Use(Menu_MAPEDIT.EditMode.Goal, 0, 2, 2);
+		Assert.Equal(15, Edited.Cells[2, 2].MissionDestroyType);
+		Assert.NotEqual(0, Edited.Cells[2, 2].MissionDestroyCount);
+		// a tap on a spawner switches it, a drag along the edge moves it
+		Tool(Menu_MAPEDIT.EditMode.Spawn);
+		Assert.True(Edited.Cells[0, 4].DisableGenerate(0));
+		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(0, 4));
+		Assert.False(Edited.Cells[0, 4].DisableGenerate(0));
+		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(0, 4), Cell(0, 3));
+		Assert.False(Edited.Cells[0, 4].GenerateIncludeDisable(0));
+		Assert.True(Edited.Cells[0, 3].GenerateIncludeDisable(0));
+	}
+
+	[Fact]
+	public void UndoKeepsThirtySteps()
+	{
+		Editor();
+		for (int i = 0; i < 35; i++)
+			Menu_MAPEDIT.get.RecordUndo();
+		int steps = 0;
+		for (; Menu_MAPEDIT.get.ButtonUndo.interactable; steps++)
+			Host.Press("Menu_MAPEDIT.Undo");
+		Assert.Equal(30, steps);
+	}
+
+	[Fact]
+	public void SizesAboveTenAreLockedUntilBought()
+	{
+		OpenMaps();
+		Plus();
+		Assert.Contains("DropDown_Size: [5x5] of 6", Host.Screen());
+		Back();
+		Back();
+		Menu_MAPSELECT.get.currentSelected.CellsWidth = 12;
+		Menu_MAPSELECT.get.BackAction();
+		Host.Frames(30);
+		Menu_FREESTYLE.get.mapSelector.OpenEnitor();
+		Host.Frames(2);
+		Assert.Contains("window: MessageWindow", Host.Screen());
+		Assert.NotSame(Menu_MAPEDIT.get, MenuManager.get.currentMenuState);
+	}
+
+	[Fact]
+	public void ASavedMapIsPlayedInFreeStyle()
+	{
+		OpenMaps();
+		Plus();
+		Host.Choose("Menu_MAPPARAMS.DropDown_Size", 2);
+		Back();
+		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(3, 3));
+		Back();
+		Restart();
+		Layout();
+		OpenMaps();
+		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
+		Menu_MAPSELECT.get.BackAction();
+		Host.Frames(30);
+		Host.Press("Menu_FREESTYLE.StartGame");
+		var game = (GameDotsBox)GameManager.get.currentGame.Single();
+		game.uimanager.readyDispley.AnimationComplete();
+		Host.Frames(100);
+		Assert.Equal(7, game.map.CellsWidth);
+		Assert.False(game.map.Cells[3, 3].AllowDots);
+		Assert.Null(game.GRID(3, 3));
+		Assert.NotNull(game.GRID(2, 2));
+	}
+
+	[Fact]
+	public void ASavedMapIsPlayedInATournamentRound()
+	{
+		OpenMaps();
+		NewMap();
+		Menu_MAPSELECT.get.BackAction();
+		Back();
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
+		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		Host.Press("Menu_TOUR_TYPE.SelectPlayersCount", "0");
+		Back();
+		Host.Press("Menu_TOUR_TYPE.NextPage");
+		Host.Frames(30);
+		var table = Menu_TOUR_TABLE.get;
+		for (int stage = 0; stage < 2; stage++)
+		{
+			// the table asks for the next stage's map and turns to it
+			table.StartGame();
+			WindowsManager.get.MessageWindow.Close();
+			Host.Frames(30);
+			table.STAGES[stage].Rounds[0].OpenMapEditor();
+			Host.Frames(30);
+			Tap(table.mapSelector.buttonOverride);
+			Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
+			Menu_MAPSELECT.get.BackAction();
+			Host.Frames(30);
+			Back();
+		}
+		// the first start turns the table back to the first round, the second starts it
+		table.StartGame();
+		table.StartGame();
+		Host.Frames(30);
+		Assert.Equal(MapDataManager.get.loadedMaps[0].UniqueID, ((GameDotsBox)GameManager.get.currentGame[0]).map.UniqueID);
+	}
+}
