@@ -223,7 +223,7 @@ public static partial class Host
 	}
 
 	// A scene object in the data: {"name": "...", "with": ["Animator", ...], "children": [ ... ], "set": { ... }, "position":
-	// [x, y, z] (local), "layer": n}, made under
+	// [x, y, z] (local), "layer": n, "active": false}, made under
 	// the script it fills. "set" gives field values: {"field": value} for every component of the object that has that field
 	// (or a public property of a Unity type, e.g. "text"), or {"Component": {"field": value}} for one component. A string
 	// "#Name" is the object built under that name in the same data, linked once the whole value is read.
@@ -263,6 +263,8 @@ public static partial class Host
 			go.transform.localPosition = new Vector3(at[0].GetSingle(), at[1].GetSingle(), at.GetArrayLength() > 2 ? at[2].GetSingle() : 0);
 		if (e.TryGetProperty("layer", out var layer))
 			go.layer = layer.GetInt32();
+		if (e.TryGetProperty("active", out var active))
+			go.SetActive(active.GetBoolean());
 		if (e.TryGetProperty("with", out var with))
 			foreach (var w in with.EnumerateArray())
 				go.AddComponent(TypeNamed(w.GetString()));

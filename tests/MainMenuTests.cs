@@ -54,7 +54,6 @@ public class MainMenuTests : Game
 		Host.Press("SetupButtons.Open");
 		Assert.True(SetupButtons.get.open);
 		Host.Escape();
-		Host.Escape();
 		Assert.False(SetupButtons.get.open);
 		Assert.False(Application.quitRequested);
 	}

@@ -128,7 +128,7 @@ namespace Assets.Online
               Store.get.OffsetMoneyM100(Store.get)(100);
               moneyParts.Play(true);
               moneyParts2.Play(true);
-              OnRewarded();
+              OnRewarded?.Invoke();
               
               MenuManager.get.RefreshWindows(-1);
 

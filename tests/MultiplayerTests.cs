@@ -1,0 +1,215 @@
+using System.Linq;
+using UnityEngine.UI;
+using Xunit;
+using Record = SessionManager.SessionDotBoxTimeChallangeLevelData;
+
+public class MultiplayerTests : Game
+{
+	static Record Run(string name, int time, int moves)
+	{
+		return new Record { PlayerName = name, m_Time = new Protection.intCS(time), m_Moves = new Protection.intCS(moves), SizeX = 6, SizeY = 6, goalTarget = 500, m_Win = true };
+	}
+
+	[Fact]
+	public void SplitScreenKeepsNamesSeatsAndRotations()
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 3);
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		var split = Menu_2PLAYERS_SpleetScreen.get;
+		Assert.Same(split, MenuManager.get.currentMenuState);
+		Assert.Equal(new[] { "Leonardo", "Raphael", "Michelangelo", "Donatello" }, split.items.Select(i => i.nameInput.input.text));
+		split.items[0].nameInput.input.text = "Ann";
+		split.workParent.positions[1].SetRotation(2);
+		// three drags leave P2 on seat 0, P3 on seat 1, P1 on seat 2
+		var seats = split.workParent.positions;
+		seats[0].currentItem = split.items[1];
+		seats[1].currentItem = split.items[2];
+		seats[2].currentItem = split.items[0];
+		Host.Press("MenuManager.RefreshWindows");
+		Host.Press("MenuManager.CloseCurrent");
+		Host.Press("MenuManager.CloseCurrent");
+		Restart();
+		Assert.Equal("Ann", SessionManager.get.MenuStates.PLAYER_Names[0]);
+		Assert.Equal(2, SessionManager.get.MenuStates.PLAYERRotate[3][1]);
+		Assert.Equal(new[] { "Raphael", "Michelangelo", "Ann", "Donatello" }, Menu_2PLAYERS_SpleetScreen.get.GetPlayerArray().PlayersList.Select(p => p.name));
+	}
+
+	[Fact]
+	public void LeaderboardKeepsEachPlayersBestByTimeThenMoves()
+	{
+		SessionManager.get.SetGroupTimeChallangeRecord(GameType.DotsBox, Difficult.Hard, new[] { Run("Ann", 50, 9), Run("Bob", 40, 7), Run("Ann", 40, 5), Run("Cid", 40, 7) });
+		SessionManager.get.SAVE_DATA_FULL();
+		Restart();
+		var board = SessionManager.get.GetGroupTimeChallangeRecord(GameType.DotsBox, Difficult.Hard, 6, 6, 500);
+		Assert.Equal(new[] { "Ann", "Bob", "Cid" }, board.Select(r => r.PlayerName));
+		Assert.Equal(5, (int)board[0].m_Moves);
+		Assert.Empty(SessionManager.get.GetGroupTimeChallangeRecord(GameType.DotsBox, Difficult.Easy, 6, 6, 500));
+	}
+
+	// Starts the level the menu set up and lets every player tap start; the boards then run.
+	static GameDotsBox[] Play(string startButton)
+	{
+		Host.Press(startButton);
+		var games = GameManager.get.currentGame.Cast<GameDotsBox>().ToArray();
+		foreach (var g in games)
+			g.uimanager.readyDispley.StartClick();
+		foreach (var g in games)
+			g.uimanager.readyDispley.AnimationComplete();
+		Host.Frames(100);
+		return games;
+	}
+
+	// The board's own scoring, as the blasted lines call it, and the frames until the result window.
+	static void Score(GameDotsBox game, int score)
+	{
+		game.uimanager.AddScore(score);
+		Host.Frames(200);
+		Assert.False(DebugManager.ERROR);
+	}
+
+	[Fact]
+	public void TimeChallengeRunIsMergedIntoTheLeaderboard()
+	{
+		Host.Press("Menu_MAINMENU.AdventureTimeChallange");
+		Host.Choose("Menu_TIMECHALLANGE.DropDown_Difficul", 2);
+		Menu_TIMECHALLANGE.get.Input_Name.input.text = "Ann";
+		Host.Press("MenuManager.RefreshWindows");
+		var game = Play("Menu_TIMECHALLANGE.StartGame").Single();
+		Assert.Equal(6, game.map.CellsWidth - 2);
+		Score(game, 600);
+		Assert.IsType<WIN_T>(WindowsManager.get.WIN.currentWin);
+		Host.Press("SessionManager.EscapeCloseLevels");
+		Assert.Equal("Ann", Menu_TIMECHALLANGE.get.LEADERBOADRD[0].transform.GetChild(0).GetComponent<Text>().text);
+		Restart();
+		Assert.Equal(Difficult.Hard, SessionManager.get.MenuStates.TC_Difficul);
+		Assert.Equal("Ann", SessionManager.get.GetGroupTimeChallangeRecord(GameType.DotsBox, Difficult.Hard, 6, 6, 500).Single().PlayerName);
+	}
+
+	[Theory]
+	[InlineData(1), InlineData(2), InlineData(3)]
+	public void SplitScreenOpensForTwoToFourPlayers(int index)
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", index);
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		var split = Menu_2PLAYERS_SpleetScreen.get;
+		Assert.Equal(index + 1, split.workParent.positions.Length);
+		Assert.All(split.workParent.positions, p => Assert.NotNull(p.currentItem));
+		split.items[0].skinSelector.Next();
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		Assert.Same(Menu_FREESTYLE.get, MenuManager.get.currentMenuState);
+		// skin 4 steps past the unpaid skins 1-3 to skin 0
+		Assert.Equal(0, SessionManager.get.MenuStates.PLAYER_DotsSkin[split.activePlayers.PlayersList[0].PTRtoGlobal]);
+	}
+
+	[Fact]
+	public void FreeStyleWaitsForEveryPlayerAndRanksTheWinnerFirst()
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 2);
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		Host.Press("Menu_FREESTYLE.StartGame");
+		var games = GameManager.get.currentGame.Cast<GameDotsBox>().ToArray();
+		Assert.Equal(3, games.Select(g => g.gameCamera.rect).Distinct().Count());
+		games[0].uimanager.readyDispley.StartClick();
+		games[1].uimanager.readyDispley.StartClick();
+		Host.Frames(10);
+		Assert.False(games[0].uimanager.readyDispley.states[2].activeSelf);
+		games[2].uimanager.readyDispley.StartClick();
+		Assert.True(games[0].uimanager.readyDispley.states[2].activeSelf);
+		foreach (var g in games)
+			g.uimanager.readyDispley.AnimationComplete();
+		Host.Frames(100);
+		games[1].uimanager.AddScore(100);
+		Score(games[2], 600);
+		var win = Assert.IsType<WIN_M>(WindowsManager.get.WIN.currentWin);
+		Assert.Equal(new[] { "Michelangelo", "Raphael", "Leonardo" }, win.winLines.Take(3).Select(l => l.Name.text));
+	}
+
+	[Fact]
+	public void TournamentPlaysEveryRoundToTheWinnerAndIsSaved()
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
+		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		Host.Press("Menu_TOUR_TYPE.SelectPlayersCount", "0");
+		var names = Menu_TOUR_NAMES.get;
+		var seats = names.items.Select(i => i.lastPosition).ToArray();
+		seats[0].currentItem = names.items[3];
+		seats[3].currentItem = names.items[0];
+		Host.Press("MenuManager.RefreshWindows");
+		Host.Press("MenuManager.CloseCurrent");
+		Host.Press("Menu_TOUR_TYPE.NextPage");
+		var table = Menu_TOUR_TABLE.get;
+		Assert.Equal(new[] { "Raphael", "Donatello" }, table.STAGES[0].Rounds[0].PlayerLines.Take(2).Select(l => l.Name.text));
+		for (int s = 1; s >= 0; s--)
+		{
+			Host.Press("Menu_TOUR_TABLE.SetStage", s.ToString());
+			table.STAGES[s].Rounds[0].OpenMapEditor();
+			Host.Press("MenuManager.CloseCurrent");
+		}
+		// round 1: Donatello-Raphael, round 2: Michelangelo-Leonardo, final: Michelangelo-Raphael
+		foreach (var winner in new[] { 1, 0, 0 })
+		{
+			if (SessionManager.get.currentSessionData == null && table.currentStage != table.tour_data.AllRounds.First(r => !r.wasComplete).StageIndex)
+				Host.Press("Menu_TOUR_TABLE.StartGame");
+			Score(Play("Menu_TOUR_TABLE.StartGame")[winner], 600);
+			Host.Press("SessionManager.EscapeCloseLevels");
+		}
+		Assert.Same(Menu_WINNERSCREEN.get, MenuManager.get.currentMenuState);
+		Assert.Equal(new[] { "Michelangelo", "Raphael" }, Menu_WINNERSCREEN.get.lines.Take(2).Select(l => l.Name.text));
+		Restart();
+		var saved = ((TOUR_DATA[])SessionManager.get.GetData("TOUR", ScriptExtensions.Compress.CoderAndCompress))[0];
+		Assert.True(saved.TourWasStart && saved.AllRounds.All(r => r.wasComplete));
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
+		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		Assert.True(Menu_TOUR_TYPE.get.OLDGAME_OBJECT.activeSelf);
+		Host.Press("Menu_TOUR_TYPE.CreateNewGame");
+		WindowsManager.get.ConformWindow.Conform();
+		Assert.True(Menu_TOUR_TYPE.get.NEWGAME_OBJECT.activeSelf);
+	}
+
+	[Fact]
+	public void TwelvePlayersOnFourScreensAdvanceThreeWinnersToTheFinal()
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 3);
+		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		Host.Press("Menu_TOUR_TYPE.SelectPlayersCount", "1");
+		Host.Press("MenuManager.CloseCurrent");
+		Host.Press("Menu_TOUR_TYPE.NextPage");
+		var stages = Menu_TOUR_TABLE.get.tour_data.stage_data;
+		Assert.Equal(new[] { 3, 1 }, stages.Select(s => s.round_data.Length));
+		Assert.Equal(3, stages[1].round_data[0].PlayersCount);
+		Assert.Equal(new[] { 0, 1, 2 }, stages[0].round_data.Select(r => r.nextLineLocalPos));
+		Assert.All(stages[0].round_data, r => Assert.Equal(0, r.nextLocalRound));
+	}
+
+	[Fact]
+	public void PlayersReachingTheGoalTogetherAreRankedByScore()
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		var games = Play("Menu_FREESTYLE.StartGame");
+		games[0].uimanager.AddScore(600);
+		Score(games[1], 700);
+		Assert.True(games[1].m_Win);
+		Assert.False(games[0].m_Win);
+	}
+
+	[Fact]
+	public void TheLastPlayerGetsTwentySecondsOfLastChance()
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		var games = Play("Menu_FREESTYLE.StartGame");
+		games[1].uimanager.AddScore(300);
+		games[1].LOST = true;
+		Host.Frames(50);
+		Assert.Equal("18", GoalManager.get.TimeLeft);
+		Host.Frames(1000);
+		Assert.Same(games[1], GameManager.get.currentGame.Single(g => g.uimanager.WIN.activeSelf));
+	}
+}
