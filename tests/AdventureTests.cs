@@ -35,7 +35,6 @@ public class AdventureTests : Game
 		for (int i = 0; i < 3; i++)
 			Win(i);
 		Host.Escape();
-		Host.Escape();
 		Host.Frames(30);
 	}
 
