@@ -4,17 +4,18 @@ using UnityEngine.UI;
 class WINDOW_AGAIN : MonoBehaviour {
 
     void SilentStart() {
-
+        OnRestart();
     }
 
     void InterStart() {
-
+        OnRestart();
     }
 
     void OnClear() {
+        WindowsManager.get.CloseLast();
     }
 
     void OnRestart() {
-
+        SessionManager.get.RestartCurrent();
     }
 }

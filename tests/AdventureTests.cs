@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Online;
 using UnityEngine;
@@ -6,6 +7,7 @@ using Xunit;
 public class AdventureTests : Game
 {
 	static Menu_ADVENTURE Adv => Menu_ADVENTURE.get;
+	static GameDotsBox Level => (GameDotsBox)GameManager.get.currentGame.Single();
 
 	void Open(string pole = null)
 	{
@@ -15,11 +17,43 @@ public class AdventureTests : Game
 			Host.Press("Menu_ADVENTURE.CallLevelWindow", pole);
 	}
 
-	// What WIN_A does once a level is won: stars as "969" (kept) or "696" (lost) per star.
-	static void Win(int level, string stars = "969969969", int score = 3000)
+	// The level window's start button, then the tap that closes the mission text.
+	static void Start()
 	{
-		Adv.VictoryWindow.Show(stars, new Protection.intCS(score), "EGY_POLE_A#" + level);
-		Host.Frames(5);
+		Host.Press("ADV_LevelsWindow.StartGame");
+		Host.Frames(60);
+		Host.Command("tap UIDotsBox.readyMission.BlockButton");
+		Host.Frames(60);
+	}
+
+	// A line of three dots of one colour, neighbours in the 8 directions.
+	static VectorI[] Line(List<VectorI> p)
+	{
+		var a = p[p.Count - 1];
+		if (p.Count == 3)
+			return p.ToArray();
+		foreach (var n in VectorI.CROSS_DIR_9.Skip(1).Select(v => new VectorI(a.x + v.x, a.y + v.y)))
+			if (n.x >= 0 && n.y >= 0 && n.x < 6 && n.y < 6 && !p.Contains(n) && Level.GRID(n.x, n.y)?.CompareID == Level.GRID(a.x, a.y).CompareID
+				&& Line(new List<VectorI>(p) { n }) is VectorI[] found)
+				return found;
+		return null;
+	}
+
+	static void DragALine()
+	{
+		var line = Enumerable.Range(0, 36).Where(c => Level.GRID(c % 6, c / 6) != null).Select(c => Line(new List<VectorI> { new VectorI(c % 6, c / 6) })).FirstOrDefault(l => l != null);
+		if (line != null)
+			Host.Drag(line.Select(c => Host.Cell(c.x, c.y)).ToArray());
+		Host.Frames(40);
+	}
+
+	// Drags lines of the board until the level is won, then lets the win window and ADV_Victory show.
+	static void Play()
+	{
+		Start();
+		for (int i = 0; i < 40 && !Level.m_Win; i++)
+			DragALine();
+		Host.Frames(200);
 	}
 
 	// The yes button of the confirm window, if it is open.
@@ -32,8 +66,8 @@ public class AdventureTests : Game
 
 	static void CompletePoleA()
 	{
-		for (int i = 0; i < 3; i++)
-			Win(i);
+		for (int i = 0; i < 5; i++)
+			Play();
 		Host.Escape();
 		Host.Frames(30);
 	}
@@ -55,21 +89,82 @@ public class AdventureTests : Game
 		Open("EGY_POLE_A");
 		Assert.True(Adv.LevelsWindow.NowOpen);
 		var screen = Host.Screen();
-		Assert.Contains("LevelsCound_text: 0/3", screen);
-		Assert.Contains("GoalText: SCORE : 300", screen);
+		Assert.Contains("LevelsCound_text: 0/5", screen);
+		Assert.Contains("GoalText: SCORE : 50", screen);
 		Assert.Contains("Button_text: LEVEL 1", screen);
 	}
 
 	[Fact]
-	public void AVictoryGivesStarsAndExpAndIsSaved()
+	public void ALevelPlaysWithItsGoalAndItsLimitOnTheStarField()
 	{
 		Open("EGY_POLE_A");
-		Win(0, "969969696");
-		Assert.Equal(2, Adv.GetStars("EGY_POLE_A", 0));
-		Assert.Equal(300, Adv.EXP);
+		Start();
+		Assert.Equal("EGY_POLE_A#0", Level.map.DysplayName);
+		Assert.Contains("uimanager.GoalText: SCORE : 50", Host.Screen());
+		Assert.Contains("uimanager.Time_text: 20", Host.Screen());
+		Assert.True(Level.uimanager.starField.gameObject.activeInHierarchy);
+		DragALine();
+		Assert.Contains("uimanager.Time_text: 19", Host.Screen());
+		Assert.False(DebugManager.ERROR);
+	}
+
+	[Fact]
+	public void TheMissionTextComesBeforeTheLevelAndItsVideoPlays()
+	{
+		Open("EGY_POLE_A");
+		Host.Press("ADV_LevelsWindow.StartGame");
+		Host.Frames(60);
+		Assert.Contains("readyMission.MissionText: GET 50 POINTS, FOR 20 MOVES", Host.Screen());
+		Assert.True(Level.takeControl);
+		Host.Command("tap UIDotsBox.readyMission.BlockButton");
+		Host.Frames(30);
+		Assert.True(Video.get.VideoWas("C_BASE"));
+		Assert.False(Level.takeControl);
+	}
+
+	[Fact]
+	public void AWonLevelGivesStarsAndExpAndIsSaved()
+	{
+		Open("EGY_POLE_A");
+		Play();
+		Assert.Equal(3, Adv.GetStars("EGY_POLE_A", 0));
+		Assert.InRange(Adv.EXP, 5, 10);
+		Assert.Contains("Button_text: LEVEL 2", Host.Screen());
 		Restart();
-		Assert.Equal(2, Adv.GetStars("EGY_POLE_A", 0));
-		Assert.True(PlayerPrefs.HasKey("ADV"));
+		Assert.Equal(3, Adv.GetStars("EGY_POLE_A", 0));
+		Assert.Equal("EGY_POLE_A", PlayerPrefs.GetString("LastPole"));
+		Assert.False(DebugManager.ERROR);
+	}
+
+	[Fact]
+	public void ALevelIsLostWhenItsTimeRunsOut()
+	{
+		Store.get.OffsetMoneyM100(1000);
+		Open("EGY_POLE_A");
+		Adv.upper.Skip();
+		Confirm();
+		Confirm();
+		Start();
+		Assert.Equal("EGY_POLE_A#1", Level.map.DysplayName);
+		Host.Frames(3200);
+		Assert.True(Level.LOST);
+		Assert.False(Level.m_Win);
+		Assert.False(Adv.IsComplete("EGY_POLE_A", 1));
+		Assert.False(DebugManager.ERROR);
+	}
+
+	[Fact]
+	public void ContinueResumesAtTheLastPole()
+	{
+		Open("EGY_POLE_A");
+		Play();
+		Restart();
+		Assert.Contains("Menu_MAINMENU.Text_ContinueLeveIndex: DUNES", Host.Screen());
+		Assert.DoesNotContain("ButtonAdventureContinue: disabled", Host.Screen());
+		Host.Press("Menu_MAINMENU.AdventureContinue");
+		Host.Frames(30);
+		Assert.Equal("EGY_POLE_A#1", Level.map.DysplayName);
+		Assert.False(DebugManager.ERROR);
 	}
 
 	[Fact]
@@ -80,10 +175,11 @@ public class AdventureTests : Game
 		Assert.True(Adv.GetComple("EGY_POLE_A"));
 		Assert.Equal(3, Adv.GetMinStars("EGY_POLE_A"));
 		Assert.Equal(5, Store.get.GetMoney());
-		Assert.Equal(3 * 300 + 100, Adv.EXP);
+		Assert.InRange(Adv.EXP, 250 + 5 * 5, 250 + 5 * 10);
 		Assert.True(Adv.GetAllow("EGY_NEED_A"));
 		Host.Frames(100);
 		Assert.Equal(1f, Adv.GetComponentsInChildren<MapDoor>(true).First().animator.normalizedTime);
+		Assert.False(DebugManager.ERROR);
 	}
 
 	[Fact]
@@ -103,27 +199,30 @@ public class AdventureTests : Game
 	}
 
 	[Fact]
-	public void LevelsAreSkippedForCoinsUpToTheLast()
+	public void AtMostThreeLevelsOfAPoleAreSkippedForCoins()
 	{
 		Store.get.OffsetMoneyM100(1000);
 		Open("EGY_POLE_A");
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < 5; i++)
 		{
 			Adv.upper.Skip();
 			Confirm();
 			Confirm();
 		}
-		Assert.Equal(2, Adv.GetSkip("EGY_POLE_A"));
-		Assert.Equal(6, Store.get.GetMoney());
+		Assert.Equal(3, Adv.GetSkip("EGY_POLE_A"));
+		Assert.Equal(4, Store.get.GetMoney());
+		Assert.Contains("Button_text: LEVEL 4", Host.Screen());
 		Assert.False(DebugManager.ERROR);
 	}
 
+	// EXP for a level up (1000) is more than short plays score: this one victory is shown as WIN_A shows it.
 	[Fact]
 	public void ExpGivesLevelsAndSkillPointsThatUpgradeAShape()
 	{
 		Open("EGY_POLE_A");
-		CompletePoleA();
-		LEVELSUP.get.PutShapes(new System.Collections.Generic.Dictionary<string, int[]> { { "BOX", new[] { 10 } } });
+		Adv.VictoryWindow.Show("969969969", new Protection.intCS(10000), "EGY_POLE_A#0");
+		Host.Frames(5);
+		LEVELSUP.get.PutShapes(new Dictionary<string, int[]> { { "BOX", new[] { 10 } } });
 		Adv.upper.ShowLevels();
 		Assert.Contains("LevelText: LEVEL 2", Host.Screen());
 		Assert.Contains("SkillPointsText: SKILL POINT 2", Host.Screen());

@@ -6,21 +6,6 @@ using Xunit;
 
 public class MapEditorTests : Game
 {
-	public MapEditorTests()
-	{
-		Layout();
-	}
-
-	// The scene's layout: the UI camera stands before the canvas, the copy and trash buttons below the map list,
-	// the editor's board 10 units wide.
-	static void Layout()
-	{
-		CameraManager.get.UICamera.transform.position = new Vector3(0, 0, -10);
-		Menu_MAPSELECT.get.DublicateOnDown.thisRect.anchoredPosition = new Vector2(-60, -160);
-		Menu_MAPSELECT.get.DeleteOnDown.thisRect.anchoredPosition = new Vector2(60, -160);
-		Menu_MAPEDIT.get.mapWorldGenerator.borderMaxLocalPos = new Vector3(10, 10, -1);
-	}
-
 	// A finger on a UI object: down on it (the event system's pointer down reaches it), through the points, up.
 	static void Touch(Component target, params Vector2[] points)
 	{
@@ -290,7 +275,6 @@ public class MapEditorTests : Game
 		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(3, 3));
 		Back();
 		Restart();
-		Layout();
 		OpenMaps();
 		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
 		Menu_MAPSELECT.get.BackAction();

@@ -1,20 +1,189 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class PlayTests : Game
 {
+	public PlayTests()
+	{
+		Application.logMessageReceived += (m, s, t) => Assert.True(t == LogType.Log, m);
+	}
+
+	// Free style for one player from the main menu, with the goal of that drop-down index; the start animation ends.
+	static GameDotsBox Play(int goal = 0, System.Action<Map> edit = null)
+	{
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Choose("MapConfig.DropDown_Goal", goal);
+		if (edit != null)
+		{
+			Dictionary<string, int> bonuses = null;
+			var selector = Menu_FREESTYLE.get.mapSelector;
+			edit(selector.mapSelected = selector.GetMap(ref bonuses, SessionManager.get.MenuStates));
+		}
+		Host.Press("Menu_FREESTYLE.StartGame");
+		Host.Press("ReadyDisplay.AnimationComplete");
+		Host.Frames(100);
+		return (GameDotsBox)GameManager.get.currentGame.Single();
+	}
+
+	static UIDotsBox UI { get { return (UIDotsBox)GameManager.get.currentGame[0].uimanager; } }
+
+	// n neighbouring dots of one colour, across and up or down.
+	static VectorI[] Line(GameDotsBox g, int n, List<VectorI> path = null)
+	{
+		if (path == null)
+			return Enumerable.Range(0, g.map.CellsWidth * g.height).Select(i => g.GRID(i % g.map.CellsWidth, i / g.map.CellsWidth) == null ? null
+				: Line(g, n, new List<VectorI> { new VectorI(i % g.map.CellsWidth, i / g.map.CellsWidth) })).FirstOrDefault(l => l != null);
+		if (path.Count == n)
+			return path.ToArray();
+		var last = path[path.Count - 1];
+		foreach (var c in new[] { new VectorI(last.x + 1, last.y), new VectorI(last.x - 1, last.y), new VectorI(last.x, last.y + 1), new VectorI(last.x, last.y - 1) })
+			if (c.x >= 0 && c.y >= 0 && c.x < g.map.CellsWidth && c.y < g.height && g.GRID(c) != null && !path.Contains(c) && g.GRID(c).CompareID == g.GRID(last).CompareID)
+				if (Line(g, n, new List<VectorI>(path) { c }) is VectorI[] line)
+					return line;
+		return null;
+	}
+
+	static void Drag(params VectorI[] cells)
+	{
+		Host.Drag(cells.Select(c => Host.Cell(c.x, c.y)).ToArray());
+		Host.Frames(60);
+	}
+
+	static bool Full(GameDotsBox g)
+	{
+		return Enumerable.Range(0, g.map.CellsWidth * g.height).All(i => !g.map.Cells[i % g.map.CellsWidth, i / g.map.CellsWidth].AllowDots || g.GRID(i % g.map.CellsWidth, i / g.map.CellsWidth) != null);
+	}
+
 	[Fact]
 	public void FreeStyleStartsALevel()
 	{
-		Application.logMessageReceived += (m, s, t) => Assert.True(t == LogType.Log, m);
-		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
-		Host.Press("Menu_FREESTYLE.StartGame");
-		var game = (GameDotsBox)GameManager.get.currentGame.Single();
-		game.uimanager.readyDispley.AnimationComplete();
-		Host.Frames(100);
+		var game = Play();
 		Assert.False(MenuManager.get.isOpen);
 		Assert.Equal(6, game.map.CellsWidth);
 		Assert.NotNull(game.GRID(3, 3));
+		// every dot cell holds a dot of the difficulty's types, and the start guarantees a line
+		Assert.True(Full(game));
+		Assert.Equal(new[] { "RED", "GREEN", "BLUE", "YELLOW", "PURPLE" }, game.currentDotInfo.Values.Select(d => d.Name));
+		Assert.NotNull(Line(game, game.MIN_LINE_LENGTH));
+	}
+
+	[Fact]
+	public void ADragAcrossOneColourBlastsScoresAndRefills()
+	{
+		var game = Play();
+		var line = Line(game, 3);
+		var dot = game.GRID(line[0]);
+		Drag(line);
+		Assert.Equal(9, UI.memoryScore.Get());
+		Assert.Equal(1, UI.Moves);
+		Assert.True(dot.WasDestroy);
+		Assert.True(Full(game));
+	}
+
+	[Fact]
+	public void AShortOrBackedUpLineDoesNotBlast()
+	{
+		var game = Play();
+		var line = Line(game, 4) ?? Line(game, 3);
+		var dots = line.Select(game.GRID).ToArray();
+		Drag(line[0], line[1]);
+		// the finger held on an earlier dot takes the line back to it
+		if (line.Length == 4)
+			Drag(new[] { line[0], line[1], line[2] }.Concat(Enumerable.Repeat(line[1], 25)).ToArray());
+		Assert.Equal(0, UI.memoryScore.Get());
+		Assert.Equal(0, UI.Moves);
+		Assert.Equal(dots, line.Select(game.GRID));
+	}
+
+	[Fact]
+	public void ATimeGoalEndsInTheWinWindowAndBackToTheMenu()
+	{
+		Play(1);
+		Host.Frames(1600);
+		Assert.True(SessionManager.get.GameOver);
+		var screen = Host.Screen();
+		Assert.Contains("window: WIN", screen);
+		Assert.Contains("WIN_F.GoalText: GOAL TIME-OUT : 30", screen);
+		Assert.Contains("WIN_F.MapOnlySize: 6x6", screen);
+		Host.Press("SessionManager.EscapeCloseLevels");
+		Host.Frames(60);
+		Assert.Empty(GameManager.get.currentGame);
+		Assert.True(MenuManager.get.isOpen);
+		Assert.Same(Menu_FREESTYLE.get, MenuManager.get.currentMenuState);
+	}
+
+	// Two columns of two dot cells under their spawners: no line can ever be drawn.
+	static void NoMoves(Map map)
+	{
+		for (int x = 1; x < map.CellsWidth - 1; x++)
+			for (int y = 1; y < map.CellsHeight - 1; y++)
+				map.Cells[x, y].AllowDots = (x == 1 || x == 3) && y >= map.CellsHeight - 3;
+	}
+
+	[Fact]
+	public void WithoutMovesTheCountdownCostsHealthUntilTheAgainWindow()
+	{
+		var game = Play(0, NoMoves);
+		Assert.Equal(3, UI.Health);
+		Host.Frames(400);
+		Assert.Equal(2, UI.Health);
+		Assert.Equal(10, UI.Moves);
+		Host.Frames(1000);
+		Assert.True(game.LOST);
+		Assert.True(WindowsManager.get.AGAIN.gameObject.activeSelf);
+		Host.Press("WINDOW_AGAIN.OnRestart");
+		Host.Frames(10);
+		Assert.False(WindowsManager.get.AGAIN.gameObject.activeSelf);
+		Assert.False(game.LOST);
+		Assert.Equal(3, UI.Health);
+		Host.Press("ReadyDisplay.AnimationComplete");
+		Host.Frames(1400);
+		Host.Press("WINDOW_AGAIN.OnClear");
+		Host.Frames(60);
+		Assert.Empty(GameManager.get.currentGame);
+		Assert.True(MenuManager.get.isOpen);
+	}
+
+	[Fact]
+	public void BombsAndRotationsUseTheirCounts()
+	{
+		var game = Play();
+		// a bomb dragged from its button onto the board blasts a cross of dots, then recharges
+		var dots = new[] { game.GRID(2, 2), game.GRID(2, 3), game.GRID(3, 2) }.Where(d => d != null).ToArray();
+		Host.Touch(UI.BombLeftDragger.onDown.gameObject, new Vector2(540, 100), Host.Cell(2, 2));
+		Assert.Equal(3, UI.Moves);
+		Assert.All(dots, d => Assert.True(d.WasDestroy));
+		Assert.False(UI.ButtonDestroyLeft_Allow);
+		Host.Frames(20 * 50 + 10);
+		Assert.True(UI.ButtonDestroyLeft_Allow);
+		// one turn each way: the board's cells turn with it
+		var corner = game.GRID(1, 1);
+		Host.Press("UIDotsBox.SendRotateLeft");
+		Assert.Equal(3, game.map.MapRotation);
+		Assert.Same(corner, game.GRID(game.height - 2, 1));
+		Assert.Equal("0", UI.ButtonRotateLeft.texts[0].text);
+		Host.Frames(30);
+		Host.Press("UIDotsBox.SendRotateLeft");
+		Assert.Equal(3, game.map.MapRotation);
+		Host.Press("UIDotsBox.SendRotateRight");
+		Assert.Equal(0, game.map.MapRotation);
+		Assert.Equal("0", UI.ButtonRotateRight.texts[0].text);
+	}
+
+	[Fact]
+	public void SupplyDestroyAndCleaningGoalsArePlayed()
+	{
+		foreach (var goal in new[] { GoalType.Supply, GoalType.Destroy, GoalType.Cleaning })
+		{
+			var game = Play((int)goal);
+			Assert.Equal(goal, GoalManager.get.GoalChecker[game][0].goalType);
+			Assert.True(GoalManager.get.GoalChecker[game][0].target > 0);
+			if (Line(game, 3) is VectorI[] line)
+				Drag(line);
+			Host.Press("SessionManager.EscapeCloseLevels");
+			Host.Frames(60);
+		}
 	}
 }
