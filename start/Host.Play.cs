@@ -1,4 +1,6 @@
-// The start, for the game board: where a board cell is on the screen, for drags and touches.
+// The start, for the game board: where a board cell is on the screen, for drags and touches, and the board as text.
+using System.Linq;
+using System.Text;
 using UnityEngine;
 
 public static partial class Host
@@ -7,6 +9,21 @@ public static partial class Host
 	public static Vector2 Cell(int x, int y, int player = 0)
 	{
 		var game = GameManager.get.currentGame[player];
-		return game.gameCamera.WorldToScreenPoint(game.worldGenerator.GetGridWorldPos(new VectorI(x, y)));
+		return game.worldGenerator.TargetGame.gameCamera.WorldToScreenPoint(game.worldGenerator.GetGridWorldPos(new VectorI(x, y)));
+	}
+
+	// A player's board, top row first: each dot by the first letter of its type, with the screen point of each row and column.
+	public static string Board(int player = 0)
+	{
+		var game = (GameDotsBox)GameManager.get.currentGame[player];
+		var map = game.currentSession.map;
+		var sb = new StringBuilder("x: " + string.Join(" ", Enumerable.Range(0, map.CellsWidth).Select(x => x + "@" + (int)Cell(x, 0, player).x)) + "\n");
+		for (int y = map.CellsHeight - 1; y >= 0; y--)
+			sb.AppendLine("y " + y + "@" + (int)Cell(0, y, player).y + ": " + string.Join(" ", Enumerable.Range(0, map.CellsWidth).Select(x =>
+			{
+				var dot = game.GRID(x, y);
+				return dot == null ? "." : GameManager.get.DotInfo[dot.CompareID].Name.Substring(0, 1);
+			})));
+		return sb.ToString();
 	}
 }

@@ -474,6 +474,9 @@ public static partial class Host
 		foreach (var t in canvas.GetComponentsInChildren<Text>())
 			if (!string.IsNullOrEmpty(t.text))
 				sb.AppendLine("  " + t.transform.parent?.name + "." + t.name + ": " + t.text.Replace("\n", " / "));
+		foreach (var s in singletons.Values)
+			if (s.GetType().Name.StartsWith("Menu_") && !(s is ISubMenu) && s.gameObject.activeInHierarchy)
+				sb.AppendLine("  open: " + s.GetType().Name);
 		foreach (var w in canvas.GetComponentsInChildren<WindowsBackwardAnimator>())
 			if (w.NowOpen)
 				sb.AppendLine("  window: " + w.transform.parent?.name);
@@ -513,8 +516,9 @@ public static partial class Host
 			case "touch": Touch(Target(w[1]), Points(w.Skip(2))); break;
 			case "drag": Drag(Points(w.Skip(1))); break;
 			case "screen": Out.Write(Screen()); break;
+			case "board": Out.Write(Board(w.Length > 1 ? int.Parse(w[1]) : 0)); break;
 			case "quit": return false;
-			default: Out.WriteLine("commands: press Script.Method [args], choose Script.field N, tap Script.field, touch Script.field x,y ..., frames N, escape, drag x,y x,y ..., screen, quit"); break;
+			default: Out.WriteLine("commands: press Script.Method [args], choose Script.field N, tap Script.field, touch Script.field x,y ..., frames N, escape, drag x,y x,y ..., screen, board [player], quit"); break;
 		}
 		return !Application.quitRequested;
 	}
