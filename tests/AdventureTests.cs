@@ -198,6 +198,30 @@ public class AdventureTests : Game
 		Assert.False(DebugManager.ERROR);
 	}
 
+	// The key is found behind the paid need EGY_NEED_A; the need EGY_NEED_K asks for it.
+	[Fact]
+	public void AnItemNeedStaysLockedWithoutTheItemAndOpensWithIt()
+	{
+		Open("EGY_POLE_A");
+		CompletePoleA();
+		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_K");
+		Adv.LevelsWindow.UseItem();
+		Assert.Contains("MessageWindow.text: YOU DON'T HAVE", Host.Screen());
+		Assert.False(Adv.GetComple("EGY_NEED_K"));
+		Adv.LevelsWindow.BackAction();
+		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_A");
+		Adv.LevelsWindow.UseItem();
+		Confirm();
+		Adv.LevelsWindow.BackAction();
+		Host.Frames(5);
+		Assert.True(Adv.ItemAllow("METRO_KEY"));
+		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_K");
+		Adv.LevelsWindow.UseItem();
+		Confirm();
+		Assert.True(Adv.GetComple("EGY_NEED_K"));
+		Assert.False(DebugManager.ERROR);
+	}
+
 	[Fact]
 	public void AtMostThreeLevelsOfAPoleAreSkippedForCoins()
 	{
