@@ -13,13 +13,17 @@ public class ExtensionTests : Game
 	static GameDotsBox G => (GameDotsBox)GameManager.get.currentGame.Single();
 	static UIDotsBox UI => (UIDotsBox)G.uimanager;
 
-	// Free style for one player on the largest board, with the highest score goal and the default bonuses (TO_MULTY, RAGE).
-	static void Play()
+	// Free style for one player on the largest board, with the highest score goal and the default bonuses (TO_MULTY, RAGE),
+	// and the bonus buttons of these indexes tapped once.
+	static void Play(params int[] bonuses)
 	{
 		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
 		Host.Choose("MapConfig.DropDown_SizeX", 7);
 		Host.Choose("MapConfig.DropDown_SizeY", 7);
 		Host.Choose("MapConfig.DropDown_GoalVals", 4);
+		Host.Frames(60);
+		foreach (var b in bonuses)
+			UnityEngine.EventSystems.EventSystem.Tap(Menu_FREESTYLE.get.mapSelector.targetConfig.bonusSequence.buttons[b].button.gameObject);
 		Host.Press("Menu_FREESTYLE.StartGame");
 		Host.Press("ReadyDisplay.AnimationComplete");
 		Host.Frames(400);
@@ -38,11 +42,12 @@ public class ExtensionTests : Game
 						yield return l;
 	}
 
-	static void DragALine()
+	static IEnumerable<VectorI[]> AllLines => Enumerable.Range(0, G.map.CellsWidth * G.height).Select(c => new VectorI(c % G.map.CellsWidth, c / G.map.CellsWidth))
+		.Where(c => G.GRID(c) != null).SelectMany(c => Lines(new List<VectorI> { c }));
+
+	static void DragALine(VectorI[] line = null)
 	{
-		var line = Enumerable.Range(0, G.map.CellsWidth * G.height).Select(c => new VectorI(c % G.map.CellsWidth, c / G.map.CellsWidth))
-			.Where(c => G.GRID(c) != null).SelectMany(c => Lines(new List<VectorI> { c })).First();
-		Host.Drag(line.Select(c => Host.Cell(c.x, c.y)).ToArray());
+		Host.Drag((line ?? AllLines.First()).Select(c => Host.Cell(c.x, c.y)).ToArray());
 		Host.Frames(60);
 	}
 
@@ -58,5 +63,35 @@ public class ExtensionTests : Game
 		DragALine();
 		Assert.Equal(0, UI.rage.progress.Value);
 		Assert.Equal(moves + 2, UI.Moves);
+	}
+
+	[Fact]
+	public void ALineThroughAMultiplierDotScoresDouble()
+	{
+		Play();
+		// the filled board carries an x2 dot; when no line runs through it, the game's own attach puts one on a line
+		var line = AllLines.FirstOrDefault(l => l.Any(c => G.GRID(c).Extension is not null));
+		if (line == null)
+			UI.CallonLevelCache.OfType<ADD_ONDOT_SCORE>().Single().AttachExtension(G.GRID((line = AllLines.First())[0]));
+		var item = line.Select(G.GRID).First(d => d.Extension is not null).Extension;
+		DragALine(line);
+		Assert.Equal(1, UI.Moves);
+		Assert.Equal(2 * 9, UI.memoryScore.Get());
+		Assert.True(item == null);
+	}
+
+	[Fact]
+	public void TheItemButtonPutsRingDotsOnTheBoardThatGiveAnItem()
+	{
+		Play(2);
+		Assert.Equal(1, G.currentSession.map.MapParamsStruct.GetBonus("TO_ITEM").Value.CurrentValue);
+		var ring = AllLines.FirstOrDefault(l => l.Any(c => G.GRID(c).Extension?.TYPE == OnDotExtensionType.Pre_Ring) && l.All(c => G.GRID(c).Extension?.TYPE != OnDotExtensionType.Multy));
+		if (ring == null)
+			UI.CallonLevelCache.OfType<ADD_ONDOT_ITEMS>().Single().AttachExtension(G.GRID((ring = AllLines.First(l => l.All(c => G.GRID(c).Extension is null)))[0]), OnDotExtensionType.Pre_Ring);
+		DragALine(ring);
+		Assert.Equal(1, UI.Moves);
+		// every other ring leaves its item on a dot, the others blast the cells around instead
+		var score = UI.memoryScore.Get();
+		Assert.True(score > 9 ^ Enumerable.Range(0, G.map.CellsWidth * G.height).Any(c => G.GRID(c % G.map.CellsWidth, c / G.map.CellsWidth)?.Extension?.TYPE is OnDotExtensionType.Lighting or OnDotExtensionType.Orb), "score " + score);
 	}
 }
