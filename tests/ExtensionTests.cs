@@ -94,4 +94,24 @@ public class ExtensionTests : Game
 		var score = UI.memoryScore.Get();
 		Assert.True(score > 9 ^ Enumerable.Range(0, G.map.CellsWidth * G.height).Any(c => G.GRID(c % G.map.CellsWidth, c / G.map.CellsWidth)?.Extension?.TYPE is OnDotExtensionType.Lighting or OnDotExtensionType.Orb), "score " + score);
 	}
+
+	[Fact]
+	public void TheBrickButtonTurnsASquareOfOneColourIntoBricks()
+	{
+		Play(0);
+		Assert.Equal(1, G.currentSession.map.MapParamsStruct.GetBonus("TO_BRICK").Value.CurrentValue);
+		// a dot that lands next to three of its colour in a square turns the four into bricks
+		// a board left without lines, or played long, is played again
+		for (var i = 0; i < 40 && !Bricks(); i++)
+			if (AllLines.Any() && UI.Moves < 8)
+				DragALine();
+			else
+			{
+				Restart();
+				Play(0);
+			}
+		Assert.True(Bricks());
+	}
+
+	static bool Bricks() => Enumerable.Range(0, G.map.CellsWidth * G.height).Count(c => G.GRID(c % G.map.CellsWidth, c / G.map.CellsWidth) is Dot_BrickCustom) >= 4;
 }

@@ -27,6 +27,18 @@ public class PlayTests : Game
 		return (GameDotsBox)GameManager.get.currentGame.Single();
 	}
 
+	// A level whose board has a line of n across and up or down (a new board while it has none).
+	GameDotsBox PlayWithLine(int n)
+	{
+		var game = Play();
+		for (int i = 0; i < 10 && Line(game, n) == null; i++)
+		{
+			Restart();
+			game = Play();
+		}
+		return game;
+	}
+
 	static UIDotsBox UI { get { return (UIDotsBox)GameManager.get.currentGame[0].uimanager; } }
 
 	// n neighbouring dots of one colour, across and up or down.
@@ -72,7 +84,7 @@ public class PlayTests : Game
 	[Fact]
 	public void ADragAcrossOneColourBlastsScoresAndRefills()
 	{
-		var game = Play();
+		var game = PlayWithLine(3);
 		var line = Line(game, 3);
 		var dot = game.GRID(line[0]);
 		Drag(line);
@@ -85,7 +97,7 @@ public class PlayTests : Game
 	[Fact]
 	public void AShortOrBackedUpLineDoesNotBlast()
 	{
-		var game = Play();
+		var game = PlayWithLine(3);
 		var line = Line(game, 4) ?? Line(game, 3);
 		var dots = line.Select(game.GRID).ToArray();
 		Drag(line[0], line[1]);
