@@ -26,22 +26,10 @@ public class AdventureTests : Game
 		Host.Frames(60);
 	}
 
-	// A line of three dots of one colour, neighbours in the 8 directions.
-	static VectorI[] Line(List<VectorI> p)
-	{
-		var a = p[p.Count - 1];
-		if (p.Count == 3)
-			return p.ToArray();
-		foreach (var n in VectorI.CROSS_DIR_9.Skip(1).Select(v => new VectorI(a.x + v.x, a.y + v.y)))
-			if (n.x >= 0 && n.y >= 0 && n.x < 6 && n.y < 6 && !p.Contains(n) && Level.GRID(n.x, n.y)?.CompareID == Level.GRID(a.x, a.y).CompareID
-				&& Line(new List<VectorI>(p) { n }) is VectorI[] found)
-				return found;
-		return null;
-	}
-
 	static void DragALine()
 	{
-		var line = Enumerable.Range(0, 36).Where(c => Level.GRID(c % 6, c / 6) != null).Select(c => Line(new List<VectorI> { new VectorI(c % 6, c / 6) })).FirstOrDefault(l => l != null);
+		// a line of three dots of one colour, neighbours in the 8 directions
+		var line = Lines(Level, 3, true).FirstOrDefault();
 		if (line != null)
 			Host.Drag(line.Select(c => Host.Cell(c.x, c.y)).ToArray());
 		Host.Frames(40);

@@ -29,21 +29,7 @@ public class ExtensionTests : Game
 		Host.Frames(400);
 	}
 
-	// Every line of three dots of one colour from a cell, across and up or down.
-	static IEnumerable<VectorI[]> Lines(List<VectorI> p)
-	{
-		var a = p[p.Count - 1];
-		if (p.Count == 3)
-			yield return p.ToArray();
-		else
-			foreach (var n in new[] { new VectorI(a.x + 1, a.y), new VectorI(a.x - 1, a.y), new VectorI(a.x, a.y + 1), new VectorI(a.x, a.y - 1) })
-				if (n.x >= 0 && n.y >= 0 && n.x < G.map.CellsWidth && n.y < G.height && !p.Contains(n) && G.GRID(n)?.CompareID == G.GRID(a).CompareID)
-					foreach (var l in Lines(new List<VectorI>(p) { n }))
-						yield return l;
-	}
-
-	static IEnumerable<VectorI[]> AllLines => Enumerable.Range(0, G.map.CellsWidth * G.height).Select(c => new VectorI(c % G.map.CellsWidth, c / G.map.CellsWidth))
-		.Where(c => G.GRID(c) != null).SelectMany(c => Lines(new List<VectorI> { c }));
+	static IEnumerable<VectorI[]> AllLines => Lines(G, 3);
 
 	static void DragALine(VectorI[] line = null)
 	{

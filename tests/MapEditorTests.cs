@@ -6,23 +6,6 @@ using Xunit;
 
 public class MapEditorTests : Game
 {
-	// A finger on a UI object: down on it (the event system's pointer down reaches it), through the points, up.
-	static void Touch(Component target, params Vector2[] points)
-	{
-		Input.SetTouches(new Touch { fingerId = 0, position = points[0], phase = TouchPhase.Began });
-		Host.Frames(1);
-		EventSystem.PointerDown(target.gameObject, 0, points[0]);
-		foreach (var p in points.Concat(points.Skip(points.Length - 1)))
-		{
-			Input.SetTouches(new Touch { fingerId = 0, position = p, phase = TouchPhase.Moved });
-			Host.Frames(1);
-		}
-		Input.SetTouches(new Touch { fingerId = 0, position = points[points.Length - 1], phase = TouchPhase.Ended });
-		Host.Frames(1);
-		EventSystem.PointerUp(target.gameObject, 0, points[points.Length - 1]);
-		Host.Frames(1);
-	}
-
 	static Vector2 Screen(RectTransform rect, Vector3 local)
 	{
 		return CameraManager.get.UICamera.WorldToScreenPoint(rect.TransformPoint(local));
@@ -64,7 +47,7 @@ public class MapEditorTests : Game
 	// "+" makes a map and opens it in the editor with its parameters window.
 	static void Plus()
 	{
-		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(MapDataManager.get.loadedMaps.Count + 1));
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(MapDataManager.get.loadedMaps.Count + 1));
 		Host.Frames(30);
 	}
 
@@ -84,7 +67,7 @@ public class MapEditorTests : Game
 		Host.Choose("Menu_MAPPARAMS.DropDown_Size", 2);
 		Back();
 		Assert.Equal(7, Edited.CellsWidth);
-		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(3, 3));
+		Host.Touch(Menu_MAPEDIT.get.onDownHandler.gameObject, Cell(3, 3));
 		Menu_MAPEDIT.get.inputMapName.input.text = "Ring";
 		Back();
 		Assert.True(File.Exists(Path.Combine(Folder, "Maps", "Ring.map")));
@@ -112,13 +95,13 @@ public class MapEditorTests : Game
 		NewMap();
 		Menu_MAPSELECT.get.currentSelected.DysplayName = "A";
 		NewMap();
-		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
 		Assert.Equal("A", Menu_MAPSELECT.get.currentSelected.DysplayName);
-		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(2), Slot(1));
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(2), Slot(1));
 		Assert.Equal(new[] { "New Map", "A" }, Names);
-		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1), Screen(Menu_MAPSELECT.get.DublicateOnDown.thisRect, Vector3.zero));
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1), Screen(Menu_MAPSELECT.get.DublicateOnDown.thisRect, Vector3.zero));
 		Assert.Equal(new[] { "New Map", "New Map", "A" }, Names);
-		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(3), Screen(Menu_MAPSELECT.get.DeleteOnDown.thisRect, Vector3.zero));
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(3), Screen(Menu_MAPSELECT.get.DeleteOnDown.thisRect, Vector3.zero));
 		Assert.Contains("Do you want to Delete A ?", Host.Screen());
 		WindowsManager.get.ConformWindow.Conform();
 		Host.Frames(2);
@@ -138,13 +121,13 @@ public class MapEditorTests : Game
 		Assert.True(items[1].Text_MapName.gameObject.activeSelf);
 		// a page holds the random map slot and 15 maps: the 16th map's "+" is on the next page
 		Host.Press("Menu_MAPSELECT.PageRight_DO");
-		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
 		Host.Frames(30);
 		Assert.Same(Menu_MAPPARAMS.get, MenuManager.get.currentMenuState);
 		Back();
 		Back();
 		Assert.Equal(16, MapDataManager.get.loadedMaps.Count);
-		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(0));
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(0));
 		Host.Frames(30);
 		Assert.False(Menu_MAPSELECT.get.nowOpen);
 		Assert.Null(Menu_FREESTYLE.get.mapSelector.mapSelected);
@@ -184,7 +167,7 @@ public class MapEditorTests : Game
 	{
 		Tool(mode);
 		Menu_MAPEDIT.get.addSelector.SetItemIndex(item);
-		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(x, y));
+		Host.Touch(Menu_MAPEDIT.get.onDownHandler.gameObject, Cell(x, y));
 	}
 
 	static string[] Sprites(int x, int y, int layer)
@@ -204,7 +187,7 @@ public class MapEditorTests : Game
 		Assert.True(Edited.Cells[2, 2].AllowDots);
 		Use(Menu_MAPEDIT.EditMode.Bg, 2, 1, 2);
 		Assert.Equal(new[] { "WATER1" }, Sprites(1, 2, 2));
-		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(1, 2));
+		Host.Touch(Menu_MAPEDIT.get.onDownHandler.gameObject, Cell(1, 2));
 		Assert.Equal(1, Edited.Cells[1, 2].SP.Single(s => s.SpriteAllign == 2).Direction);
 		Use(Menu_MAPEDIT.EditMode.Dynamic, 1, 3, 3);
 		Assert.Equal(new[] { "MOVE1" }, Sprites(3, 3, 3));
@@ -229,9 +212,9 @@ public class MapEditorTests : Game
 		// a tap on a spawner switches it, a drag along the edge moves it
 		Tool(Menu_MAPEDIT.EditMode.Spawn);
 		Assert.True(Edited.Cells[0, 4].DisableGenerate(0));
-		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(0, 4));
+		Host.Touch(Menu_MAPEDIT.get.onDownHandler.gameObject, Cell(0, 4));
 		Assert.False(Edited.Cells[0, 4].DisableGenerate(0));
-		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(0, 4), Cell(0, 3));
+		Host.Touch(Menu_MAPEDIT.get.onDownHandler.gameObject, Cell(0, 4), Cell(0, 3));
 		Assert.False(Edited.Cells[0, 4].GenerateIncludeDisable(0));
 		Assert.True(Edited.Cells[0, 3].GenerateIncludeDisable(0));
 	}
@@ -272,11 +255,11 @@ public class MapEditorTests : Game
 		Plus();
 		Host.Choose("Menu_MAPPARAMS.DropDown_Size", 2);
 		Back();
-		Touch(Menu_MAPEDIT.get.onDownHandler, Cell(3, 3));
+		Host.Touch(Menu_MAPEDIT.get.onDownHandler.gameObject, Cell(3, 3));
 		Back();
 		Restart();
 		OpenMaps();
-		Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
 		Menu_MAPSELECT.get.BackAction();
 		Host.Frames(30);
 		Host.Press("Menu_FREESTYLE.StartGame");
@@ -313,7 +296,7 @@ public class MapEditorTests : Game
 			table.STAGES[stage].Rounds[0].OpenMapEditor();
 			Host.Frames(30);
 			Tap(table.mapSelector.buttonOverride);
-			Touch(Menu_MAPSELECT.get.SelectRectOnDown, Slot(1));
+			Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
 			Menu_MAPSELECT.get.BackAction();
 			Host.Frames(30);
 			Back();

@@ -42,22 +42,9 @@ public class PlayTests : Game
 	static UIDotsBox UI { get { return (UIDotsBox)GameManager.get.currentGame[0].uimanager; } }
 
 	// n neighbouring dots of one colour, across and up or down.
-	static VectorI[] Line(GameDotsBox g, int n, List<VectorI> path = null, bool diagonal = false)
+	static VectorI[] Line(GameDotsBox g, int n, bool diagonal = false)
 	{
-		if (path == null)
-			return Enumerable.Range(0, g.map.CellsWidth * g.height).Select(i => g.GRID(i % g.map.CellsWidth, i / g.map.CellsWidth) == null ? null
-				: Line(g, n, new List<VectorI> { new VectorI(i % g.map.CellsWidth, i / g.map.CellsWidth) }, diagonal)).FirstOrDefault(l => l != null);
-		if (path.Count == n)
-			return path.ToArray();
-		var last = path[path.Count - 1];
-		var near = new[] { new VectorI(last.x + 1, last.y), new VectorI(last.x - 1, last.y), new VectorI(last.x, last.y + 1), new VectorI(last.x, last.y - 1) };
-		if (diagonal)
-			near = near.Concat(new[] { new VectorI(last.x + 1, last.y + 1), new VectorI(last.x - 1, last.y - 1), new VectorI(last.x - 1, last.y + 1), new VectorI(last.x + 1, last.y - 1) }).ToArray();
-		foreach (var c in near)
-			if (c.x >= 0 && c.y >= 0 && c.x < g.map.CellsWidth && c.y < g.height && g.GRID(c) != null && !path.Contains(c) && g.GRID(c).CompareID == g.GRID(last).CompareID)
-				if (Line(g, n, new List<VectorI>(path) { c }, diagonal) is VectorI[] line)
-					return line;
-		return null;
+		return Lines(g, n, diagonal).FirstOrDefault();
 	}
 
 	static void Drag(params VectorI[] cells)
