@@ -185,9 +185,8 @@ public static partial class Host
 			// a data asset named in the data takes its fields from Data/<Type>.json
 			a = ScriptableObject.CreateInstance(t);
 			assets[t.Name + "/" + name] = a;
-			var file = Path.Combine(AppContext.BaseDirectory, "Data", t.Name + ".json");
-			if (File.Exists(file))
-				SetFields(a, JsonDocument.Parse(File.ReadAllText(file)).RootElement);
+			if (DataOf(t) is JsonElement values)
+				SetFields(a, values);
 		}
 		else if (typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject))
 			a = Placeholder(t, name, assetRoot.transform, MaxDepth - 1);
@@ -281,11 +280,8 @@ public static partial class Host
 					{
 						if (p.Value.ValueKind == JsonValueKind.Object && p.Name == c.GetType().Name)
 							SetFields(c, p.Value);
-						else if (Serialized(c.GetType()).FirstOrDefault(f => f.Name == p.Name) is FieldInfo f)
-						{
-							f.SetValue(c, p.Value.Deserialize(f.FieldType, Json));
-							fromData.Add((c, f));
-						}
+						else if (Serialized(c.GetType()).Any(f => f.Name == p.Name))
+							SetField(c, p.Name, p.Value);
 						else if (c.GetType().GetProperty(p.Name) is PropertyInfo pi && pi.CanWrite && pi.DeclaringType.Namespace?.StartsWith("UnityEngine") == true)
 							pi.SetValue(c, p.Value.Deserialize(pi.PropertyType, Json));
 					}
@@ -340,13 +336,11 @@ public static partial class Host
 	// Data/<Script>.json holds values for that script's fields, by field name.
 	static void LoadData(Component c)
 	{
-		var file = Path.Combine(AppContext.BaseDirectory, "Data", c.GetType().Name + ".json");
-		if (!File.Exists(file))
+		if (!(DataOf(c.GetType()) is JsonElement values))
 			return;
-		using var doc = JsonDocument.Parse(File.ReadAllText(file));
 		var before = loading;
 		loading = c.transform;
-		foreach (var p in doc.RootElement.EnumerateObject())
+		foreach (var p in values.EnumerateObject())
 		{
 			if (p.Name == "children")
 			{
@@ -360,21 +354,35 @@ public static partial class Host
 					Fill(c.gameObject.AddComponent(TypeNamed(w.GetString())), 1);
 				continue;
 			}
-			var f = Serialized(c.GetType()).First(x => x.Name == p.Name);
-			f.SetValue(c, p.Value.Deserialize(f.FieldType, Json));
-			fromData.Add((c, f));
+			SetField(c, p.Name, p.Value);
 		}
 		loading = before;
+	}
+
+	static readonly Dictionary<Type, JsonElement?> dataFiles = new Dictionary<Type, JsonElement?>();
+
+	// Data/<Type>.json, read once a run; null where there is none.
+	static JsonElement? DataOf(Type t)
+	{
+		if (!dataFiles.TryGetValue(t, out var values))
+		{
+			var file = Path.Combine(AppContext.BaseDirectory, "Data", t.Name + ".json");
+			dataFiles[t] = values = File.Exists(file) ? JsonDocument.Parse(File.ReadAllText(file)).RootElement : null;
+		}
+		return values;
 	}
 
 	static void SetFields(object target, JsonElement data)
 	{
 		foreach (var p in data.EnumerateObject())
-		{
-			var f = Serialized(target.GetType()).First(x => x.Name == p.Name);
-			f.SetValue(target, p.Value.Deserialize(f.FieldType, Json));
-			fromData.Add((target, f));
-		}
+			SetField(target, p.Name, p.Value);
+	}
+
+	static void SetField(object target, string name, JsonElement value)
+	{
+		var f = Serialized(target.GetType()).First(x => x.Name == name);
+		f.SetValue(target, value.Deserialize(f.FieldType, Json));
+		fromData.Add((target, f));
 	}
 
 	public static void Frames(int n)
