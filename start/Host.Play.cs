@@ -12,7 +12,7 @@ public static partial class Host
 		return game.worldGenerator.TargetGame.gameCamera.WorldToScreenPoint(game.worldGenerator.GetGridWorldPos(new VectorI(x, y)));
 	}
 
-	// A player's board, top row first: each dot by the first letter of its type, with the screen point of each row and column.
+	// A player's board, top row first: each dot by the first letter of its type (# for a block, a moving or goal dot), with the screen point of each row and column.
 	public static string Board(int player = 0)
 	{
 		var game = (GameDotsBox)GameManager.get.currentGame[player];
@@ -22,7 +22,7 @@ public static partial class Host
 			sb.AppendLine("y " + y + "@" + (int)Cell(0, y, player).y + ": " + string.Join(" ", Enumerable.Range(0, map.CellsWidth).Select(x =>
 			{
 				var dot = game.GRID(x, y);
-				return dot == null ? "." : GameManager.get.DotInfo[dot.CompareID].Name.Substring(0, 1);
+				return dot == null ? "." : dot.CompareID < GameManager.get.DotInfo.Length ? GameManager.get.DotInfo[dot.CompareID].Name.Substring(0, 1) : "#";
 			})));
 		return sb.ToString();
 	}

@@ -82,6 +82,27 @@ public class ExtensionTests : Game
 	}
 
 	[Fact]
+	public void ItemsFromALineAreDraggedOntoTheBoard_LightingBlastsARow_AnOrbEveryDotOfAColour()
+	{
+		Play(2);
+		var items = UI.CallonLevelCache.OfType<ADD_ONDOT_ITEMS>().Single();
+		foreach (var type in new[] { OnDotExtensionType.Lighting, OnDotExtensionType.Orb })
+		{
+			var line = AllLines.First(l => l.All(c => G.GRID(c).Extension is null));
+			items.AttachExtension(G.GRID(line[0]), type);
+			DragALine(line);
+			var target = new VectorI(3, 3);
+			var hit = Enumerable.Range(0, G.map.CellsWidth * G.height).Select(c => G.GRID(c % G.map.CellsWidth, c / G.map.CellsWidth))
+				.Where(d => d != null && (type == OnDotExtensionType.Lighting ? d.y == target.y : d.CompareID == G.GRID(target).CompareID)).ToArray();
+			var score = UI.memoryScore.Get();
+			Host.Touch(UI.CenterDragger.onDown.gameObject, new Vector2(540, 100), Host.Cell(target.x, target.y));
+			Assert.All(hit, d => Assert.True(d.WasDestroy));
+			Assert.True(UI.memoryScore.Get() > score);
+			Host.Frames(60);
+		}
+	}
+
+	[Fact]
 	public void TheBrickButtonTurnsASquareOfOneColourIntoBricks()
 	{
 		Play(0);

@@ -175,6 +175,25 @@ public class PlayTests : Game
 	}
 
 	[Fact]
+	public void MoveDotsOfTheMapStandOnTheBoardFallAndOnlyTheDestructibleOneBlasts()
+	{
+		var game = Play(0, map =>
+		{
+			map.Cells[2, 2].AddSprite(map, 2, 2, 3, "MOVE1", false, Color.white);
+			map.Cells[3, 3].AddSprite(map, 3, 3, 3, "MOVE2", false, Color.white);
+		});
+		Assert.Equal(121, game.GRID(2, 2).CompareID);
+		var block = game.GRID(3, 3);
+		Assert.Equal(122, block.CompareID);
+		Assert.False(block.IsSelectable);
+		// a bomb's cross under the block: the destructible one in it blasts, the block stays and falls into the hole
+		Host.Touch(UI.BombLeftDragger.onDown.gameObject, new Vector2(540, 100), Host.Cell(3, 2));
+		Host.Frames(100);
+		Assert.Same(block, game.GRID(3, 1));
+		Assert.DoesNotContain(Enumerable.Range(0, 36).Select(c => game.GRID(c % 6, c / 6)), d => d?.CompareID == 121);
+	}
+
+	[Fact]
 	public void SupplyDestroyAndCleaningGoalsArePlayed()
 	{
 		foreach (var goal in new[] { GoalType.Supply, GoalType.Destroy, GoalType.Cleaning })
