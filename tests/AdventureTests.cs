@@ -141,6 +141,30 @@ public class AdventureTests : Game
 		Assert.False(DebugManager.ERROR);
 	}
 
+	// The third level's map carries its dots limit: the count goes down as dots fall in, the mission names it.
+	[Fact]
+	public void ADotsLevelCountsTheDotsLeft()
+	{
+		Store.get.OffsetMoneyM100(1000);
+		Open("EGY_POLE_A");
+		for (int i = 0; i < 2; i++)
+		{
+			Adv.upper.Skip();
+			Confirm();
+			Confirm();
+		}
+		Host.Press("ADV_LevelsWindow.StartGame");
+		Host.Frames(60);
+		Assert.Contains("readyMission.MissionText: GET 50 POINTS, FOR 40 DOTS", Host.Screen());
+		Host.Command("tap UIDotsBox.readyMission.BlockButton");
+		Host.Frames(60);
+		Assert.Equal("EGY_POLE_A#2", Level.map.DysplayName);
+		Assert.Contains("uimanager.Time_text: 40", Host.Screen());
+		DragALine();
+		Assert.Contains("uimanager.Time_text: 37", Host.Screen());
+		Assert.False(DebugManager.ERROR);
+	}
+
 	[Fact]
 	public void ContinueResumesAtTheLastPole()
 	{
