@@ -52,6 +52,17 @@ public class AdventureTests : Game
 		Host.Frames(1);
 	}
 
+	// The skip button of the map's upper bar, confirmed, n times.
+	static void Skip(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Adv.upper.Skip();
+			Confirm();
+			Confirm();
+		}
+	}
+
 	static void CompletePoleA()
 	{
 		for (int i = 0; i < 5; i++)
@@ -129,9 +140,7 @@ public class AdventureTests : Game
 	{
 		Store.get.OffsetMoneyM100(1000);
 		Open("EGY_POLE_A");
-		Adv.upper.Skip();
-		Confirm();
-		Confirm();
+		Skip(1);
 		Start();
 		Assert.Equal("EGY_POLE_A#1", Level.map.DysplayName);
 		Host.Frames(3200);
@@ -147,12 +156,7 @@ public class AdventureTests : Game
 	{
 		Store.get.OffsetMoneyM100(1000);
 		Open("EGY_POLE_A");
-		for (int i = 0; i < 2; i++)
-		{
-			Adv.upper.Skip();
-			Confirm();
-			Confirm();
-		}
+		Skip(2);
 		Host.Press("ADV_LevelsWindow.StartGame");
 		Host.Frames(60);
 		Assert.Contains("readyMission.MissionText: GET 50 POINTS, FOR 40 DOTS", Host.Screen());
@@ -239,12 +243,7 @@ public class AdventureTests : Game
 	{
 		Store.get.OffsetMoneyM100(1000);
 		Open("EGY_POLE_A");
-		for (int i = 0; i < 5; i++)
-		{
-			Adv.upper.Skip();
-			Confirm();
-			Confirm();
-		}
+		Skip(5);
 		Assert.Equal(3, Adv.GetSkip("EGY_POLE_A"));
 		Assert.Equal(4, Store.get.GetMoney());
 		Assert.Contains("Button_text: LEVEL 4", Host.Screen());
