@@ -15,6 +15,8 @@ public static partial class Host
 	// A player's board, top row first: each dot by the first letter of its type (# for a block, a moving or goal dot), with the screen point of each row and column.
 	public static string Board(int player = 0)
 	{
+		if (player >= GameManager.get.currentGame.Count)
+			return "no board\n";
 		var game = (GameDotsBox)GameManager.get.currentGame[player];
 		var map = game.currentSession.map;
 		var sb = new StringBuilder("x: " + string.Join(" ", Enumerable.Range(0, map.CellsWidth).Select(x => x + "@" + (int)Cell(x, 0, player).x)) + "\n");
