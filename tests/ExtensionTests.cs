@@ -78,7 +78,7 @@ public class ExtensionTests : Game
 		Assert.Equal(1, UI.Moves);
 		// every other ring leaves its item on a dot, the others blast the cells around instead
 		var score = UI.memoryScore.Get();
-		Assert.True(score > 9 ^ Enumerable.Range(0, G.map.CellsWidth * G.height).Any(c => G.GRID(c % G.map.CellsWidth, c / G.map.CellsWidth)?.Extension?.TYPE is OnDotExtensionType.Lighting or OnDotExtensionType.Orb), "score " + score);
+		Assert.True(score > 9 ^ Dots(G).Any(d => d.Extension?.TYPE is OnDotExtensionType.Lighting or OnDotExtensionType.Orb), "score " + score);
 	}
 
 	[Fact]
@@ -92,8 +92,7 @@ public class ExtensionTests : Game
 			items.AttachExtension(G.GRID(line[0]), type);
 			DragALine(line);
 			var target = new VectorI(3, 3);
-			var hit = Enumerable.Range(0, G.map.CellsWidth * G.height).Select(c => G.GRID(c % G.map.CellsWidth, c / G.map.CellsWidth))
-				.Where(d => d != null && (type == OnDotExtensionType.Lighting ? d.y == target.y : d.CompareID == G.GRID(target).CompareID)).ToArray();
+			var hit = Dots(G).Where(d => (type == OnDotExtensionType.Lighting ? d.y == target.y : d.CompareID == G.GRID(target).CompareID)).ToArray();
 			var score = UI.memoryScore.Get();
 			Host.Touch(UI.CenterDragger.onDown.gameObject, new Vector2(540, 100), Host.Cell(target.x, target.y));
 			Assert.All(hit, d => Assert.True(d.WasDestroy));
@@ -120,5 +119,5 @@ public class ExtensionTests : Game
 		Assert.True(Bricks());
 	}
 
-	static bool Bricks() => Enumerable.Range(0, G.map.CellsWidth * G.height).Count(c => G.GRID(c % G.map.CellsWidth, c / G.map.CellsWidth) is Dot_BrickCustom) >= 4;
+	static bool Bricks() => Dots(G).Count(d => d is Dot_BrickCustom) >= 4;
 }

@@ -22,11 +22,21 @@ public abstract class Game : IDisposable
 		Host.Boot(Folder);
 	}
 
+	// Every cell of a board, and every dot on it.
+	private protected static IEnumerable<VectorI> Cells(GameDotsBox g)
+	{
+		return Enumerable.Range(0, g.map.CellsWidth * g.height).Select(c => new VectorI(c % g.map.CellsWidth, c / g.map.CellsWidth));
+	}
+
+	private protected static IEnumerable<Dot> Dots(GameDotsBox g)
+	{
+		return Cells(g).Select(g.GRID).Where(d => d != null);
+	}
+
 	// Every line of n neighbouring dots of one colour on a board: across and up or down, or in the 8 directions.
 	private protected static IEnumerable<VectorI[]> Lines(GameDotsBox g, int n, bool diagonal = false)
 	{
-		return Enumerable.Range(0, g.map.CellsWidth * g.height).Select(c => new VectorI(c % g.map.CellsWidth, c / g.map.CellsWidth))
-			.Where(c => g.GRID(c) != null).SelectMany(c => Lines(g, n, diagonal, new List<VectorI> { c }));
+		return Cells(g).Where(c => g.GRID(c) != null).SelectMany(c => Lines(g, n, diagonal, new List<VectorI> { c }));
 	}
 
 	static IEnumerable<VectorI[]> Lines(GameDotsBox g, int n, bool diagonal, List<VectorI> path)

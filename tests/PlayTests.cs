@@ -55,7 +55,7 @@ public class PlayTests : Game
 
 	static bool Full(GameDotsBox g)
 	{
-		return Enumerable.Range(0, g.map.CellsWidth * g.height).All(i => !g.map.Cells[i % g.map.CellsWidth, i / g.map.CellsWidth].AllowDots || g.GRID(i % g.map.CellsWidth, i / g.map.CellsWidth) != null);
+		return Cells(g).All(c => !g.map.Cells[c.x, c.y].AllowDots || g.GRID(c) != null);
 	}
 
 	[Fact]
@@ -190,7 +190,7 @@ public class PlayTests : Game
 		Host.Touch(UI.BombLeftDragger.onDown.gameObject, new Vector2(540, 100), Host.Cell(3, 2));
 		Host.Frames(100);
 		Assert.Same(block, game.GRID(3, 1));
-		Assert.DoesNotContain(Enumerable.Range(0, 36).Select(c => game.GRID(c % 6, c / 6)), d => d?.CompareID == 121);
+		Assert.DoesNotContain(Dots(game), d => d.CompareID == 121);
 	}
 
 	[Fact]
