@@ -35,13 +35,15 @@ public class AdventureTests : Game
 		Host.Frames(40);
 	}
 
-	// Drags lines of the board until the level is won, then lets the win window and ADV_Victory show.
-	static void Play()
+	// Drags lines of the board until the level is won, then lets the win window and ADV_Victory show; returns the score.
+	static int Play()
 	{
 		Start();
 		for (int i = 0; i < 40 && !Level.m_Win; i++)
 			DragALine();
+		int score = (int)Level.uimanager.memoryScore.Get();
 		Host.Frames(200);
+		return score;
 	}
 
 	// The yes button of the confirm window, if it is open.
@@ -63,12 +65,15 @@ public class AdventureTests : Game
 		}
 	}
 
-	static void CompletePoleA()
+	// Wins the five levels of pole A; returns the EXP of their scores (a tenth of each).
+	static int CompletePoleA()
 	{
+		int exp = 0;
 		for (int i = 0; i < 5; i++)
-			Play();
+			exp += Play() / 10;
 		Host.Escape();
 		Host.Frames(30);
+		return exp;
 	}
 
 	[Fact]
@@ -125,9 +130,9 @@ public class AdventureTests : Game
 	public void AWonLevelGivesStarsAndExpAndIsSaved()
 	{
 		Open("EGY_POLE_A");
-		Play();
+		int score = Play();
 		Assert.Equal(3, Adv.GetStars("EGY_POLE_A", 0));
-		Assert.InRange(Adv.EXP, 5, 10);
+		Assert.Contains("upper.Exp: " + score / 10 + "\n", Host.Screen());
 		Assert.Contains("Button_text: LEVEL 2", Host.Screen());
 		Restart();
 		Assert.Equal(3, Adv.GetStars("EGY_POLE_A", 0));
@@ -187,11 +192,11 @@ public class AdventureTests : Game
 	public void ACompletePoleGivesItsBonusAndOpensTheWayAndDoor()
 	{
 		Open("EGY_POLE_A");
-		CompletePoleA();
+		int exp = CompletePoleA();
 		Assert.True(Adv.GetComple("EGY_POLE_A"));
 		Assert.Equal(3, Adv.GetMinStars("EGY_POLE_A"));
 		Assert.Equal(5, Store.get.GetMoney());
-		Assert.InRange(Adv.EXP, 250 + 5 * 5, 250 + 5 * 10);
+		Assert.Equal(250 + exp, Adv.EXP);
 		Assert.True(Adv.GetAllow("EGY_NEED_A"));
 		Host.Frames(100);
 		Assert.Equal(1f, Adv.GetComponentsInChildren<MapDoor>(true).First().animator.normalizedTime);

@@ -201,6 +201,9 @@ public class MapEditorTests : Game
 	public void GoalMarkersAndSpawners()
 	{
 		Editor();
+		// a new map plays for score and has no goal marks: the Goal tool stays off
+		Tool(Menu_MAPEDIT.EditMode.Goal);
+		Assert.Equal(Menu_MAPEDIT.EditMode.Paint, Menu_MAPEDIT.get.mode);
 		Host.Press("Menu_MAPEDIT.OpenMapParamWindow");
 		Host.Frames(30);
 		Host.Choose("Menu_MAPPARAMS.DropDown_Goal", 3);

@@ -207,4 +207,25 @@ public class PlayTests : Game
 			Host.Frames(60);
 		}
 	}
+
+	[Fact]
+	public void SupplyItemsAreBroughtDownIntoTheBasketRow()
+	{
+		var game = Play((int)GoalType.Supply);
+		Assert.Contains(Cells(game), c => game.map.Cells[c.x, c.y].MissionTransferPullHave);
+		// lines under the items, as many as can be, until the items are in; a new board when no line is left
+		for (int i = 0; i < 60 && !game.m_Win; i++)
+		{
+			var items = Cells(game).Where(c => game.GRID(c)?.CompareID == 101).ToArray();
+			var line = Lines(game, 3, true).OrderByDescending(l => l.Count(c => items.Any(t => t.x == c.x && t.y > c.y))).FirstOrDefault();
+			if (line != null)
+				Drag(line);
+			else
+			{
+				Restart();
+				game = Play((int)GoalType.Supply);
+			}
+		}
+		Assert.True(game.m_Win);
+	}
 }

@@ -1,4 +1,5 @@
-// A level goal; the first five follow the goal drop-down (GoalManager.StringToGoal casts its index).
+// A level goal; the five goals follow the goal drop-down (GoalManager.StringToGoal casts its index). ItemCollect is the
+// supply of items, and a map with no goal of its own (None) plays for score.
 public enum GoalType
 {
     Score,
@@ -6,6 +7,6 @@ public enum GoalType
     Supply,
     Destroy,
     Cleaning,
-    ItemCollect,
-    None
+    ItemCollect = Supply,
+    None = Score
 }

@@ -49,7 +49,7 @@ class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
                     data.EXP=-2900;
                     data.EXPinit=true;
                 }
-                return (int)((data.EXP/1.45)+2000);
+                return (int)Math.Round((data.EXP/1.45)+2000);
             }
         }
         void PlayEXPparts()

@@ -317,7 +317,7 @@ internal class MapGenerator
         {
             int y;
             for (y = dy; y < height - 2 + dy; y++)
-                if (map.Cells[x + dx, y].AllowDots && !map.Cells[x + dx, y + 1].AllowDots)
+                if (!map.Cells[x + dx, y].AllowDots && map.Cells[x + dx, y + 1].AllowDots)
                     break;
 
             if (y >= height - 2 + dy)

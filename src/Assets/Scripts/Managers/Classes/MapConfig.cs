@@ -63,7 +63,7 @@ class MapConfig : MonoBehaviour
         }
         if (!DropDown_Goal.wasInit)
         {
-            DropDown_Goal.SetDropList(Enum.GetValues(typeof(GoalType)).Cast<GoalType>().Take(5).Select(g => StaticField<GoalManager>.get.GoalToString(g)).ToArray(), StaticField<GoalManager>.get.GoalSprites);
+            DropDown_Goal.SetDropList(Enum.GetValues(typeof(GoalType)).Cast<GoalType>().Distinct().Select(g => StaticField<GoalManager>.get.GoalToString(g)).ToArray(), StaticField<GoalManager>.get.GoalSprites);
             DropDown_Goal.SetVauleByContent(StaticField<GoalManager>.get.GoalToString(states.FS_Goal));
         }
         if (!skinSelection.wasInit)
