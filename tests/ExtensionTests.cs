@@ -25,7 +25,6 @@ public class ExtensionTests : Game
 		foreach (var b in bonuses)
 			UnityEngine.EventSystems.EventSystem.Tap(Menu_FREESTYLE.get.mapSelector.targetConfig.bonusSequence.buttons[b].button.gameObject);
 		Host.Press("Menu_FREESTYLE.StartGame");
-		Host.Press("ReadyDisplay.AnimationComplete");
 		Host.Frames(400);
 	}
 

@@ -264,7 +264,6 @@ public class MapEditorTests : Game
 		Host.Frames(30);
 		Host.Press("Menu_FREESTYLE.StartGame");
 		var game = (GameDotsBox)GameManager.get.currentGame.Single();
-		game.uimanager.readyDispley.AnimationComplete();
 		Host.Frames(100);
 		Assert.Equal(7, game.map.CellsWidth);
 		Assert.False(game.map.Cells[3, 3].AllowDots);

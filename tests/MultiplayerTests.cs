@@ -53,8 +53,6 @@ public class MultiplayerTests : Game
 		var games = GameManager.get.currentGame.Cast<GameDotsBox>().ToArray();
 		foreach (var g in games)
 			g.uimanager.readyDispley.StartClick();
-		foreach (var g in games)
-			g.uimanager.readyDispley.AnimationComplete();
 		Host.Frames(100);
 		return games;
 	}
@@ -116,9 +114,9 @@ public class MultiplayerTests : Game
 		Assert.False(games[0].uimanager.readyDispley.states[2].activeSelf);
 		games[2].uimanager.readyDispley.StartClick();
 		Assert.True(games[0].uimanager.readyDispley.states[2].activeSelf);
-		foreach (var g in games)
-			g.uimanager.readyDispley.AnimationComplete();
+		// the Go clip's event ends each board's wait
 		Host.Frames(100);
+		Assert.All(games, g => Assert.False(g.uimanager.readyDispley.BlockButton.gameObject.activeSelf));
 		games[1].uimanager.AddScore(100);
 		Score(games[2], 600);
 		var win = Assert.IsType<WIN_M>(WindowsManager.get.WIN.currentWin);

@@ -22,7 +22,6 @@ public class PlayTests : Game
 			edit(selector.mapSelected = selector.GetMap(ref bonuses, SessionManager.get.MenuStates));
 		}
 		Host.Press("Menu_FREESTYLE.StartGame");
-		Host.Press("ReadyDisplay.AnimationComplete");
 		Host.Frames(100);
 		return (GameDotsBox)GameManager.get.currentGame.Single();
 	}
@@ -140,7 +139,6 @@ public class PlayTests : Game
 		Assert.False(WindowsManager.get.AGAIN.gameObject.activeSelf);
 		Assert.False(game.LOST);
 		Assert.Equal(3, UI.Health);
-		Host.Press("ReadyDisplay.AnimationComplete");
 		Host.Frames(1400);
 		Host.Press("WINDOW_AGAIN.OnClear");
 		Host.Frames(60);

@@ -57,6 +57,7 @@ namespace UnityEngine
 						if (co.done)
 							mb.coroutines.Remove(co);
 					}
+			Animator.Advance();
 			Broadcast(all, "LateUpdate");
 			while (pendingDestroy.Any(p => p.Value <= Time.time))
 			{
@@ -166,11 +167,11 @@ namespace UnityEngine
 			c.destroyed = true;
 		}
 
-		internal static void Send(MonoBehaviour target, string message)
+		internal static bool Send(MonoBehaviour target, string message)
 		{
 			MethodInfo method = FindMessage(target.GetType(), message);
 			if (method == null)
-				return;
+				return false;
 			try
 			{
 				method.Invoke(target, null);
@@ -179,6 +180,7 @@ namespace UnityEngine
 			{
 				Debug.LogException(ex.InnerException ?? ex);
 			}
+			return true;
 		}
 
 		static MethodInfo FindMessage(Type type, string message)

@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.Animator (Unity engine): keeps state, parameters and normalized time; animates nothing.
+// Stand-in for UnityEngine.Animator (Unity engine): keeps state, parameters and normalized time; animates nothing. A played
+// state's clip (the one named as the state, or the controller's only clip) runs on with the frames, and each of its events
+// calls its method on the scripts of the animator's object (here, where none has it, of the nearest parent that does).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,6 +13,9 @@ namespace UnityEngine
 		public int stateHash;
 		public float normalizedTime;
 		public Dictionary<int, float> floats = new Dictionary<int, float>();
+		float time;
+
+		static readonly List<Animator> playing = new List<Animator>();
 
 		static uint[] crcTable;
 
@@ -42,6 +47,7 @@ namespace UnityEngine
 
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
+			bool restart = !float.IsNegativeInfinity(normalizedTime) || stateNameHash != stateHash;
 			if (!float.IsNegativeInfinity(normalizedTime))
 				this.normalizedTime = normalizedTime;
 			else if (stateNameHash != stateHash)
@@ -49,15 +55,58 @@ namespace UnityEngine
 			if (stateNameHash != stateHash)
 				stateName = null;
 			stateHash = stateNameHash;
+			if (restart)
+				time = this.normalizedTime * CurrentLength();
+			if (Clip() is AnimationClip clip && clip.events.Length > 0 && !playing.Contains(this))
+				playing.Add(this);
+		}
+
+		AnimationClip Clip()
+		{
+			AnimationClip[] clips = runtimeAnimatorController != null ? runtimeAnimatorController.animationClips : null;
+			if (clips == null)
+				return null;
+			foreach (AnimationClip clip in clips)
+				if (clip != null && StringToHash(clip.name) == stateHash)
+					return clip;
+			return clips.Length == 1 ? clips[0] : null;
 		}
 
 		float CurrentLength()
 		{
-			if (runtimeAnimatorController != null && runtimeAnimatorController.animationClips != null)
-				foreach (AnimationClip clip in runtimeAnimatorController.animationClips)
-					if (clip != null && clip.name == stateName && clip.length > 0f)
-						return clip.length;
-			return 1f;
+			AnimationClip clip = Clip();
+			return clip != null && clip.length > 0f ? clip.length : 1f;
+		}
+
+		// After the frame's Update: the playing clips run on by the frame's time and send the events they pass, once.
+		internal static void Advance()
+		{
+			foreach (Animator a in playing.ToArray())
+			{
+				AnimationClip clip = a.Clip();
+				if (!a.isActiveAndEnabled || clip == null || a.time > clip.length)
+				{
+					playing.Remove(a);
+					continue;
+				}
+				float from = a.time;
+				a.time += Time.deltaTime * a.speed;
+				foreach (AnimationEvent e in clip.events)
+					if (e.time >= from && e.time < a.time)
+						a.Fire(e.functionName);
+			}
+		}
+
+		void Fire(string function)
+		{
+			for (Transform t = transform; t != null; t = t.parent)
+			{
+				bool heard = false;
+				foreach (MonoBehaviour mb in t.GetComponents<MonoBehaviour>())
+					heard |= PlayerLoop.Send(mb, function);
+				if (heard)
+					return;
+			}
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
