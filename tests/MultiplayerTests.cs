@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Record = SessionManager.SessionDotBoxTimeChallangeLevelData;
@@ -20,11 +21,11 @@ public class MultiplayerTests : Game
 		Assert.Equal(new[] { "Leonardo", "Raphael", "Michelangelo", "Donatello" }, split.items.Select(i => i.nameInput.input.text));
 		split.items[0].nameInput.input.text = "Ann";
 		split.workParent.positions[1].SetRotation(2);
-		// three drags leave P2 on seat 0, P3 on seat 1, P1 on seat 2
+		// two drags onto taken seats (the screen's quarters) swap P1 with P3, then P3 with P2
 		var seats = split.workParent.positions;
-		seats[0].currentItem = split.items[1];
-		seats[1].currentItem = split.items[2];
-		seats[2].currentItem = split.items[0];
+		Host.Frames(60);
+		Host.Touch(seats[0].onDown.gameObject, new Vector2(270, 480), new Vector2(270, 1440));
+		Host.Touch(seats[0].onDown.gameObject, new Vector2(270, 480), new Vector2(810, 480));
 		Host.Press("MenuManager.RefreshWindows");
 		Host.Press("MenuManager.CloseCurrent");
 		Host.Press("MenuManager.CloseCurrent");
