@@ -197,6 +197,23 @@ public class MultiplayerTests : Game
 		Assert.False(games[0].m_Win);
 	}
 
+	// Seat 0 of two faces a side (rotation 3): its board is seen turned, a row runs down the screen, and the point that
+	// `board` prints for each cell takes a drag across a line.
+	[Fact]
+	public void ATurnedSeatSeesItsBoardTurnedAndDragsOnThePrintedPoints()
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		var game = Play("Menu_FREESTYLE.StartGame")[0];
+		Assert.Equal(Host.Cell(1, 1).x, Host.Cell(2, 1).x, 1);
+		var rows = Host.Board(0).Split('\n');
+		var points = Lines(game, 3, true).First().Select(c => rows[game.map.CellsHeight - 1 - c.y].Split(' ')[c.x + 2].Split('@', ','));
+		Host.Drag(points.Select(p => new Vector2(float.Parse(p[1]), float.Parse(p[2]))).ToArray());
+		Host.Frames(60);
+		Assert.Equal(9, game.uimanager.memoryScore.Get());
+	}
+
 	[Fact]
 	public void TheLastPlayerGetsTwentySecondsOfLastChance()
 	{
