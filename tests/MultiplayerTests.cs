@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Record = SessionManager.SessionDotBoxTimeChallangeLevelData;
@@ -20,11 +21,11 @@ public class MultiplayerTests : Game
 		Assert.Equal(new[] { "Leonardo", "Raphael", "Michelangelo", "Donatello" }, split.items.Select(i => i.nameInput.input.text));
 		split.items[0].nameInput.input.text = "Ann";
 		split.workParent.positions[1].SetRotation(2);
-		// three drags leave P2 on seat 0, P3 on seat 1, P1 on seat 2
+		// two drags onto taken seats (the screen's quarters) swap P1 with P3, then P3 with P2
 		var seats = split.workParent.positions;
-		seats[0].currentItem = split.items[1];
-		seats[1].currentItem = split.items[2];
-		seats[2].currentItem = split.items[0];
+		Host.Frames(60);
+		Host.Touch(seats[0].onDown.gameObject, new Vector2(270, 480), new Vector2(270, 1440));
+		Host.Touch(seats[0].onDown.gameObject, new Vector2(270, 480), new Vector2(810, 480));
 		Host.Press("MenuManager.RefreshWindows");
 		Host.Press("MenuManager.CloseCurrent");
 		Host.Press("MenuManager.CloseCurrent");
@@ -53,8 +54,6 @@ public class MultiplayerTests : Game
 		var games = GameManager.get.currentGame.Cast<GameDotsBox>().ToArray();
 		foreach (var g in games)
 			g.uimanager.readyDispley.StartClick();
-		foreach (var g in games)
-			g.uimanager.readyDispley.AnimationComplete();
 		Host.Frames(100);
 		return games;
 	}
@@ -116,9 +115,9 @@ public class MultiplayerTests : Game
 		Assert.False(games[0].uimanager.readyDispley.states[2].activeSelf);
 		games[2].uimanager.readyDispley.StartClick();
 		Assert.True(games[0].uimanager.readyDispley.states[2].activeSelf);
-		foreach (var g in games)
-			g.uimanager.readyDispley.AnimationComplete();
+		// the Go clip's event ends each board's wait
 		Host.Frames(100);
+		Assert.All(games, g => Assert.False(g.uimanager.readyDispley.BlockButton.gameObject.activeSelf));
 		games[1].uimanager.AddScore(100);
 		Score(games[2], 600);
 		var win = Assert.IsType<WIN_M>(WindowsManager.get.WIN.currentWin);
@@ -196,6 +195,23 @@ public class MultiplayerTests : Game
 		Score(games[1], 700);
 		Assert.True(games[1].m_Win);
 		Assert.False(games[0].m_Win);
+	}
+
+	// Seat 0 of two faces a side (rotation 3): its board is seen turned, a row runs down the screen, and the point that
+	// `board` prints for each cell takes a drag across a line.
+	[Fact]
+	public void ATurnedSeatSeesItsBoardTurnedAndDragsOnThePrintedPoints()
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		var game = Play("Menu_FREESTYLE.StartGame")[0];
+		Assert.Equal(Host.Cell(1, 1).x, Host.Cell(2, 1).x, 1);
+		var rows = Host.Board(0).Split('\n');
+		var points = Lines(game, 3, true).First().Select(c => rows[game.map.CellsHeight - 1 - c.y].Split(' ')[c.x + 2].Split('@', ','));
+		Host.Drag(points.Select(p => new Vector2(float.Parse(p[1]), float.Parse(p[2]))).ToArray());
+		Host.Frames(60);
+		Assert.Equal(9, game.uimanager.memoryScore.Get());
 	}
 
 	[Fact]
