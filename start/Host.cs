@@ -395,8 +395,8 @@ public static partial class Host
 	public static object Press(string target, params string[] args)
 	{
 		int dot = target.LastIndexOf('.');
-		var script = Script(target.Substring(0, dot));
-		var method = script.GetType().GetMethods(All).First(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
+		var script = Find(target.Substring(0, dot));
+		var method = script.GetType().GetMethods(All).FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length) ?? throw new NotFound(target);
 		var values = method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType)).ToArray();
 		object ret = null;
 		try
@@ -415,15 +415,35 @@ public static partial class Host
 	static Component Script(string name)
 	{
 		return singletons.FirstOrDefault(s => s.Key.Name == name).Value
-			?? canvas.GetComponentsInChildren<MonoBehaviour>().First(c => c.GetType().Name == name);
+			?? canvas.GetComponentsInChildren<MonoBehaviour>().FirstOrDefault(c => c.GetType().Name == name) ?? throw new NotFound(name);
+	}
+
+	public class NotFound : Exception
+	{
+		public NotFound(string what) : base("not found: " + what) { }
+	}
+
+	// What a path names: a script, then its fields, a number naming an element of an array or list, e.g. "Menu_TOUR_TABLE.STAGES.0.Rounds.1".
+	public static object Find(string path)
+	{
+		var names = path.Split('.');
+		object o = Script(names[0]);
+		for (int k = 1; k < names.Length; k++)
+		{
+			FieldInfo f = null;
+			for (var t = o.GetType(); t != null && f == null; t = t.BaseType)
+				f = t.GetField(names[k], All);
+			o = o is IList list && int.TryParse(names[k], out int i) ? (i < list.Count ? list[i] : null) : f?.GetValue(o);
+			if (o == null || o is Object u && u == null)
+				throw new NotFound(string.Join(".", names.Take(k + 1)));
+		}
+		return o;
 	}
 
 	// Picks option n of a drop-down that a script holds, as a finger on the list would.
 	public static void Choose(string target, int n)
 	{
-		int dot = target.LastIndexOf('.');
-		var owner = Script(target.Substring(0, dot));
-		var field = owner.GetType().GetField(target.Substring(dot + 1), All).GetValue(owner);
+		var field = Find(target);
 		var drop = field as Dropdown ?? ((Component)field).GetComponentInChildren<Dropdown>(true);
 		drop.value = n;
 		Frames(1);
@@ -464,14 +484,26 @@ public static partial class Host
 		Frames(1);
 	}
 
-	// The object a script's field holds, e.g. "Menu_FREESTYLE.mapSelector.buttonOverride" (a ButtonOverride's button).
+	// The object a path names, e.g. "Menu_FREESTYLE.mapSelector.buttonOverride" (a ButtonOverride's button; an OprtimizeButtons' OnDownHandler).
 	public static GameObject Target(string path)
 	{
-		var names = path.Split('.');
-		object o = Script(names[0]);
-		foreach (var n in names.Skip(1))
-			o = o.GetType().GetField(n, All).GetValue(o);
-		return o is ButtonOverride b ? b.button.gameObject : o as GameObject ?? ((Component)o).gameObject;
+		var o = Find(path);
+		return o is ButtonOverride b ? b.button.gameObject : o is OprtimizeButtons ob ? ob.onDownHandler.gameObject : o as GameObject ?? ((Component)o).gameObject;
+	}
+
+	// A tap on what a field holds: a button's onClick and pointer handlers; where an OnDownHandler takes it (it acts on the
+	// finger's end), a finger down and up in its middle.
+	public static void Tap(string path)
+	{
+		var target = Target(path);
+		var r = target.GetComponent<OnDownHandler>()?.thisRect;
+		if (r != null)
+			Touch(target, CameraManager.get.UICamera.WorldToScreenPoint(r.TransformPoint(new Vector3(r.rect.x + r.rect.width / 2, r.rect.y + r.rect.height / 2, 0))));
+		else
+		{
+			EventSystem.Tap(target);
+			Frames(1);
+		}
 	}
 
 	// What is on the screen: the current menu and every visible text.
@@ -482,6 +514,8 @@ public static partial class Host
 		foreach (var t in canvas.GetComponentsInChildren<Text>())
 			if (!string.IsNullOrEmpty(t.text))
 				sb.AppendLine("  " + t.transform.parent?.name + "." + t.name + ": " + t.text.Replace("\n", " / "));
+		foreach (var t in canvas.GetComponentsInChildren<InputField>())
+			sb.AppendLine("  " + t.transform.parent?.name + "." + t.name + ": [" + t.text + "]");
 		foreach (var s in singletons.Values)
 			if (s.GetType().Name.StartsWith("Menu_") && !(s is ISubMenu) && s.gameObject.activeInHierarchy)
 				sb.AppendLine("  open: " + s.GetType().Name);
@@ -508,8 +542,29 @@ public static partial class Host
 		return words.Select(p => p.Split(',')).Select(p => new Vector2(float.Parse(p[0]), float.Parse(p[1]))).ToArray();
 	}
 
-	// One typed command; returns false on quit.
+	// Typing into an input field, as the keyboard does: the text, then the end of the edit, which the scene gives to MenuManager.RefreshWindows.
+	public static void TypeText(string path, string text)
+	{
+		Target(path).GetComponentInChildren<InputField>(true).text = text;
+		MenuManager.get.RefreshWindows(text);
+		Frames(1);
+	}
+
+	// One typed command; returns false on quit. A script or field that is not there is said, and the commands go on.
 	public static bool Command(string line)
+	{
+		try
+		{
+			return Run(line);
+		}
+		catch (NotFound e)
+		{
+			Out.WriteLine(e.Message);
+			return true;
+		}
+	}
+
+	static bool Run(string line)
 	{
 		var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		if (w.Length == 0 || w[0].StartsWith("#"))
@@ -520,13 +575,14 @@ public static partial class Host
 			case "frames": Frames(int.Parse(w[1])); break;
 			case "choose": Choose(w[1], int.Parse(w[2])); break;
 			case "escape": Escape(); break;
-			case "tap": EventSystem.Tap(Target(w[1])); Frames(1); break;
+			case "tap": Tap(w[1]); break;
 			case "touch": Touch(Target(w[1]), Points(w.Skip(2))); break;
+			case "type": TypeText(w[1], line.Substring(Math.Min(line.Length, line.IndexOf(w[1]) + w[1].Length + 1))); break;
 			case "drag": Drag(Points(w.Skip(1))); break;
 			case "screen": Out.Write(Screen()); break;
 			case "board": Out.Write(Board(w.Length > 1 ? int.Parse(w[1]) : 0)); break;
 			case "quit": return false;
-			default: Out.WriteLine("commands: press Script.Method [args], choose Script.field N, tap Script.field, touch Script.field x,y ..., frames N, escape, drag x,y x,y ..., screen, board [player], quit"); break;
+			default: Out.WriteLine("commands: press Script.Method [args], choose Script.field N, tap Script.field, touch Script.field x,y ..., type Script.field text, frames N, escape, drag x,y x,y ..., screen, board [player], quit"); break;
 		}
 		return !Application.quitRequested;
 	}

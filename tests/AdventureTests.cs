@@ -48,7 +48,7 @@ public class AdventureTests : Game
 	static void Confirm()
 	{
 		if (WindowsManager.get.ConformWindow.gameObject.activeSelf)
-			WindowsManager.get.ConformWindow.Conform();
+			Host.Command("press WindowsManager.ConformWindow.Conform");
 		Host.Frames(1);
 	}
 
@@ -57,7 +57,7 @@ public class AdventureTests : Game
 	{
 		for (int i = 0; i < n; i++)
 		{
-			Adv.upper.Skip();
+			Host.Command("press Menu_ADVENTURE.upper.Skip");
 			Confirm();
 			Confirm();
 		}
@@ -248,6 +248,19 @@ public class AdventureTests : Game
 		Assert.Equal(4, Store.get.GetMoney());
 		Assert.Contains("Button_text: LEVEL 4", Host.Screen());
 		Assert.False(DebugManager.ERROR);
+	}
+
+	[Fact]
+	public void ALevelButtonSelectsAnOpenLevelAndALockedOneRefuses()
+	{
+		Store.get.OffsetMoneyM100(1000);
+		Open("EGY_POLE_A");
+		Host.Command("tap ADV_LevelsWindow.lvls.2.button");
+		Assert.Contains("Button_text: LEVEL 1", Host.Screen());
+		Skip(1);
+		Assert.Contains("Button_text: LEVEL 2", Host.Screen());
+		Host.Command("tap ADV_LevelsWindow.lvls.0.button");
+		Assert.Contains("Button_text: LEVEL 1", Host.Screen());
 	}
 
 	// EXP for a level up (1000) is more than short plays score: this one victory is shown as WIN_A shows it.

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -67,6 +69,23 @@ public class MainMenuTests : Game
 		Assert.True(PlayerPrefs.HasKey("SessionData"));
 		Restart();
 		Assert.Equal(3, Menu_MAINMENU.get.DropMultyPlayer.dropDown.value);
+	}
+
+	[Fact]
+	public void ACommandNamingWhatIsNotThereSaysSoAndGoesOn()
+	{
+		var said = new StringWriter();
+		Host.Out = said;
+		try
+		{
+			Assert.True(Host.Command("press ReadyDisplay.StartClick"));
+			Assert.True(Host.Command("tap Menu_TOUR_TABLE.STAGES.5"));
+			Assert.Equal("not found: ReadyDisplay\nnot found: Menu_TOUR_TABLE.STAGES\n", said.ToString());
+		}
+		finally
+		{
+			Host.Out = Console.Out;
+		}
 	}
 
 	[Fact]

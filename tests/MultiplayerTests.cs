@@ -18,7 +18,7 @@ public class MultiplayerTests : Game
 		var split = Menu_2PLAYERS_SpleetScreen.get;
 		Assert.Same(split, MenuManager.get.currentMenuState);
 		Assert.Equal(new[] { "Leonardo", "Raphael", "Michelangelo", "Donatello" }, split.items.Select(i => i.nameInput.input.text));
-		split.items[0].nameInput.input.text = "Ann";
+		Host.Command("type Menu_2PLAYERS_SpleetScreen.items.0.nameInput Ann");
 		split.workParent.positions[1].SetRotation(2);
 		// three drags leave P2 on seat 0, P3 on seat 1, P1 on seat 2
 		var seats = split.workParent.positions;
@@ -50,9 +50,10 @@ public class MultiplayerTests : Game
 	static GameDotsBox[] Play(string startButton)
 	{
 		Host.Press(startButton);
+		Host.Frames(60);
 		var games = GameManager.get.currentGame.Cast<GameDotsBox>().ToArray();
-		foreach (var g in games)
-			g.uimanager.readyDispley.StartClick();
+		for (int i = 0; i < games.Length; i++)
+			Host.Command("tap GameManager.currentGame." + i + ".uimanager.readyDispley.BlockButton");
 		foreach (var g in games)
 			g.uimanager.readyDispley.AnimationComplete();
 		Host.Frames(100);
@@ -72,17 +73,16 @@ public class MultiplayerTests : Game
 	{
 		Host.Press("Menu_MAINMENU.AdventureTimeChallange");
 		Host.Choose("Menu_TIMECHALLANGE.DropDown_Difficul", 2);
-		Menu_TIMECHALLANGE.get.Input_Name.input.text = "Ann";
-		Host.Press("MenuManager.RefreshWindows");
+		Host.Command("type Menu_TIMECHALLANGE.Input_Name  Ann Lee ");
 		var game = Play("Menu_TIMECHALLANGE.StartGame").Single();
 		Assert.Equal(6, game.map.CellsWidth - 2);
 		Score(game, 600);
 		Assert.IsType<WIN_T>(WindowsManager.get.WIN.currentWin);
 		Host.Press("SessionManager.EscapeCloseLevels");
-		Assert.Equal("Ann", Menu_TIMECHALLANGE.get.LEADERBOADRD[0].transform.GetChild(0).GetComponent<Text>().text);
+		Assert.Equal("Ann Lee", Menu_TIMECHALLANGE.get.LEADERBOADRD[0].transform.GetChild(0).GetComponent<Text>().text);
 		Restart();
 		Assert.Equal(Difficult.Hard, SessionManager.get.MenuStates.TC_Difficul);
-		Assert.Equal("Ann", SessionManager.get.GetGroupTimeChallangeRecord(GameType.DotsBox, Difficult.Hard, 6, 6, 500).Single().PlayerName);
+		Assert.Equal("Ann Lee", SessionManager.get.GetGroupTimeChallangeRecord(GameType.DotsBox, Difficult.Hard, 6, 6, 500).Single().PlayerName);
 	}
 
 	[Theory]
@@ -108,13 +108,14 @@ public class MultiplayerTests : Game
 		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
 		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
 		Host.Press("Menu_FREESTYLE.StartGame");
+		Host.Frames(60);
 		var games = GameManager.get.currentGame.Cast<GameDotsBox>().ToArray();
 		Assert.Equal(3, games.Select(g => g.gameCamera.rect).Distinct().Count());
-		games[0].uimanager.readyDispley.StartClick();
-		games[1].uimanager.readyDispley.StartClick();
+		Host.Command("tap GameManager.currentGame.0.uimanager.readyDispley.BlockButton");
+		Host.Command("tap GameManager.currentGame.1.uimanager.readyDispley.BlockButton");
 		Host.Frames(10);
 		Assert.False(games[0].uimanager.readyDispley.states[2].activeSelf);
-		games[2].uimanager.readyDispley.StartClick();
+		Host.Command("tap GameManager.currentGame.2.uimanager.readyDispley.BlockButton");
 		Assert.True(games[0].uimanager.readyDispley.states[2].activeSelf);
 		foreach (var g in games)
 			g.uimanager.readyDispley.AnimationComplete();
@@ -144,7 +145,7 @@ public class MultiplayerTests : Game
 		for (int s = 1; s >= 0; s--)
 		{
 			Host.Press("Menu_TOUR_TABLE.SetStage", s.ToString());
-			table.STAGES[s].Rounds[0].OpenMapEditor();
+			Host.Command("press Menu_TOUR_TABLE.STAGES." + s + ".Rounds.0.OpenMapEditor");
 			Host.Press("MenuManager.CloseCurrent");
 		}
 		// round 1: Donatello-Raphael, round 2: Michelangelo-Leonardo, final: Michelangelo-Raphael
@@ -165,7 +166,7 @@ public class MultiplayerTests : Game
 		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
 		Assert.True(Menu_TOUR_TYPE.get.OLDGAME_OBJECT.activeSelf);
 		Host.Press("Menu_TOUR_TYPE.CreateNewGame");
-		WindowsManager.get.ConformWindow.Conform();
+		Host.Command("press WindowsManager.ConformWindow.Conform");
 		Assert.True(Menu_TOUR_TYPE.get.NEWGAME_OBJECT.activeSelf);
 	}
 

@@ -53,6 +53,7 @@ public class ShopTests : Game, IDisposable
 		Store.get.SetUnlock(Store.get)("ENV_LUXOR");
 		Coins(10);
 		Host.Press("Menu_MAINMENU.OpenShop");
+		Host.Frames(30);
 		var screen = Host.Screen();
 		Assert.Contains("menu: ShopWindow", screen);
 		Assert.Contains("HorisontalCategoryNames0: ENVEROMENT", screen);
@@ -60,15 +61,15 @@ public class ShopTests : Game, IDisposable
 		Assert.Contains("EnvItem(Clone).ItemNameText: LUXOR", screen);
 		Assert.Contains("DotItem(Clone).ItemNameText: ROUND", screen);
 		Assert.Contains("DotItem(Clone).LatestText: LATEST", screen);
-		ShopWindow.get.UpgradeButton.methods.Invoke();
+		Host.Command("tap ShopWindow.UpgradeButton");
 		Assert.Contains("ConformWindow.text: Do you want to spend 20", Host.Screen());
-		WindowsManager.get.ConformWindow.Conform();
+		Host.Command("press WindowsManager.ConformWindow.Conform");
 		Assert.Contains("MessageWindow.text: You not have enough", Host.Screen());
 		Assert.Equal(0, Store.get.GetPaid("ENV_LUXOR"));
-		WindowsManager.get.MessageWindow.Close();
+		Host.Command("press WindowsManager.MessageWindow.Close");
 		Coins(15);
-		ShopWindow.get.UpgradeButton.methods.Invoke();
-		WindowsManager.get.ConformWindow.Conform();
+		Host.Command("tap ShopWindow.UpgradeButton");
+		Host.Command("press WindowsManager.ConformWindow.Conform");
 		Host.Frames(1);
 		Assert.Equal(5, Store.get.GetMoney());
 		Assert.Equal(1, Store.get.GetPaid("ENV_LUXOR"));
