@@ -119,5 +119,50 @@ public class ExtensionTests : Game
 		Assert.True(Bricks());
 	}
 
+	// A line of four dots without items, in a row (LINE, bonus 5) or a square (BOX, bonus 10), on a board played anew until it has one.
+	VectorI[] PlayToAShape(params int[] bonuses)
+	{
+		VectorI[] line;
+		for (Play(bonuses); (line = Lines(G, 4).FirstOrDefault(l => l.All(c => G.GRID(c).Extension is null) && l.Select(c => c.x).Distinct().Count() * l.Select(c => c.y).Distinct().Count() == 4)) == null; Play(bonuses))
+			Restart();
+		return line;
+	}
+
+	static bool Box(VectorI[] line) => line.Select(c => c.x).Distinct().Count() == 2;
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void ALineInAShapeScoresTheShapesBonusOnlyWithTheShapeButtonOn(bool off)
+	{
+		var line = PlayToAShape(off ? new[] { 3 } : new int[0]);
+		DragALine(line);
+		Assert.Equal(12 + (off ? 0 : Box(line) ? 10 : 5), UI.memoryScore.Get());
+	}
+
+	// the shape made in a game is new in the adventure's level-up window; a skill point raises its bonus by 10 %, kept after a restart
+	[Fact]
+	public void AShapeMadeIsListedForLevelUpAndItsUpgradeIsKept()
+	{
+		var line = PlayToAShape();
+		DragALine(line);
+		Restart();
+		Host.Press("Menu_MAINMENU.AdventureOpen");
+		Host.Press("ADV_UPPER.ShowLevels");
+		Assert.Contains("NameText: " + (Box(line) ? "BOX" : "LINE"), Host.Screen());
+		Assert.Contains("UpNew.UpNewText: NEW", Host.Screen());
+		Assert.Contains("SkillPointsText: SKILL POINT 1", Host.Screen());
+		Host.Press("LEVELSUP_item_buttons.OnButton");
+		WindowsManager.get.ConformWindow.Conform();
+		Host.Frames(30);
+		Host.Escape();
+		Restart();
+		Host.Press("Menu_MAINMENU.AdventureOpen");
+		Host.Press("ADV_UPPER.ShowLevels");
+		Assert.Contains("SkillPointsText: SKILL POINT 0", Host.Screen());
+		Assert.Contains("CostText: " + (Box(line) ? 11 : 6), Host.Screen());
+		Assert.DoesNotContain("UpNew", Host.Screen());
+	}
+
 	static bool Bricks() => Dots(G).Count(d => d is Dot_BrickCustom) >= 4;
 }
