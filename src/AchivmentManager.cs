@@ -23,6 +23,18 @@ internal class AchivmentManager : MonoBehaviour
                 break;
             }
         }
+        // each combo that a game's UIDotsBox reaches completes a step of its achievement
+        StaticField<EventsManager>.get.OtherEvents.OnLevelPreCache += (s, level) =>
+        {
+            var ui = level.targetGame.uimanager;
+            int combo = 1;
+            level.targetGame.EVENTS.GameEvents.OnUIUpdate += (sender, e) =>
+            {
+                if (ui.comboMulty > combo)
+                    полчитькомбу(sender, e, GetAchiveName("COMBO X" + ui.comboMulty));
+                combo = ui.comboMulty;
+            };
+        };
     }
 
     private void ShowCompletedAchive(LocalAchive localAchive)

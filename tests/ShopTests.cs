@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Assets.Online;
@@ -141,19 +142,20 @@ public class ShopTests : Game, IDisposable
 	}
 
 	[Fact]
-	public void CompletedAchievementLineIsShownForItsTime()
+	public void AComboInAGameCompletesItsAchievementWhoseLineIsShownForItsTime()
 	{
-		var manager = AchivmentPlayAdaper.get.GetComponentInChildren<AchivmentManager>();
-		var achive = new LocalAchive { name = "First blast", totalStep = 2 };
-		var step = typeof(AchivmentManager).GetMethod("полчитькомбу", BindingFlags.Instance | BindingFlags.NonPublic);
-		step.Invoke(manager, new object[] { null, null, achive });
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Press("Menu_FREESTYLE.StartGame");
+		Host.Press("ReadyDisplay.AnimationComplete");
+		Host.Frames(100);
+		Assert.DoesNotContain("AchivmentScreenLine", Host.Screen());
+		// the first line raises the combo to x2
+		var game = (GameDotsBox)GameManager.get.currentGame[0];
+		Host.Drag(Lines(game, 3, true).First().Select(c => Host.Cell(c.x, c.y)).ToArray());
 		Host.Frames(1);
-		Assert.DoesNotContain("First blast", Host.Screen());
-		step.Invoke(manager, new object[] { null, null, achive });
-		Host.Frames(1);
-		Assert.Contains("AchivmentScreenLine.text: First blast", Host.Screen());
+		Assert.Contains("AchivmentScreenLine.text: COMBO X2", Host.Screen());
 		Host.Frames(260);
-		Assert.DoesNotContain("First blast", Host.Screen());
+		Assert.DoesNotContain("AchivmentScreenLine", Host.Screen());
 	}
 
 	[Fact]
