@@ -59,6 +59,15 @@ public class MultiplayerTests : Game
 		return games;
 	}
 
+	// A free-style game for the players of drop-down option n.
+	static GameDotsBox[] FreeStyle(int n)
+	{
+		Host.Choose("Menu_MAINMENU.DropMultyPlayer", n);
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		return Play("Menu_FREESTYLE.StartGame");
+	}
+
 	// The board's own scoring, as the blasted lines call it, and the frames until the result window.
 	static void Score(GameDotsBox game, int score)
 	{
@@ -186,12 +195,33 @@ public class MultiplayerTests : Game
 	}
 
 	[Fact]
+	public void FourPlayersPlayFreeStyleAndATournamentRoundOnFourScreens()
+	{
+		var games = FreeStyle(3);
+		// each board lists the three others
+		Assert.Equal(new[] { "Leonardo", "Raphael", "Michelangelo" }, ((UIDotsBox)games[3].uimanager).MultiPlayers_lines.Select(l => l.PlayerIDText.text));
+		Score(games[3], 600);
+		Host.Press("SessionManager.EscapeCloseLevels");
+		Host.Press("MenuManager.CloseCurrent");
+		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
+		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
+		Host.Press("Menu_TOUR_TYPE.SelectPlayersCount", "0");
+		Host.Press("MenuManager.CloseCurrent");
+		Host.Press("Menu_TOUR_TYPE.NextPage");
+		for (int s = 1; s >= 0; s--)
+		{
+			Host.Press("Menu_TOUR_TABLE.SetStage", s.ToString());
+			Menu_TOUR_TABLE.get.STAGES[s].Rounds[0].OpenMapEditor();
+			Host.Press("MenuManager.CloseCurrent");
+		}
+		Score(Play("Menu_TOUR_TABLE.StartGame")[2], 600);
+		Assert.Equal(4, GameManager.get.currentGame.Count);
+	}
+
+	[Fact]
 	public void PlayersReachingTheGoalTogetherAreRankedByScore()
 	{
-		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
-		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
-		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
-		var games = Play("Menu_FREESTYLE.StartGame");
+		var games = FreeStyle(1);
 		games[0].uimanager.AddScore(600);
 		Score(games[1], 700);
 		Assert.True(games[1].m_Win);
@@ -201,10 +231,7 @@ public class MultiplayerTests : Game
 	[Fact]
 	public void TheLastPlayerGetsTwentySecondsOfLastChance()
 	{
-		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
-		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
-		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
-		var games = Play("Menu_FREESTYLE.StartGame");
+		var games = FreeStyle(1);
 		games[1].uimanager.AddScore(300);
 		games[1].LOST = true;
 		Host.Frames(50);
