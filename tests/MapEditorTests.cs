@@ -273,6 +273,29 @@ public class MapEditorTests : Game
 	}
 
 	[Fact]
+	public void ACleaningMapIsListedAfterARestartAndPlayed()
+	{
+		OpenMaps();
+		Plus();
+		Host.Choose("Menu_MAPPARAMS.DropDown_Goal", 4);
+		Back();
+		Back();
+		Assert.Equal(GoalType.Cleaning, MapDataManager.get.loadedMaps.Single().MapParamsStruct.goal[0]);
+		Restart();
+		OpenMaps();
+		Assert.Contains("open: Menu_MAPSELECT", Host.Screen());
+		Assert.Equal("GOAL_CLEANING", Menu_MAPSELECT.get.GetComponentsInChildren<MapPage_Item>()[1].mapGoalsSprite.sprite.name);
+		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
+		Menu_MAPSELECT.get.BackAction();
+		Host.Frames(30);
+		Host.Press("Menu_FREESTYLE.StartGame");
+		Host.Press("ReadyDisplay.AnimationComplete");
+		Host.Frames(100);
+		Assert.Equal(GoalType.Cleaning, GameManager.get.currentGame.Single().map.MapParamsStruct.goal[0]);
+		Assert.False(DebugManager.ERROR);
+	}
+
+	[Fact]
 	public void ASavedMapIsPlayedInATournamentRound()
 	{
 		OpenMaps();
