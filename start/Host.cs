@@ -222,8 +222,8 @@ public static partial class Host
 	}
 
 	// A scene object in the data: {"name": "...", "with": ["Animator", ...], "children": [ ... ], "set": { ... }, "position":
-	// [x, y, z] (local), "layer": n, "active": false}, made under
-	// the script it fills. "set" gives field values: {"field": value} for every component of the object that has that field
+	// [x, y, z] (local), "layer": n, "active": false, "prefab": true}, made under
+	// the script it fills ("prefab": under the inactive prefab root, out of the scene). "set" gives field values: {"field": value} for every component of the object that has that field
 	// (or a public property of a Unity type, e.g. "text"), or {"Component": {"field": value}} for one component. A string
 	// "#Name" is the object built under that name in the same data, linked once the whole value is read.
 	static Transform loading;
@@ -256,7 +256,7 @@ public static partial class Host
 	static GameObject BuildOne(JsonElement e, Transform parent)
 	{
 		var go = new GameObject(e.GetProperty("name").GetString(), typeof(RectTransform));
-		go.transform.SetParent(parent, false);
+		go.transform.SetParent(e.TryGetProperty("prefab", out _) ? prefabs.transform : parent, false);
 		built[go.name] = go;
 		if (e.TryGetProperty("position", out var at))
 			go.transform.localPosition = new Vector3(at[0].GetSingle(), at[1].GetSingle(), at.GetArrayLength() > 2 ? at[2].GetSingle() : 0);

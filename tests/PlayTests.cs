@@ -11,10 +11,12 @@ public class PlayTests : Game
 	}
 
 	// Free style for one player from the main menu, with the goal of that drop-down index; the start animation ends.
-	static GameDotsBox Play(int goal = 0, System.Action<Map> edit = null)
+	static GameDotsBox Play(int goal = 0, System.Action<Map> edit = null, bool hard = false)
 	{
 		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
 		Host.Choose("MapConfig.DropDown_Goal", goal);
+		if (hard)
+			Host.Choose("MapConfig.DropDown_Difficul", 2);
 		if (edit != null)
 		{
 			Dictionary<string, int> bonuses = null;
@@ -203,6 +205,21 @@ public class PlayTests : Game
 			Assert.True(GoalManager.get.GoalChecker[game][0].target > 0);
 			if (Line(game, 3) is VectorI[] line)
 				Drag(line);
+			Host.Press("SessionManager.EscapeCloseLevels");
+			Host.Frames(60);
+		}
+	}
+
+	[Fact]
+	public void TheBrickAndMovePrefabsOutliveEachHardGame()
+	{
+		// the game closes and destroys its own objects; the prefabs that make its bricks and MOVE dots stay for the next game
+		for (int i = 0; i < 2; i++)
+		{
+			var game = Play(0, null, true);
+			Assert.Equal(1, game.currentSession.map.MapParamsStruct.GetBonus("TO_BRICK").Value.CurrentValue);
+			Assert.True(UI.CallonLevelCache.OfType<DOT_TO_BRICKS>().Single().prefab != null);
+			Assert.True(game.DYNAMIC.MOVE_prefab != null && game.DYNAMIC.MOVEDestr_prefab != null);
 			Host.Press("SessionManager.EscapeCloseLevels");
 			Host.Frames(60);
 		}
