@@ -63,7 +63,7 @@ public class AdventureTests : Game
 		}
 	}
 
-	static void CompletePoleA()
+	internal static void CompletePoleA()
 	{
 		for (int i = 0; i < 5; i++)
 			Play();
@@ -80,6 +80,22 @@ public class AdventureTests : Game
 		Assert.True(Adv.GetAllow("EGY_POLE_A"));
 		Assert.False(Adv.GetAllow("EGY_NEED_A"));
 		Assert.False(Adv.GetAllow("EGY_POLE_B"));
+	}
+
+	[Fact]
+	public void ALockedNodeSaysHowManyStarsItNeedsInEachLanguage()
+	{
+		Open();
+		var texts = new HashSet<string>();
+		for (int i = 0; i < TranslateManager.get.GetKeys().Length; i++)
+		{
+			Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_A");
+			texts.Add(Adv.upper.consoleText.text);
+			Host.Press("TranslateManager.SetNextLanguage");
+		}
+		Assert.False(Adv.LevelsWindow.NowOpen);
+		Assert.Contains("YOU NEED 1 STAR ON EVERY LEVEL BEFORE", texts);
+		Assert.Equal(TranslateManager.get.GetKeys().Length, texts.Count);
 	}
 
 	[Fact]
@@ -222,7 +238,7 @@ public class AdventureTests : Game
 		CompletePoleA();
 		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_K");
 		Adv.LevelsWindow.UseItem();
-		Assert.Contains("MessageWindow.text: YOU DON'T HAVE", Host.Screen());
+		Assert.Contains("MessageWindow.text: YOU DON'T HAVE [0] METROPOLIS VISITOR'S KEY", Host.Screen());
 		Assert.False(Adv.GetComple("EGY_NEED_K"));
 		Adv.LevelsWindow.BackAction();
 		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_A");

@@ -48,10 +48,15 @@ public class ShopTests : Game, IDisposable
 	[Fact]
 	public void ShopListsUnlockedItemsAndBuysWithCoins()
 	{
-		PlayerPrefs.SetInt("Shop", 0);
-		Store.get.SetUnlock(Store.get)("DOT_ROUND");
-		Store.get.SetUnlock(Store.get)("ENV_LUXOR");
-		Coins(10);
+		Host.Press("Menu_MAINMENU.OpenShop");
+		Assert.DoesNotContain("menu: ShopWindow", Host.Screen());
+		// pole A won with 3 stars a level unlocks its shop items (and gives 5 coins)
+		Host.Press("Menu_MAINMENU.AdventureOpen");
+		Host.Frames(30);
+		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_POLE_A");
+		AdventureTests.CompletePoleA();
+		Host.Press("MenuManager.CloseCurrent");
+		Coins(5);
 		Host.Press("Menu_MAINMENU.OpenShop");
 		var screen = Host.Screen();
 		Assert.Contains("menu: ShopWindow", screen);
