@@ -126,6 +126,17 @@ public class PlayTests : Game
 	}
 
 	[Fact]
+	public void AnEasyGameShowsItsFiveHealthDots()
+	{
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Choose("MapConfig.DropDown_Difficul", 0);
+		Host.Press("Menu_FREESTYLE.StartGame");
+		Host.Frames(100);
+		Assert.Equal(5, UI.Health);
+		Assert.Equal(5, UI.HealthBar.dots.Count(d => d.activeSelf));
+	}
+
+	[Fact]
 	public void WithoutMovesTheCountdownCostsHealthUntilTheAgainWindow()
 	{
 		var game = Play(0, NoMoves);
