@@ -1,4 +1,5 @@
 // The start, for the game board: where a board cell is on the screen, for drags and touches, and the board as text.
+using System;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -8,26 +9,43 @@ public static partial class Host
 	// The screen point of cell x, y of a player's board.
 	public static Vector2 Cell(int x, int y, int player = 0)
 	{
-		var game = GameManager.get.currentGame[player];
-		return game.worldGenerator.TargetGame.gameCamera.WorldToScreenPoint(game.worldGenerator.GetGridWorldPos(new VectorI(x, y)));
+		return Cell(GameManager.get.currentGame[player].worldGenerator, x, y);
 	}
 
-	// A player's board, top row first: each dot by the first letter of its type (# for a block, a moving or goal dot) with the
-	// screen point of its cell, for drags (a turned board's rows and columns run any way on the screen); . where there is none.
-	public static string Board(int player = 0)
+	static Vector2 Cell(MapWorldGenerator world, int x, int y)
 	{
-		if (player >= GameManager.get.currentGame.Count)
-			return "no board\n";
-		var game = (GameDotsBox)GameManager.get.currentGame[player];
-		var map = game.currentSession.map;
+		return world.TargetGame.gameCamera.WorldToScreenPoint(world.GetGridWorldPos(new VectorI(x, y)));
+	}
+
+	// The rows of a map, top first: each cell by its letter (none: .) with its screen point.
+	static string Rows(Map map, MapWorldGenerator world, Func<int, int, string> letter)
+	{
 		var sb = new StringBuilder();
 		for (int y = map.CellsHeight - 1; y >= 0; y--)
 			sb.AppendLine("y " + y + ": " + string.Join(" ", Enumerable.Range(0, map.CellsWidth).Select(x =>
 			{
-				var dot = game.GRID(x, y);
-				var at = Cell(x, y, player);
-				return dot == null ? "." : (dot.CompareID < GameManager.get.DotInfo.Length ? GameManager.get.DotInfo[dot.CompareID].Name.Substring(0, 1) : "#") + "@" + (int)at.x + "," + (int)at.y;
+				var at = Cell(world, x, y);
+				return letter(x, y) is string l ? l + "@" + (int)at.x + "," + (int)at.y : ".";
 			})));
 		return sb.ToString();
+	}
+
+	// A player's board, top row first: each dot by the first letter of its type (# for a block, a moving or goal dot) with the
+	// screen point of its cell, for drags (a turned board's rows and columns run any way on the screen); . where there is none.
+	// With no game on, the map editor's board: o a dot cell, g one with a goal mark, w a wall.
+	public static string Board(int player = 0)
+	{
+		if (GameManager.get.currentGame.Count == 0 && Menu_MAPEDIT.get.gameObject.activeInHierarchy)
+		{
+			var edit = Menu_MAPEDIT.get.m_map;
+			var goal = edit.MapParamsStruct.goal[0];
+			return Rows(edit, Menu_MAPEDIT.get.mapWorldGenerator, (x, y) => !edit.Cells[x, y].AllowDots ? "w" : (goal == GoalType.Destroy ? edit.Cells[x, y].MissionDestroyCount
+				: goal == GoalType.Cleaning ? edit.Cells[x, y].MissionaCleaningCount : goal == GoalType.Supply && edit.Cells[x, y].MissionTransferObjectHave ? 1 : 0) > 0 ? "g" : "o");
+		}
+		if (player >= GameManager.get.currentGame.Count)
+			return "no board\n";
+		var game = (GameDotsBox)GameManager.get.currentGame[player];
+		return Rows(game.currentSession.map, game.worldGenerator, (x, y) => game.GRID(x, y) is Dot dot
+			? dot.CompareID < GameManager.get.DotInfo.Length ? GameManager.get.DotInfo[dot.CompareID].Name.Substring(0, 1) : "#" : null);
 	}
 }

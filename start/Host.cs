@@ -537,9 +537,11 @@ public static partial class Host
 		return sb.ToString();
 	}
 
+	// Screen points "x,y", or the path of a UI object for the point where it stands, e.g. Menu_MAPSELECT.items.1 (a map list slot).
 	static Vector2[] Points(IEnumerable<string> words)
 	{
-		return words.Select(p => p.Split(',')).Select(p => new Vector2(float.Parse(p[0]), float.Parse(p[1]))).ToArray();
+		return words.Select(p => p.Split(',')).Select(p => p.Length == 2 ? new Vector2(float.Parse(p[0]), float.Parse(p[1]))
+			: (Vector2)CameraManager.get.UICamera.WorldToScreenPoint(Target(p[0]).transform.position)).ToArray();
 	}
 
 	// Typing into an input field, as the keyboard does: the text, then the end of the edit, which the scene gives to MenuManager.RefreshWindows.

@@ -6,16 +6,10 @@ using Xunit;
 
 public class MapEditorTests : Game
 {
-	static Vector2 Screen(RectTransform rect, Vector3 local)
+	// A finger on the map list, down on the first map slot (where its item stands, e.g. "1") or object, through the others.
+	static void OnList(params string[] at)
 	{
-		return CameraManager.get.UICamera.WorldToScreenPoint(rect.TransformPoint(local));
-	}
-
-	// Slot i of the map list's 4x4 page.
-	static Vector2 Slot(int i)
-	{
-		var r = Menu_MAPSELECT.get.ItemParent.rect;
-		return Screen(Menu_MAPSELECT.get.ItemParent, new Vector3(r.x + (i % 4 + 0.5f) * r.width / 4, r.y + r.height - (i / 4 + 0.5f) * r.height / 4, 0));
+		Host.Command("touch Menu_MAPSELECT.SelectRectOnDown " + string.Join(" ", at.Select(a => "Menu_MAPSELECT." + (char.IsDigit(a[0]) ? "items." : "") + a)));
 	}
 
 	// Cell x, y of the editor's board.
@@ -47,7 +41,7 @@ public class MapEditorTests : Game
 	// "+" makes a map and opens it in the editor with its parameters window.
 	static void Plus()
 	{
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(MapDataManager.get.loadedMaps.Count + 1));
+		OnList((MapDataManager.get.loadedMaps.Count + 1).ToString());
 		Host.Frames(30);
 	}
 
@@ -95,13 +89,13 @@ public class MapEditorTests : Game
 		NewMap();
 		Menu_MAPSELECT.get.currentSelected.DysplayName = "A";
 		NewMap();
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
+		OnList("1");
 		Assert.Equal("A", Menu_MAPSELECT.get.currentSelected.DysplayName);
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(2), Slot(1));
+		OnList("2", "1");
 		Assert.Equal(new[] { "New Map", "A" }, Names);
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1), Screen(Menu_MAPSELECT.get.DublicateOnDown.thisRect, Vector3.zero));
+		OnList("1", "DublicateOnDown");
 		Assert.Equal(new[] { "New Map", "New Map", "A" }, Names);
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(3), Screen(Menu_MAPSELECT.get.DeleteOnDown.thisRect, Vector3.zero));
+		OnList("3", "DeleteOnDown");
 		Assert.Contains("Do you want to Delete A ?", Host.Screen());
 		WindowsManager.get.ConformWindow.Conform();
 		Host.Frames(2);
@@ -121,13 +115,13 @@ public class MapEditorTests : Game
 		Assert.True(items[1].Text_MapName.gameObject.activeSelf);
 		// a page holds the random map slot and 15 maps: the 16th map's "+" is on the next page
 		Host.Press("Menu_MAPSELECT.PageRight_DO");
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
+		OnList("1");
 		Host.Frames(30);
 		Assert.Same(Menu_MAPPARAMS.get, MenuManager.get.currentMenuState);
 		Back();
 		Back();
 		Assert.Equal(16, MapDataManager.get.loadedMaps.Count);
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(0));
+		OnList("0");
 		Host.Frames(30);
 		Assert.False(Menu_MAPSELECT.get.nowOpen);
 		Assert.Null(Menu_FREESTYLE.get.mapSelector.mapSelected);
@@ -262,7 +256,7 @@ public class MapEditorTests : Game
 		Back();
 		Restart();
 		OpenMaps();
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
+		OnList("1");
 		Menu_MAPSELECT.get.BackAction();
 		Host.Frames(30);
 		Host.Press("Menu_FREESTYLE.StartGame");
@@ -287,7 +281,7 @@ public class MapEditorTests : Game
 		OpenMaps();
 		Assert.Contains("open: Menu_MAPSELECT", Host.Screen());
 		Assert.Equal("GOAL_CLEANING", Menu_MAPSELECT.get.GetComponentsInChildren<MapPage_Item>()[1].mapGoalsSprite.sprite.name);
-		Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
+		OnList("1");
 		Menu_MAPSELECT.get.BackAction();
 		Host.Frames(30);
 		Host.Press("Menu_FREESTYLE.StartGame");
@@ -321,7 +315,7 @@ public class MapEditorTests : Game
 			table.STAGES[stage].Rounds[0].OpenMapEditor();
 			Host.Frames(30);
 			Tap(table.mapSelector.buttonOverride);
-			Host.Touch(Menu_MAPSELECT.get.SelectRectOnDown.gameObject, Slot(1));
+			OnList("1");
 			Menu_MAPSELECT.get.BackAction();
 			Host.Frames(30);
 			Back();
