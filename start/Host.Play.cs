@@ -39,8 +39,14 @@ public static partial class Host
 		{
 			var edit = Menu_MAPEDIT.get.m_map;
 			var goal = edit.MapParamsStruct.goal[0];
-			return Rows(edit, Menu_MAPEDIT.get.mapWorldGenerator, (x, y) => !edit.Cells[x, y].AllowDots ? "w" : (goal == GoalType.Destroy ? edit.Cells[x, y].MissionDestroyCount
-				: goal == GoalType.Cleaning ? edit.Cells[x, y].MissionaCleaningCount : goal == GoalType.Supply && edit.Cells[x, y].MissionTransferObjectHave ? 1 : 0) > 0 ? "g" : "o");
+			return Rows(edit, Menu_MAPEDIT.get.mapWorldGenerator, (x, y) =>
+			{
+				var c = edit.Cells[x, y];
+				if (!c.AllowDots)
+					return "w";
+				bool mark = goal == GoalType.Destroy ? c.MissionDestroyCount > 0 : goal == GoalType.Cleaning ? c.MissionaCleaningCount > 0 : goal == GoalType.Supply && c.MissionTransferObjectHave;
+				return mark ? "g" : "o";
+			});
 		}
 		if (player >= GameManager.get.currentGame.Count)
 			return "no board\n";

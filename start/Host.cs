@@ -498,12 +498,18 @@ public static partial class Host
 		var target = Target(path);
 		var r = target.GetComponent<OnDownHandler>()?.thisRect;
 		if (r != null)
-			Touch(target, CameraManager.get.UICamera.WorldToScreenPoint(r.TransformPoint(new Vector3(r.rect.x + r.rect.width / 2, r.rect.y + r.rect.height / 2, 0))));
+			Touch(target, Middle(r));
 		else
 		{
 			EventSystem.Tap(target);
 			Frames(1);
 		}
+	}
+
+	// Where a UI object is on the screen: the middle of its rect.
+	static Vector2 Middle(RectTransform r)
+	{
+		return CameraManager.get.UICamera.WorldToScreenPoint(r.TransformPoint(new Vector3(r.rect.x + r.rect.width / 2, r.rect.y + r.rect.height / 2, 0)));
 	}
 
 	// What is on the screen: the current menu and every visible text.
@@ -537,11 +543,11 @@ public static partial class Host
 		return sb.ToString();
 	}
 
-	// Screen points "x,y", or the path of a UI object for the point where it stands, e.g. Menu_MAPSELECT.items.1 (a map list slot).
+	// Screen points "x,y", or the path of a UI object for the middle of it, e.g. Menu_MAPSELECT.items.1 (a map list slot).
 	static Vector2[] Points(IEnumerable<string> words)
 	{
 		return words.Select(p => p.Split(',')).Select(p => p.Length == 2 ? new Vector2(float.Parse(p[0]), float.Parse(p[1]))
-			: (Vector2)CameraManager.get.UICamera.WorldToScreenPoint(Target(p[0]).transform.position)).ToArray();
+			: Middle((RectTransform)Target(p[0]).transform)).ToArray();
 	}
 
 	// Typing into an input field, as the keyboard does: the text, then the end of the edit, which the scene gives to MenuManager.RefreshWindows.
