@@ -491,14 +491,14 @@ public static partial class Host
 		return o is ButtonOverride b ? b.button.gameObject : o is OprtimizeButtons ob ? ob.onDownHandler.gameObject : o as GameObject ?? ((Component)o).gameObject;
 	}
 
-	// A tap on what a field holds: a button's onClick and pointer handlers; where an OnDownHandler takes it (it acts on the
-	// finger's end), a finger down and up in its middle.
+	// A tap on what a field holds: a button's onClick and pointer handlers; where an OnDownHandler takes it, on the object
+	// or above it (it acts on the finger), a finger down and up in its middle.
 	public static void Tap(string path)
 	{
 		var target = Target(path);
-		var r = target.GetComponent<OnDownHandler>()?.thisRect;
-		if (r != null)
-			Touch(target, Middle(r));
+		var down = target.GetComponentInParent<OnDownHandler>();
+		if (down != null)
+			Touch(target, Middle(down.gameObject == target ? down.thisRect : (RectTransform)target.transform));
 		else
 		{
 			EventSystem.Tap(target);

@@ -14,7 +14,13 @@ public class AdventureTests : Game
 		Host.Press("Menu_MAINMENU.AdventureOpen");
 		Host.Frames(30);
 		if (pole != null)
-			Host.Press("Menu_ADVENTURE.CallLevelWindow", pole);
+			Node(pole);
+	}
+
+	// A tap on a node of the map, by its name (the nodes in the order of the map's data).
+	internal static void Node(string name)
+	{
+		Host.Command("tap Menu_ADVENTURE.mapItems." + System.Array.IndexOf(new[] { "EGY_POLE_A", "EGY_NEED_A", "EGY_NEED_K", "EGY_POLE_B" }, name) + ".button");
 	}
 
 	// The level window's start button, then the tap that closes the mission text.
@@ -94,7 +100,7 @@ public class AdventureTests : Game
 		var texts = new HashSet<string>();
 		for (int i = 0; i < TranslateManager.get.GetKeys().Length; i++)
 		{
-			Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_A");
+			Node("EGY_NEED_K");
 			texts.Add(Adv.upper.consoleText.text);
 			Host.Press("TranslateManager.SetNextLanguage");
 		}
@@ -106,8 +112,13 @@ public class AdventureTests : Game
 	[Fact]
 	public void APoleOpensItsLevelsWindowWithTheGoal()
 	{
-		Open("EGY_POLE_A");
+		// a tap on the map beside the node's button only drags the map
+		Open();
+		Host.Command("tap Menu_ADVENTURE.mapItems.0");
+		Assert.False(Adv.LevelsWindow.NowOpen);
+		Node("EGY_POLE_A");
 		Assert.True(Adv.LevelsWindow.NowOpen);
+		Assert.Contains("Sub0.Button_text: LEVEL 1", Host.Screen());
 		var screen = Host.Screen();
 		Assert.Contains("LevelsCound_text: 0/5", screen);
 		Assert.Contains("GoalText: SCORE : 50", screen);
@@ -224,7 +235,7 @@ public class AdventureTests : Game
 	{
 		Open("EGY_POLE_A");
 		CompletePoleA();
-		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_A");
+		Node("EGY_NEED_A");
 		Adv.LevelsWindow.UseItem();
 		Confirm();
 		Assert.True(Adv.GetComple("EGY_NEED_A"));
@@ -241,18 +252,18 @@ public class AdventureTests : Game
 	{
 		Open("EGY_POLE_A");
 		CompletePoleA();
-		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_K");
+		Node("EGY_NEED_K");
 		Adv.LevelsWindow.UseItem();
 		Assert.Contains("MessageWindow.text: YOU DON'T HAVE [0] METROPOLIS VISITOR'S KEY", Host.Screen());
 		Assert.False(Adv.GetComple("EGY_NEED_K"));
 		Adv.LevelsWindow.BackAction();
-		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_A");
+		Node("EGY_NEED_A");
 		Adv.LevelsWindow.UseItem();
 		Confirm();
 		Adv.LevelsWindow.BackAction();
 		Host.Frames(5);
 		Assert.True(Adv.ItemAllow("METRO_KEY"));
-		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_NEED_K");
+		Node("EGY_NEED_K");
 		Adv.LevelsWindow.UseItem();
 		Confirm();
 		Assert.True(Adv.GetComple("EGY_NEED_K"));

@@ -301,7 +301,8 @@ public class MapEditorTests : Game
 		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
 		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
 		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
-		Host.Press("Menu_TOUR_TYPE.SelectPlayersCount", "0");
+		Host.Frames(100);
+		Host.Command("tap Menu_TOUR_TYPE.PlayerButtons.0");
 		Back();
 		Host.Press("Menu_TOUR_TYPE.NextPage");
 		Host.Frames(30);
@@ -312,7 +313,7 @@ public class MapEditorTests : Game
 			table.StartGame();
 			WindowsManager.get.MessageWindow.Close();
 			Host.Frames(30);
-			table.STAGES[stage].Rounds[0].OpenMapEditor();
+			Host.Command("tap Menu_TOUR_TABLE.STAGES." + stage + ".Rounds.0.OnDownMAP");
 			Host.Frames(30);
 			Tap(table.mapSelector.buttonOverride);
 			OnList("1");

@@ -140,20 +140,21 @@ public class MultiplayerTests : Game
 		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 1);
 		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
 		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
-		Host.Press("Menu_TOUR_TYPE.SelectPlayersCount", "0");
-		var names = Menu_TOUR_NAMES.get;
-		var seats = names.items.Select(i => i.lastPosition).ToArray();
-		seats[0].currentItem = names.items[3];
-		seats[3].currentItem = names.items[0];
-		Host.Press("MenuManager.RefreshWindows");
+		Host.Frames(100);
+		Host.Command("tap Menu_TOUR_TYPE.PlayerButtons.0");
+		Host.Frames(100);
+		// P1 dragged onto P4's seat: the two swap
+		Host.Command("touch Menu_TOUR_NAMES.currentHighlights.0.onDown Menu_TOUR_NAMES.currentHighlights.0 Menu_TOUR_NAMES.currentHighlights.3");
 		Host.Press("MenuManager.CloseCurrent");
 		Host.Press("Menu_TOUR_TYPE.NextPage");
 		var table = Menu_TOUR_TABLE.get;
 		Assert.Equal(new[] { "Raphael", "Donatello" }, table.STAGES[0].Rounds[0].PlayerLines.Take(2).Select(l => l.Name.text));
 		for (int s = 1; s >= 0; s--)
 		{
-			Host.Press("Menu_TOUR_TABLE.SetStage", s.ToString());
-			Host.Command("press Menu_TOUR_TABLE.STAGES." + s + ".Rounds.0.OpenMapEditor");
+			Host.Frames(100);
+			Host.Command("tap Menu_TOUR_TABLE.STAGES." + (1 - s) + ".MoveState." + s);
+			Host.Frames(100);
+			Host.Command("tap Menu_TOUR_TABLE.STAGES." + s + ".Rounds.0.OnDownMAP");
 			Host.Press("MenuManager.CloseCurrent");
 		}
 		// round 1: Donatello-Raphael, round 2: Michelangelo-Leonardo, final: Michelangelo-Raphael
@@ -184,7 +185,8 @@ public class MultiplayerTests : Game
 		Host.Choose("Menu_MAINMENU.DropMultyPlayer", 3);
 		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
 		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
-		Host.Press("Menu_TOUR_TYPE.SelectPlayersCount", "1");
+		Host.Frames(100);
+		Host.Command("tap Menu_TOUR_TYPE.PlayerButtons.1");
 		Host.Press("MenuManager.CloseCurrent");
 		Host.Press("Menu_TOUR_TYPE.NextPage");
 		var stages = Menu_TOUR_TABLE.get.tour_data.stage_data;
@@ -205,13 +207,16 @@ public class MultiplayerTests : Game
 		Host.Press("MenuManager.CloseCurrent");
 		Host.Press("Menu_MAINMENU.AdventureFreeTournament");
 		Host.Press("Menu_2PLAYERS_SpleetScreen.Continue");
-		Host.Press("Menu_TOUR_TYPE.SelectPlayersCount", "0");
+		Host.Frames(100);
+		Host.Command("tap Menu_TOUR_TYPE.PlayerButtons.0");
 		Host.Press("MenuManager.CloseCurrent");
 		Host.Press("Menu_TOUR_TYPE.NextPage");
 		for (int s = 1; s >= 0; s--)
 		{
-			Host.Press("Menu_TOUR_TABLE.SetStage", s.ToString());
-			Menu_TOUR_TABLE.get.STAGES[s].Rounds[0].OpenMapEditor();
+			Host.Frames(100);
+			Host.Command("tap Menu_TOUR_TABLE.STAGES." + (1 - s) + ".MoveState." + s);
+			Host.Frames(100);
+			Host.Command("tap Menu_TOUR_TABLE.STAGES." + s + ".Rounds.0.OnDownMAP");
 			Host.Press("MenuManager.CloseCurrent");
 		}
 		Score(Play("Menu_TOUR_TABLE.StartGame")[2], 600);

@@ -54,7 +54,7 @@ public class ShopTests : Game, IDisposable
 		// pole A won with 3 stars a level unlocks its shop items (and gives 5 coins)
 		Host.Press("Menu_MAINMENU.AdventureOpen");
 		Host.Frames(30);
-		Host.Press("Menu_ADVENTURE.CallLevelWindow", "EGY_POLE_A");
+		AdventureTests.Node("EGY_POLE_A");
 		AdventureTests.CompletePoleA();
 		Host.Press("MenuManager.CloseCurrent");
 		Coins(5);
@@ -73,13 +73,21 @@ public class ShopTests : Game, IDisposable
 		Assert.Contains("MessageWindow.text: You not have enough", Host.Screen());
 		Assert.Equal(0, Store.get.GetPaid("ENV_LUXOR"));
 		Host.Command("press WindowsManager.MessageWindow.Close");
+		// a tap on ROUND selects it, and the purchase buys ROUND
+		Host.Command("tap ShopWindow.itemsItems.1.button");
+		Assert.Contains("ShopWindow.CostText: 5", Host.Screen());
+		Host.Command("tap ShopWindow.UpgradeButton");
+		Host.Command("press WindowsManager.ConformWindow.Conform");
+		Assert.Equal(1, Store.get.GetPaid("DOT_ROUND"));
+		Assert.Equal(0, Store.get.GetPaid("ENV_LUXOR"));
 		Coins(15);
+		Host.Command("tap ShopWindow.itemsItems.0.button");
 		Host.Command("tap ShopWindow.UpgradeButton");
 		Host.Command("press WindowsManager.ConformWindow.Conform");
 		Host.Frames(1);
-		Assert.Equal(5, Store.get.GetMoney());
+		Assert.Equal(0, Store.get.GetMoney());
 		Assert.Equal(1, Store.get.GetPaid("ENV_LUXOR"));
-		Assert.Contains("ShopWindow.MoneyText: 5", Host.Screen());
+		Assert.Contains("ShopWindow.MoneyText: 0", Host.Screen());
 		Assert.DoesNotContain("LATEST", Host.Screen());
 	}
 
