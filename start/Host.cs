@@ -525,9 +525,10 @@ public static partial class Host
 		foreach (var s in singletons.Values)
 			if (s.GetType().Name.StartsWith("Menu_") && !(s is ISubMenu) && s.gameObject.activeInHierarchy)
 				sb.AppendLine("  open: " + s.GetType().Name);
+		// a window by its script's name: the animator's own object, or its parent where the animator is a panel of the script
 		foreach (var w in canvas.GetComponentsInChildren<WindowsBackwardAnimator>())
 			if (w.NowOpen)
-				sb.AppendLine("  window: " + w.transform.parent?.name);
+				sb.AppendLine("  window: " + (w.GetComponents<MonoBehaviour>().Length > 1 ? w.name : w.transform.parent?.name));
 		for (int i = 0; i < WindowsManager.get.transform.childCount; i++)
 			if (WindowsManager.get.transform.GetChild(i).gameObject.activeSelf)
 				sb.AppendLine("  window: " + WindowsManager.get.transform.GetChild(i).name);

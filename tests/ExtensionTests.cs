@@ -152,9 +152,12 @@ public class ExtensionTests : Game
 		Assert.Contains("UpNew.UpNewText: NEW", Host.Screen());
 		Assert.Contains("SkillPointsText: SKILL POINT 1", Host.Screen());
 		Host.Press("LEVELSUP_item_buttons.OnButton");
+		Assert.Contains("ConformWindow.text: Do yopu want upgrade " + (Box(line) ? "BOX" : "LINE"), Host.Screen());
 		WindowsManager.get.ConformWindow.Conform();
 		Host.Frames(30);
 		Host.Escape();
+		Host.Frames(100);
+		Assert.DoesNotContain("SkillPointsText", Host.Screen());
 		Restart();
 		Host.Press("Menu_MAINMENU.AdventureOpen");
 		Host.Press("ADV_UPPER.ShowLevels");

@@ -95,11 +95,14 @@ public class MapEditorTests : Game
 		Assert.Equal(new[] { "New Map", "A" }, Names);
 		OnList("1", "DublicateOnDown");
 		Assert.Equal(new[] { "New Map", "New Map", "A" }, Names);
+		Host.Press("Menu_MAPSELECT.ShowHideText");
 		OnList("3", "DeleteOnDown");
 		Assert.Contains("Do you want to Delete A ?", Host.Screen());
 		WindowsManager.get.ConformWindow.Conform();
 		Host.Frames(2);
 		Assert.Equal(new[] { "New Map", "New Map" }, Names);
+		// the deleted map's slot is the "+": its texts are gone
+		Assert.DoesNotContain("MapName: A" + System.Environment.NewLine, Host.Screen());
 		Assert.Equal(2, Directory.GetFiles(Path.Combine(Folder, "Maps")).Length);
 	}
 

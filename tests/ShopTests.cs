@@ -109,6 +109,10 @@ public class ShopTests : Game, IDisposable
 		Assert.Contains("RewardWindow.progress_text: 0 / 5", Host.Screen());
 		Assert.False(RewardWindow.get.ShowVideoBut.activeSelf);
 		Assert.False(DAILYADS.get.VideoReady[0].activeSelf);
+		// the closed window shows nothing
+		Host.Press("RewardWindow.BackAction");
+		Host.Frames(100);
+		Assert.DoesNotContain("RewardWindow", Host.Screen());
 	}
 
 	[Fact]

@@ -42,7 +42,7 @@ internal class TextManager : StaticField<TextManager>
     public string UP_level = "LEVEL";
     public string UP_skills = "SKILL POINT";
     public string UP_catshapes = "SHAPES";
-    public string UP_doYouWantUpgrade = "Do yopu want upgrade [0]";
+    public string UP_doYouWantUpgrade = "Do yopu want upgrade [2]";
     public string UP_noFreeSkills = "No Free Skills";
 
     public string DAILY_DAY = "DAY";
