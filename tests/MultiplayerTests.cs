@@ -134,6 +134,19 @@ public class MultiplayerTests : Game
 		Assert.Equal(new[] { "Michelangelo", "Raphael", "Leonardo" }, win.winLines.Take(3).Select(l => l.Name.text));
 	}
 
+	// The first round of each of the two stages takes its map: the stage's arrow turns the table to it, then the round's map button.
+	static void RoundMaps()
+	{
+		for (int s = 1; s >= 0; s--)
+		{
+			Host.Frames(100);
+			Host.Command("tap Menu_TOUR_TABLE.STAGES." + (1 - s) + ".MoveState." + s);
+			Host.Frames(100);
+			Host.Command("tap Menu_TOUR_TABLE.STAGES." + s + ".Rounds.0.OnDownMAP");
+			Host.Press("MenuManager.CloseCurrent");
+		}
+	}
+
 	[Fact]
 	public void TournamentPlaysEveryRoundToTheWinnerAndIsSaved()
 	{
@@ -149,14 +162,7 @@ public class MultiplayerTests : Game
 		Host.Press("Menu_TOUR_TYPE.NextPage");
 		var table = Menu_TOUR_TABLE.get;
 		Assert.Equal(new[] { "Raphael", "Donatello" }, table.STAGES[0].Rounds[0].PlayerLines.Take(2).Select(l => l.Name.text));
-		for (int s = 1; s >= 0; s--)
-		{
-			Host.Frames(100);
-			Host.Command("tap Menu_TOUR_TABLE.STAGES." + (1 - s) + ".MoveState." + s);
-			Host.Frames(100);
-			Host.Command("tap Menu_TOUR_TABLE.STAGES." + s + ".Rounds.0.OnDownMAP");
-			Host.Press("MenuManager.CloseCurrent");
-		}
+		RoundMaps();
 		// round 1: Donatello-Raphael, round 2: Michelangelo-Leonardo, final: Michelangelo-Raphael
 		foreach (var winner in new[] { 1, 0, 0 })
 		{
@@ -211,14 +217,7 @@ public class MultiplayerTests : Game
 		Host.Command("tap Menu_TOUR_TYPE.PlayerButtons.0");
 		Host.Press("MenuManager.CloseCurrent");
 		Host.Press("Menu_TOUR_TYPE.NextPage");
-		for (int s = 1; s >= 0; s--)
-		{
-			Host.Frames(100);
-			Host.Command("tap Menu_TOUR_TABLE.STAGES." + (1 - s) + ".MoveState." + s);
-			Host.Frames(100);
-			Host.Command("tap Menu_TOUR_TABLE.STAGES." + s + ".Rounds.0.OnDownMAP");
-			Host.Press("MenuManager.CloseCurrent");
-		}
+		RoundMaps();
 		Score(Play("Menu_TOUR_TABLE.StartGame")[2], 600);
 		Assert.Equal(4, GameManager.get.currentGame.Count);
 	}
