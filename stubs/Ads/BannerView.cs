@@ -10,5 +10,9 @@ namespace GoogleMobileAds.Api
 		public event EventHandler<EventArgs> OnAdOpening;
 		public event EventHandler<EventArgs> OnAdClosed;
 		public event EventHandler<EventArgs> OnAdLeavingApplication;
+
+		public void Destroy()
+		{
+		}
 	}
 }

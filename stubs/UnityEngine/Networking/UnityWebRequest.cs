@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-	public class UnityWebRequest
+	public class UnityWebRequest : System.IDisposable
 	{
 		static readonly HttpClient client = new HttpClient();
 
@@ -46,6 +46,11 @@ namespace UnityEngine.Networking
 			if (response == null || !(response.Headers.TryGetValues(name, out values) || response.Content.Headers.TryGetValues(name, out values)))
 				return null;
 			return string.Join(", ", values);
+		}
+
+		public void Dispose()
+		{
+			response?.Dispose();
 		}
 	}
 }

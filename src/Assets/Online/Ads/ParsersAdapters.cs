@@ -80,6 +80,7 @@ using GoogleMobileAds.Api;
 
     public void Destroy()
     {
+      admob.Destroy();
     }
 
     public void Show()

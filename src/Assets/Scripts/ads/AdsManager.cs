@@ -93,7 +93,7 @@ internal class AdsManager : StaticField<AdsManager>, ESCAPECALLER
 	}
 	public static IEnumerator GetTime() {
 		lastUpdate = Time.time;
-		UnityWebRequest www = UnityWebRequest.Get(Environment.GetEnvironmentVariable("DOTS_TIME") ?? servers[cs]);
+		using UnityWebRequest www = UnityWebRequest.Get(Environment.GetEnvironmentVariable("DOTS_TIME") ?? servers[cs]);
 		yield return www.Send();
 		nowUpdate = false;
 		if(www.GetResponseHeader("date") == null) {

@@ -61,8 +61,8 @@ internal class SpriteAnimator : MonoBehaviour
 
     void _Update()
     {
-        if (framrate < 0) time -= !ForeverDelta ? StaticField<GameManager>.get.CommonForeverDeltaTime : Time.deltaTime;
-        else time += !ForeverDelta ? StaticField<GameManager>.get.CommonForeverDeltaTime : Time.deltaTime;
+        if (framrate < 0) time -= ForeverDelta ? StaticField<GameManager>.get.CommonForeverDeltaTime : Time.deltaTime;
+        else time += ForeverDelta ? StaticField<GameManager>.get.CommonForeverDeltaTime : Time.deltaTime;
         if (framrate < 0)
             SetSprite(sprites[Math.Max((int)Math.Floor((time - startOffset) * -framrate) % waitNext + sprites.Length - 1, 0)]);
         else

@@ -14,7 +14,7 @@ internal class DiagramSequence : MonoBehaviour
         var prec = new float[vals.Length];
         var sum = vals.Sum();
         for (var i = 0; i < prec.Length; i++)
-            prec[i] = vals[i] / sum;
+            prec[i] = sum == 0 ? 0 : vals[i] / sum;
 
         var Pos = 0f;
         for (var i = 0; i < images.Length; i++)

@@ -14,8 +14,13 @@ class MaterialAnimator : MonoBehaviour
         PropHash[0] = PropNamess1 == null ? -1 : Shader.PropertyToID(PropNamess1);
         PropHash[1] = PropNamess2 == null ? -1 : Shader.PropertyToID(PropNamess2);
     }
+    private void OnValidate()
+    {
+        Awake();
+    }
     void Update()
     {
+        if (materials == null) return;
         materials.SetFloat(PropHash[0], PropValues1);
         materials.SetFloat(PropHash[1], PropValues2);
     }
