@@ -9,7 +9,7 @@ internal class AchivmentManager : MonoBehaviour
     [SerializeField] private LocalAchiveList AchiveLIST;
     private LocalAchive GetAchiveName(string UnityName)
     {
-        return AchiveLIST.localAchives.First(l => string.Compare(l.name, UnityName, StringComparison.OrdinalIgnoreCase) == 0);
+        return AchiveLIST.localAchives.First(l => string.Compare(l.UnityName, UnityName, StringComparison.OrdinalIgnoreCase) == 0);
     }
 
     private void AwakeManual()

@@ -301,10 +301,10 @@ class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
                 }
             }
             
-            if(starCount-wasStars!=0)
+            if(starCount>wasStars)
                 PlayStar();
 
-            playStarParts=!(starCount-wasStars==0);
+            playStarParts=starCount>wasStars;
 
 
             if(!data.completedItems.ContainsKey(pole))

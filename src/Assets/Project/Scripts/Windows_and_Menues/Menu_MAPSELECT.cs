@@ -812,7 +812,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
                  {
                      for (int x = 0; x < modifyMap.CellsWidth; x++)
                      {
-                         modifyMap.Cells[x, y] = backup_cells[x, y];
+                         modifyMap.Cells[x, y] = x < backup_cells.GetLength(0) && y < backup_cells.GetLength(1) ? backup_cells[x, y] : new MapCell();
                      }
                  }
              }
