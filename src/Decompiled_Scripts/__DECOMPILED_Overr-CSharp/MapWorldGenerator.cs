@@ -571,7 +571,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 								}
 								mapSprite.targetToWorldObject.sprites[this.map.Cells[cellX, cellY].SP[spriteIndex].Direction + 1].gameObject.SetActive(true);
 								Vector3 eulerAngles = mapSprite.targetToWorldObject.sprites[this.map.Cells[cellX, cellY].SP[spriteIndex].Direction + 1].transform.localRotation.eulerAngles;
-								eulerAngles.z = -mapSprite.targetToWorldObject.transform.localRotation.z;
+								eulerAngles.z = -mapSprite.targetToWorldObject.transform.localRotation.eulerAngles.z;
 								mapSprite.targetToWorldObject.sprites[this.map.Cells[cellX, cellY].SP[spriteIndex].Direction + 1].transform.rotation = Quaternion.Euler(eulerAngles);
 							}
 						}
@@ -724,7 +724,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 							MapTile dropTile = this.GenerateSprite(cellX, cellY, this.map.Cells[cellX, cellY].AddSprite(this.map, cellX, cellY, 4, "DROP-A", false, Color.white));
 							this.map.Cells[cellX, cellY].SP.Last<MapSprite>().targetToWorldObject = dropTile;
 							MapTile second = this.GenerateSprite(cellX, cellY, this.map.Cells[cellX, cellY].AddSprite(this.map, cellX, cellY, 4, "DRSEC-A", false, Color.white));
-							this.map.Cells[cellX, cellY].SP.Last<MapSprite>().targetToWorldObject = dropTile;
+							this.map.Cells[cellX, cellY].SP.Last<MapSprite>().targetToWorldObject = second;
 							Quaternion localRotation = Quaternion.Euler(0f, 0f, (float)(-direction * 90));
 							dropTile.transform.localRotation = localRotation;
 							second.transform.localRotation = localRotation;
@@ -957,7 +957,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 		case SkinEnveromentType.TIME_electric:
 			this.TargetGame.uimanager.DecorationGrid.SetActive(true);
 			activeDecoration = this.DM_Decorations[0];
-			for (int j = 0; j < this.height; j++)
+			for (int j = 0; j < this.width; j++)
 			{
 				GameObject lightingBar = this.LightingBars.GamePoolInstantiate(this.m_adapter, default(Vector3), default(Quaternion), null, -1f);
 				lightingBar.transform.SetParent(this.BorderMin.transform, false);

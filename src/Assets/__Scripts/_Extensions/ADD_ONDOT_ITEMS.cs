@@ -270,7 +270,7 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
     {
         var newM = onDotItemUI_prefabs.First(mI => mI.TYPE == type).gameObject.CanvasInstantiate(TargetGame, default(Vector3), default(Quaternion), Parent).GetComponent<OnDotItemUI>();
         Vector2 posCalc;
-        var inGamePos = (Vector2)TargetGame.uimanager.WorldToUI(TargetGame.GetGridLocalPos(TargetGame.map.CellsHeight / 2, TargetGame.map.CellsHeight / 2));
+        var inGamePos = (Vector2)TargetGame.uimanager.WorldToUI(TargetGame.GetGridLocalPos(TargetGame.map.CellsWidth / 2, TargetGame.map.CellsHeight / 2));
         RectTransformUtility.ScreenPointToLocalPointInRectangle(Parent, StaticField<CameraManager>.get.UICamera.WorldToScreenPoint(inGamePos), StaticField<CameraManager>.get.UICamera, out posCalc);
         newM.AnimateFrom(TargetGame, posCalc, MidPos.anchoredPosition);
 
@@ -328,11 +328,11 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
         switch (t2.TYPE)
         {
             case OnDotExtensionType.Lighting:
-                lightingDirs = new VectorI[TargetGame.map.CellsHeight * 2 - 1];
-                for (int i = 0; i < TargetGame.map.CellsHeight; i++)
+                lightingDirs = new VectorI[TargetGame.map.CellsWidth * 2 - 1];
+                for (int i = 0; i < TargetGame.map.CellsWidth; i++)
                 {
-                    lightingDirs[TargetGame.map.CellsHeight + i - 1].Set(i, 0);
-                    lightingDirs[TargetGame.map.CellsHeight - i - 1].Set(-i, 0);
+                    lightingDirs[TargetGame.map.CellsWidth + i - 1].Set(i, 0);
+                    lightingDirs[TargetGame.map.CellsWidth - i - 1].Set(-i, 0);
                 }
 
                 CenterDragger.DIRS = lightingDirs;
