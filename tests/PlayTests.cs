@@ -197,6 +197,10 @@ public class PlayTests : Game
 		var block = game.GRID(3, 3);
 		Assert.Equal(122, block.CompareID);
 		Assert.False(block.IsSelectable);
+		// a saved level keeps each MOVE dot by its id and cell, next to the named dots
+		var saved = (List<object>)GameManager.get.SaveGame().data[2][1];
+		Assert.Equal(new object[] { 122, 3, 3 }, saved.Skip(saved.IndexOf(122)).Take(3));
+		Assert.Contains(saved, o => o is string);
 		// a bomb's cross under the block: the destructible one in it blasts, the block stays and falls into the hole
 		Host.Touch(UI.BombLeftDragger.onDown.gameObject, new Vector2(540, 100), Host.Cell(3, 2));
 		Host.Frames(100);

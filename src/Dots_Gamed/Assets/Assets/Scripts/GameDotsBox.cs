@@ -226,7 +226,7 @@ internal class GameDotsBox : GameAbstract
                     continue;
                 }
 
-                list2.Add(currentDotInfo[grid[j, i].CompareID].Name);
+                list2.Add(grid[j, i].CompareID > 99 ? (object) grid[j, i].CompareID : currentDotInfo[grid[j, i].CompareID].Name);
                 list2.Add(j);
                 list2.Add(i);
                 list2.Add(grid[j, i].Save());
@@ -234,7 +234,7 @@ internal class GameDotsBox : GameAbstract
         }
 
         list.Add(list2);
-        list.Add(RotationAnchor.transform.localRotation.z);
+        list.Add(RotationAnchor.transform.localRotation.eulerAngles.z);
         return list;
     }
 
@@ -245,12 +245,12 @@ internal class GameDotsBox : GameAbstract
         var list = (List<object>) loadLine[num++];
         for (var i = 0; i < list.Count; i += 4)
         {
-            var nm = (string) list[i];
+            var nm = list[i] as string;
             var x = (int) list[i + 1];
             var y = (int) list[i + 2];
             var loadLine2 = (List<object>) list[i + 3];
-            cahceGrid[x, y] = currentDotInfoToLocal[nm];
-            CreateDot(x, y, null, true);
+            cahceGrid[x, y] = nm == null ? (int) list[i] : currentDotInfoToLocal[nm];
+            CreateDot(x, y, VectorI.zero, true);
             grid[x, y].Load(loadLine2);
         }
 
@@ -1852,9 +1852,9 @@ internal class GameDotsBox : GameAbstract
         var num5 = cellHeigh * 5f;
         num5 *= num5;
         tv3.z = 0f;
-        for (var i = num3; i < num4; i++)
+        for (var i = num3; i <= num4; i++)
         {
-            for (var j = num; j < num2; j++)
+            for (var j = num; j <= num2; j++)
             {
                 if (grid[j, i] == null)
                 {
