@@ -33,7 +33,8 @@ class MapSkinGlobalSprite
         {
             sprite = sprite,
             color = color,
-            ApplroxyName = ApplroxyName
+            ApplroxyName = ApplroxyName,
+            AddParams = AddParams
         };
         return sp;
     }
@@ -44,6 +45,8 @@ class MapSkin : ICloneable
     public object Clone()
     {
         MapSkin C = (MapSkin)this.MemberwiseClone();
+        C._td = new MyDoubleList<string, MapSkinGlobalSprite>();
+        C.wasInis = false;
 
         C.S_Wall = C.S_Wall.Select(s => s.Clone()).ToList();
         C.S_BG = C.S_BG.Select(s => s.Clone()).ToList();

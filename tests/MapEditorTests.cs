@@ -330,4 +330,64 @@ public class MapEditorTests : Game
 		Host.Frames(30);
 		Assert.Equal(MapDataManager.get.loadedMaps[0].UniqueID, ((GameDotsBox)GameManager.get.currentGame[0]).map.UniqueID);
 	}
+
+	// A saved map with a time goal, played to its end: with no line, then with a line.
+	static int PlayTimeGoal(bool line)
+	{
+		Host.Press("Menu_FREESTYLE.StartGame");
+		Host.Frames(100);
+		var game = (GameDotsBox)GameManager.get.currentGame.Single();
+		if (line)
+		{
+			Host.Drag(Lines(game, game.MIN_LINE_LENGTH, true).First().Select(c => Host.Cell(c.x, c.y)).ToArray());
+			Host.Frames(60);
+		}
+		Host.Frames(1600);
+		Assert.True(game.m_Win);
+		int score = (int)game.uimanager.memoryScore.Get();
+		Host.Press("SessionManager.EscapeCloseLevels");
+		Host.Frames(60);
+		return score;
+	}
+
+	[Fact]
+	public void ABetterRecordOfASavedMapIsSavedAndAnotherGoalStartsItsOwn()
+	{
+		OpenMaps();
+		Plus();
+		Host.Choose("Menu_MAPPARAMS.DropDown_Size", 2);
+		Host.Choose("Menu_MAPPARAMS.DropDown_Goal", 1);
+		Back();
+		Back();
+		Menu_MAPSELECT.get.BackAction();
+		Host.Frames(30);
+		Assert.Equal(0, PlayTimeGoal(false));
+		int score = PlayTimeGoal(true);
+		Assert.True(score > 0);
+		Restart();
+		var map = MapDataManager.get.loadedMaps.Single();
+		var win = map.MapWinData;
+		Assert.Equal(score, (int)win.GetWinSegment(GoalType.Time, map.MapParamsStruct.goalValue[0]).BestValue);
+		// a record for another goal type replaces the time records, keys and all
+		Assert.True(win.SetWinSegment(GoalType.Score, 50, new MapWinSegment(true) { PlayerName = "Ann" }));
+		Assert.Equal("Ann", win.GetWinSegment(GoalType.Score, 50).PlayerName);
+		Assert.Equal(-1, (int)win.GetWinSegment(GoalType.Time, map.MapParamsStruct.goalValue[0]).BestValue);
+	}
+
+	[Fact]
+	public void AMapAskedLargerThanSixteenIsCappedWithItsDotsInside()
+	{
+		var map = MapDataManager.get.mapGenerator.GenerateMap(new MapCreateParams { Width = 20, Height = 19, goal = new[] { GoalType.Score }, goalValue = new[] { 50 }, diffucult = Difficult.Normal });
+		Assert.Equal(16, map.CellsWidth);
+		Assert.Equal(16, map.CellsHeight);
+		Assert.Equal(14 * 14, map.Cells.Cast<MapCell>().Count(c => c.AllowDots));
+	}
+
+	[Fact]
+	public void ADifficultyWithoutDotTypesComparesAndClones()
+	{
+		var copy = (DifficultStruct)new DifficultStruct().Clone();
+		Assert.True(new DifficultStruct().Equals(copy));
+		Assert.False(new DifficultStruct().Equals(GameManager.get.TimeChallangeDifficults[0]));
+	}
 }

@@ -254,4 +254,15 @@ public class PlayTests : Game
 			Host.Frames(60);
 		}
 	}
+
+	[Fact]
+	public void TheNoiseThatMovesTheDotsRunsBetweenItsPointsAndWrapsBelowZero()
+	{
+		Play();
+		var noise = FastFunctions.get;
+		// halfway between the 8th and the 9th of the 16 points of the first row
+		Assert.Equal((noise.noisearray[7] + noise.noisearray[8]) / 2, noise.Perlin(7.5f / 15, 0), 4);
+		Assert.Equal(noise.Perlin(0.75f, 0.3f), noise.Perlin(-0.25f, -0.7f), 4);
+		Assert.Equal(noise.Perlin(0.75f, 0.3f), noise.Perlin(-1.25f, -1.7f), 4);
+	}
 }

@@ -39,24 +39,24 @@ class FastFunctions : MonoBehaviour
     {
         if(x < 0)
         { 
-            x += (int)x < 0 ? -x : x + 1;
+            x += 1 - (int)x;
         }
         if(y < 0)
         {
-            y += (int)y < 0 ? -y : y + 1;
+            y += 1 - (int)y;
         }
         x %= 1;
         y %= 1;
 
         //получаем ячеёку двухмерного массива
-        int x_int = (int)(x * width);
+        int x_int = (int)(x * (width - 1));
         if (x_int > width - 2) x_int = width - 2;
         int x_int1 = x_int + 1;
         //получаем х[0;1] внутри двух точек
         float tx = (x * (width - 1) - x_int);
 
 
-        int y_int = (int)(y * height);
+        int y_int = (int)(y * (height - 1));
         if (y_int > height - 2) y_int = height - 2;
         int y_int1 = y_int + 1;
         float ty = (y * (height - 1) - y_int);

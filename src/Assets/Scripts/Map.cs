@@ -244,6 +244,7 @@ struct MapWinStruct : ICloneable
     {
         if (assignGoal != goalType)
         {
+            winKeys = new int[0];
             winSegments = new MapWinSegment[0];
         }
         assignGoal = goalType;
@@ -256,7 +257,7 @@ struct MapWinStruct : ICloneable
         }
         GoalType goal = StaticField<GameManager>.get.currentGame[0].map.MapParamsStruct.goal[0];
         MapWinSegment[] gaac = new MapWinSegment[] { seg, winSegments[index] };
-        var gaac2 = gaac.Select(game => new { game, result = new { name = game.PlayerName, FirstValue = StaticField<GoalManager>.get.REC_1V(null, goal), SecondValue = StaticField<GoalManager>.get.REC_2V(null, goal) } }).Select(a => a.result).ToArray();
+        var gaac2 = gaac.Select(game => new { game, result = new { name = game.PlayerName, FirstValue = StaticField<GoalManager>.get.REC_1V(null, goal).m_setvalue((int)game.BestValue), SecondValue = StaticField<GoalManager>.get.REC_2V(null, goal).m_setvalue((int)game.SecondValue) } }).Select(a => a.result).ToArray();
         var gaac3 = gaac2.OrderByWithDirection(arg1 => arg1.FirstValue.value, !gaac2.First().FirstValue.LowerBest)
             .ThenByWithDirection(arg1 => arg1.SecondValue.value, !gaac2.First().SecondValue.LowerBest).ToArray();
         var gga = gaac3.First();
@@ -268,7 +269,7 @@ struct MapWinStruct : ICloneable
         winSegments[index].PlayerName = gga.name;
         winSegments[index].BestValue.Set(gga.FirstValue.value);
         winSegments[index].SecondValue.Set(gga.SecondValue.value);
-        return false;
+        return gga == gaac2[0];
     }
 
     public object Clone()
@@ -313,6 +314,7 @@ internal struct MapParamsStruct : IEquatable<MapParamsStruct>, ICloneable
         {
             b = b && goal[i].Equals(other.goal[i]);
         }
+        b = b && goalValue.SequenceEqual(other.goalValue);
         b = b && CurrentDifficult.Equals(other.CurrentDifficult);
         b = b && mapBonus.Equals(other.mapBonus);
         b = b && goalBackValue.Equals(other.goalBackValue);

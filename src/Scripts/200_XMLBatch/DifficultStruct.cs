@@ -100,7 +100,7 @@ public struct DifficultStruct : IEquatable<DifficultStruct>, ICloneable
 	public bool Equals(DifficultStruct other)
 	{
 		bool flag = DifficultTarget == other.DifficultTarget && MinLenghtLine.Equals(other.MinLenghtLine) && MinLinesCountOnStart.Equals(other.MinLinesCountOnStart) && Health.Equals(other.Health);
-		flag &= DotTypes.Length == other.DotTypes.Length;
+		flag &= DotTypes_Reference.Length == other.DotTypes_Reference.Length;
 		if (!flag)
 		{
 			return false;
@@ -118,7 +118,7 @@ public struct DifficultStruct : IEquatable<DifficultStruct>, ICloneable
 	public object Clone()
 	{
 		DifficultStruct result = (DifficultStruct)MemberwiseClone();
-		result.DotTypes = DotTypes.ToArray();
+		result.DotTypes = DotTypes?.ToArray();
 		return result;
 	}
 

@@ -134,7 +134,7 @@ internal class MapGenerator
         SET.MapParamsStruct = s;
 
         {
-            int size = Math.Max(IN.Width, IN.Height);
+            int size = Math.Max(IN.Width = Math.Min(16, IN.Width), IN.Height = Math.Min(16, IN.Height));
             SET.CellsWidth = SET.CellsHeight = Math.Min(16, size);
             SET.CellsWidth += addSize;
             SET.CellsHeight += addSize;
