@@ -222,6 +222,24 @@ public class MultiplayerTests : Game
 		Assert.Equal(4, GameManager.get.currentGame.Count);
 	}
 
+	// A touched option button lights up, in the next game as well, on every board.
+	[Fact]
+	public void OptionButtonsLightUpWhenTouchedInTheNextGameToo()
+	{
+		for (int game = 0; game < 2; game++)
+		{
+			var games = FreeStyle(1);
+			for (int i = 0; i < games.Length; i++)
+			{
+				Host.Command("tap GameManager.currentGame." + i + ".uimanager.OptyRotateLeft");
+				Assert.All(((UIDotsBox)games[i].uimanager).OptyRotateLeft.TouchEnable, image => Assert.True(image.color.a > 0));
+			}
+			Score(games[1], 600);
+			Host.Press("SessionManager.EscapeCloseLevels");
+			Host.Press("MenuManager.CloseCurrent");
+		}
+	}
+
 	[Fact]
 	public void PlayersReachingTheGoalTogetherAreRankedByScore()
 	{

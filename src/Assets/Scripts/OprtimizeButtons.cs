@@ -114,6 +114,12 @@ internal class OprtimizeButtons : MonoBehaviour
             color.a = DisableFadeAlpha[i];
             DisableFade[i].color = color;
         }
+        for (int i = 0; i < TouchEnable.Length; i++)
+        {
+            Color color = TouchEnable[i].color;
+            color.a = TouchEnableAlpha[i];
+            TouchEnable[i].color = color;
+        }
         foreach (var a in DisableFadeText)
         {
             Color color = a.color;
