@@ -88,6 +88,18 @@ public class MainMenuTests : Game
 		}
 	}
 
+	// A scene without a graphic raycaster: the input that a menu's move blocks comes back when the move ends.
+	[Fact]
+	public void ATapAfterAMenuMoveOpensTheMapsWithoutAGraphicRaycaster()
+	{
+		MainManager.get.graphicRaycaster = null;
+		Host.Press("Menu_MAINMENU.AdventureFreeStyle");
+		Host.Frames(60);
+		Host.Command("tap Menu_FREESTYLE.mapSelector.buttonOverride");
+		Host.Frames(30);
+		Assert.True(Menu_MAPSELECT.get.gameObject.activeInHierarchy);
+	}
+
 	[Fact]
 	public void AnErrorShowsTheErrorWindowAndQuits()
 	{

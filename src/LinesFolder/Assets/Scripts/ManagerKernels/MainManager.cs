@@ -121,7 +121,7 @@ class MainManager : StaticField<MainManager>
     {
         if (escapeStack.ContainsKey(current))
         {
-            escapeStack[MenuManager.get.currentMenuState][escapeStack[MenuManager.get.currentMenuState].Count - 1].BackAction();
+            escapeStack[current][escapeStack[current].Count - 1].BackAction();
             return true;
         }
         return false;
@@ -155,10 +155,10 @@ class MainManager : StaticField<MainManager>
         }
         else
         {
+            InputModule.enabled = true;
             if (graphicRaycaster != null)
                 if (graphicRaycaster.enabled == false)
                 {
-                    InputModule.enabled = true;
                     graphicRaycaster.enabled = true;
                 }
         }
@@ -290,10 +290,10 @@ class MainManager : StaticField<MainManager>
         }
         else
         {
+            InputModule.enabled = true;
             if (graphicRaycaster != null)
                 if (graphicRaycaster.enabled == false)
                 {
-                    InputModule.enabled = true;
                     graphicRaycaster.enabled = true;
                 }
         }
@@ -445,7 +445,7 @@ class MainManager : StaticField<MainManager>
     }
     internal MyTouch GetMyTouch(int pointerId)
     {
-        return m_myTouchModule.MyTouchesArray.First((t) => t.fingerId == pointerId);
+        return m_myTouchModule.MyTouchesArray.First((t) => t != null && t.fingerId == pointerId);
     }
     internal static bool wasInit = false;
     internal System.Action UpdateAction = delegate { };
