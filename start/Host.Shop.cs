@@ -32,8 +32,15 @@ public static partial class Host
 			while (true)
 			{
 				var c = server.GetContext();
-				c.Response.Headers["Date"] = date().ToString("r");
-				c.Response.Close();
+				try
+				{
+					c.Response.Headers["Date"] = date().ToString("r");
+					c.Response.Close();
+				}
+				catch (Exception)
+				{
+					c.Response.Abort();
+				}
 			}
 		}) { IsBackground = true }.Start();
 		return url;

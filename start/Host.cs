@@ -444,7 +444,7 @@ public static partial class Host
 	public static void Choose(string target, int n)
 	{
 		var field = Find(target);
-		var drop = field as Dropdown ?? ((Component)field).GetComponentInChildren<Dropdown>(true);
+		var drop = field as Dropdown ?? (field as GameObject ?? ((Component)field).gameObject).GetComponentInChildren<Dropdown>(true);
 		drop.value = n;
 		Frames(1);
 	}
