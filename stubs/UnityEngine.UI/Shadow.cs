@@ -38,7 +38,7 @@ namespace UnityEngine.UI
 			{
 				UIVertex vertex = verts[i];
 				verts.Add(vertex);
-				Color32 shadowColor = (Color32)m_EffectColor;
+				Color32 shadowColor = m_EffectColor;
 				if (m_UseGraphicAlpha)
 					shadowColor.a = (byte)(shadowColor.a * vertex.color.a / 255);
 				vertex.position.x += x;
