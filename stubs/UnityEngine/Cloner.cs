@@ -173,9 +173,8 @@ namespace UnityEngine
 			}
 			if (value is Delegate || !type.IsDefined(typeof(SerializableAttribute), false) || (type.Namespace != null && type.Namespace.StartsWith("System")))
 				return false;
-			object copy;
 			bool constructed = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
-			copy = constructed ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
+			object copy = constructed ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
 			map[value] = result = copy;
 			if (constructed)
 				CopyFields(value, copy, map);
