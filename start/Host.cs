@@ -48,7 +48,7 @@ public static partial class Host
 		assetRoot.SetActive(false);
 		PlayerLoop.AssetRoots.Add(prefabs);
 		PlayerLoop.AssetRoots.Add(assetRoot);
-		foreach (var type in Game.GetTypes().Where(IsSceneScript).OrderBy(t => t.Name))
+		foreach (var type in Game.GetTypes().Where(IsSingleton).OrderBy(t => t.Name))
 		{
 			var go = new GameObject(type.Name, typeof(RectTransform));
 			go.transform.SetParent(canvas.transform, false);
@@ -62,7 +62,7 @@ public static partial class Host
 		Frames(60);
 	}
 
-	static bool IsSceneScript(Type t)
+	static bool IsSingleton(Type t)
 	{
 		if (t.IsAbstract || t.IsGenericType)
 			return false;
