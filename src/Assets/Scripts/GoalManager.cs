@@ -62,7 +62,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
     }
     public Sprite[] GoalSprites;
     [SerializeField] internal GoalCleaning goalCleaning;
-    private bool diffetenrGoals;
+    private bool differentGoals;
     internal string TimeLeft;
     internal string[] LastChance;
     internal floatCS timeToGoal;
@@ -91,7 +91,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
 
     private void OnAllLevelsLoaded(object sender, EventArgs eventArgs)
     {
-        diffetenrGoals = StaticField<GameManager>.get.currentGame.Any(
+        differentGoals = StaticField<GameManager>.get.currentGame.Any(
             game1 => StaticField<GameManager>.get.currentGame.Any(
                 game2 => game1 != game2 && (!game1.currentSession.ref_Map.MapParamsStruct.goal.SequenceEqual(game2.currentSession.ref_Map.MapParamsStruct.goal) ||
                                            !game1.currentSession.ref_Map.MapParamsStruct.goalValue.SequenceEqual(
@@ -163,7 +163,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
         if (lostCount== GoalChecker.Count-1&& lostCount!=0)
         {
             var lastLost = GoalChecker.First(k => !k.Key.LOST);
-            if (diffetenrGoals)
+            if (differentGoals)
             {
                 SetWinner(lastLost.Key);
                 return;
@@ -225,10 +225,10 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
         }
         else if (lostCount == GoalChecker.Count)
         {
-            if (diffetenrGoals)
+            if (differentGoals)
             {
-                var winGame = GoalChecker.Keys.Max(k => k.LastLostTime);
-                SetWinner(GoalChecker.Keys.First(k => k.LastLostTime == winGame));
+                var lastLostTime = GoalChecker.Keys.Max(k => k.LastLostTime);
+                SetWinner(GoalChecker.Keys.First(k => k.LastLostTime == lastLostTime));
             }
             else
             {
@@ -274,9 +274,8 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
         StaticField<EventsManager>.get.OtherEvents.OnWin.Invoke(winner,null);
         LastChance = null;
     }
-    private void InitializeGoal(GameDotsBox _level)
+    private void InitializeGoal(GameDotsBox level)
     {
-        var level = _level;
         GoalChecker.Add(level, new List<GoalTargetStruct>());
         var goalValues = level.map.MapParamsStruct.goalValue;
         var goalType = level.map.MapParamsStruct.goal;
@@ -304,7 +303,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
                     };
                     break;
                 case GoalType.Supply:
-                    goalTargetStruct.target = (int) _level.uimanager.SupplyAmmount[0];
+                    goalTargetStruct.target = level.uimanager.SupplyAmmount[0];
                     level.EVENTS.GoalEvents.OnPushTargetSupply += (sender, coordArgs) =>
                     {
                         if (level.LOST)
@@ -313,7 +312,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
                     };
                     break;
                 case GoalType.Destroy:
-                    goalTargetStruct.target = (int) _level.uimanager.DestrAmmount[0];
+                    goalTargetStruct.target = level.uimanager.DestrAmmount[0];
                     level.EVENTS.GoalEvents.OnDamageTargetDot += (sender, coordArgs) =>
                     {
                         if (level.LOST)
@@ -322,10 +321,10 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
                     };
                     break;
                 case GoalType.Cleaning:
-                    goalTargetStruct.target = (int) _level.uimanager.ClearAmmount[0];
+                    goalTargetStruct.target = level.uimanager.ClearAmmount[0];
                     level.EVENTS.GoalEvents.OnCleanTargetBG += (sender, coordArgs) =>
                     {
-                        if (level.LOST || coordArgs.type != 15)
+                        if (level.LOST || coordArgs.type != BG_TYPE.GOALCLEAR)
                             return;
                         GoalChecker[level][index].currentVal += coordArgs.count;
                     };
@@ -457,9 +456,9 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
             default: throw new ArgumentOutOfRangeException("goal", goal, null);
         }
     }
-    internal GoalType StringToGoal(int str)
+    internal GoalType StringToGoal(int index)
     {
-        return (GoalType)str;
+        return (GoalType)index;
     }
 
     internal string BEST_ValueName(GoalType goal)
