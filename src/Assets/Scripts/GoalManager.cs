@@ -66,7 +66,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
     internal string TimeLeft;
     internal string[] LastChance;
     internal floatCS timeToGoal;
-    private Dint ti;
+    private Dint result;
     internal Dictionary<GameAbstract, List<GoalTargetStruct>> GoalChecker = new Dictionary<GameAbstract, List<GoalTargetStruct>>();
 
     public List<object> Save()
@@ -478,40 +478,40 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
         switch (goal)
         {
             case GoalType.Score:
-                ti.Set(StaticField<TextManager>.get.TIME_TEXT, 
+                result.Set(StaticField<TextManager>.get.TIME_TEXT, 
                     !game ? 
                         -1 : 
                         (int)game.GameTime, 
                     true, true);
-                return ti;
+                return result;
             case GoalType.Time:
-                ti.Set(StaticField<TextManager>.get.SCORE_TEXT, 
+                result.Set(StaticField<TextManager>.get.SCORE_TEXT, 
                     !game ? 
                         -1 : 
                         (int)game.uimanager.memoryScore.Get(), 
                     false, false);
-                return ti;
+                return result;
             case GoalType.Supply:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             case GoalType.Destroy:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             case GoalType.Cleaning:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             default:
                 throw new ArgumentOutOfRangeException("goal", goal, null);
         }
@@ -522,40 +522,40 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
         switch (goal)
         {
             case GoalType.Score:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             case GoalType.Time:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             case GoalType.Supply:
-                ti.Set(StaticField<TextManager>.get.TIME_TEXT, 
+                result.Set(StaticField<TextManager>.get.TIME_TEXT, 
                     !game ? 
                         -1 : 
                         (int)game.GameTime, 
                     true, true);
-                return ti;
+                return result;
             case GoalType.Destroy:
-                ti.Set(StaticField<TextManager>.get.TIME_TEXT, 
+                result.Set(StaticField<TextManager>.get.TIME_TEXT, 
                     !game ? 
                         -1 : 
                         (int)game.GameTime, 
                     true, true);
-                return ti;
+                return result;
             case GoalType.Cleaning:
-                ti.Set(StaticField<TextManager>.get.TIME_TEXT, 
+                result.Set(StaticField<TextManager>.get.TIME_TEXT, 
                     !game ? 
                         -1 : 
                         (int)game.GameTime, 
                     true, true);
-                return ti;
+                return result;
             default:
                 throw new ArgumentOutOfRangeException("goal", goal, null);
         }
@@ -566,42 +566,42 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
          switch (goal)
         {
             case GoalType.Score:
-                ti.Set(StaticField<TextManager>.get.SCORE_TEXT, 
+                result.Set(StaticField<TextManager>.get.SCORE_TEXT, 
                     !game ? 
                         -1 : 
                         (int)game.uimanager.memoryScore.Get(), 
                     false, false);
-                return ti;
+                return result;
             case GoalType.Time:
-                ti.Set(StaticField<TextManager>.get.SCORE_TEXT, 
+                result.Set(StaticField<TextManager>.get.SCORE_TEXT, 
                     !game ? 
                         -1 : 
                         (int)game.uimanager.memoryScore.Get(), 
                     false, false);
-                return ti;
+                return result;
             case GoalType.Supply:
-                ti.Set(StaticField<TextManager>.get.AMOUNT,
+                result.Set(StaticField<TextManager>.get.AMOUNT,
                     !game
                         ? -1
                         : GoalChecker[game].Select(
                                 c => c.goalType == GoalType.Score || c.goalType == GoalType.Time ? 0 : c.currentVal)
                             .Sum(), 
                     false, false);
-                return ti;
+                return result;
             case GoalType.Destroy:
-                ti.Set(StaticField<TextManager>.get.AMOUNT, 
+                result.Set(StaticField<TextManager>.get.AMOUNT, 
                     !game ? 
                         -1 : 
                         GoalChecker[game].Select(c=>c.goalType == GoalType.Score || c.goalType == GoalType.Time? 0 : c.currentVal).Sum(), 
                     false, false);
-                return ti;
+                return result;
             case GoalType.Cleaning:
-                ti.Set(StaticField<TextManager>.get.AMOUNT, 
+                result.Set(StaticField<TextManager>.get.AMOUNT, 
                     !game ? 
                         -1 : 
                         GoalChecker[game].Select(c=>c.goalType == GoalType.Score || c.goalType == GoalType.Time? 0 : c.currentVal).Sum(), 
                     false, false);
-                return ti;
+                return result;
             default:
                 throw new AccessViolationException();
         }
@@ -611,40 +611,40 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
         switch (goal)
         {
             case GoalType.Score:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             case GoalType.Time:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             case GoalType.Supply:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             case GoalType.Destroy:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             case GoalType.Cleaning:
-                ti.Set(StaticField<TextManager>.get.MOVES, 
+                result.Set(StaticField<TextManager>.get.MOVES, 
                     !game ? 
                         -1 : 
                         game.uimanager.Moves, 
                     false, true);
-                return ti;
+                return result;
             default:
                 throw new ArgumentOutOfRangeException("goal", goal, null);
         }

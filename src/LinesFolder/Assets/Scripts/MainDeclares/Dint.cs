@@ -5,7 +5,7 @@ using UnityEngine;
 [Serializable]
 struct Dint : IComparer<Dint>, IComparable<Dint>, IEquatable<Dint>, IEqualityComparer<Dint>
 {
-    static Dint ti;
+    static Dint converted;
     [SerializeField]
     internal bool LowerBest;
     [SerializeField]
@@ -24,8 +24,8 @@ struct Dint : IComparer<Dint>, IComparable<Dint>, IEquatable<Dint>, IEqualityCom
     }
     public static implicit operator Dint(int inVal)
     {
-        ti.Set(string.Empty, inVal, false, true);
-        return ti;
+        converted.Set(string.Empty, inVal, false, true);
+        return converted;
     }
     internal Dint m_setvalue(int val)
     {
