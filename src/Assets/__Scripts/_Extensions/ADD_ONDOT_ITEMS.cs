@@ -23,14 +23,14 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
     Protection.intCS Multy;
     readonly List<int> AllowTypes = new List<int>();
     int[] TypeBalanced;
-    readonly Queue<bool> MextBoolQueue = new Queue<bool>();
+    readonly Queue<bool> NextBoolQueue = new Queue<bool>();
     int targetResetValues = -1;
     int ToNextCount;
     float lastTime;
     int CountInOneTime;
     int MAX = 10;
     readonly Queue<OnDotItemUI> UIItemsQueue = new Queue<OnDotItemUI>();
-    Vector3 tv3;
+    Vector3 itemScale;
 
     void AwakeManual()
     {
@@ -122,7 +122,7 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
     void OnSessionClose(object sender, EventArgs eventArgs)
     {
         queueTypes.Clear();
-        MextBoolQueue.Clear();
+        NextBoolQueue.Clear();
         UIItemsQueue.Clear();
     }
 
@@ -153,13 +153,13 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
 
     internal bool GetNextBool()
     {
-        if (MextBoolQueue.Count == 0)
+        if (NextBoolQueue.Count == 0)
         {
             var b = MyRandom.NextBool();
-            MextBoolQueue.Enqueue(b);
-            MextBoolQueue.Enqueue(!b);
+            NextBoolQueue.Enqueue(b);
+            NextBoolQueue.Enqueue(!b);
         }
-        return MextBoolQueue.Dequeue();
+        return NextBoolQueue.Dequeue();
     }
 
     void OnLockGrid(object sender, EventArgs eventArgs)
@@ -243,13 +243,13 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
         queueTypes.Enqueue(type);
     }
 
-    void CreateUI(Dot dorRef)
+    void CreateUI(Dot dot)
     {
-        TargetGame.uimanager.PlayParticInCell(GoalParts.Ring, dorRef.x, dorRef.y);
+        TargetGame.uimanager.PlayParticInCell(GoalParts.Ring, dot.x, dot.y);
 
-        var newM = onDotItemUI_prefabs.First(mI => mI.TYPE == dorRef.Extension.TYPE).gameObject.CanvasInstantiate(TargetGame, default(Vector3), default(Quaternion), Parent).GetComponent<OnDotItemUI>();
+        var newM = onDotItemUI_prefabs.First(mI => mI.TYPE == dot.Extension.TYPE).gameObject.CanvasInstantiate(TargetGame, default(Vector3), default(Quaternion), Parent).GetComponent<OnDotItemUI>();
         Vector2 posCalc;
-        var inGamePos = (Vector2)TargetGame.uimanager.WorldToUI(dorRef.transform.position);
+        var inGamePos = (Vector2)TargetGame.uimanager.WorldToUI(dot.transform.position);
         RectTransformUtility.ScreenPointToLocalPointInRectangle(Parent, StaticField<CameraManager>.get.UICamera.WorldToScreenPoint(inGamePos), StaticField<CameraManager>.get.UICamera, out posCalc);
         newM.AnimateFrom(TargetGame, posCalc, MidPos.anchoredPosition);
 
@@ -261,8 +261,8 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
         {
             newM.TargetLocalPosition = ToPosition.anchoredPosition;
             newM.transform.SetSiblingIndex(Parent.childCount - MAX - 1);
-            tv3.Set(0.63f, 0.63f, 0.63f);
-            newM.TargetScale = tv3;
+            itemScale.Set(0.63f, 0.63f, 0.63f);
+            newM.TargetScale = itemScale;
         }
     }
 
@@ -282,8 +282,8 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
         {
             newM.TargetLocalPosition = ToPosition.anchoredPosition;
             newM.transform.SetSiblingIndex(Parent.childCount - MAX - 1);
-            tv3.Set(0.63f, 0.63f, 0.63f);
-            newM.TargetScale = tv3;
+            itemScale.Set(0.63f, 0.63f, 0.63f);
+            newM.TargetScale = itemScale;
         }
     }
 
@@ -307,15 +307,15 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
 
         int i = 0;
 
-        var mid = FromPostion.anchoredPosition;
-        var t2 = ToPosition.anchoredPosition;
+        var from = FromPostion.anchoredPosition;
+        var to = ToPosition.anchoredPosition;
         foreach (var uiItem in UIItemsQueue)
         {
-            if (i == 0) tv3.Set(1f, 1f, 1f);
-            else tv3.Set(0.63f, 0.63f, 0.63f);
+            if (i == 0) itemScale.Set(1f, 1f, 1f);
+            else itemScale.Set(0.63f, 0.63f, 0.63f);
 
-            uiItem.TargetScale = tv3;
-            uiItem.TargetLocalPosition = MyVector3.Lerp(mid, t2, UIItemsQueue.Count == 1 ? 0 : i / (float)(UIItemsQueue.Count - 1));
+            uiItem.TargetScale = itemScale;
+            uiItem.TargetLocalPosition = MyVector3.Lerp(from, to, UIItemsQueue.Count == 1 ? 0 : i / (float)(UIItemsQueue.Count - 1));
             i++;
             uiItem.transform.SetSiblingIndex(Parent.childCount - i);
         }
@@ -324,8 +324,8 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
     public void OnCenterDown(object sender, OnDownHandlerArgs e)
     {
         if (UIItemsQueue.Count == 0) return;
-        var t2 = UIItemsQueue.Peek();
-        switch (t2.TYPE)
+        var first = UIItemsQueue.Peek();
+        switch (first.TYPE)
         {
             case OnDotExtensionType.Lighting:
                 lightingDirs = new VectorI[TargetGame.map.CellsWidth * 2 - 1];
@@ -349,8 +349,8 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
     public void OnCellDraggerUpdate(VectorI obj)
     {
         if (UIItemsQueue.Count == 0) return;
-        var t2 = UIItemsQueue.Peek();
-        if (t2.TYPE == OnDotExtensionType.Orb)
+        var first = UIItemsQueue.Peek();
+        if (first.TYPE == OnDotExtensionType.Orb)
         {
             if (obj.x == -1 || TargetGame.CACHE(obj.x, obj.y) == -1)
             {
@@ -364,7 +364,7 @@ class ADD_ONDOT_ITEMS : GameExtension_Abstract
                 TargetGame.AddSelectedType(TargetGame.CACHE(obj.x, obj.y), this);
             }
         }
-        else if (t2.TYPE == OnDotExtensionType.Lighting)
+        else if (first.TYPE == OnDotExtensionType.Lighting)
         {
             if (obj.x == -1 || TargetGame.GRID(obj) == null || TargetGame.GRID(obj).WasDestroy) CenterDragger.DIRS = null;
             else CenterDragger.DIRS = lightingDirs;
