@@ -99,8 +99,7 @@ internal class GameManager : StaticField<GameManager>, ISnapShotData
             var game = Instantiate(prefab.gameObject).GetComponent<GameAbstract>();
             currentGame.Add(game);
 
-            var creatinguimanager = Instantiate(prefab.uimanager.gameObject).GetComponent<UIDotsBox>();
-            game.uimanager = creatinguimanager;
+            game.uimanager = Instantiate(prefab.uimanager.gameObject).GetComponent<UIDotsBox>();
         }
 
         for (int i = 0; i < e.PlayersCount; i++)
@@ -217,7 +216,7 @@ internal class GameManager : StaticField<GameManager>, ISnapShotData
                         currentGame[0].uimanager.Save(),
                         currentGame[0].Save(),
                     }
-                } as SessionManager.SessionLevelSnapShot;
+                };
     }
 
     public List<object> Save()
@@ -245,13 +244,12 @@ internal class GameManager : StaticField<GameManager>, ISnapShotData
         {
             if (currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Count != 0)
             {
-                foreach (var pair in currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Keys.ToArray())
+                foreach (var condition in currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Keys.ToArray())
                 {
-                    if (pair())
+                    if (condition())
                     {
-                        var action = currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor[pair];
-                        action.Invoke();
-                        currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Remove(pair);
+                        currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor[condition].Invoke();
+                        currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Remove(condition);
                     }
                 }
             }
