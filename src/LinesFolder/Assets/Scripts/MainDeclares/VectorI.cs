@@ -39,9 +39,6 @@ struct VectorI : IEquatable<VectorI>, IComparable<VectorI>
         return new VectorI(a.x + b.x, a.y + b.y);
     }
 
-    
-    
-    
     public static bool operator ==(VectorI a, VectorI b)
     {
         return a.x == b.x && a.y == b.y;
