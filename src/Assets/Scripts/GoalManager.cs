@@ -22,7 +22,7 @@ internal class GoalManager : StaticField<GoalManager>, ISnapShotData
         }
         internal int currentVal
         {
-            get { return (int) _currentVal;}
+            get { return _currentVal;}
             set
             {
                 _currentVal.Set(value);
