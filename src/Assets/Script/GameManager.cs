@@ -143,11 +143,11 @@ internal class GameManager : StaticField<GameManager>, ISnapShotData
             var new_data = (SessionData)e.Clone();
             if (!new_data.allowLost)
             {
-                var m_map = new_data.map.MapParamsStruct;
-                var m_dif = m_map.CurrentDifficult;
-                m_dif.Health.Set(0);
-                m_map.CurrentDifficult = m_dif;
-                new_data.map.MapParamsStruct = m_map;
+                var mapParams = new_data.map.MapParamsStruct;
+                var difficult = mapParams.CurrentDifficult;
+                difficult.Health.Set(0);
+                mapParams.CurrentDifficult = difficult;
+                new_data.map.MapParamsStruct = mapParams;
             }
 
             new_data.currentPlayerIndex = i;
