@@ -99,8 +99,7 @@ internal class GameManager : StaticField<GameManager>, ISnapShotData
             var game = Instantiate(prefab.gameObject).GetComponent<GameAbstract>();
             currentGame.Add(game);
 
-            var creatinguimanager = Instantiate(prefab.uimanager.gameObject).GetComponent<UIDotsBox>();
-            game.uimanager = creatinguimanager;
+            game.uimanager = Instantiate(prefab.uimanager.gameObject).GetComponent<UIDotsBox>();
         }
 
         for (int i = 0; i < e.PlayersCount; i++)
@@ -144,11 +143,11 @@ internal class GameManager : StaticField<GameManager>, ISnapShotData
             var new_data = (SessionData)e.Clone();
             if (!new_data.allowLost)
             {
-                var m_map = new_data.map.MapParamsStruct;
-                var m_dif = m_map.CurrentDifficult;
-                m_dif.Health.Set(0);
-                m_map.CurrentDifficult = m_dif;
-                new_data.map.MapParamsStruct = m_map;
+                var mapParams = new_data.map.MapParamsStruct;
+                var difficult = mapParams.CurrentDifficult;
+                difficult.Health.Set(0);
+                mapParams.CurrentDifficult = difficult;
+                new_data.map.MapParamsStruct = mapParams;
             }
 
             new_data.currentPlayerIndex = i;
@@ -217,7 +216,7 @@ internal class GameManager : StaticField<GameManager>, ISnapShotData
                         currentGame[0].uimanager.Save(),
                         currentGame[0].Save(),
                     }
-                } as SessionManager.SessionLevelSnapShot;
+                };
     }
 
     public List<object> Save()
@@ -245,13 +244,12 @@ internal class GameManager : StaticField<GameManager>, ISnapShotData
         {
             if (currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Count != 0)
             {
-                foreach (var pair in currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Keys.ToArray())
+                foreach (var condition in currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Keys.ToArray())
                 {
-                    if (pair())
+                    if (condition())
                     {
-                        var action = currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor[pair];
-                        action.Invoke();
-                        currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Remove(pair);
+                        currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor[condition].Invoke();
+                        currentGame[i].EVENTS.GameEvents.OnLevelPostProcessor.Remove(condition);
                     }
                 }
             }
