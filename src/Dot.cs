@@ -32,8 +32,8 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
     static ulong foreverids = 0;
 
     static Vector3 vel;
-    static Vector3 tv3;
-    static Vector3 __nouseV;
+    static Vector3 touchLocalPos;
+    static Vector3 perlinOffset;
     static float Z;
 
     private Vector3 Velocity = Vector3.zero;
@@ -209,9 +209,9 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
 
     public List<object> Save()
     {
-        List<object> Data = new List<object>()
+        return new List<object>()
         {
-            tv3.SerializeVector3(),
+            touchLocalPos.SerializeVector3(),
             vel.SerializeVector3(),
             timeDelay,
             _IsAnimating,
@@ -225,12 +225,11 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
             transform.localRotation.SerializeQuaternion(),
             transform.localScale.SerializeVector3()
         };
-        return Data;
     }
     public void Load(List<object> loadLine)
     {
         int i = 0;
-        tv3 = ((float[])loadLine[i++]).DeSerializeVector3();
+        touchLocalPos = ((float[])loadLine[i++]).DeSerializeVector3();
         vel = ((float[])loadLine[i++]).DeSerializeVector3();
         timeDelay = (float)loadLine[i++];
         _IsAnimating = (bool)loadLine[i++];
@@ -299,9 +298,9 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
     {
         if (!DisablePerlin)
         {
-            __nouseV.Set((FastFunctions.@get.Perlin(TargetGame.GameTime * TargetGame.Speed + _TargetLocapPosition.x, _TargetLocapPosition.y / TargetGame.Ydivider) - .5f),
+            perlinOffset.Set((FastFunctions.@get.Perlin(TargetGame.GameTime * TargetGame.Speed + _TargetLocapPosition.x, _TargetLocapPosition.y / TargetGame.Ydivider) - .5f),
                 (FastFunctions.@get.Perlin(TargetGame.GameTime * TargetGame.Speed + TargetGame.XoffsetperlinFory + _TargetLocapPosition.x, _TargetLocapPosition.y / TargetGame.Ydivider) - .5f), 0f);
-            return _TargetLocapPosition + (__nouseV * (TargetGame.Amplitude * (1f + (1f - timeDelay))) + m_addForce * 1.5f) * TargetGame.cellScale;
+            return _TargetLocapPosition + (perlinOffset * (TargetGame.Amplitude * (1f + (1f - timeDelay))) + m_addForce * 1.5f) * TargetGame.cellScale;
         }
         else
             return _TargetLocapPosition + m_addForce * 1.5f * TargetGame.cellScale;
@@ -664,10 +663,10 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
         }
         else
             timeDelay = 0;
-        bool fm = MinSpeed > vM;
+        bool belowMinSpeed = MinSpeed > vM;
 
 
-        if (!fm)
+        if (!belowMinSpeed)
         {
             t = m * dump;
             if (t > 1)
@@ -743,8 +742,7 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
                 }
                 if (connectLine.listKeys.Any(d => !d || d.WasDestroy))
                 {
-                    var haveBlocked = connectLine.listKeys.FindIndex(d => !d || d.WasDestroy);
-                    RemoveFrom(haveBlocked, ref connectLine);
+                    RemoveFrom(connectLine.listKeys.FindIndex(d => !d || d.WasDestroy), ref connectLine);
                 }
 
                 if (connectLine.Count > 1)
@@ -752,9 +750,9 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
                     dirs = GetDIRS(ref connectLine);
                     for (int i = 0; i < connectLine.Count - 1; i++)
                     {
-                        __tvinouse.Set(connectLine.listKeys[i + 1].x - connectLine.listKeys[i].x,
+                        stepDir.Set(connectLine.listKeys[i + 1].x - connectLine.listKeys[i].x,
                             connectLine.listKeys[i + 1].y - connectLine.listKeys[i].y);
-                        if (!dirs.Contains(__tvinouse))
+                        if (!dirs.Contains(stepDir))
                         {
                             ++connectLine[i + 1].Value.breakVal;
                             if (connectLine[i + 1].Value.breakVal == 2)
@@ -786,7 +784,7 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
                 }
 
 
-                var r = cam.ScreenPointToRay((Vector3)MathFix.Put(StaticField<CameraManager>.@get.GameCameraPixelRect(cam), touch.position));
+                var r = cam.ScreenPointToRay(MathFix.Put(StaticField<CameraManager>.@get.GameCameraPixelRect(cam), touch.position));
 
                 connectLine.Last().Key.DrawLastline(connectLine.Last().Value, r.origin, _z, dirs);
 
@@ -849,10 +847,10 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
     {
         if (connectLine.Count < 2)
             return VectorI.SeparateDirsKeys;
-        __tvinouse.Set(connectLine[1].Key.x - connectLine[0].Key.x, connectLine[1].Key.y - connectLine[0].Key.y);
-        if (!VectorI.Dirs.ContainsKey(__tvinouse))
+        stepDir.Set(connectLine[1].Key.x - connectLine[0].Key.x, connectLine[1].Key.y - connectLine[0].Key.y);
+        if (!VectorI.Dirs.ContainsKey(stepDir))
             return VectorI.EmptyDirs;
-        return VectorI.Dirs[__tvinouse];
+        return VectorI.Dirs[stepDir];
     }
 
     bool HaveNearAllow(int x, int y, ref MyDoubleList<Dot, ConnectionLine> connectLine)
@@ -873,7 +871,7 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
         }
         return false;
     }
-    static VectorI tvi = VectorI.zero, __tvinouse = VectorI.zero;
+    static VectorI tvi = VectorI.zero, stepDir = VectorI.zero;
 
     ConnectionLine CreateLine(Color color)
     {
@@ -906,14 +904,13 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
         var localP1 = localPosition;
         localP1.z = _z;
         conn.localP1 = localP1;
-        tv3 = touchPos;
-        tv3 = transform.parent.InverseTransformPoint(tv3);
-        tv3.z = _z;
-        conn.localP2 = Vector3.ClampMagnitude(tv3 - localP1, maxMag) + localP1;
+        touchLocalPos = transform.parent.InverseTransformPoint(touchPos);
+        touchLocalPos.z = _z;
+        conn.localP2 = Vector3.ClampMagnitude(touchLocalPos - localP1, maxMag) + localP1;
 
 
-        var dd = TargetGame.LINE_DIR;
-        if (dd != MoveDirections.M8_HVD && dd != MoveDirections.M8_HVDzigzag)
+        var lineDir = TargetGame.LINE_DIR;
+        if (lineDir != MoveDirections.M8_HVD && lineDir != MoveDirections.M8_HVDzigzag)
         {
             Vector3 nearLocalPos = Vector3.zero;
             float minSqrd = float.MaxValue;
@@ -922,23 +919,23 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
                 dirs = VectorI.SeparateDirsKeys;
 
 
-            foreach (VectorI __dir in dirs)
+            foreach (VectorI dir in dirs)
             {
-                if (TargetGame.ValidCoordiante_AllGrid(0, tvi + __dir))
+                if (TargetGame.ValidCoordiante_AllGrid(0, tvi + dir))
                 {
-                    Vector2 v = TargetGame.GetGridLocalPos(x + __dir.x, y + __dir.y);
-                    float local = MathFix.SqrDistanceTo32_FIX(v, (Vector2)tv3);
-                    if (local < minSqrd)
+                    Vector2 v = TargetGame.GetGridLocalPos(x + dir.x, y + dir.y);
+                    float sqrDist = MathFix.SqrDistanceTo32_FIX(v, (Vector2)touchLocalPos);
+                    if (sqrDist < minSqrd)
                     {
-                        minSqrd = local;
+                        minSqrd = sqrDist;
                         nearLocalPos = v;
                     }
                 }
             }
-            conn.localP2 = MathFix.Normalize_FIX(nearLocalPos - localP1) * Math.Min(MathFix.DistanceTo32_FIX(tv3, localP1), maxMag) + localP1;
+            conn.localP2 = MathFix.Normalize_FIX(nearLocalPos - localP1) * Math.Min(MathFix.DistanceTo32_FIX(touchLocalPos, localP1), maxMag) + localP1;
         }
         else
-            conn.localP2 = Vector3.ClampMagnitude(tv3 - localP1, maxMag) + localP1;
+            conn.localP2 = Vector3.ClampMagnitude(touchLocalPos - localP1, maxMag) + localP1;
 
     }
 
@@ -1086,8 +1083,7 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
     {
         dot.Used = true;
         dot.Sa.Hover = true;
-        var conn = dot.CreateLine(connectLine.Last().Value.Color);
-        connectLine.Add(dot, conn);
+        connectLine.Add(dot, dot.CreateLine(connectLine.Last().Value.Color));
     }
 
 
