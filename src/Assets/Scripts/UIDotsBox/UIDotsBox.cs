@@ -80,7 +80,7 @@ class UIDotsBox : UIAbstract
     GoalBack goalback;
     bool disableMoves=false;
     GoalType goal;
-    VectorI tvi;
+    VectorI cell;
     float h, s, v;
     bool writeScore;
     float cacheScore;
@@ -89,7 +89,7 @@ class UIDotsBox : UIAbstract
     public GameObject RedAlertPlane;
     readonly float[] lineCost = new float[3];
     internal bool NeedHelp=false;
-    private Vector3 tv3; 
+    private Vector3 particPos; 
     float lastBlastTime = -1;
     internal float NoLifeTime = 0;
     EventArgs1 tempArgs = new EventArgs1();
@@ -117,15 +117,15 @@ class UIDotsBox : UIAbstract
     internal int Health { get { return health; } }
     internal void PlayUIParticles(Vector3 worldPostiion)
     {
-        ParticleSystem gameobject;
-        gameobject=ScriptExtensions.CanvasInstantiate(Parts_AppearUI.gameObject, TargetGame, worldPostiion, 
+        ParticleSystem partic;
+        partic=ScriptExtensions.CanvasInstantiate(Parts_AppearUI.gameObject, TargetGame, worldPostiion, 
             Parts_AppearUI.transform.rotation, partic_HugeBlast.transform.parent).GetComponent<ParticleSystem>();
-        tv3 = gameobject.transform.position;
-        tv3.z = 0;
-        gameobject.transform.position = tv3;
-        gameobject.gameObject.SetActive(true);
-        gameobject.Play();
-        Destroy(gameobject.gameObject, gameobject.main.duration);
+        particPos = partic.transform.position;
+        particPos.z = 0;
+        partic.transform.position = particPos;
+        partic.gameObject.SetActive(true);
+        partic.Play();
+        Destroy(partic.gameObject, partic.main.duration);
     }
     DifficultStruct currentDifficult { get { return GameDotsBox.currentDifficult; } }
 
@@ -486,7 +486,7 @@ class UIDotsBox : UIAbstract
         GoalText.text = StaticField<GoalManager>.get.GoalToStringAndValue(GameDotsBox.map.MapParamsStruct.goal[0], GameDotsBox.map.MapParamsStruct.goalValue[0]);
         LineDirections.SetValue(GameDotsBox.map.MapParamsStruct.CurrentDifficult.MoveDirectionsTarget);
         LineDirections.interactable = false;
-        LineDirections.SetLineLength((int)currentDifficult.MinLenghtLine);
+        LineDirections.SetLineLength(currentDifficult.MinLenghtLine);
         ManualUpdate();
     }
     internal void UpdateGoalText()
@@ -551,8 +551,7 @@ class UIDotsBox : UIAbstract
         float canvasHeight = (canvasWidth) / Screen.width * Screen.height;
         offsetPos.x = offsetPos.x * canvasWidth - canvasWidth / 2;
         offsetPos.y = offsetPos.y * canvasHeight - canvasHeight / 2;
-        Vector3 result = StaticField<CameraManager>.get.UICamera.transform.TransformPoint(offsetPos * StaticField<MainManager>.get.canvas.transform.localScale.x);
-        return result;
+        return StaticField<CameraManager>.get.UICamera.transform.TransformPoint(offsetPos * StaticField<MainManager>.get.canvas.transform.localScale.x);
     }
     [ContextMenu("lockGrid")]
     void OnLockGrid(object sender, EventArgs eventArgs)
@@ -581,11 +580,11 @@ class UIDotsBox : UIAbstract
         else
         {
             StaticField<CameraManager>.get.ShakeCameraWithUI(TargetGame.currentSession.currentPlayerIndex, 1f, 8f, 7f);
-            ParticleSystem gameobject = ScriptExtensions.CanvasInstantiate(partic_HugeBlast, TargetGame, partic_HugeBlast.transform.position
+            ParticleSystem partic = ScriptExtensions.CanvasInstantiate(partic_HugeBlast, TargetGame, partic_HugeBlast.transform.position
                                                 ,partic_HugeBlast.transform.rotation, partic_HugeBlast.transform.parent).GetComponent<ParticleSystem>();
-            gameobject.gameObject.SetActive(true);
-            gameobject.Play();
-            Destroy(gameobject.gameObject, 10);
+            partic.gameObject.SetActive(true);
+            partic.Play();
+            Destroy(partic.gameObject, 10);
             GameDotsBox.DestroyGrid();
             NoLifeTime = 0;
             GameDotsBox.NoLife = GameDotsBox.NoLifeCache = false;
@@ -627,8 +626,8 @@ class UIDotsBox : UIAbstract
         {
             TargetGame.EVENTS.GameEvents.BlastLine(this, eventArgs);
         }
-        int cal = list.Count * lineCost.Length * ((int)comboMulty + (eventArgs.additionalMulty - 1) + (additionalMulty - 1));
-        string __text = "+" + cal;
+        int score = list.Count * lineCost.Length * ((int)comboMulty + (eventArgs.additionalMulty - 1) + (additionalMulty - 1));
+        string __text = "+" + score;
         Color.RGBToHSV(list[0].Key.Sr.color, out h, out s, out v);
         s *= 1.7f; Color ScoreColor = Color.HSVToRGB(h, s, v);
         Vector3 midPos = MyVector3.zero;
@@ -714,8 +713,7 @@ class UIDotsBox : UIAbstract
                         {
                             newDot.DestroyEntity();
                         }
-                        VectorI v = new VectorI(newDot.x, newDot.y);
-                        UseScoredExplosion(v, ref VectorI.CROSS_DIR_9, lineCost.Length, false, false, false);
+                        UseScoredExplosion(new VectorI(newDot.x, newDot.y), ref VectorI.CROSS_DIR_9, lineCost.Length, false, false, false);
                     }
                 }                          
             }, destroy_action:()=> { foreach (var item in tempDots) { item.DestroyGettedEntity(); } }, check_method:CheckType.DoubleCheck);
@@ -734,7 +732,7 @@ class UIDotsBox : UIAbstract
             if (comboMulty != 1) { comboAnimator.Play("ANIM1", 0, 0); }
             ChangeCombo = 1;
         }
-        AddScore(cal);
+        AddScore(score);
         CompleteBlast(eventArgs);
     }
     internal void PrepareBlast()
@@ -761,30 +759,30 @@ class UIDotsBox : UIAbstract
         BlastArgs args = BlastArgs.Args(1);
         for (int i = 0; i < dirs.Length; i++)
         {
-            tvi = coord + dirs[i];
-            if (GameDotsBox.ValidCoordiante_AllowDots(0, tvi))
+            cell = coord + dirs[i];
+            if (GameDotsBox.ValidCoordiante_AllowDots(0, cell))
             {
-                if(GameDotsBox.GRID(tvi.x, tvi.y) == null || GameDotsBox.GRID(tvi.x, tvi.y).WasDestroy || GameDotsBox.GRID(tvi.x, tvi.y).IsFar)
+                if(GameDotsBox.GRID(cell.x, cell.y) == null || GameDotsBox.GRID(cell.x, cell.y).WasDestroy || GameDotsBox.GRID(cell.x, cell.y).IsFar)
                     continue;
-                if ((!itemEffect && GameDotsBox.GRID(tvi.x, tvi.y).Extension != null) || (!GameDotsBox.GRID(tvi.x, tvi.y).BombEffect && (!BoomDotEffect || !(GameDotsBox.GRID(tvi.x, tvi.y) is Dot_GoalDestruct))))
+                if ((!itemEffect && GameDotsBox.GRID(cell.x, cell.y).Extension != null) || (!GameDotsBox.GRID(cell.x, cell.y).BombEffect && (!BoomDotEffect || !(GameDotsBox.GRID(cell.x, cell.y) is Dot_GoalDestruct))))
                     continue;
-                bool success = GameDotsBox.GRID(tvi.x, tvi.y).OnBlast(null,args);
-                if (success || (BoomDotEffect && GameDotsBox.GRID(tvi.x, tvi.y) is Dot_GoalDestruct))
+                bool success = GameDotsBox.GRID(cell.x, cell.y).OnBlast(null,args);
+                if (success || (BoomDotEffect && GameDotsBox.GRID(cell.x, cell.y) is Dot_GoalDestruct))
                 {
                     if (addScoreCount != 0)
                     {
-                        GetScreenText.Enable(WorldToUI(GameDotsBox.GRID(tvi.x, tvi.y).transform.position), ref __text, GameDotsBox.GRID(tvi.x, tvi.y).Sr.color, 1);
+                        GetScreenText.Enable(WorldToUI(GameDotsBox.GRID(cell.x, cell.y).transform.position), ref __text, GameDotsBox.GRID(cell.x, cell.y).Sr.color, 1);
                         AddScore(addScoreCount);
                     }
                 }
                 if (success) {
                     if (onDestroyEffect)
                     {
-                        GameDotsBox.map.Cells[tvi.x, tvi.y].OnDestroy_Call(null, DotEvent.GetArgs(GameDotsBox.GRID(tvi.x, tvi.y), args));
+                        GameDotsBox.map.Cells[cell.x, cell.y].OnDestroy_Call(null, DotEvent.GetArgs(GameDotsBox.GRID(cell.x, cell.y), args));
                     }
-                    PlayDestrouPartics(TargetGame,GameDotsBox.GRID(tvi.x, tvi.y).transform.position - MyVector3.forward);
-                    GameDotsBox.GRID(tvi.x, tvi.y).DestroyEntity();
-                    GameDotsBox.ASSIGN_GRID(tvi.x, tvi.y, null);
+                    PlayDestrouPartics(TargetGame,GameDotsBox.GRID(cell.x, cell.y).transform.position - MyVector3.forward);
+                    GameDotsBox.GRID(cell.x, cell.y).DestroyEntity();
+                    GameDotsBox.ASSIGN_GRID(cell.x, cell.y, null);
                 }
             }
         }
@@ -930,8 +928,7 @@ class UIDotsBox : UIAbstract
             case GoalBack.Time: __getBack = (int)TargetGame.GameTime; break;
             case GoalBack.Dots: __getBack = Math.Max(0,backValue-GameDotsBox.DotsCount)-GameDotsBox.LazyDysplayDots; break;
         }
-        int temp = Math.Max(0, backValue - __getBack);
-        return temp;
+        return Math.Max(0, backValue - __getBack);
     }
     string GetMoveTextValue()
     {
@@ -1007,8 +1004,8 @@ class UIDotsBox : UIAbstract
             cacheMoves = 0;
         }
     }
-    float ___maxLifeWait = 5.99F;
-    float maxLifeWait { get { return ___maxLifeWait + Mathf.RoundToInt((4-health) * 1.5f); } }
+    float baseMaxLifeWait = 5.99F;
+    float maxLifeWait { get { return baseMaxLifeWait + Mathf.RoundToInt((4-health) * 1.5f); } }
     internal void GameUpdate()
     {
         if (!GameDotsBox.NoLifeCache || GameDotsBox.NoDots)
