@@ -226,7 +226,7 @@ internal abstract class GameAbstract : MonoBehaviour, ISnapShotData, IRegistrate
     {
         id = (id + 1) % 400000000;
         e.LocalID = id;
-        e.TargetGame = (GameDotsBox)(object)this;
+        e.TargetGame = (GameDotsBox)this;
         if (!enableCache)
             m_enityDic.Add(e,false);
         else
