@@ -484,12 +484,12 @@ internal partial class MapWorldGenerator : MonoBehaviour
 		}
 		if (this.skin.SkinEnveroment != SkinEnveromentType.TIME_electric)
 		{
-			this.TargetGame.Amplitude = this.TargetGame.F4v1;
+			this.TargetGame.Amplitude = this.TargetGame.AmplitudeDefault;
 		}
 		else
 		{
 			GenerateInGame = false;
-			this.TargetGame.Amplitude = this.TargetGame.F4v2;
+			this.TargetGame.Amplitude = this.TargetGame.AmplitudeElectric;
 		}
 		GoalType goalType = this.map.MapParamsStruct.goal[0];
 		if (GenerateInGame && goalType == GoalType.Cleaning)

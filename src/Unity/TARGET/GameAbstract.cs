@@ -272,8 +272,8 @@ internal abstract class GameAbstract : MonoBehaviour, ISnapShotData, IRegistrate
     [SerializeField]
     internal float XoffsetperlinFory = 0.17f;
     [SerializeField]
-    internal float F4v1 = 0.085f;
+    internal float AmplitudeDefault = 0.085f;
     [SerializeField]
-    internal float F4v2 = 0.2f;
+    internal float AmplitudeElectric = 0.2f;
     internal float Amplitude = 0.16f;
 }
