@@ -43,10 +43,10 @@ class DOT_TO_BRICKS : GameExtension_Abstract
                 tempV2 += tempV;
                 if (!TargetGame.ValidCoordiante_AllGrid(0, tempV2))
                     break;
-                var isGet = TargetGame.GRID(tempV2.x, tempV2.y);
-                if (!isGet || !isGet.NearToTarget || isGet.WasDestroy || !isGet.BombEffect || isGet.Extension != null)
+                var neighbour = TargetGame.GRID(tempV2.x, tempV2.y);
+                if (!neighbour || !neighbour.NearToTarget || neighbour.WasDestroy || !neighbour.BombEffect || neighbour.Extension != null)
                     break;
-                if (eventDotFall.dot.CompareID != isGet.CompareID)
+                if (eventDotFall.dot.CompareID != neighbour.CompareID)
                     break;
                 if (i == search.Length - 1)
                 {
