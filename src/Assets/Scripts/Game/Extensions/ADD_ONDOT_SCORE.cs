@@ -114,7 +114,7 @@ class ADD_ONDOT_SCORE : GameExtension_Abstract
         ToNextCount = targetResetValues;
     }
 
-    bool lowTime { get { return TargetGame.GameTime - lastTime < ((int)Multy == 3 ? 3 : 5); } }
+    bool lowTime { get { return TargetGame.GameTime - lastTime < (Multy == 3 ? 3 : 5); } }
 
     void OnDotGenerated(object sender, EventDotFall eventDotFall)
     {
@@ -138,7 +138,7 @@ class ADD_ONDOT_SCORE : GameExtension_Abstract
         if (index == -1 || eventDotFall.dot.Extension)
             return;
 
-        if (TypeBalanced[index] >= ((int)Multy >= 2 ? 2 : 1))
+        if (TypeBalanced[index] >= (Multy >= 2 ? 2 : 1))
             return;
 
         TypeBalanced[index]++;

@@ -43,8 +43,8 @@ class RAGE : GameExtension_Abstract
                 BackMulty.Set(7);
                 break;
         }
-        var goalLogic = game.currentSession.map.MapParamsStruct;
-        if ((int)goalLogic.CurrentDifficult.MinLenghtLine > 3)
+        var mapParams = game.currentSession.map.MapParamsStruct;
+        if (mapParams.CurrentDifficult.MinLenghtLine > 3)
             BackMulty.Set(BackMulty / 2);
 
         TargetGame = (GameDotsBox)game;
