@@ -9,7 +9,7 @@ class ProgressFragment : MonoBehaviour
     public Image[] prgress;
     public int ProgressCount = 16;
 
-    static Vector3 tv3;
+    static Vector3 scale;
 
     float m_value;
     internal float Value
@@ -30,8 +30,8 @@ class ProgressFragment : MonoBehaviour
                 item.SetAlpha(item.active ? 1 : 0.1f);
                 item.EnableObj.SetActive(item.active);
 
-                tv3.x = tv3.y = tv3.z = item.active ? 1f : 0.5f;
-                item.transform.localScale = tv3;
+                scale.x = scale.y = scale.z = item.active ? 1f : 0.5f;
+                item.transform.localScale = scale;
             }
         }
     }

@@ -11,9 +11,9 @@ class ProgressFragmentElement : MonoBehaviour
     {
         foreach (var item in images)
         {
-            Color c2 = item.color;
-            c2.a = alpha;
-            item.color = c2;
+            Color color = item.color;
+            color.a = alpha;
+            item.color = color;
         }
     }
 }
