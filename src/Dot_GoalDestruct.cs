@@ -15,9 +15,9 @@ internal class Dot_GoalDestruct : Dot
         var newCount = System.Math.Max(count - eventArgs.Power, 0);
         if (newCount != 0 && TargetGame.uimanager.rage.Count != 0)
         {
-            var newCount2 = newCount;
+            var countBeforeRage = newCount;
             newCount = System.Math.Max(newCount - TargetGame.uimanager.rage.Count, 0);
-            var diff = newCount2 - newCount;
+            var diff = countBeforeRage - newCount;
             TargetGame.uimanager.rage.UsedPoint += diff;
             TargetGame.uimanager.PlayParticInCell(GoalParts.Ring, x, y);
         }
