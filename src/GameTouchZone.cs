@@ -46,7 +46,7 @@ internal class GameTouchZone : MonoBehaviour, TouchableObject
 		double num = TargetGame.cellHeigh / 2f * 0.9;
 		num *= num;
 		float num2 = MathFix.SqrDistanceTo32_FIX(startDot.localPosition2, vector);
-		double num3 = (double)MathFix.SqrDistanceTo32_FIX(startDot.localPosition2, dot.localPosition2) + num;
+		double num3 = MathFix.SqrDistanceTo32_FIX(startDot.localPosition2, dot.localPosition2) + num;
 		if (num2 > num3)
 		{
 			return false;
