@@ -24,7 +24,6 @@ internal class GameDotsBox : GameAbstract
     private bool[] normalizeRandomExlude;
     private int width;
     internal int height;
-    private Vector3 __nousetv3 = new Vector3();
     private Vector3 tv3;
     private int[] DropSpace;
     private int[] DropSpaceSumBefore;
@@ -100,7 +99,7 @@ internal class GameDotsBox : GameAbstract
 
     internal override GameType GetGameType => GameType.DotsBox;
 
-    internal int MIN_LINE_LENGTH => (int) map.MapParamsStruct.CurrentDifficult.MinLenghtLine;
+    internal int MIN_LINE_LENGTH => map.MapParamsStruct.CurrentDifficult.MinLenghtLine;
     internal MoveDirections LINE_DIR => map.MapParamsStruct.CurrentDifficult.MoveDirectionsTarget;
 
     internal bool NoDots { get; set; }
@@ -408,8 +407,8 @@ internal class GameDotsBox : GameAbstract
             }
         }
 
-        LINE_COUNT = (int) currentDifficult.MinLinesCountOnStart;
-        LINE_LENGTH = (int) currentDifficult.MinLenghtLine;
+        LINE_COUNT = currentDifficult.MinLinesCountOnStart;
+        LINE_LENGTH = currentDifficult.MinLenghtLine;
         var goalType = map.MapParamsStruct.goal[0];
         for (var l = 0; l < 4; l++)
         {
@@ -734,8 +733,7 @@ internal class GameDotsBox : GameAbstract
             Debug.LogError("Cannot respawn in " + x);
         }
 
-        __nousetv3 = worldGenerator.GetGridLocalPos(x, DropDotsCoordinates[map.MapRotation][x]);
-        return __nousetv3;
+        return worldGenerator.GetGridLocalPos(x, DropDotsCoordinates[map.MapRotation][x]);
     }
 
     private void FillEmplyCacheGrid()
