@@ -80,7 +80,7 @@ internal class GameDotsBox : GameAbstract
     private Stack<ConnectionLine> connectLine = new Stack<ConnectionLine>();
     internal SortedDictionary<ulong, VectorI[]> ForeverIDs = new SortedDictionary<ulong, VectorI[]>();
 
-    private float time_Rrot = 0;
+    private float lastRotateTime = 0;
 
     internal void SetCache(int x, int y, int val)
     {
@@ -214,7 +214,7 @@ internal class GameDotsBox : GameAbstract
     public override List<object> Save()
     {
         var list = new List<object>();
-        list.Add(time_Rrot);
+        list.Add(lastRotateTime);
         var list2 = new List<object>();
         for (var i = 0; i < height; i++)
         {
@@ -240,7 +240,7 @@ internal class GameDotsBox : GameAbstract
     public override void Load(List<object> loadLine)
     {
         var num = 0;
-        time_Rrot = (float) loadLine[num++];
+        lastRotateTime = (float) loadLine[num++];
         var list = (List<object>) loadLine[num++];
         for (var i = 0; i < list.Count; i += 4)
         {
@@ -578,13 +578,13 @@ internal class GameDotsBox : GameAbstract
 
     internal bool RotateRight()
     {
-        if (Math.Abs(time_Rrot - GameTime) < 0.3f)
+        if (Math.Abs(lastRotateTime - GameTime) < 0.3f)
         {
             return false;
         }
 
         map.MapRotation = (map.MapRotation + 1) % 4;
-        time_Rrot = GameTime;
+        lastRotateTime = GameTime;
         var array = grid;
         var array2 = map.Cells;
         grid = new Dot[map.CellsWidth, map.CellsHeight];
@@ -625,13 +625,13 @@ internal class GameDotsBox : GameAbstract
 
     internal bool RotateLeft()
     {
-        if (Math.Abs(time_Rrot - GameTime) < 0.3f)
+        if (Math.Abs(lastRotateTime - GameTime) < 0.3f)
         {
             return false;
         }
 
         map.MapRotation = (map.MapRotation + 3) % 4;
-        time_Rrot = GameTime;
+        lastRotateTime = GameTime;
         var array = grid;
         var array2 = map.Cells;
         grid = new Dot[map.CellsWidth, map.CellsHeight];
