@@ -28,7 +28,7 @@ internal class GameDotsBox : GameAbstract
     private int[] DropSpace;
     private int[] DropSpaceSumBefore;
     internal int DotsCount;
-    private static VectorI tvDrop;
+    private static VectorI dropCell;
 
     [NonSerialized]
     internal bool wasAwake = false;
@@ -39,7 +39,7 @@ internal class GameDotsBox : GameAbstract
     internal Quaternion QuaternionIdenty;
 
     private int preCacheScreens = 2;
-    private int[,] _tttg;
+    private int[,] savedCacheScreen;
     internal float DotScaleDivider;
     private bool GoalHaveTransfer;
     private bool GoalHaveDestroy;
@@ -173,8 +173,8 @@ internal class GameDotsBox : GameAbstract
         }
 
         var y = DropDotsCoordinates[map.MapRotation][x] - 1;
-        tvDrop.Set(x, y);
-        if (!ValidCoordiante_AllGrid(0, tvDrop) || !map.Cells[x, y].AllowDots || grid[x, y] != null)
+        dropCell.Set(x, y);
+        if (!ValidCoordiante_AllGrid(0, dropCell) || !map.Cells[x, y].AllowDots || grid[x, y] != null)
         {
             return false;
         }
@@ -548,8 +548,8 @@ internal class GameDotsBox : GameAbstract
     {
         foreach (var keyValuePair in DropDotsCoordinates[map.MapRotation])
         {
-            tvDrop.Set(keyValuePair.Key, keyValuePair.Value - 1);
-            if (!ValidCoordiante_AllGrid(0, tvDrop) || cahceGrid[tvDrop.x, tvDrop.y] != -1)
+            dropCell.Set(keyValuePair.Key, keyValuePair.Value - 1);
+            if (!ValidCoordiante_AllGrid(0, dropCell) || cahceGrid[dropCell.x, dropCell.y] != -1)
             {
                 continue;
             }
@@ -738,9 +738,9 @@ internal class GameDotsBox : GameAbstract
 
     private void FillEmplyCacheGrid()
     {
-        if (_tttg == null || _tttg.Length != cahceGrid.Length)
+        if (savedCacheScreen == null || savedCacheScreen.Length != cahceGrid.Length)
         {
-            _tttg = new int[width, height];
+            savedCacheScreen = new int[width, height];
         }
 
         for (var i = height; i < height * 2; i++)
@@ -749,12 +749,12 @@ internal class GameDotsBox : GameAbstract
             {
                 if (cahceGrid[j, i] < 100)
                 {
-                    _tttg[j, i - height] = cahceGrid[j, i];
+                    savedCacheScreen[j, i - height] = cahceGrid[j, i];
                     cahceGrid[j, i] = -1;
                 }
                 else
                 {
-                    _tttg[j, i - height] = -1;
+                    savedCacheScreen[j, i - height] = -1;
                 }
             }
         }
@@ -764,9 +764,9 @@ internal class GameDotsBox : GameAbstract
         {
             for (var l = 0; l < width; l++)
             {
-                if (_tttg[l, k - height] != -1)
+                if (savedCacheScreen[l, k - height] != -1)
                 {
-                    cahceGrid[l, k] = _tttg[l, k - height];
+                    cahceGrid[l, k] = savedCacheScreen[l, k - height];
                 }
             }
         }
