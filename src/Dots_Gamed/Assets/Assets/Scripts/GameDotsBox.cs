@@ -49,12 +49,12 @@ internal class GameDotsBox : GameAbstract
     private int[] excludeSecond = new int[0];
     private int LINE_LENGTH;
     private int LINE_COUNT;
-    private static VectorI EVI = new VectorI();
+    private static VectorI allowedCoord = new VectorI();
 
     private IEnumerable<VectorI> AllowCoordinates;
     private Func<int, VectorI, bool> ValidCoordiante;
 
-    private static VectorI __v3inouse2 = new VectorI();
+    private static VectorI firstStep = new VectorI();
     private VectorI[] _tempDirs = default(VectorI[]);
     private VectorI tvi = new VectorI();
 
@@ -62,7 +62,7 @@ internal class GameDotsBox : GameAbstract
     private SortedList<VectorI, int> ControlTempList = new SortedList<VectorI, int>();
     private SortedList<VectorI, int> tempList = new SortedList<VectorI, int>();
     private List<VectorI> maxList = new List<VectorI>();
-    private VectorI tcoord = VectorI.zero;
+    private VectorI lineStart = VectorI.zero;
     private static Dictionary<int, List<int>> NearLines = new Dictionary<int, List<int>>();
     private static Dictionary<int, int> PTRTypes = new Dictionary<int, int>();
     private static Dictionary<int, List<VectorI>> PTRCoords = new Dictionary<int, List<VectorI>>();
@@ -1349,8 +1349,8 @@ internal class GameDotsBox : GameAbstract
             var DropY = DropDotsCoordinates[map.MapRotation][x];
             for (var y = DropY - DropSpace[x]; y < DropY; y++)
             {
-                EVI.Set(x, y);
-                yield return EVI;
+                allowedCoord.Set(x, y);
+                yield return allowedCoord;
             }
         }
     }
@@ -1361,8 +1361,8 @@ internal class GameDotsBox : GameAbstract
         {
             for (var x = 0; x < width; x++)
             {
-                EVI.Set(x, y);
-                yield return EVI;
+                allowedCoord.Set(x, y);
+                yield return allowedCoord;
             }
         }
     }
@@ -1523,8 +1523,8 @@ internal class GameDotsBox : GameAbstract
 
                     tempList.Remove(coord);
                 };
-                tcoord.Set(array[l - count] % width, array[l - count] / width);
-                getNear(tcoord, true);
+                lineStart.Set(array[l - count] % width, array[l - count] / width);
+                getNear(lineStart, true);
                 if (maxList.Count == LINE_LENGTH)
                 {
                     flag = true;
@@ -1577,14 +1577,14 @@ internal class GameDotsBox : GameAbstract
             return VectorI.SeparateDirsKeys;
         }
 
-        __v3inouse2.Set(connectLine[1].x - connectLine[0].x,
+        firstStep.Set(connectLine[1].x - connectLine[0].x,
             connectLine[1].y - connectLine[0].y);
-        if (!VectorI.Dirs.ContainsKey(__v3inouse2))
+        if (!VectorI.Dirs.ContainsKey(firstStep))
         {
             return VectorI.EmptyDirs;
         }
 
-        return VectorI.Dirs[__v3inouse2];
+        return VectorI.Dirs[firstStep];
     }
 
     private void ReplacePTROnType(ref int[] tempDotInfoTypes)
