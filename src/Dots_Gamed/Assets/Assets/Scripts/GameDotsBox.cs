@@ -24,7 +24,7 @@ internal class GameDotsBox : GameAbstract
     private bool[] normalizeRandomExlude;
     private int width;
     internal int height;
-    private Vector3 tv3;
+    private Vector3 blastForce;
     private int[] DropSpace;
     private int[] DropSpaceSumBefore;
     internal int DotsCount;
@@ -1849,7 +1849,7 @@ internal class GameDotsBox : GameAbstract
         var num4 = Math.Min(map.CellsHeight - 1, tvi.y + 5);
         var num5 = cellHeigh * 5f;
         num5 *= num5;
-        tv3.z = 0f;
+        blastForce.z = 0f;
         for (var i = num3; i <= num4; i++)
         {
             for (var j = num; j <= num2; j++)
@@ -1894,9 +1894,9 @@ internal class GameDotsBox : GameAbstract
 
                 num7 = 1f - num7;
                 a *= num7 * num7 * num7 * num7 * 0.2f * Multy;
-                tv3.x = a.x;
-                tv3.y = a.y;
-                grid[j, i].AddForce -= tv3;
+                blastForce.x = a.x;
+                blastForce.y = a.y;
+                grid[j, i].AddForce -= blastForce;
             }
         }
     }
