@@ -437,10 +437,10 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
                 if ((ApplyedEffects & E_ROT) != 0)
                     transform.Rotate(MyVector3.forward, TargetGame.GameDeltaTime * ApplyedEffectsVal[0]);
                 else
-                    transform.rotation = TargetGame.QuaternionIdenty;
+                    transform.rotation = TargetGame.PlayerRotationQuaternion;
             }
         if (Extension != null)
-            Extension.transform.rotation = TargetGame.QuaternionIdenty;
+            Extension.transform.rotation = TargetGame.PlayerRotationQuaternion;
     }
     
     internal static bool EnableRotationAllDots = true;

@@ -842,7 +842,7 @@ class UIDotsBox : UIAbstract
             default: throw new ArgumentOutOfRangeException("part", part, null);
         }
         var cloneParticSys = ScriptExtensions.GamePoolInstantiate(target, TargetGame, worldPosition, 
-            GameDotsBox.QuaternionIdenty, target.transform.parent, 5f);
+            GameDotsBox.PlayerRotationQuaternion, target.transform.parent, 5f);
         cloneParticSys.transform.localScale = target.transform.localScale* TargetGame.cellScale;
         cloneParticSys.transform.GetChild(0).GetComponent<ParticleSystem>().Play();
         cloneParticSys.transform.GetChild(0).GetComponent<ParticsWorldScaler>().targetTrans = cloneParticSys.transform;

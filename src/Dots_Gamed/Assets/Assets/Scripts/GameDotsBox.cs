@@ -36,7 +36,7 @@ internal class GameDotsBox : GameAbstract
     internal DifficultStruct currentDifficult;
     private bool WasMapRead = false;
     internal int PlayerRotation;
-    internal Quaternion QuaternionIdenty;
+    internal Quaternion PlayerRotationQuaternion;
 
     private int preCacheScreens = 2;
     private int[,] savedCacheScreen;
@@ -311,7 +311,7 @@ internal class GameDotsBox : GameAbstract
         GameEvents.OnLocalGameEnd += OnLocalGameEnd;
         DotScaleDivider = sessData.DotsScaleDivider;
         PlayerRotation = sessData.GePlayerRotation;
-        QuaternionIdenty = Quaternion.Euler(0, 0, PlayerRotation * 90);
+        PlayerRotationQuaternion = Quaternion.Euler(0, 0, PlayerRotation * 90);
         m_Win = false;
         WasMapRead = false;
         currentSession = sessData;
