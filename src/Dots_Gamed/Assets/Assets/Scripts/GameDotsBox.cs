@@ -195,7 +195,7 @@ internal class GameDotsBox : GameAbstract
     {
         if (cahceGrid[x, height + 1] == -1)
         {
-            FillEmplyCacheGrid();
+            FillEmptyCacheGrid();
         }
 
         var t = cahceLine[x, 0];
@@ -736,7 +736,7 @@ internal class GameDotsBox : GameAbstract
         return worldGenerator.GetGridLocalPos(x, DropDotsCoordinates[map.MapRotation][x]);
     }
 
-    private void FillEmplyCacheGrid()
+    private void FillEmptyCacheGrid()
     {
         if (savedCacheScreen == null || savedCacheScreen.Length != cahceGrid.Length)
         {
@@ -1277,7 +1277,7 @@ internal class GameDotsBox : GameAbstract
     }
 
     [ContextMenu("asd")]
-    public void wer()
+    public void LogAdditiveSpriteImages()
     {
         foreach (var image in ScriptExtensions.FindObjectsOfTypeAll<UnityEngine.UI.Image>())
         {
