@@ -18,7 +18,7 @@ internal class GameDotsBox : GameAbstract
     public GameObject EXTENSION_PARENT;
     public GameObject waterparticsprefab;
     private float[] currentRandomChance;
-    private int[,] cahceGrid;
+    private int[,] cacheGrid;
     private Dot[,] grid;
     private float[] normalizeRandom;
     private bool[] normalizeRandomExlude;
@@ -84,7 +84,7 @@ internal class GameDotsBox : GameAbstract
 
     internal void SetCache(int x, int y, int val)
     {
-        cahceGrid[x, y] = val;
+        cacheGrid[x, y] = val;
     }
 
     internal float GetNormRandomize(int CompareID)
@@ -106,12 +106,12 @@ internal class GameDotsBox : GameAbstract
 
     internal int CACHE(VectorI vi)
     {
-        return cahceGrid[vi.x, vi.y];
+        return cacheGrid[vi.x, vi.y];
     }
 
     internal int CACHE(int x, int y)
     {
-        return cahceGrid[x, y];
+        return cacheGrid[x, y];
     }
 
     internal int CellForces(int x, int y)
@@ -146,7 +146,7 @@ internal class GameDotsBox : GameAbstract
             grid[x, y] = dot;
             dot.x = x;
             dot.y = y;
-            cahceGrid[x, y] = dot.CompareID;
+            cacheGrid[x, y] = dot.CompareID;
             if (dot.CompareID < 100)
             {
                 CurrentTypeOnScreen[dot.CompareID]++;
@@ -154,12 +154,12 @@ internal class GameDotsBox : GameAbstract
         }
         else
         {
-            if ((cahceGrid[x, y] < 100) && (cahceGrid[x, y] > -1) && (grid[x, y] != null))
+            if ((cacheGrid[x, y] < 100) && (cacheGrid[x, y] > -1) && (grid[x, y] != null))
             {
                 CurrentTypeOnScreen[grid[x, y].CompareID]--;
             }
             grid[x, y] = null;
-            cahceGrid[x, y] = -1;
+            cacheGrid[x, y] = -1;
         }
     }
 
@@ -180,7 +180,7 @@ internal class GameDotsBox : GameAbstract
         }
 
         DotsCount--;
-        cahceGrid[x, y] = GetCacheLine(x);
+        cacheGrid[x, y] = GetCacheLine(x);
         CreateDot(x, y, VectorI.up);
         grid[x, y].UpdateDrop();
         return true;
@@ -188,25 +188,25 @@ internal class GameDotsBox : GameAbstract
 
     internal int PeekCacheLine_Deepth(int x, int depth)
     {
-        return cahceLine[x, depth];
+        return cacheLine[x, depth];
     }
 
     private int GetCacheLine(int x)
     {
-        if (cahceGrid[x, height + 1] == -1)
+        if (cacheGrid[x, height + 1] == -1)
         {
             FillEmptyCacheGrid();
         }
 
-        var t = cahceLine[x, 0];
-        cahceLine[x, 0] = cahceGrid[x, height];
-        cahceLine[x, 1] = cahceGrid[x, height + 1];
+        var t = cacheLine[x, 0];
+        cacheLine[x, 0] = cacheGrid[x, height];
+        cacheLine[x, 1] = cacheGrid[x, height + 1];
         for (var i = height; i < height * 2 - 1; i++)
         {
-            cahceGrid[x, i] = cahceGrid[x, i + 1];
+            cacheGrid[x, i] = cacheGrid[x, i + 1];
         }
 
-        cahceGrid[x, height * 2 - 1] = -1;
+        cacheGrid[x, height * 2 - 1] = -1;
         worldGenerator.UpdateDropLine();
         return t;
     }
@@ -248,7 +248,7 @@ internal class GameDotsBox : GameAbstract
             var x = (int) list[i + 1];
             var y = (int) list[i + 2];
             var loadLine2 = (List<object>) list[i + 3];
-            cahceGrid[x, y] = nm == null ? (int) list[i] : currentDotInfoToLocal[nm];
+            cacheGrid[x, y] = nm == null ? (int) list[i] : currentDotInfoToLocal[nm];
             CreateDot(x, y, VectorI.zero, true);
             grid[x, y].Load(loadLine2);
         }
@@ -549,7 +549,7 @@ internal class GameDotsBox : GameAbstract
         foreach (var keyValuePair in DropDotsCoordinates[map.MapRotation])
         {
             dropCell.Set(keyValuePair.Key, keyValuePair.Value - 1);
-            if (!ValidCoordiante_AllGrid(0, dropCell) || cahceGrid[dropCell.x, dropCell.y] != -1)
+            if (!ValidCoordiante_AllGrid(0, dropCell) || cacheGrid[dropCell.x, dropCell.y] != -1)
             {
                 continue;
             }
@@ -738,7 +738,7 @@ internal class GameDotsBox : GameAbstract
 
     private void FillEmptyCacheGrid()
     {
-        if (savedCacheScreen == null || savedCacheScreen.Length != cahceGrid.Length)
+        if (savedCacheScreen == null || savedCacheScreen.Length != cacheGrid.Length)
         {
             savedCacheScreen = new int[width, height];
         }
@@ -747,10 +747,10 @@ internal class GameDotsBox : GameAbstract
         {
             for (var j = 0; j < width; j++)
             {
-                if (cahceGrid[j, i] < 100)
+                if (cacheGrid[j, i] < 100)
                 {
-                    savedCacheScreen[j, i - height] = cahceGrid[j, i];
-                    cahceGrid[j, i] = -1;
+                    savedCacheScreen[j, i - height] = cacheGrid[j, i];
+                    cacheGrid[j, i] = -1;
                 }
                 else
                 {
@@ -766,7 +766,7 @@ internal class GameDotsBox : GameAbstract
             {
                 if (savedCacheScreen[l, k - height] != -1)
                 {
-                    cahceGrid[l, k] = savedCacheScreen[l, k - height];
+                    cacheGrid[l, k] = savedCacheScreen[l, k - height];
                 }
             }
         }
@@ -782,26 +782,26 @@ internal class GameDotsBox : GameAbstract
     {
         NoDots = false;
         Dot dot;
-        if (cahceGrid[x, y] > 99)
+        if (cacheGrid[x, y] > 99)
         {
-            if (cahceGrid[x, y] == 101)
+            if (cacheGrid[x, y] == 101)
             {
                 var dot_Transfer = ScriptExtensions.GamePoolInstantiate(
                         StaticField<GameManager>.get.dot_transferPrefab.gameObject, this)
                     .GetComponent<Dot_Transfer>();
                 dot_Transfer.transform.rotation = StaticField<GameManager>.get.dot_transferPrefab.transform.rotation;
-                dot_Transfer.CompareID = cahceGrid[x, y];
+                dot_Transfer.CompareID = cacheGrid[x, y];
                 ForeverIDs.Add(dot_Transfer.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
                 dot = dot_Transfer;
             }
-            else if (DYNAMIC.GenerateDot(cahceGrid[x, y]) != null)
+            else if (DYNAMIC.GenerateDot(cacheGrid[x, y]) != null)
             {
-                var dot2 = ScriptExtensions.GamePoolInstantiate(DYNAMIC.GenerateDot(cahceGrid[x, y]).gameObject, this)
+                var dot2 = ScriptExtensions.GamePoolInstantiate(DYNAMIC.GenerateDot(cacheGrid[x, y]).gameObject, this)
                     .GetComponent<Dot>();
                 dot2.EnableRotation = false;
                 dot2.transform.rotation = Quaternion.identity;
                 dot = dot2;
-                dot.CompareID = cahceGrid[x, y];
+                dot.CompareID = cacheGrid[x, y];
                 ForeverIDs.Add(dot.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
             }
             else
@@ -811,24 +811,24 @@ internal class GameDotsBox : GameAbstract
                     .GetComponent<Dot_GoalDestruct>();
                 dot_GoalDestruct.transform.rotation =
                     StaticField<GameManager>.get.dot_destructPredab.transform.rotation;
-                var count = cahceGrid[x, y] % 100;
+                var count = cacheGrid[x, y] % 100;
                 dot = dot_GoalDestruct;
                 dot_GoalDestruct.SetCount(new intCS(count));
                 Dot dot3 = dot;
                 int compareID;
-                cahceGrid[x, y] = compareID = (cahceGrid[x, y] - 1000) / 100;
+                cacheGrid[x, y] = compareID = (cacheGrid[x, y] - 1000) / 100;
                 dot3.CompareID = compareID;
                 ForeverIDs.Add(dot.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
             }
         }
         else
         {
-            if (cahceGrid[x, y] >= currentDotInfo.Count)
+            if (cacheGrid[x, y] >= currentDotInfo.Count)
             {
-                cahceGrid[x, y] = 1;
+                cacheGrid[x, y] = 1;
             }
 
-            var dotInfoStructPrefab = currentDotInfo[cahceGrid[x, y]].Prefab[
+            var dotInfoStructPrefab = currentDotInfo[cacheGrid[x, y]].Prefab[
                 currentSession.PlayersDotSkin[currentSession.currentPlayerIndex]];
             var asDot = dotInfoStructPrefab.Prefab;
             dot = ScriptExtensions.GamePoolInstantiate(asDot.gameObject, this).GetComponent<Dot>();
@@ -836,9 +836,9 @@ internal class GameDotsBox : GameAbstract
             dot.refScale = dot.transform.localScale;
             dot.divScale = dot.refScale / 1.1f;
             dot.transform.rotation = asDot.transform.rotation;
-            dot.CompareID = cahceGrid[x, y];
+            dot.CompareID = cacheGrid[x, y];
             dot.SetEffects(dotInfoStructPrefab.EffectsCOM);
-            dot.SetAbilities(currentDotInfo[cahceGrid[x, y]].AbilsCOM, ref currentRandomChance);
+            dot.SetAbilities(currentDotInfo[cacheGrid[x, y]].AbilsCOM, ref currentRandomChance);
             GameEvents.OnDotGenerated(null, EventDotFall.Args(dot, DisableExtension));
         }
 
@@ -851,7 +851,7 @@ internal class GameDotsBox : GameAbstract
         var dot = ScriptExtensions.GamePoolInstantiate(prefab.gameObject, this).GetComponent<Dot>();
         dot.transform.rotation = prefab.transform.rotation;
         dot.EnableRotation = false;
-        cahceGrid[x, y] = prefab.CompareID;
+        cacheGrid[x, y] = prefab.CompareID;
         RegistrateGridObject(dot, x, y, offset);
         return dot;
     }
@@ -860,7 +860,7 @@ internal class GameDotsBox : GameAbstract
     {
         newDot.transform.SetParent(DotRoot.transform, false);
         newDot.IsAnimating = true;
-        newDot.CompareID = cahceGrid[x, y];
+        newDot.CompareID = cacheGrid[x, y];
         newDot.map = map;
         ASSIGN_GRID(x, y, newDot);
         grid[x, y].SetLocalPosition(x, y, offset);
@@ -974,9 +974,9 @@ internal class GameDotsBox : GameAbstract
                 for (int o = 0, p = Math.Min(width, currentSession.precacheGrid.GetLength(0)); o < p; o++)
                 {
                     if ((currentSession.precacheGrid[o, m] != -1) && (map.Cells[o, m].AllowDots) &&
-                        (cahceGrid[o, m] < 100))
+                        (cacheGrid[o, m] < 100))
                     {
-                        cahceGrid[o, m] = currentSession.precacheGrid[o, m];
+                        cacheGrid[o, m] = currentSession.precacheGrid[o, m];
                     }
                 }
             }
@@ -995,9 +995,9 @@ internal class GameDotsBox : GameAbstract
                         grid[r, q].IsAnimating = true;
                         grid[r, q].SetLocalPosition(r, q, vectorI);
                     }
-                    else if (cahceGrid[r, q] != -1)
+                    else if (cacheGrid[r, q] != -1)
                     {
-                        if (cahceGrid[r, q] < 100)
+                        if (cacheGrid[r, q] < 100)
                         {
                             if (DotsCount == 0)
                             {
@@ -1010,7 +1010,7 @@ internal class GameDotsBox : GameAbstract
                         if (!DropDotsCoordinates[map.MapRotation].ContainsKey(r) ||
                             DropSpace[r] < DropDotsCoordinates[map.MapRotation][r] - q)
                         {
-                            if (cahceGrid[r, q] < 100)
+                            if (cacheGrid[r, q] < 100)
                             {
                                 tvi.Set(0, height - q - 1);
                                 CreateDot(r, q, tvi);
@@ -1061,12 +1061,12 @@ internal class GameDotsBox : GameAbstract
         }
 
         CurrentTypeOnScreen = new int[StaticField<GameManager>.get.DotInfo.Length];
-        cahceGrid = new int[width, height * preCacheScreens];
+        cacheGrid = new int[width, height * preCacheScreens];
         grid = new Dot[width, height];
         lifePTR = new int[width, height];
         lifeCounter = new int[width * height];
         lifeCounterAnyPtr = new int[width * height];
-        cahceLine = new int[width, 2];
+        cacheLine = new int[width, 2];
         var goal = map.MapParamsStruct.goal;
         GoalHaveTransfer = goal.Any(g => g == GoalType.Supply);
         GoalHaveDestroy = goal.Any(g => g == GoalType.Destroy);
@@ -1084,11 +1084,11 @@ internal class GameDotsBox : GameAbstract
 
                 if (WasMapRead == false)
                 {
-                    cahceGrid[l, k] = -1;
+                    cacheGrid[l, k] = -1;
                     if (GoalHaveTransfer && map.Cells[l, k].MissionTransferObjectHave == true)
                     {
                         uimanager.SupplyAmmount[0].Set((int)uimanager.SupplyAmmount[0] + 1);
-                        cahceGrid[l, k] = 101;
+                        cacheGrid[l, k] = 101;
                     }
 
                     if (GoalHaveDestroy && map.Cells[l, k].MissionDestroyCount != 0)
@@ -1101,22 +1101,22 @@ internal class GameDotsBox : GameAbstract
                         var result = (num == 15);
                         if (!result && currentDotInfoToLocal.ContainsKey(StaticField<GameManager>.get.DotInfo[num].Name))
                         {
-                            cahceGrid[l, k] =
+                            cacheGrid[l, k] =
                                 currentDotInfoToLocal[StaticField<GameManager>.get.DotInfo[num].Name];
                         }
                         else if (exclIndexes.Length == 0)
                         {
-                            cahceGrid[l, k] = MyRandom.Range(0, currentDotInfo.Count);
+                            cacheGrid[l, k] = MyRandom.Range(0, currentDotInfo.Count);
                         }
                         else
                         {
-                            cahceGrid[l, k] = exclIndexes[MyRandom.Range(0, exclIndexes.Length)];
+                            cacheGrid[l, k] = exclIndexes[MyRandom.Range(0, exclIndexes.Length)];
                         }
                     }
                 }
                 else if (grid[l, k] == null)
                 {
-                    cahceGrid[l, k] = -1;
+                    cacheGrid[l, k] = -1;
                 }
             }
         }
@@ -1126,7 +1126,7 @@ internal class GameDotsBox : GameAbstract
             for (int k = height, n = height * preCacheScreens; k < n; k++)
             for (var l = 0; l < width; l++)
             {
-                cahceGrid[l, k] = -1;
+                cacheGrid[l, k] = -1;
             }
         }
 
@@ -1159,7 +1159,7 @@ internal class GameDotsBox : GameAbstract
                         {
                             if (map.Cells[num2, n].MissionDestroyCountGAME != 0)
                             {
-                                cahceGrid[num2, n] = (cahceGrid[num2, n] * 100) + 1000 +
+                                cacheGrid[num2, n] = (cacheGrid[num2, n] * 100) + 1000 +
                                                      map.Cells[num2, n].MissionDestroyCountGAME;
                             }
                         }
@@ -1171,9 +1171,9 @@ internal class GameDotsBox : GameAbstract
                         for (int num2 = 0, n2 = Math.Min(width, fillStartCache.GetLength(0)); num2 < n2; num2++)
                         {
                             if (fillStartCache[num2, n] != -1 && map.Cells[num2, n].AllowDots &&
-                                cahceGrid[num2, n] < 100)
+                                cacheGrid[num2, n] < 100)
                             {
-                                cahceGrid[num2, n] = fillStartCache[num2, n];
+                                cacheGrid[num2, n] = fillStartCache[num2, n];
                             }
                         }
                     }
@@ -1184,9 +1184,9 @@ internal class GameDotsBox : GameAbstract
             {
                 for (var num2 = 0; num2 < width; num2++)
                 {
-                    if (cahceGrid[num2, n] != -1)
+                    if (cacheGrid[num2, n] != -1)
                     {
-                        if (cahceGrid[num2, n] < 100)
+                        if (cacheGrid[num2, n] < 100)
                         {
                             if (DotsCount == 0)
                             {
@@ -1199,7 +1199,7 @@ internal class GameDotsBox : GameAbstract
                         if (!DropDotsCoordinates[map.MapRotation].ContainsKey(num2) ||
                             DropSpace[num2] < DropDotsCoordinates[map.MapRotation][num2] - n)
                         {
-                            if (cahceGrid[num2, n] < 100)
+                            if (cacheGrid[num2, n] < 100)
                             {
                                 tvi.Set(0, height - n - 1);
                                 CreateDot(num2, n, tvi);
@@ -1235,7 +1235,7 @@ internal class GameDotsBox : GameAbstract
         switch (StaticField<GameManager>.get.RandomType)
         {
             case DotGenerationType.LinearRandom:
-                for (int i = 0, n = cahceGrid.Length; i < n; i++)
+                for (int i = 0, n = cacheGrid.Length; i < n; i++)
                 {
                     array[MyRandom.NextInt(currentRandomChance)]++;
                 }
@@ -1467,7 +1467,7 @@ internal class GameDotsBox : GameAbstract
                 Action<VectorI, bool> getNear = null;
                 getNear = delegate(VectorI coord, bool first)
                 {
-                    if (tempList.ContainsKey(coord) || maxList.Count == LINE_LENGTH || cahceGrid[coord.x, coord.y] != -1)
+                    if (tempList.ContainsKey(coord) || maxList.Count == LINE_LENGTH || cacheGrid[coord.x, coord.y] != -1)
                     {
                         return;
                     }
@@ -1534,7 +1534,7 @@ internal class GameDotsBox : GameAbstract
                 PTRCoords[l].AddRange(maxList);
                 for (var num7 = 0; num7 < maxList.Count; num7++)
                 {
-                    cahceGrid[maxList[num7].x, maxList[num7].y] = l;
+                    cacheGrid[maxList[num7].x, maxList[num7].y] = l;
                     for (var m = 0; m < _tempDirs.Length; m++)
                     {
                         if (!ValidCoordiante(cacheOffset, _tempDirs[m] + maxList[num7]))
@@ -1542,7 +1542,7 @@ internal class GameDotsBox : GameAbstract
                             continue;
                         }
 
-                        var num8 = cahceGrid[maxList[num7].x + _tempDirs[m].x, maxList[num7].y + _tempDirs[m].y];
+                        var num8 = cacheGrid[maxList[num7].x + _tempDirs[m].x, maxList[num7].y + _tempDirs[m].y];
                         if (!NearLines.ContainsKey(num8))
                         {
                             NearLines.Add(num8, new List<int>());
@@ -1593,9 +1593,9 @@ internal class GameDotsBox : GameAbstract
         {
             foreach (var vectorI in keyValuePair.Value)
             {
-                if (cahceGrid[vectorI.x, vectorI.y] < 100)
+                if (cacheGrid[vectorI.x, vectorI.y] < 100)
                 {
-                    cahceGrid[vectorI.x, vectorI.y] = -1;
+                    cacheGrid[vectorI.x, vectorI.y] = -1;
                 }
             }
         }
@@ -1697,9 +1697,9 @@ internal class GameDotsBox : GameAbstract
                 for (var l = 0; l < PTRCoords[keyValuePair3.Key].Count; l++)
                 {
                     var vectorI2 = PTRCoords[keyValuePair3.Key][l];
-                    if (cahceGrid[vectorI2.x, vectorI2.y] == -1)
+                    if (cacheGrid[vectorI2.x, vectorI2.y] == -1)
                     {
-                        cahceGrid[vectorI2.x, vectorI2.y] = PTRTypes[keyValuePair3.Key];
+                        cacheGrid[vectorI2.x, vectorI2.y] = PTRTypes[keyValuePair3.Key];
                         tempDotInfoTypes[PTRTypes[keyValuePair3.Key]]--;
                     }
                 }
@@ -1709,7 +1709,7 @@ internal class GameDotsBox : GameAbstract
 
     private void FullFillGetNear(int cacheOffset, VectorI coord, int searchType, bool first = false)
     {
-        if (cahceGrid[coord.x, coord.y] != searchType || tempList.ContainsKey(coord))
+        if (cacheGrid[coord.x, coord.y] != searchType || tempList.ContainsKey(coord))
         {
             return;
         }
@@ -1745,7 +1745,7 @@ internal class GameDotsBox : GameAbstract
         var array = new int[width, height];
         foreach (var vectorI in AllowCoordinates)
         {
-            if ((cahceGrid[vectorI.x, vectorI.y] == -1) || (cahceGrid[vectorI.x, vectorI.y] > 99))
+            if ((cacheGrid[vectorI.x, vectorI.y] == -1) || (cacheGrid[vectorI.x, vectorI.y] > 99))
             {
                 continue;
             }
@@ -1757,7 +1757,7 @@ internal class GameDotsBox : GameAbstract
             }
 
             maxList.Clear();
-            FullFillGetNear(cacheOffset, tvi, cahceGrid[vectorI.x, vectorI.y], true);
+            FullFillGetNear(cacheOffset, tvi, cacheGrid[vectorI.x, vectorI.y], true);
             foreach (var vectorI2 in maxList)
             {
                 array[vectorI2.x, vectorI2.y - (height * cacheOffset)] = maxList.Count;
@@ -1779,7 +1779,7 @@ internal class GameDotsBox : GameAbstract
         var flag = false;
         foreach (var vectorI3 in AllowCoordinates)
         {
-            if (cahceGrid[vectorI3.x, vectorI3.y] != -1)
+            if (cacheGrid[vectorI3.x, vectorI3.y] != -1)
             {
                 continue;
             }
@@ -1795,7 +1795,7 @@ internal class GameDotsBox : GameAbstract
                 }
                 else
                 {
-                    array3[j] = cahceGrid[vectorI3.x + coord2.x, vectorI3.y + coord2.y];
+                    array3[j] = cacheGrid[vectorI3.x + coord2.x, vectorI3.y + coord2.y];
                     array4[j] = array[vectorI3.x + coord2.x, vectorI3.y + coord2.y - (height * cacheOffset)];
                 }
             }
@@ -1836,7 +1836,7 @@ internal class GameDotsBox : GameAbstract
                 ArrayUtility.Add(ref array2, num3);
             }
 
-            cahceGrid[vectorI3.x, vectorI3.y] = num3;
+            cacheGrid[vectorI3.x, vectorI3.y] = num3;
         }
     }
 
@@ -1941,7 +1941,7 @@ internal class GameDotsBox : GameAbstract
                             continue;
                         }
 
-                        if (((cahceGrid[k, j] != cahceGrid[k + vectorI.x, j + vectorI.y]) || (cahceGrid[k, j] >= 100)))
+                        if (((cacheGrid[k, j] != cacheGrid[k + vectorI.x, j + vectorI.y]) || (cacheGrid[k, j] >= 100)))
                         {
                             continue;
                         }
@@ -2189,6 +2189,6 @@ internal class GameDotsBox : GameAbstract
     private static int[] lifeCounterAnyPtr = null;
     private static int LifeGsearchType = -1;
     private static VectorI[] Lifedirs = null;
-    private int[,] cahceLine;
+    private int[,] cacheLine;
     internal int FindDotType = -1;
 }
