@@ -18,18 +18,17 @@ internal class GameDotsBox : GameAbstract
     public GameObject EXTENSION_PARENT;
     public GameObject waterparticsprefab;
     private float[] currentRandomChance;
-    private int[,] cahceGrid;
+    private int[,] cacheGrid;
     private Dot[,] grid;
     private float[] normalizeRandom;
     private bool[] normalizeRandomExlude;
     private int width;
     internal int height;
-    private Vector3 __nousetv3 = new Vector3();
-    private Vector3 tv3;
+    private Vector3 blastForce;
     private int[] DropSpace;
     private int[] DropSpaceSumBefore;
     internal int DotsCount;
-    private static VectorI tvDrop;
+    private static VectorI dropCell;
 
     [NonSerialized]
     internal bool wasAwake = false;
@@ -37,10 +36,10 @@ internal class GameDotsBox : GameAbstract
     internal DifficultStruct currentDifficult;
     private bool WasMapRead = false;
     internal int PlayerRotation;
-    internal Quaternion QuaternionIdenty;
+    internal Quaternion PlayerRotationQuaternion;
 
     private int preCacheScreens = 2;
-    private int[,] _tttg;
+    private int[,] savedCacheScreen;
     internal float DotScaleDivider;
     private bool GoalHaveTransfer;
     private bool GoalHaveDestroy;
@@ -50,12 +49,12 @@ internal class GameDotsBox : GameAbstract
     private int[] excludeSecond = new int[0];
     private int LINE_LENGTH;
     private int LINE_COUNT;
-    private static VectorI EVI = new VectorI();
+    private static VectorI allowedCoord = new VectorI();
 
     private IEnumerable<VectorI> AllowCoordinates;
     private Func<int, VectorI, bool> ValidCoordiante;
 
-    private static VectorI __v3inouse2 = new VectorI();
+    private static VectorI firstStep = new VectorI();
     private VectorI[] _tempDirs = default(VectorI[]);
     private VectorI tvi = new VectorI();
 
@@ -63,7 +62,7 @@ internal class GameDotsBox : GameAbstract
     private SortedList<VectorI, int> ControlTempList = new SortedList<VectorI, int>();
     private SortedList<VectorI, int> tempList = new SortedList<VectorI, int>();
     private List<VectorI> maxList = new List<VectorI>();
-    private VectorI tcoord = VectorI.zero;
+    private VectorI lineStart = VectorI.zero;
     private static Dictionary<int, List<int>> NearLines = new Dictionary<int, List<int>>();
     private static Dictionary<int, int> PTRTypes = new Dictionary<int, int>();
     private static Dictionary<int, List<VectorI>> PTRCoords = new Dictionary<int, List<VectorI>>();
@@ -81,11 +80,11 @@ internal class GameDotsBox : GameAbstract
     private Stack<ConnectionLine> connectLine = new Stack<ConnectionLine>();
     internal SortedDictionary<ulong, VectorI[]> ForeverIDs = new SortedDictionary<ulong, VectorI[]>();
 
-    private float time_Rrot = 0;
+    private float lastRotateTime = 0;
 
     internal void SetCache(int x, int y, int val)
     {
-        cahceGrid[x, y] = val;
+        cacheGrid[x, y] = val;
     }
 
     internal float GetNormRandomize(int CompareID)
@@ -100,19 +99,19 @@ internal class GameDotsBox : GameAbstract
 
     internal override GameType GetGameType => GameType.DotsBox;
 
-    internal int MIN_LINE_LENGTH => (int) map.MapParamsStruct.CurrentDifficult.MinLenghtLine;
+    internal int MIN_LINE_LENGTH => map.MapParamsStruct.CurrentDifficult.MinLenghtLine;
     internal MoveDirections LINE_DIR => map.MapParamsStruct.CurrentDifficult.MoveDirectionsTarget;
 
     internal bool NoDots { get; set; }
 
     internal int CACHE(VectorI vi)
     {
-        return cahceGrid[vi.x, vi.y];
+        return cacheGrid[vi.x, vi.y];
     }
 
     internal int CACHE(int x, int y)
     {
-        return cahceGrid[x, y];
+        return cacheGrid[x, y];
     }
 
     internal int CellForces(int x, int y)
@@ -147,7 +146,7 @@ internal class GameDotsBox : GameAbstract
             grid[x, y] = dot;
             dot.x = x;
             dot.y = y;
-            cahceGrid[x, y] = dot.CompareID;
+            cacheGrid[x, y] = dot.CompareID;
             if (dot.CompareID < 100)
             {
                 CurrentTypeOnScreen[dot.CompareID]++;
@@ -155,12 +154,12 @@ internal class GameDotsBox : GameAbstract
         }
         else
         {
-            if ((cahceGrid[x, y] < 100) && (cahceGrid[x, y] > -1) && (grid[x, y] != null))
+            if ((cacheGrid[x, y] < 100) && (cacheGrid[x, y] > -1) && (grid[x, y] != null))
             {
                 CurrentTypeOnScreen[grid[x, y].CompareID]--;
             }
             grid[x, y] = null;
-            cahceGrid[x, y] = -1;
+            cacheGrid[x, y] = -1;
         }
     }
 
@@ -174,14 +173,14 @@ internal class GameDotsBox : GameAbstract
         }
 
         var y = DropDotsCoordinates[map.MapRotation][x] - 1;
-        tvDrop.Set(x, y);
-        if (!ValidCoordiante_AllGrid(0, tvDrop) || !map.Cells[x, y].AllowDots || grid[x, y] != null)
+        dropCell.Set(x, y);
+        if (!ValidCoordiante_AllGrid(0, dropCell) || !map.Cells[x, y].AllowDots || grid[x, y] != null)
         {
             return false;
         }
 
         DotsCount--;
-        cahceGrid[x, y] = GetCacheLine(x);
+        cacheGrid[x, y] = GetCacheLine(x);
         CreateDot(x, y, VectorI.up);
         grid[x, y].UpdateDrop();
         return true;
@@ -189,25 +188,25 @@ internal class GameDotsBox : GameAbstract
 
     internal int PeekCacheLine_Deepth(int x, int depth)
     {
-        return cahceLine[x, depth];
+        return cacheLine[x, depth];
     }
 
     private int GetCacheLine(int x)
     {
-        if (cahceGrid[x, height + 1] == -1)
+        if (cacheGrid[x, height + 1] == -1)
         {
-            FillEmplyCacheGrid();
+            FillEmptyCacheGrid();
         }
 
-        var t = cahceLine[x, 0];
-        cahceLine[x, 0] = cahceGrid[x, height];
-        cahceLine[x, 1] = cahceGrid[x, height + 1];
+        var t = cacheLine[x, 0];
+        cacheLine[x, 0] = cacheGrid[x, height];
+        cacheLine[x, 1] = cacheGrid[x, height + 1];
         for (var i = height; i < height * 2 - 1; i++)
         {
-            cahceGrid[x, i] = cahceGrid[x, i + 1];
+            cacheGrid[x, i] = cacheGrid[x, i + 1];
         }
 
-        cahceGrid[x, height * 2 - 1] = -1;
+        cacheGrid[x, height * 2 - 1] = -1;
         worldGenerator.UpdateDropLine();
         return t;
     }
@@ -215,7 +214,7 @@ internal class GameDotsBox : GameAbstract
     public override List<object> Save()
     {
         var list = new List<object>();
-        list.Add(time_Rrot);
+        list.Add(lastRotateTime);
         var list2 = new List<object>();
         for (var i = 0; i < height; i++)
         {
@@ -241,7 +240,7 @@ internal class GameDotsBox : GameAbstract
     public override void Load(List<object> loadLine)
     {
         var num = 0;
-        time_Rrot = (float) loadLine[num++];
+        lastRotateTime = (float) loadLine[num++];
         var list = (List<object>) loadLine[num++];
         for (var i = 0; i < list.Count; i += 4)
         {
@@ -249,7 +248,7 @@ internal class GameDotsBox : GameAbstract
             var x = (int) list[i + 1];
             var y = (int) list[i + 2];
             var loadLine2 = (List<object>) list[i + 3];
-            cahceGrid[x, y] = nm == null ? (int) list[i] : currentDotInfoToLocal[nm];
+            cacheGrid[x, y] = nm == null ? (int) list[i] : currentDotInfoToLocal[nm];
             CreateDot(x, y, VectorI.zero, true);
             grid[x, y].Load(loadLine2);
         }
@@ -312,7 +311,7 @@ internal class GameDotsBox : GameAbstract
         GameEvents.OnLocalGameEnd += OnLocalGameEnd;
         DotScaleDivider = sessData.DotsScaleDivider;
         PlayerRotation = sessData.GePlayerRotation;
-        QuaternionIdenty = Quaternion.Euler(0, 0, PlayerRotation * 90);
+        PlayerRotationQuaternion = Quaternion.Euler(0, 0, PlayerRotation * 90);
         m_Win = false;
         WasMapRead = false;
         currentSession = sessData;
@@ -408,8 +407,8 @@ internal class GameDotsBox : GameAbstract
             }
         }
 
-        LINE_COUNT = (int) currentDifficult.MinLinesCountOnStart;
-        LINE_LENGTH = (int) currentDifficult.MinLenghtLine;
+        LINE_COUNT = currentDifficult.MinLinesCountOnStart;
+        LINE_LENGTH = currentDifficult.MinLenghtLine;
         var goalType = map.MapParamsStruct.goal[0];
         for (var l = 0; l < 4; l++)
         {
@@ -549,8 +548,8 @@ internal class GameDotsBox : GameAbstract
     {
         foreach (var keyValuePair in DropDotsCoordinates[map.MapRotation])
         {
-            tvDrop.Set(keyValuePair.Key, keyValuePair.Value - 1);
-            if (!ValidCoordiante_AllGrid(0, tvDrop) || cahceGrid[tvDrop.x, tvDrop.y] != -1)
+            dropCell.Set(keyValuePair.Key, keyValuePair.Value - 1);
+            if (!ValidCoordiante_AllGrid(0, dropCell) || cacheGrid[dropCell.x, dropCell.y] != -1)
             {
                 continue;
             }
@@ -579,13 +578,13 @@ internal class GameDotsBox : GameAbstract
 
     internal bool RotateRight()
     {
-        if (Math.Abs(time_Rrot - GameTime) < 0.3f)
+        if (Math.Abs(lastRotateTime - GameTime) < 0.3f)
         {
             return false;
         }
 
         map.MapRotation = (map.MapRotation + 1) % 4;
-        time_Rrot = GameTime;
+        lastRotateTime = GameTime;
         var array = grid;
         var array2 = map.Cells;
         grid = new Dot[map.CellsWidth, map.CellsHeight];
@@ -626,13 +625,13 @@ internal class GameDotsBox : GameAbstract
 
     internal bool RotateLeft()
     {
-        if (Math.Abs(time_Rrot - GameTime) < 0.3f)
+        if (Math.Abs(lastRotateTime - GameTime) < 0.3f)
         {
             return false;
         }
 
         map.MapRotation = (map.MapRotation + 3) % 4;
-        time_Rrot = GameTime;
+        lastRotateTime = GameTime;
         var array = grid;
         var array2 = map.Cells;
         grid = new Dot[map.CellsWidth, map.CellsHeight];
@@ -734,29 +733,28 @@ internal class GameDotsBox : GameAbstract
             Debug.LogError("Cannot respawn in " + x);
         }
 
-        __nousetv3 = worldGenerator.GetGridLocalPos(x, DropDotsCoordinates[map.MapRotation][x]);
-        return __nousetv3;
+        return worldGenerator.GetGridLocalPos(x, DropDotsCoordinates[map.MapRotation][x]);
     }
 
-    private void FillEmplyCacheGrid()
+    private void FillEmptyCacheGrid()
     {
-        if (_tttg == null || _tttg.Length != cahceGrid.Length)
+        if (savedCacheScreen == null || savedCacheScreen.Length != cacheGrid.Length)
         {
-            _tttg = new int[width, height];
+            savedCacheScreen = new int[width, height];
         }
 
         for (var i = height; i < height * 2; i++)
         {
             for (var j = 0; j < width; j++)
             {
-                if (cahceGrid[j, i] < 100)
+                if (cacheGrid[j, i] < 100)
                 {
-                    _tttg[j, i - height] = cahceGrid[j, i];
-                    cahceGrid[j, i] = -1;
+                    savedCacheScreen[j, i - height] = cacheGrid[j, i];
+                    cacheGrid[j, i] = -1;
                 }
                 else
                 {
-                    _tttg[j, i - height] = -1;
+                    savedCacheScreen[j, i - height] = -1;
                 }
             }
         }
@@ -766,9 +764,9 @@ internal class GameDotsBox : GameAbstract
         {
             for (var l = 0; l < width; l++)
             {
-                if (_tttg[l, k - height] != -1)
+                if (savedCacheScreen[l, k - height] != -1)
                 {
-                    cahceGrid[l, k] = _tttg[l, k - height];
+                    cacheGrid[l, k] = savedCacheScreen[l, k - height];
                 }
             }
         }
@@ -784,26 +782,26 @@ internal class GameDotsBox : GameAbstract
     {
         NoDots = false;
         Dot dot;
-        if (cahceGrid[x, y] > 99)
+        if (cacheGrid[x, y] > 99)
         {
-            if (cahceGrid[x, y] == 101)
+            if (cacheGrid[x, y] == 101)
             {
                 var dot_Transfer = ScriptExtensions.GamePoolInstantiate(
                         StaticField<GameManager>.get.dot_transferPrefab.gameObject, this)
                     .GetComponent<Dot_Transfer>();
                 dot_Transfer.transform.rotation = StaticField<GameManager>.get.dot_transferPrefab.transform.rotation;
-                dot_Transfer.CompareID = cahceGrid[x, y];
+                dot_Transfer.CompareID = cacheGrid[x, y];
                 ForeverIDs.Add(dot_Transfer.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
                 dot = dot_Transfer;
             }
-            else if (DYNAMIC.GenerateDot(cahceGrid[x, y]) != null)
+            else if (DYNAMIC.GenerateDot(cacheGrid[x, y]) != null)
             {
-                var dot2 = ScriptExtensions.GamePoolInstantiate(DYNAMIC.GenerateDot(cahceGrid[x, y]).gameObject, this)
+                var dot2 = ScriptExtensions.GamePoolInstantiate(DYNAMIC.GenerateDot(cacheGrid[x, y]).gameObject, this)
                     .GetComponent<Dot>();
                 dot2.EnableRotation = false;
                 dot2.transform.rotation = Quaternion.identity;
                 dot = dot2;
-                dot.CompareID = cahceGrid[x, y];
+                dot.CompareID = cacheGrid[x, y];
                 ForeverIDs.Add(dot.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
             }
             else
@@ -813,24 +811,24 @@ internal class GameDotsBox : GameAbstract
                     .GetComponent<Dot_GoalDestruct>();
                 dot_GoalDestruct.transform.rotation =
                     StaticField<GameManager>.get.dot_destructPredab.transform.rotation;
-                var count = cahceGrid[x, y] % 100;
+                var count = cacheGrid[x, y] % 100;
                 dot = dot_GoalDestruct;
                 dot_GoalDestruct.SetCount(new intCS(count));
                 Dot dot3 = dot;
                 int compareID;
-                cahceGrid[x, y] = compareID = (cahceGrid[x, y] - 1000) / 100;
+                cacheGrid[x, y] = compareID = (cacheGrid[x, y] - 1000) / 100;
                 dot3.CompareID = compareID;
                 ForeverIDs.Add(dot.SetForeverID(), new[] {new VectorI(x, y), offset.Value});
             }
         }
         else
         {
-            if (cahceGrid[x, y] >= currentDotInfo.Count)
+            if (cacheGrid[x, y] >= currentDotInfo.Count)
             {
-                cahceGrid[x, y] = 1;
+                cacheGrid[x, y] = 1;
             }
 
-            var dotInfoStructPrefab = currentDotInfo[cahceGrid[x, y]].Prefab[
+            var dotInfoStructPrefab = currentDotInfo[cacheGrid[x, y]].Prefab[
                 currentSession.PlayersDotSkin[currentSession.currentPlayerIndex]];
             var asDot = dotInfoStructPrefab.Prefab;
             dot = ScriptExtensions.GamePoolInstantiate(asDot.gameObject, this).GetComponent<Dot>();
@@ -838,9 +836,9 @@ internal class GameDotsBox : GameAbstract
             dot.refScale = dot.transform.localScale;
             dot.divScale = dot.refScale / 1.1f;
             dot.transform.rotation = asDot.transform.rotation;
-            dot.CompareID = cahceGrid[x, y];
+            dot.CompareID = cacheGrid[x, y];
             dot.SetEffects(dotInfoStructPrefab.EffectsCOM);
-            dot.SetAbilities(currentDotInfo[cahceGrid[x, y]].AbilsCOM, ref currentRandomChance);
+            dot.SetAbilities(currentDotInfo[cacheGrid[x, y]].AbilsCOM, ref currentRandomChance);
             GameEvents.OnDotGenerated(null, EventDotFall.Args(dot, DisableExtension));
         }
 
@@ -853,7 +851,7 @@ internal class GameDotsBox : GameAbstract
         var dot = ScriptExtensions.GamePoolInstantiate(prefab.gameObject, this).GetComponent<Dot>();
         dot.transform.rotation = prefab.transform.rotation;
         dot.EnableRotation = false;
-        cahceGrid[x, y] = prefab.CompareID;
+        cacheGrid[x, y] = prefab.CompareID;
         RegistrateGridObject(dot, x, y, offset);
         return dot;
     }
@@ -862,7 +860,7 @@ internal class GameDotsBox : GameAbstract
     {
         newDot.transform.SetParent(DotRoot.transform, false);
         newDot.IsAnimating = true;
-        newDot.CompareID = cahceGrid[x, y];
+        newDot.CompareID = cacheGrid[x, y];
         newDot.map = map;
         ASSIGN_GRID(x, y, newDot);
         grid[x, y].SetLocalPosition(x, y, offset);
@@ -976,9 +974,9 @@ internal class GameDotsBox : GameAbstract
                 for (int o = 0, p = Math.Min(width, currentSession.precacheGrid.GetLength(0)); o < p; o++)
                 {
                     if ((currentSession.precacheGrid[o, m] != -1) && (map.Cells[o, m].AllowDots) &&
-                        (cahceGrid[o, m] < 100))
+                        (cacheGrid[o, m] < 100))
                     {
-                        cahceGrid[o, m] = currentSession.precacheGrid[o, m];
+                        cacheGrid[o, m] = currentSession.precacheGrid[o, m];
                     }
                 }
             }
@@ -997,9 +995,9 @@ internal class GameDotsBox : GameAbstract
                         grid[r, q].IsAnimating = true;
                         grid[r, q].SetLocalPosition(r, q, vectorI);
                     }
-                    else if (cahceGrid[r, q] != -1)
+                    else if (cacheGrid[r, q] != -1)
                     {
-                        if (cahceGrid[r, q] < 100)
+                        if (cacheGrid[r, q] < 100)
                         {
                             if (DotsCount == 0)
                             {
@@ -1012,7 +1010,7 @@ internal class GameDotsBox : GameAbstract
                         if (!DropDotsCoordinates[map.MapRotation].ContainsKey(r) ||
                             DropSpace[r] < DropDotsCoordinates[map.MapRotation][r] - q)
                         {
-                            if (cahceGrid[r, q] < 100)
+                            if (cacheGrid[r, q] < 100)
                             {
                                 tvi.Set(0, height - q - 1);
                                 CreateDot(r, q, tvi);
@@ -1063,12 +1061,12 @@ internal class GameDotsBox : GameAbstract
         }
 
         CurrentTypeOnScreen = new int[StaticField<GameManager>.get.DotInfo.Length];
-        cahceGrid = new int[width, height * preCacheScreens];
+        cacheGrid = new int[width, height * preCacheScreens];
         grid = new Dot[width, height];
         lifePTR = new int[width, height];
         lifeCounter = new int[width * height];
         lifeCounterAnyPtr = new int[width * height];
-        cahceLine = new int[width, 2];
+        cacheLine = new int[width, 2];
         var goal = map.MapParamsStruct.goal;
         GoalHaveTransfer = goal.Any(g => g == GoalType.Supply);
         GoalHaveDestroy = goal.Any(g => g == GoalType.Destroy);
@@ -1086,11 +1084,11 @@ internal class GameDotsBox : GameAbstract
 
                 if (WasMapRead == false)
                 {
-                    cahceGrid[l, k] = -1;
+                    cacheGrid[l, k] = -1;
                     if (GoalHaveTransfer && map.Cells[l, k].MissionTransferObjectHave == true)
                     {
                         uimanager.SupplyAmmount[0].Set((int)uimanager.SupplyAmmount[0] + 1);
-                        cahceGrid[l, k] = 101;
+                        cacheGrid[l, k] = 101;
                     }
 
                     if (GoalHaveDestroy && map.Cells[l, k].MissionDestroyCount != 0)
@@ -1103,22 +1101,22 @@ internal class GameDotsBox : GameAbstract
                         var result = (num == 15);
                         if (!result && currentDotInfoToLocal.ContainsKey(StaticField<GameManager>.get.DotInfo[num].Name))
                         {
-                            cahceGrid[l, k] =
+                            cacheGrid[l, k] =
                                 currentDotInfoToLocal[StaticField<GameManager>.get.DotInfo[num].Name];
                         }
                         else if (exclIndexes.Length == 0)
                         {
-                            cahceGrid[l, k] = MyRandom.Range(0, currentDotInfo.Count);
+                            cacheGrid[l, k] = MyRandom.Range(0, currentDotInfo.Count);
                         }
                         else
                         {
-                            cahceGrid[l, k] = exclIndexes[MyRandom.Range(0, exclIndexes.Length)];
+                            cacheGrid[l, k] = exclIndexes[MyRandom.Range(0, exclIndexes.Length)];
                         }
                     }
                 }
                 else if (grid[l, k] == null)
                 {
-                    cahceGrid[l, k] = -1;
+                    cacheGrid[l, k] = -1;
                 }
             }
         }
@@ -1128,7 +1126,7 @@ internal class GameDotsBox : GameAbstract
             for (int k = height, n = height * preCacheScreens; k < n; k++)
             for (var l = 0; l < width; l++)
             {
-                cahceGrid[l, k] = -1;
+                cacheGrid[l, k] = -1;
             }
         }
 
@@ -1161,7 +1159,7 @@ internal class GameDotsBox : GameAbstract
                         {
                             if (map.Cells[num2, n].MissionDestroyCountGAME != 0)
                             {
-                                cahceGrid[num2, n] = (cahceGrid[num2, n] * 100) + 1000 +
+                                cacheGrid[num2, n] = (cacheGrid[num2, n] * 100) + 1000 +
                                                      map.Cells[num2, n].MissionDestroyCountGAME;
                             }
                         }
@@ -1173,9 +1171,9 @@ internal class GameDotsBox : GameAbstract
                         for (int num2 = 0, n2 = Math.Min(width, fillStartCache.GetLength(0)); num2 < n2; num2++)
                         {
                             if (fillStartCache[num2, n] != -1 && map.Cells[num2, n].AllowDots &&
-                                cahceGrid[num2, n] < 100)
+                                cacheGrid[num2, n] < 100)
                             {
-                                cahceGrid[num2, n] = fillStartCache[num2, n];
+                                cacheGrid[num2, n] = fillStartCache[num2, n];
                             }
                         }
                     }
@@ -1186,9 +1184,9 @@ internal class GameDotsBox : GameAbstract
             {
                 for (var num2 = 0; num2 < width; num2++)
                 {
-                    if (cahceGrid[num2, n] != -1)
+                    if (cacheGrid[num2, n] != -1)
                     {
-                        if (cahceGrid[num2, n] < 100)
+                        if (cacheGrid[num2, n] < 100)
                         {
                             if (DotsCount == 0)
                             {
@@ -1201,7 +1199,7 @@ internal class GameDotsBox : GameAbstract
                         if (!DropDotsCoordinates[map.MapRotation].ContainsKey(num2) ||
                             DropSpace[num2] < DropDotsCoordinates[map.MapRotation][num2] - n)
                         {
-                            if (cahceGrid[num2, n] < 100)
+                            if (cacheGrid[num2, n] < 100)
                             {
                                 tvi.Set(0, height - n - 1);
                                 CreateDot(num2, n, tvi);
@@ -1237,7 +1235,7 @@ internal class GameDotsBox : GameAbstract
         switch (StaticField<GameManager>.get.RandomType)
         {
             case DotGenerationType.LinearRandom:
-                for (int i = 0, n = cahceGrid.Length; i < n; i++)
+                for (int i = 0, n = cacheGrid.Length; i < n; i++)
                 {
                     array[MyRandom.NextInt(currentRandomChance)]++;
                 }
@@ -1279,7 +1277,7 @@ internal class GameDotsBox : GameAbstract
     }
 
     [ContextMenu("asd")]
-    public void wer()
+    public void LogAdditiveSpriteImages()
     {
         foreach (var image in ScriptExtensions.FindObjectsOfTypeAll<UnityEngine.UI.Image>())
         {
@@ -1351,8 +1349,8 @@ internal class GameDotsBox : GameAbstract
             var DropY = DropDotsCoordinates[map.MapRotation][x];
             for (var y = DropY - DropSpace[x]; y < DropY; y++)
             {
-                EVI.Set(x, y);
-                yield return EVI;
+                allowedCoord.Set(x, y);
+                yield return allowedCoord;
             }
         }
     }
@@ -1363,8 +1361,8 @@ internal class GameDotsBox : GameAbstract
         {
             for (var x = 0; x < width; x++)
             {
-                EVI.Set(x, y);
-                yield return EVI;
+                allowedCoord.Set(x, y);
+                yield return allowedCoord;
             }
         }
     }
@@ -1469,7 +1467,7 @@ internal class GameDotsBox : GameAbstract
                 Action<VectorI, bool> getNear = null;
                 getNear = delegate(VectorI coord, bool first)
                 {
-                    if (tempList.ContainsKey(coord) || maxList.Count == LINE_LENGTH || cahceGrid[coord.x, coord.y] != -1)
+                    if (tempList.ContainsKey(coord) || maxList.Count == LINE_LENGTH || cacheGrid[coord.x, coord.y] != -1)
                     {
                         return;
                     }
@@ -1525,8 +1523,8 @@ internal class GameDotsBox : GameAbstract
 
                     tempList.Remove(coord);
                 };
-                tcoord.Set(array[l - count] % width, array[l - count] / width);
-                getNear(tcoord, true);
+                lineStart.Set(array[l - count] % width, array[l - count] / width);
+                getNear(lineStart, true);
                 if (maxList.Count == LINE_LENGTH)
                 {
                     flag = true;
@@ -1536,7 +1534,7 @@ internal class GameDotsBox : GameAbstract
                 PTRCoords[l].AddRange(maxList);
                 for (var num7 = 0; num7 < maxList.Count; num7++)
                 {
-                    cahceGrid[maxList[num7].x, maxList[num7].y] = l;
+                    cacheGrid[maxList[num7].x, maxList[num7].y] = l;
                     for (var m = 0; m < _tempDirs.Length; m++)
                     {
                         if (!ValidCoordiante(cacheOffset, _tempDirs[m] + maxList[num7]))
@@ -1544,7 +1542,7 @@ internal class GameDotsBox : GameAbstract
                             continue;
                         }
 
-                        var num8 = cahceGrid[maxList[num7].x + _tempDirs[m].x, maxList[num7].y + _tempDirs[m].y];
+                        var num8 = cacheGrid[maxList[num7].x + _tempDirs[m].x, maxList[num7].y + _tempDirs[m].y];
                         if (!NearLines.ContainsKey(num8))
                         {
                             NearLines.Add(num8, new List<int>());
@@ -1579,14 +1577,14 @@ internal class GameDotsBox : GameAbstract
             return VectorI.SeparateDirsKeys;
         }
 
-        __v3inouse2.Set(connectLine[1].x - connectLine[0].x,
+        firstStep.Set(connectLine[1].x - connectLine[0].x,
             connectLine[1].y - connectLine[0].y);
-        if (!VectorI.Dirs.ContainsKey(__v3inouse2))
+        if (!VectorI.Dirs.ContainsKey(firstStep))
         {
             return VectorI.EmptyDirs;
         }
 
-        return VectorI.Dirs[__v3inouse2];
+        return VectorI.Dirs[firstStep];
     }
 
     private void ReplacePTROnType(ref int[] tempDotInfoTypes)
@@ -1595,9 +1593,9 @@ internal class GameDotsBox : GameAbstract
         {
             foreach (var vectorI in keyValuePair.Value)
             {
-                if (cahceGrid[vectorI.x, vectorI.y] < 100)
+                if (cacheGrid[vectorI.x, vectorI.y] < 100)
                 {
-                    cahceGrid[vectorI.x, vectorI.y] = -1;
+                    cacheGrid[vectorI.x, vectorI.y] = -1;
                 }
             }
         }
@@ -1699,9 +1697,9 @@ internal class GameDotsBox : GameAbstract
                 for (var l = 0; l < PTRCoords[keyValuePair3.Key].Count; l++)
                 {
                     var vectorI2 = PTRCoords[keyValuePair3.Key][l];
-                    if (cahceGrid[vectorI2.x, vectorI2.y] == -1)
+                    if (cacheGrid[vectorI2.x, vectorI2.y] == -1)
                     {
-                        cahceGrid[vectorI2.x, vectorI2.y] = PTRTypes[keyValuePair3.Key];
+                        cacheGrid[vectorI2.x, vectorI2.y] = PTRTypes[keyValuePair3.Key];
                         tempDotInfoTypes[PTRTypes[keyValuePair3.Key]]--;
                     }
                 }
@@ -1711,7 +1709,7 @@ internal class GameDotsBox : GameAbstract
 
     private void FullFillGetNear(int cacheOffset, VectorI coord, int searchType, bool first = false)
     {
-        if (cahceGrid[coord.x, coord.y] != searchType || tempList.ContainsKey(coord))
+        if (cacheGrid[coord.x, coord.y] != searchType || tempList.ContainsKey(coord))
         {
             return;
         }
@@ -1747,7 +1745,7 @@ internal class GameDotsBox : GameAbstract
         var array = new int[width, height];
         foreach (var vectorI in AllowCoordinates)
         {
-            if ((cahceGrid[vectorI.x, vectorI.y] == -1) || (cahceGrid[vectorI.x, vectorI.y] > 99))
+            if ((cacheGrid[vectorI.x, vectorI.y] == -1) || (cacheGrid[vectorI.x, vectorI.y] > 99))
             {
                 continue;
             }
@@ -1759,7 +1757,7 @@ internal class GameDotsBox : GameAbstract
             }
 
             maxList.Clear();
-            FullFillGetNear(cacheOffset, tvi, cahceGrid[vectorI.x, vectorI.y], true);
+            FullFillGetNear(cacheOffset, tvi, cacheGrid[vectorI.x, vectorI.y], true);
             foreach (var vectorI2 in maxList)
             {
                 array[vectorI2.x, vectorI2.y - (height * cacheOffset)] = maxList.Count;
@@ -1781,7 +1779,7 @@ internal class GameDotsBox : GameAbstract
         var flag = false;
         foreach (var vectorI3 in AllowCoordinates)
         {
-            if (cahceGrid[vectorI3.x, vectorI3.y] != -1)
+            if (cacheGrid[vectorI3.x, vectorI3.y] != -1)
             {
                 continue;
             }
@@ -1797,7 +1795,7 @@ internal class GameDotsBox : GameAbstract
                 }
                 else
                 {
-                    array3[j] = cahceGrid[vectorI3.x + coord2.x, vectorI3.y + coord2.y];
+                    array3[j] = cacheGrid[vectorI3.x + coord2.x, vectorI3.y + coord2.y];
                     array4[j] = array[vectorI3.x + coord2.x, vectorI3.y + coord2.y - (height * cacheOffset)];
                 }
             }
@@ -1838,7 +1836,7 @@ internal class GameDotsBox : GameAbstract
                 ArrayUtility.Add(ref array2, num3);
             }
 
-            cahceGrid[vectorI3.x, vectorI3.y] = num3;
+            cacheGrid[vectorI3.x, vectorI3.y] = num3;
         }
     }
 
@@ -1851,7 +1849,7 @@ internal class GameDotsBox : GameAbstract
         var num4 = Math.Min(map.CellsHeight - 1, tvi.y + 5);
         var num5 = cellHeigh * 5f;
         num5 *= num5;
-        tv3.z = 0f;
+        blastForce.z = 0f;
         for (var i = num3; i <= num4; i++)
         {
             for (var j = num; j <= num2; j++)
@@ -1896,9 +1894,9 @@ internal class GameDotsBox : GameAbstract
 
                 num7 = 1f - num7;
                 a *= num7 * num7 * num7 * num7 * 0.2f * Multy;
-                tv3.x = a.x;
-                tv3.y = a.y;
-                grid[j, i].AddForce -= tv3;
+                blastForce.x = a.x;
+                blastForce.y = a.y;
+                grid[j, i].AddForce -= blastForce;
             }
         }
     }
@@ -1943,7 +1941,7 @@ internal class GameDotsBox : GameAbstract
                             continue;
                         }
 
-                        if (((cahceGrid[k, j] != cahceGrid[k + vectorI.x, j + vectorI.y]) || (cahceGrid[k, j] >= 100)))
+                        if (((cacheGrid[k, j] != cacheGrid[k + vectorI.x, j + vectorI.y]) || (cacheGrid[k, j] >= 100)))
                         {
                             continue;
                         }
@@ -2191,6 +2189,6 @@ internal class GameDotsBox : GameAbstract
     private static int[] lifeCounterAnyPtr = null;
     private static int LifeGsearchType = -1;
     private static VectorI[] Lifedirs = null;
-    private int[,] cahceLine;
+    private int[,] cacheLine;
     internal int FindDotType = -1;
 }
