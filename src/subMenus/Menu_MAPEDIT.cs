@@ -59,7 +59,7 @@ internal class Menu_MAPEDIT : SubMenu<Menu_MAPEDIT>
     private int touchID = -1;
 
     private readonly Dictionary<Coordinates, SpawnMarker> spawnMarkers = new Dictionary<Coordinates, SpawnMarker>();
-    private static VectorI tvi;
+    private static VectorI cellCoord;
     private bool use = false;
 
     internal Map m_map;
@@ -137,9 +137,9 @@ internal class Menu_MAPEDIT : SubMenu<Menu_MAPEDIT>
     private void GetCellCoords(Vector2 position, out int x, out int y)
     {
         mapWorldGenerator.WorldPointToCoord(mapWorldGenerator.TargetGame.gameCamera.ScreenToWorldPoint(position),
-            out tvi);
-        x = tvi.x;
-        y = tvi.y;
+            out cellCoord);
+        x = cellCoord.x;
+        y = cellCoord.y;
     }
 
     private int GetSelectectIndex(EditMode inmode)
@@ -1078,12 +1078,12 @@ internal class Menu_MAPEDIT : SubMenu<Menu_MAPEDIT>
             StaticField<MainManager>.get.canvasRect.rect.height);
         float inBannerSize = StaticField<CameraManager>.get.GetBannerSize(); // Теперь в метрах
 
-        float hy = 1;
-        float wy = (fullSize.y - inBannerSize)/fullSize.y;
+        float width = 1;
+        float height = (fullSize.y - inBannerSize)/fullSize.y;
 
         float yPos = (inBannerSize)/fullSize.y;
 
-        mapWorldGenerator.TargetGame.uimanager.uiscaler.SetRectScreen(new Rect(0, yPos, hy, wy));
+        mapWorldGenerator.TargetGame.uimanager.uiscaler.SetRectScreen(new Rect(0, yPos, width, height));
 
 
         m_reference_map = map;
