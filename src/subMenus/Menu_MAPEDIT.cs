@@ -720,7 +720,7 @@ internal class Menu_MAPEDIT : SubMenu<Menu_MAPEDIT>
             case EditMode.Goal:
                 return 4;
             case EditMode.Dynamic:
-                return 3;
+                return MapSkinList.MOVE;
         }
 
         return -1;
