@@ -671,14 +671,13 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
 
     }
 
-    private void Delete(Map _map)
+    private void Delete(Map map)
     {
-        if (_map.StaticMap)
+        if (map.StaticMap)
         {
             return;
         }
         // if current == delete. need move to next
-        Map map = _map;
 
         string ls = lastSelectID;
 
@@ -760,12 +759,12 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
     {
         OpenMapEditWindow_Sub(callBackSubMenu, OnSelect, mapFiller);
     }
-    public void OpenMapEditWindow_Sub(ISubMenu sumMenu, Action<Map> OnSelect, MapSelector targetFiller)
+    public void OpenMapEditWindow_Sub(ISubMenu subMenu, Action<Map> OnSelect, MapSelector targetFiller)
     {
         mapFiller = targetFiller;
         this.OnSelect = OnSelect;
         StaticField<EventsManager>.get.OtherEvents.OnEditorOpen(null, null);
-        Action release = () => StaticField<Menu_MAPEDIT>.get.OPEN(currentSelected, sumMenu, (modifyMap, openSelect) =>
+        Action release = () => StaticField<Menu_MAPEDIT>.get.OPEN(currentSelected, subMenu, (modifyMap, openSelect) =>
          {
              // MODIFY MOD=INDEX!
              mapFiller.wasInit = true;
@@ -907,8 +906,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
 
         var t = GetComponent<RectTransform>();
         float endY = StaticField<MainManager>.get.canvasRect.rect.height / 2;
-        int beginY = rectColapseY;
-        t.anchoredPosition = t.anchoredPosition.WithY(Mathf.Lerp(endY, beginY, Mathf.SmoothStep(0, 1, openTime)));
+        t.anchoredPosition = t.anchoredPosition.WithY(Mathf.Lerp(endY, rectColapseY, Mathf.SmoothStep(0, 1, openTime)));
 
         var r = callBackSubMenu.gameObject.GetComponent<RectTransform>();
 
