@@ -53,15 +53,15 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
             StaticField<SessionManager>.get.SetData("HideText", value, Compress.none);
         }
     }
-    internal const int C4 = 4;
-    private int PAGEOFFSET { get { return currentPage * C4 * C4; } }
+    internal const int GridSize = 4;
+    private int PAGEOFFSET { get { return currentPage * GridSize * GridSize; } }
     private int ADD_EMTY_ITEMS(int itemI)
     {
-        return itemI + Mathf.CeilToInt((itemI + 1f) / ((C4 * C4) - 1f));
+        return itemI + Mathf.CeilToInt((itemI + 1f) / ((GridSize * GridSize) - 1f));
     }
     private int REMOVE_EMTY_ITEMS(int itemI)
     {
-        return itemI - Mathf.CeilToInt((itemI + 1f) / ((C4 * C4) + 0f));
+        return itemI - Mathf.CeilToInt((itemI + 1f) / ((GridSize * GridSize) + 0f));
     }
     private int ITEMS_COUNT
     {
@@ -70,7 +70,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
             return (loadedMaps.Count == 0) ? 1 : ADD_EMTY_ITEMS(loadedMaps.Count - 1) + 1;
         }
     }
-    private int LASTPAGESINDEX { get { return ITEMS_COUNT / C4 / C4; } }
+    private int LASTPAGESINDEX { get { return ITEMS_COUNT / GridSize / GridSize; } }
     private List<Map> loadedMaps { get { return StaticField<MapDataManager>.get.loadedMaps; } }
 
     private void AwakeManual()
@@ -78,7 +78,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
         base.Awake();
         gameObject.SetActive(false);
 
-        items = new MapPage_Item[C4 * C4];
+        items = new MapPage_Item[GridSize * GridSize];
         for (int a = 0; a < items.Length; a++)
         {
             items[a] = Instantiate(MapItem_prefab).GetComponent<MapPage_Item>();
@@ -168,7 +168,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
             {
                 if (pageDif < 0)
                 {
-                    int max_val = ITEMS_COUNT - currentPage * C4 * C4-1;
+                    int max_val = ITEMS_COUNT - currentPage * GridSize * GridSize-1;
                     if (a.use)
                     {
                         if (addInd < max_val)
@@ -186,7 +186,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
                 {
                     if (a.use)
                     {
-                        MoveItem(a, C4 * C4 - addInd++ - 1);
+                        MoveItem(a, GridSize * GridSize - addInd++ - 1);
                     }
                 }
             }
@@ -203,7 +203,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
         {
             items[a].gameObject.SetActiveFix(true);
             items[a].Text_MapName.gameObject.SetActiveFix(!HideText);
-            items[a].Text_Position.text = (REMOVE_EMTY_ITEMS(a + C4 * C4 * currentPage) + 1 - StaticField<MapDataManager>.get.foreverMaps.Count).ToString();
+            items[a].Text_Position.text = (REMOVE_EMTY_ITEMS(a + GridSize * GridSize * currentPage) + 1 - StaticField<MapDataManager>.get.foreverMaps.Count).ToString();
 
             if (wasOffsetChant && !items[a].use)
             {
@@ -225,7 +225,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
                 items[a].Select = lastSelectID == string.Empty;
                 skipSetState = true;
             }
-            else if (a + currentPage * C4 * C4 >= ITEMS_COUNT && !wasCreateButton)
+            else if (a + currentPage * GridSize * GridSize >= ITEMS_COUNT && !wasCreateButton)
             {
                 items[a].NoMapObect.SetActiveFix(false);
                 items[a].MapObject.SetActiveFix(false);
@@ -237,7 +237,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
 
             if (!skipSetState)
             {
-                int targetIndex = REMOVE_EMTY_ITEMS(a + currentPage * C4 * C4);
+                int targetIndex = REMOVE_EMTY_ITEMS(a + currentPage * GridSize * GridSize);
                 items[a].TargetMap = (targetIndex < loadedMaps.Count) ? loadedMaps[targetIndex] : null;
                 if (items[a].TargetMap != null)
                 {
@@ -278,13 +278,13 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
             return;
         }
 
-        lastPage = ind / C4 / C4;
-        if (ind % (C4 * C4) == 0)
+        lastPage = ind / GridSize / GridSize;
+        if (ind % (GridSize * GridSize) == 0)
         {
             currentSelected = null;
             lastSelectID = string.Empty;
             MapInfoObect.SetActiveFix(false);
-            UpdatePage(ind / C4 / C4);
+            UpdatePage(ind / GridSize / GridSize);
             mapFiller.OnMapChangedLocal(null);
             mapFiller.targetConfig.gameObject.SetActive(false);
             StaticField<SessionManager>.get.SetData("lastSelectID", lastSelectID, Compress.none);
@@ -301,7 +301,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
         var map = loadedMaps[REMOVE_EMTY_ITEMS(selectI)];
         lastSelectID = map.UniqueID;
         currentSelected = map;
-        UpdatePage(ADD_EMTY_ITEMS(loadedMaps.IndexOf(map)) / C4 / C4);
+        UpdatePage(ADD_EMTY_ITEMS(loadedMaps.IndexOf(map)) / GridSize / GridSize);
         mapFiller.OnMapChangedLocal(map);
         StaticField<SessionManager>.get.SetData("lastSelectID", lastSelectID, Compress.none);
     }
@@ -310,13 +310,13 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
     private Vector3 result_v;
     public Vector3 GetPosByIndex(int i)
     {
-        float width = ItemParent.rect.size.x / C4;
-        float height = ItemParent.rect.size.y / C4;
+        float width = ItemParent.rect.size.x / GridSize;
+        float height = ItemParent.rect.size.y / GridSize;
 
         float width_h = width / 2;
         float height_h = height / 2;
 
-        result_v.Set(i % C4 * width + width_h, i / C4 * height + height_h, 0);
+        result_v.Set(i % GridSize * width + width_h, i / GridSize * height + height_h, 0);
         result_v.y = -result_v.y;
 
         return result_v;
@@ -328,31 +328,31 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
         RectTransformUtility.ScreenPointToLocalPointInRectangle(ItemParent, screePos, StaticField<CameraManager>.get.UICamera, out localPoint);
         if (!ItemParent.rect.Contains(localPoint))
         {
-            return Math.Min(ITEMS_COUNT - 1, (currentPage + 1) * C4 * C4 - 1);
+            return Math.Min(ITEMS_COUNT - 1, (currentPage + 1) * GridSize * GridSize - 1);
         }
 
         localPoint.x -= ItemParent.rect.x;
         localPoint.y = ItemParent.rect.size.y - (localPoint.y - ItemParent.rect.y);
 
-        float width = ItemParent.rect.size.x / C4;
-        float height = ItemParent.rect.size.y / C4;
+        float width = ItemParent.rect.size.x / GridSize;
+        float height = ItemParent.rect.size.y / GridSize;
 
-        int x = MathFix.Clamp(Mathf.FloorToInt(localPoint.x / width), 0, C4 - 1);
-        int y = MathFix.Clamp(Mathf.FloorToInt(localPoint.y / height), 0, C4 - 1);
+        int x = MathFix.Clamp(Mathf.FloorToInt(localPoint.x / width), 0, GridSize - 1);
+        int y = MathFix.Clamp(Mathf.FloorToInt(localPoint.y / height), 0, GridSize - 1);
 
-        return x + y * C4 + currentPage * C4 * C4;
+        return x + y * GridSize + currentPage * GridSize * GridSize;
     }
     private int GetClampIndexFromCoord(Vector2 screePos)
     {
 
         int ind = MathFix.Clamp(GetFullIndexFromCoord(screePos), 0, ITEMS_COUNT - 1);
 
-        if (ind % (C4 * C4) == 0)
+        if (ind % (GridSize * GridSize) == 0)
         {
             ind++;
         }
 
-        if (ind < C4 * C4)
+        if (ind < GridSize * GridSize)
         {
             ind = MathFix.Clamp(ind, StaticField<MapDataManager>.get.foreverMaps.Count + 1, ITEMS_COUNT - 1);
         }
@@ -367,7 +367,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
         MyTouch touch = StaticField<MainManager>.get.GetMyTouch(onDownHandlerArgs.eventData.pointerId);
         int oldIndex = GetFullIndexFromCoord(touch.position);
         int startIndex = oldIndex;
-        MapPage_Item item = items[oldIndex - currentPage * C4 * C4];
+        MapPage_Item item = items[oldIndex - currentPage * GridSize * GridSize];
 
         if (item.use) return;
         item.use = true;
@@ -422,7 +422,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
                 if (oldIndex != newIndex)
                 {
                     moved = true;
-                    MoveItem(item, newIndex - currentPage * C4 * C4);
+                    MoveItem(item, newIndex - currentPage * GridSize * GridSize);
                     oldIndex = newIndex;
 
                 }
@@ -463,7 +463,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
                     pageRight_time = 0;
 
 
-                    if (ITEMS_COUNT - (currentPage + 1) * C4 * C4 <= 1)
+                    if (ITEMS_COUNT - (currentPage + 1) * GridSize * GridSize <= 1)
                     {
                         error = true;
                         item.Hover = false;
@@ -494,7 +494,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
                     {
                         if (startPage == currentPage)
                         {
-                            MoveItem(item, startIndex - currentPage * C4 * C4);
+                            MoveItem(item, startIndex - currentPage * GridSize * GridSize);
                         }
                         Dublicate(item.TargetMap, REMOVE_EMTY_ITEMS(startIndex) + 1);
                     }
@@ -530,7 +530,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
                     }
                     else
                     {
-                        SelectItem(currentPage * C4 * C4);
+                        SelectItem(currentPage * GridSize * GridSize);
                         backAction = true;
                     }
                 }
@@ -559,7 +559,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
     void MoveItem(MapPage_Item item, int targetPos)
     {
         int moveItemInLoadedInd = StaticField<MapDataManager>.get.IdToSiblidingIndex[item.TargetMap.UniqueID];
-        int pos = StaticField<MapDataManager>.get.IdToSiblidingIndex[loadedMaps[REMOVE_EMTY_ITEMS(targetPos + currentPage * C4 * C4)].UniqueID];
+        int pos = StaticField<MapDataManager>.get.IdToSiblidingIndex[loadedMaps[REMOVE_EMTY_ITEMS(targetPos + currentPage * GridSize * GridSize)].UniqueID];
         ArrayUtility.MoveTo(loadedMaps, moveItemInLoadedInd, pos);
 
         int findItemInd = ArrayUtility.IndexOf(items, item);
@@ -687,7 +687,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
             int tmpInd = -1;
             if (ls == string.Empty || loadedMaps.Count == 0 || !StaticField<MapDataManager>.get.IdToSiblidingIndex.ContainsKey(ls))
             {
-                tmpInd = lastPage * C4 * C4;
+                tmpInd = lastPage * GridSize * GridSize;
             }
             else
             {
@@ -744,7 +744,7 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
             items[a].transform.localPosition = items[a].targetLocalPos = GetPosByIndex(a);
         }
 
-        var targetInd = string.IsNullOrEmpty(lastSelectID) ? lastPage * C4 * C4 : ADD_EMTY_ITEMS(loadedMaps.FindIndex(m => m.UniqueID.Equals(lastSelectID)));
+        var targetInd = string.IsNullOrEmpty(lastSelectID) ? lastPage * GridSize * GridSize : ADD_EMTY_ITEMS(loadedMaps.FindIndex(m => m.UniqueID.Equals(lastSelectID)));
         SelectItem(targetInd);
 
 
