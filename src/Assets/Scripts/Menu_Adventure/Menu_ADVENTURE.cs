@@ -173,9 +173,8 @@ class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
             {
                 b.Blur=0;
             }
-            foreach(var mapItem in mapItems)
+            foreach(var item in mapItems)
             {
-                var item=mapItem;
                 string polename=item.name;
                 int touchID=0;
                 item.button.onDownHandler.OnDown+=(sender,args)=>
@@ -593,7 +592,7 @@ class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
 
                 double coeff=needden/cden;
                 targetAnchor=((ancPos-targetAnchor) * (float)MathFix.Clamp(coeff,0,1) + targetAnchor);
-                targetAnchor=Vector2.ClampMagnitude(targetAnchor-(pos),(float)DIST)+(pos);
+                targetAnchor=Vector2.ClampMagnitude(targetAnchor-(pos),DIST)+(pos);
             }
             else
             {
