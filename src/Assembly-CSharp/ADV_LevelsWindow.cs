@@ -424,12 +424,12 @@ class ADV_LevelsWindow : MonoBehaviour, ESCAPECALLER
         {
             lvls[i].Highlight.SetActive(false);
             lvls[i].SetStars(Menu_ADVENTURE.Instance.GetStars(currentPole.PoleName, i), EnableStarFlash);
-            var sort = lvls[i].starParent;
+            var starParent = lvls[i].starParent;
 
-            var intractable = Menu_ADVENTURE.Instance.IsComplete(currentPole.PoleName, i);
-            lvls[i].button.interactable = intractable;
-            if (sort.activeSelf != intractable)
-                sort.SetActive(intractable);
+            var completed = Menu_ADVENTURE.Instance.IsComplete(currentPole.PoleName, i);
+            lvls[i].button.interactable = completed;
+            if (starParent.activeSelf != completed)
+                starParent.SetActive(completed);
             if (!lvls[i].button.interactable)
             {
                 if (skip-- > 0)
@@ -459,9 +459,9 @@ class ADV_LevelsWindow : MonoBehaviour, ESCAPECALLER
             item.Highlight.SetActive(false);
         }
         lvls[index].Highlight.SetActive(true);
-        GoalText.text = GoalManager.Instance.GoalToStringAndValue(currentPole.Maps[index].goal, (int)currentPole.Maps[index].goalValue);
+        GoalText.text = GoalManager.Instance.GoalToStringAndValue(currentPole.Maps[index].goal, currentPole.Maps[index].goalValue);
         goalName.text = GoalManager.Instance.GoalToString(currentPole.Maps[index].goal);
-        goalValue.text = GoalManager.Instance.GetGoalValueStringByValue(currentPole.Maps[index].goal, (int)(currentPole.Maps[index].goalValue), false);
+        goalValue.text = GoalManager.Instance.GetGoalValueStringByValue(currentPole.Maps[index].goal, currentPole.Maps[index].goalValue, false);
 
         if (!currentPole.PoleName.ToUpper().Contains("LOCK") && !currentPole.PoleName.ToUpper().Contains("NEED"))
             currentWin.Button_text.text = TextManager.Instance.ADV_LEVEL + " " + (index + 1);
