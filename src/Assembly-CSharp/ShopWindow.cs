@@ -39,7 +39,7 @@ class ShopWindow : SubMenu<ShopWindow>
     ShopWindowHandler data;
     Color upgradeTextColor;
     Color upgradeCostColor;
-    Color CCC;
+    Color costTextColor;
 
     string playPartID;
 
@@ -50,7 +50,7 @@ class ShopWindow : SubMenu<ShopWindow>
             data = new ShopWindowHandler();
         else
             data = (ShopWindowHandler)_data;
-        CCC = CostText.color;
+        costTextColor = CostText.color;
         upgradeTextColor = UpdgadeText.color;
         upgradeCostColor = CostTextOutline.GetColor(costInd);
         foreach (var item in HorisontalPrefabs)
@@ -201,8 +201,7 @@ class ShopWindow : SubMenu<ShopWindow>
                         data.keys.Add(instant.UniqueID, null);
                     }
 
-                    var button = instant.button;
-                    HorisontalLines[i].DragDistanceIntesect(button);
+                    HorisontalLines[i].DragDistanceIntesect(instant.button);
                     int index = NumOfItem;
                     instant.button.methods.AddListener(() => SelectItem(index));
                     NumOfItem++;
@@ -264,7 +263,7 @@ class ShopWindow : SubMenu<ShopWindow>
         bool enum1 = Store.I.GetMoney() >= int.Parse(CostText.text);
         EnoughMonayHiglight.SetActive(enum1);
         EnoughMonayHiglight2.SetActive(enum1);
-        CostText.color = enum1 ? CCC : new Color(0.2f, 0.4f, 0.7f);
+        CostText.color = enum1 ? costTextColor : new Color(0.2f, 0.4f, 0.7f);
         UpdgadeText.color = enum1 ? upgradeTextColor : new Color(0.2f, 0.4f, 0.7f);
         CostTextOutline.GetColor(costInd, enum1 ? upgradeCostColor : UpdgadeText.color);
         return true;
