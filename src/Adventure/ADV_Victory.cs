@@ -191,9 +191,8 @@ class ADV_Victory : MonoBehaviour, ESCAPECALLER {
 				for(int i = 0; i < unlockItems.Length; i++) {
 					unlockItems[i].transform.position = Vector3.Lerp(From.position, GetTo(getBegOffset + (offSet * i)), time);
 					var scale = unlockItems[i].transform.parent.localScale;
-					int pos = 0;
-					float test = 1.315f / scale[0];
-					scale[pos] = scale[++pos] = scale[++pos] = test;
+					float itemScale = 1.315f / scale[0];
+					scale[0] = scale[1] = scale[2] = itemScale;
 					unlockItems[i].transform.localScale = scale;
 				}
 			}
