@@ -7,9 +7,9 @@ internal class ADV_starField : MonoBehaviour {
 	public ParticleSystem[] starsParts;
 	public RectTransform[] starsRect;
 
-	internal void Initialize(params float[] a) {
-		for(int i = 0; i < a.Length; i++) {
-			starsRect[i].anchoredPosition = starsRect[i].anchoredPosition.SetX(barRect.sizeDelta.x * a[i]);
+	internal void Initialize(params float[] starPositions) {
+		for(int i = 0; i < starPositions.Length; i++) {
+			starsRect[i].anchoredPosition = starsRect[i].anchoredPosition.SetX(barRect.sizeDelta.x * starPositions[i]);
 			stars[i].SetActive(true);
 		}
 	}
