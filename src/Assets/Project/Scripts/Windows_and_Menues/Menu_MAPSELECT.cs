@@ -679,19 +679,19 @@ internal class Menu_MAPSELECT : StaticField<Menu_MAPSELECT>, ESCAPECALLER
         }
         // if current == delete. need move to next
 
-        string ls = lastSelectID;
+        string selectedID = lastSelectID;
 
         StaticField<MainManager>.get.EventBraker(this);
         StaticField<WindowsManager>.get.ShowConformWindow(StaticField<TextManager>.get.YouWantToDeleteMap.Replace("{0}", map.DysplayName), () => { }, () =>
         {
             int tmpInd = -1;
-            if (ls == string.Empty || loadedMaps.Count == 0 || !StaticField<MapDataManager>.get.IdToSiblidingIndex.ContainsKey(ls))
+            if (selectedID == string.Empty || loadedMaps.Count == 0 || !StaticField<MapDataManager>.get.IdToSiblidingIndex.ContainsKey(selectedID))
             {
                 tmpInd = lastPage * GridSize * GridSize;
             }
             else
             {
-                tmpInd = ADD_EMTY_ITEMS(Math.Min(StaticField<MapDataManager>.get.IdToSiblidingIndex[ls], loadedMaps.Count - 1));
+                tmpInd = ADD_EMTY_ITEMS(Math.Min(StaticField<MapDataManager>.get.IdToSiblidingIndex[selectedID], loadedMaps.Count - 1));
             }
 
             loadedMaps.Remove(map);
