@@ -515,8 +515,8 @@ class ADV_LevelsWindow : MonoBehaviour, ESCAPECALLER
             starBestVal = currentPole.Maps[currentLvl].goalBackValBest == -1 ? new Protection.intCS(currentPole.Maps[currentLvl].goalBackVal / 2) : new Protection.intCS(currentPole.Maps[currentLvl].goalBackValBest),
             videoTuts = currentPole.Maps[currentLvl].VideoTutor,
         };
-        EventsManager.Instance.OtherEvents.OnSessionClose -= ShowBanner;
-        EventsManager.Instance.OtherEvents.OnSessionClose += ShowBanner;
+        EventsManager.Instance.OtherEvents.OnSessionClose -= AddSessionTime;
+        EventsManager.Instance.OtherEvents.OnSessionClose += AddSessionTime;
         EventsManager.Instance.OtherEvents.OnMenuOpen -= OnMenuOpen;
         EventsManager.Instance.OtherEvents.OnMenuOpen += OnMenuOpen;
         lastTime = 0;
@@ -535,9 +535,9 @@ class ADV_LevelsWindow : MonoBehaviour, ESCAPECALLER
         if (currentPole.PoleName != "EGY_POLE_A")
             Menu_ADVENTURE.Instance.VictoryWindow.ShowBanner(index);
         EventsManager.Instance.OtherEvents.OnMenuOpen -= OnMenuOpen;
-        EventsManager.Instance.OtherEvents.OnSessionClose -= ShowBanner;
+        EventsManager.Instance.OtherEvents.OnSessionClose -= AddSessionTime;
     }
-    private void ShowBanner(object sender, EventArgs eventArgs)
+    private void AddSessionTime(object sender, EventArgs eventArgs)
     {
         lastTime += SessionManager.Instance.LastTime;
     }
