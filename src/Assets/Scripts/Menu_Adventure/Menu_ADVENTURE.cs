@@ -521,8 +521,7 @@ class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
                 {
                     Vector2 localPos;
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(MapDrag.thisRect,startTouchPos,CameraManager.instance.UICamera,out localPos);
-                    Vector2 pos=Vector2.zero;
-                    pos=localPos;
+                    Vector2 pos=localPos;
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(MapDrag.thisRect,touch.position,CameraManager.instance.UICamera,out localPos);
                     pos=localPos-pos;
 
