@@ -424,12 +424,12 @@ class ADV_LevelsWindow : MonoBehaviour, ESCAPECALLER
         {
             lvls[i].Highlight.SetActive(false);
             lvls[i].SetStars(Menu_ADVENTURE.Instance.GetStars(currentPole.PoleName, i), EnableStarFlash);
-            var sort = lvls[i].starParent;
+            var starParent = lvls[i].starParent;
 
-            var intractable = Menu_ADVENTURE.Instance.IsComplete(currentPole.PoleName, i);
-            lvls[i].button.interactable = intractable;
-            if (sort.activeSelf != intractable)
-                sort.SetActive(intractable);
+            var completed = Menu_ADVENTURE.Instance.IsComplete(currentPole.PoleName, i);
+            lvls[i].button.interactable = completed;
+            if (starParent.activeSelf != completed)
+                starParent.SetActive(completed);
             if (!lvls[i].button.interactable)
             {
                 if (skip-- > 0)
@@ -459,9 +459,9 @@ class ADV_LevelsWindow : MonoBehaviour, ESCAPECALLER
             item.Highlight.SetActive(false);
         }
         lvls[index].Highlight.SetActive(true);
-        GoalText.text = GoalManager.Instance.GoalToStringAndValue(currentPole.Maps[index].goal, (int)currentPole.Maps[index].goalValue);
+        GoalText.text = GoalManager.Instance.GoalToStringAndValue(currentPole.Maps[index].goal, currentPole.Maps[index].goalValue);
         goalName.text = GoalManager.Instance.GoalToString(currentPole.Maps[index].goal);
-        goalValue.text = GoalManager.Instance.GetGoalValueStringByValue(currentPole.Maps[index].goal, (int)(currentPole.Maps[index].goalValue), false);
+        goalValue.text = GoalManager.Instance.GetGoalValueStringByValue(currentPole.Maps[index].goal, currentPole.Maps[index].goalValue, false);
 
         if (!currentPole.PoleName.ToUpper().Contains("LOCK") && !currentPole.PoleName.ToUpper().Contains("NEED"))
             currentWin.Button_text.text = TextManager.Instance.ADV_LEVEL + " " + (index + 1);
@@ -515,8 +515,8 @@ class ADV_LevelsWindow : MonoBehaviour, ESCAPECALLER
             starBestVal = currentPole.Maps[currentLvl].goalBackValBest == -1 ? new Protection.intCS(currentPole.Maps[currentLvl].goalBackVal / 2) : new Protection.intCS(currentPole.Maps[currentLvl].goalBackValBest),
             videoTuts = currentPole.Maps[currentLvl].VideoTutor,
         };
-        EventsManager.Instance.OtherEvents.OnSessionClose -= ShowBanner;
-        EventsManager.Instance.OtherEvents.OnSessionClose += ShowBanner;
+        EventsManager.Instance.OtherEvents.OnSessionClose -= AddSessionTime;
+        EventsManager.Instance.OtherEvents.OnSessionClose += AddSessionTime;
         EventsManager.Instance.OtherEvents.OnMenuOpen -= OnMenuOpen;
         EventsManager.Instance.OtherEvents.OnMenuOpen += OnMenuOpen;
         lastTime = 0;
@@ -535,9 +535,9 @@ class ADV_LevelsWindow : MonoBehaviour, ESCAPECALLER
         if (currentPole.PoleName != "EGY_POLE_A")
             Menu_ADVENTURE.Instance.VictoryWindow.ShowBanner(index);
         EventsManager.Instance.OtherEvents.OnMenuOpen -= OnMenuOpen;
-        EventsManager.Instance.OtherEvents.OnSessionClose -= ShowBanner;
+        EventsManager.Instance.OtherEvents.OnSessionClose -= AddSessionTime;
     }
-    private void ShowBanner(object sender, EventArgs eventArgs)
+    private void AddSessionTime(object sender, EventArgs eventArgs)
     {
         lastTime += SessionManager.Instance.LastTime;
     }

@@ -173,9 +173,8 @@ class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
             {
                 b.Blur=0;
             }
-            foreach(var mapItem in mapItems)
+            foreach(var item in mapItems)
             {
-                var item=mapItem;
                 string polename=item.name;
                 int touchID=0;
                 item.button.onDownHandler.OnDown+=(sender,args)=>
@@ -522,8 +521,7 @@ class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
                 {
                     Vector2 localPos;
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(MapDrag.thisRect,startTouchPos,CameraManager.instance.UICamera,out localPos);
-                    Vector2 pos=Vector2.zero;
-                    pos=localPos;
+                    Vector2 pos=localPos;
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(MapDrag.thisRect,touch.position,CameraManager.instance.UICamera,out localPos);
                     pos=localPos-pos;
 
@@ -593,7 +591,7 @@ class Menu_ADVENTURE:SubMenu<Menu_ADVENTURE>
 
                 double coeff=needden/cden;
                 targetAnchor=((ancPos-targetAnchor) * (float)MathFix.Clamp(coeff,0,1) + targetAnchor);
-                targetAnchor=Vector2.ClampMagnitude(targetAnchor-(pos),(float)DIST)+(pos);
+                targetAnchor=Vector2.ClampMagnitude(targetAnchor-(pos),DIST)+(pos);
             }
             else
             {
