@@ -1,4 +1,4 @@
-// List indexes of MyMapSkin.GetList.
+// List indexes of MapSkin.GetList.
 internal static class MapSkinList
 {
     internal const int MOVE = 3;
