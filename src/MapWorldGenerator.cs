@@ -36,11 +36,11 @@ internal partial class MapWorldGenerator : MonoBehaviour
 			MapWorldGenerator.tv = this._borderMaxLocalPos;
 			if (this.useNoScale)
 			{
-				if (8f > this.map.CellsWidth)
+				if (MapWorldGenerator.NOSCALE > this.map.CellsWidth)
 				{
-					float extraCells = 8f - (float)this.map.CellsWidth;
-					MapWorldGenerator.tv.x = MapWorldGenerator.tv.x - extraCells / 2f * this._borderMaxLocalPos.x / 8f;
-					MapWorldGenerator.tv.y = MapWorldGenerator.tv.y - extraCells / 2f * this._borderMaxLocalPos.y / 8f;
+					float extraCells = MapWorldGenerator.NOSCALE - (float)this.map.CellsWidth;
+					MapWorldGenerator.tv.x = MapWorldGenerator.tv.x - extraCells / 2f * this._borderMaxLocalPos.x / MapWorldGenerator.NOSCALE;
+					MapWorldGenerator.tv.y = MapWorldGenerator.tv.y - extraCells / 2f * this._borderMaxLocalPos.y / MapWorldGenerator.NOSCALE;
 				}
 			}
 			else if (this.NOTSCALE_SIZE > (float)this.map.CellsWidth)
@@ -60,11 +60,11 @@ internal partial class MapWorldGenerator : MonoBehaviour
 			MapWorldGenerator.tv = this._borderMinLocalPos;
 			if (this.useNoScale)
 			{
-				if (8f > this.map.CellsWidth)
+				if (MapWorldGenerator.NOSCALE > this.map.CellsWidth)
 				{
-					float extraCells = 8f - (float)this.map.CellsWidth;
-					MapWorldGenerator.tv.x = MapWorldGenerator.tv.x + extraCells / 2f * this._borderMaxLocalPos.x / 8f;
-					MapWorldGenerator.tv.y = MapWorldGenerator.tv.y + extraCells / 2f * this._borderMaxLocalPos.y / 8f;
+					float extraCells = MapWorldGenerator.NOSCALE - (float)this.map.CellsWidth;
+					MapWorldGenerator.tv.x = MapWorldGenerator.tv.x + extraCells / 2f * this._borderMaxLocalPos.x / MapWorldGenerator.NOSCALE;
+					MapWorldGenerator.tv.y = MapWorldGenerator.tv.y + extraCells / 2f * this._borderMaxLocalPos.y / MapWorldGenerator.NOSCALE;
 				}
 			}
 			else if (this.NOTSCALE_SIZE > (float)this.map.CellsWidth)
@@ -810,7 +810,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 		this.DestroyTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, gen);
 		if (this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount == 0)
 		{
-			this.TargetGame.EVENTS.GoalEvents.OnCleanTargetBG.Invoke(null, EventCoordArgs.Args(MapWorldGenerator.xout, MapWorldGenerator.yout, 15, 1));
+			this.TargetGame.EVENTS.GoalEvents.OnCleanTargetBG.Invoke(null, EventCoordArgs.Args(MapWorldGenerator.xout, MapWorldGenerator.yout, BG_TYPE.GOALCLEAR, 1));
 			return;
 		}
 		string text = "CLEAN" + this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount;
