@@ -33,23 +33,23 @@ internal partial class MapWorldGenerator : MonoBehaviour
 	{
 		get
 		{
-			MapWorldGenerator.tv = this._borderMaxLocalPos;
+			MapWorldGenerator.clampPos = this._borderMaxLocalPos;
 			if (this.useNoScale)
 			{
 				if (MapWorldGenerator.NOSCALE > this.map.CellsWidth)
 				{
 					float extraCells = MapWorldGenerator.NOSCALE - (float)this.map.CellsWidth;
-					MapWorldGenerator.tv.x = MapWorldGenerator.tv.x - extraCells / 2f * this._borderMaxLocalPos.x / MapWorldGenerator.NOSCALE;
-					MapWorldGenerator.tv.y = MapWorldGenerator.tv.y - extraCells / 2f * this._borderMaxLocalPos.y / MapWorldGenerator.NOSCALE;
+					MapWorldGenerator.clampPos.x = MapWorldGenerator.clampPos.x - extraCells / 2f * this._borderMaxLocalPos.x / MapWorldGenerator.NOSCALE;
+					MapWorldGenerator.clampPos.y = MapWorldGenerator.clampPos.y - extraCells / 2f * this._borderMaxLocalPos.y / MapWorldGenerator.NOSCALE;
 				}
 			}
 			else if (this.NOTSCALE_SIZE > (float)this.map.CellsWidth)
 			{
 				float extraCells = this.NOTSCALE_SIZE - (float)this.map.CellsWidth;
-				MapWorldGenerator.tv.x = MapWorldGenerator.tv.x - extraCells / 2f * this._borderMaxLocalPos.x / this.NOTSCALE_SIZE;
-				MapWorldGenerator.tv.y = MapWorldGenerator.tv.y - extraCells / 2f * this._borderMaxLocalPos.y / this.NOTSCALE_SIZE;
+				MapWorldGenerator.clampPos.x = MapWorldGenerator.clampPos.x - extraCells / 2f * this._borderMaxLocalPos.x / this.NOTSCALE_SIZE;
+				MapWorldGenerator.clampPos.y = MapWorldGenerator.clampPos.y - extraCells / 2f * this._borderMaxLocalPos.y / this.NOTSCALE_SIZE;
 			}
-			return MapWorldGenerator.tv;
+			return MapWorldGenerator.clampPos;
 		}
 	}
 
@@ -57,23 +57,23 @@ internal partial class MapWorldGenerator : MonoBehaviour
 	{
 		get
 		{
-			MapWorldGenerator.tv = this._borderMinLocalPos;
+			MapWorldGenerator.clampPos = this._borderMinLocalPos;
 			if (this.useNoScale)
 			{
 				if (MapWorldGenerator.NOSCALE > this.map.CellsWidth)
 				{
 					float extraCells = MapWorldGenerator.NOSCALE - (float)this.map.CellsWidth;
-					MapWorldGenerator.tv.x = MapWorldGenerator.tv.x + extraCells / 2f * this._borderMaxLocalPos.x / MapWorldGenerator.NOSCALE;
-					MapWorldGenerator.tv.y = MapWorldGenerator.tv.y + extraCells / 2f * this._borderMaxLocalPos.y / MapWorldGenerator.NOSCALE;
+					MapWorldGenerator.clampPos.x = MapWorldGenerator.clampPos.x + extraCells / 2f * this._borderMaxLocalPos.x / MapWorldGenerator.NOSCALE;
+					MapWorldGenerator.clampPos.y = MapWorldGenerator.clampPos.y + extraCells / 2f * this._borderMaxLocalPos.y / MapWorldGenerator.NOSCALE;
 				}
 			}
 			else if (this.NOTSCALE_SIZE > (float)this.map.CellsWidth)
 			{
 				float extraCells = this.NOTSCALE_SIZE - (float)this.map.CellsWidth;
-				MapWorldGenerator.tv.x = MapWorldGenerator.tv.x + extraCells / 2f * this._borderMaxLocalPos.x / this.NOTSCALE_SIZE;
-				MapWorldGenerator.tv.y = MapWorldGenerator.tv.y + extraCells / 2f * this._borderMaxLocalPos.y / this.NOTSCALE_SIZE;
+				MapWorldGenerator.clampPos.x = MapWorldGenerator.clampPos.x + extraCells / 2f * this._borderMaxLocalPos.x / this.NOTSCALE_SIZE;
+				MapWorldGenerator.clampPos.y = MapWorldGenerator.clampPos.y + extraCells / 2f * this._borderMaxLocalPos.y / this.NOTSCALE_SIZE;
 			}
-			return MapWorldGenerator.tv;
+			return MapWorldGenerator.clampPos;
 		}
 	}
 
@@ -126,37 +126,37 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	internal Vector3 GetGridLocalPos(int x, int y, float ZoffsetPercent)
 	{
-		this.__nousetv3 = this.GetGridLocalPos(x, y);
-		this.__nousetv3.z += Mathf.Abs(this.borderMaxLocalPos.z) * ZoffsetPercent;
-		return this.__nousetv3;
+		this.localPos = this.GetGridLocalPos(x, y);
+		this.localPos.z += Mathf.Abs(this.borderMaxLocalPos.z) * ZoffsetPercent;
+		return this.localPos;
 	}
 
 	internal Vector3 GetGridLocalPos(int x, int y)
 	{
 		if (!this.AnchorParentedToEnviroment)
 		{
-			this.__nousetv3 = this.gridPoses[x, y];
+			this.localPos = this.gridPoses[x, y];
 		}
 		else
 		{
 			switch (this.map.MapRotation)
 			{
 			case 0:
-				this.__nousetv3 = this.gridPoses[x, y];
+				this.localPos = this.gridPoses[x, y];
 				break;
 			case 1:
-				this.__nousetv3 = this.gridPoses[this.height - 1 - y, x];
+				this.localPos = this.gridPoses[this.height - 1 - y, x];
 				break;
 			case 2:
-				this.__nousetv3 = this.gridPoses[this.width - x - 1, this.height - 1 - y];
+				this.localPos = this.gridPoses[this.width - x - 1, this.height - 1 - y];
 				break;
 			case 3:
-				this.__nousetv3 = this.gridPoses[y, this.width - x - 1];
+				this.localPos = this.gridPoses[y, this.width - x - 1];
 				break;
 			}
 		}
-		this.__nousetv3.z = this.borderMaxLocalPos.z;
-		return this.__nousetv3;
+		this.localPos.z = this.borderMaxLocalPos.z;
+		return this.localPos;
 	}
 
 	internal VectorI WorldToLocalCoord(VectorI coord, int rotation)
@@ -515,10 +515,10 @@ internal partial class MapWorldGenerator : MonoBehaviour
 			{
 				for (int m = 0; m < goalCleaningArray.CleaningExpansionVectors.Length; m++)
 				{
-					this.tvi = goalCleaningArray.CleaningExpansionVectors[m] + cleaningCell.Key;
-					if (this.TargetGame.ValidCoordiante_AllGrid(0, this.tvi) && this.map.Cells[this.tvi.x, this.tvi.y].AllowDots)
+					this.expandedCell = goalCleaningArray.CleaningExpansionVectors[m] + cleaningCell.Key;
+					if (this.TargetGame.ValidCoordiante_AllGrid(0, this.expandedCell) && this.map.Cells[this.expandedCell.x, this.expandedCell.y].AllowDots)
 					{
-						this.map.Cells[this.tvi.x, this.tvi.y].MissionaCleaningCount = Math.Max(this.map.Cells[this.tvi.x, this.tvi.y].MissionaCleaningCount, cleaningCell.Value + goalCleaningArray.CleaningExpansionMulty[m] - 1);
+						this.map.Cells[this.expandedCell.x, this.expandedCell.y].MissionaCleaningCount = Math.Max(this.map.Cells[this.expandedCell.x, this.expandedCell.y].MissionaCleaningCount, cleaningCell.Value + goalCleaningArray.CleaningExpansionMulty[m] - 1);
 					}
 				}
 			}
@@ -1048,7 +1048,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	private static int yout;
 
-	private Vector3 __nousetv3;
+	private Vector3 localPos;
 
 	private float f_BG = 0.9f;
 
@@ -1064,7 +1064,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	private float v;
 
-	private static Vector3 tv;
+	private static Vector3 clampPos;
 
 	private Vector2 offsetV;
 
@@ -1076,7 +1076,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	private bool wasAwake;
 
-	private VectorI tvi;
+	private VectorI expandedCell;
 
 	private float NOTSCALE_SIZE = 6f;
 
