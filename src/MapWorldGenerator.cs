@@ -775,7 +775,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 		}
 	}
 
-	private void GAME_Cleaning(TextMeshIntOvveride text, MapTile gen, int x, int y)
+	private void GAME_Cleaning(TextMeshIntOvveride text, MapTile cleanTile, int x, int y)
 	{
 		this.TargetGame.uimanager.ClearAmmount[0].Set((int)this.TargetGame.uimanager.ClearAmmount[0] + 1);
 		this.map.Cells[x, y].OnSureBlast = delegate(object sender, DotEvent @event)
@@ -785,7 +785,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 			{
 				return;
 			}
-			this.DestroyCleaning(ref gen);
+			this.DestroyCleaning(ref cleanTile);
 		};
 		this.map.Cells[x, y].OnSureNearBlast = delegate(object sender, DotEvent @event)
 		{
@@ -794,7 +794,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 			{
 				return;
 			}
-			this.DestroyCleaning(ref gen);
+			this.DestroyCleaning(ref cleanTile);
 		};
 	}
 
@@ -803,20 +803,20 @@ internal partial class MapWorldGenerator : MonoBehaviour
 		return this.f_FG + 0.2f;
 	}
 
-	private void DestroyCleaning(ref MapTile gen)
+	private void DestroyCleaning(ref MapTile cleanTile)
 	{
 		this.TargetGame.uimanager.PlayParticInCell(GoalParts.ClearingDest, MapWorldGenerator.xout, MapWorldGenerator.yout);
 		this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount--;
-		this.DestroyTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, gen);
+		this.DestroyTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, cleanTile);
 		if (this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount == 0)
 		{
 			this.TargetGame.EVENTS.GoalEvents.OnCleanTargetBG.Invoke(null, EventCoordArgs.Args(MapWorldGenerator.xout, MapWorldGenerator.yout, BG_TYPE.GOALCLEAR, 1));
 			return;
 		}
-		string text = "CLEAN" + this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount;
-		gen = this.Instance(text, this.skin[4, text].sprite, Color.white);
-		gen.transform.localPosition = this.GetGridLocalPos(MapWorldGenerator.xout, MapWorldGenerator.yout, this.GetCleanZ(this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount));
-		this.AddToTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, gen);
+		string cleanName = "CLEAN" + this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount;
+		cleanTile = this.Instance(cleanName, this.skin[4, cleanName].sprite, Color.white);
+		cleanTile.transform.localPosition = this.GetGridLocalPos(MapWorldGenerator.xout, MapWorldGenerator.yout, this.GetCleanZ(this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount));
+		this.AddToTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, cleanTile);
 	}
 
 	private MapTile Instance(string spName, Sprite sprite, Color color)
@@ -872,11 +872,11 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	private MapTile GenerateSprite(int x, int y, MapSprite SpriteData)
 	{
-		MapSkinGlobalSprite offset = this.skin.GetSpriteByID(SpriteData, ref this.map.IDToSkinSpriteName);
+		MapSkinGlobalSprite skinSprite = this.skin.GetSpriteByID(SpriteData, ref this.map.IDToSkinSpriteName);
 		int dirs = 0;
 		int rotation = 0;
 		int activeCount = 0;
-		if (SpriteData.SpriteAllign < 3 && offset.ApplroxyName.EndsWith("B4"))
+		if (SpriteData.SpriteAllign < 3 && skinSprite.ApplroxyName.EndsWith("B4"))
 		{
 			for (int i = 0; i < 4; i++)
 			{
@@ -923,13 +923,13 @@ internal partial class MapWorldGenerator : MonoBehaviour
 				rotation = inactive;
 				dirs = 1;
 			}
-			offset = offset.GetOffset(dirs);
+			skinSprite = skinSprite.GetOffset(dirs);
 		}
-		MapTile mapTile = this.Instance(offset.ApplroxyName, offset.sprite, offset.color);
+		MapTile mapTile = this.Instance(skinSprite.ApplroxyName, skinSprite.sprite, skinSprite.color);
 		mapTile.dirs = dirs;
-		if (SpriteData.SpriteAllign == 1 && offset.ApplroxyName.StartsWith("TRAP"))
+		if (SpriteData.SpriteAllign == 1 && skinSprite.ApplroxyName.StartsWith("TRAP"))
 		{
-			mapTile.sprites[1].sprite = offset.GetOffset(1).sprite;
+			mapTile.sprites[1].sprite = skinSprite.GetOffset(1).sprite;
 		}
 		mapTile.transform.localPosition = this.GetGridLocalPosByType(x, y, SpriteData.SpriteAllign);
 		if (rotation != 0)
