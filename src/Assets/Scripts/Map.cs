@@ -256,20 +256,20 @@ struct MapWinStruct : ICloneable
             return true;
         }
         GoalType goal = StaticField<GameManager>.get.currentGame[0].map.MapParamsStruct.goal[0];
-        MapWinSegment[] gaac = new MapWinSegment[] { seg, winSegments[index] };
-        var gaac2 = gaac.Select(game => new { game, result = new { name = game.PlayerName, FirstValue = StaticField<GoalManager>.get.REC_1V(null, goal).m_setvalue((int)game.BestValue), SecondValue = StaticField<GoalManager>.get.REC_2V(null, goal).m_setvalue((int)game.SecondValue) } }).Select(a => a.result).ToArray();
-        var gaac3 = gaac2.OrderByWithDirection(arg1 => arg1.FirstValue.value, !gaac2.First().FirstValue.LowerBest)
-            .ThenByWithDirection(arg1 => arg1.SecondValue.value, !gaac2.First().SecondValue.LowerBest).ToArray();
-        var gga = gaac3.First();
-        int fff = gaac3.Count(l => (l.FirstValue.value == gga.FirstValue.value) && (l.SecondValue.value == gga.SecondValue.value));
-        if (fff>1)
+        MapWinSegment[] segments = new MapWinSegment[] { seg, winSegments[index] };
+        var results = segments.Select(segment => new { segment, result = new { name = segment.PlayerName, FirstValue = StaticField<GoalManager>.get.REC_1V(null, goal).m_setvalue((int)segment.BestValue), SecondValue = StaticField<GoalManager>.get.REC_2V(null, goal).m_setvalue((int)segment.SecondValue) } }).Select(a => a.result).ToArray();
+        var ranked = results.OrderByWithDirection(arg1 => arg1.FirstValue.value, !results.First().FirstValue.LowerBest)
+            .ThenByWithDirection(arg1 => arg1.SecondValue.value, !results.First().SecondValue.LowerBest).ToArray();
+        var best = ranked.First();
+        int bestCount = ranked.Count(l => (l.FirstValue.value == best.FirstValue.value) && (l.SecondValue.value == best.SecondValue.value));
+        if (bestCount>1)
         {
             return false;
         }
-        winSegments[index].PlayerName = gga.name;
-        winSegments[index].BestValue.Set(gga.FirstValue.value);
-        winSegments[index].SecondValue.Set(gga.SecondValue.value);
-        return gga == gaac2[0];
+        winSegments[index].PlayerName = best.name;
+        winSegments[index].BestValue.Set(best.FirstValue.value);
+        winSegments[index].SecondValue.Set(best.SecondValue.value);
+        return best == results[0];
     }
 
     public object Clone()
