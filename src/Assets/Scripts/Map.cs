@@ -92,12 +92,12 @@ class Map : ICloneable, IEquatable<Map>
                 }
             }
         }
-        Dictionary<byte, byte> _idToid = new Dictionary<byte, byte>();
+        Dictionary<byte, byte> newIDs = new Dictionary<byte, byte>();
         byte curr = 0;
         IDToSkinSpriteName = new string[temp.Count];
         foreach (KeyValuePair<byte, string> s in temp)
         {
-            _idToid.Add(s.Key, curr);
+            newIDs.Add(s.Key, curr);
             IDToSkinSpriteName[curr++] = s.Value;
         }
         for (int y = 0; y < CellsHeight; y++)
@@ -106,7 +106,7 @@ class Map : ICloneable, IEquatable<Map>
             {
                 foreach (MapSprite s in Cells[x, y].SP)
                 {
-                    s.ApproxyID = _idToid[s.ApproxyID];
+                    s.ApproxyID = newIDs[s.ApproxyID];
                 }
             }
         }
@@ -402,7 +402,7 @@ struct MapBonusItem : IEquatable<MapBonusItem>, ICloneable
 
     public object Clone()
     {
-        return (object)MemberwiseClone();
+        return MemberwiseClone();
     }
 }
 
