@@ -459,37 +459,37 @@ class MapCell : ICloneable
     }
     internal void SetDir(CellDir dir, bool value, int layer)
     {
-        byte _f = 0;
+        byte dirs = 0;
         switch (layer)
         {
             case 0:
-                _f = D;
+                dirs = D;
                 break;
             case 1:
-                _f = D1;
+                dirs = D1;
                 break;
             case 2:
-                _f = D2;
+                dirs = D2;
                 break;
         }
         if (value)
         {
-            _f |= (byte)dir;
+            dirs |= (byte)dir;
         }
         else
         {
-            _f &= (byte)~((int)dir);
+            dirs &= (byte)~((int)dir);
         }
         switch (layer)
         {
             case 0:
-                D = _f;
+                D = dirs;
                 break;
             case 1:
-                D1 = _f;
+                D1 = dirs;
                 break;
             case 2:
-                D2 = _f;
+                D2 = dirs;
                 break;
         }
     }
@@ -766,7 +766,7 @@ class MapCell : ICloneable
         map.RebuildIndexes();
     }
 
-    static VectorI start_tvi; static VectorI tvi2;
+    static VectorI cellPos; static VectorI nearPos;
     internal void RecalcDirs(Map map, int x, int y, string name, int layer)
     {
         switch (layer)
@@ -782,59 +782,59 @@ class MapCell : ICloneable
                 break;
         }
         MapBorderNear = false;
-        start_tvi.Set(x, y);
+        cellPos.Set(x, y);
         for (int i = 0; i < Dirs8.Length; i++)
         {
-            tvi2 = start_tvi + DirToVectorI[Dirs8[i]];
-            if (tvi2.x < 0 || tvi2.y < 0 || tvi2.x >= map.CellsWidth || tvi2.y >= map.CellsHeight)
+            nearPos = cellPos + DirToVectorI[Dirs8[i]];
+            if (nearPos.x < 0 || nearPos.y < 0 || nearPos.x >= map.CellsWidth || nearPos.y >= map.CellsHeight)
             {
                 map.Cells[x, y].MapBorderNear = true;
-                if (tvi2.y >= map.CellsHeight)
+                if (nearPos.y >= map.CellsHeight)
                 {
                     map.Cells[x, y].SetDir(CellDir.Up, true, layer);
                 }
-                if (tvi2.x >= map.CellsWidth)
+                if (nearPos.x >= map.CellsWidth)
                 {
                     map.Cells[x, y].SetDir(CellDir.Right, true, layer);
                 }
-                if (tvi2.y < 0)
+                if (nearPos.y < 0)
                 {
                     map.Cells[x, y].SetDir(CellDir.Down, true, layer);
                 }
-                if (tvi2.x < 0)
+                if (nearPos.x < 0)
                 {
                     map.Cells[x, y].SetDir(CellDir.Left, true, layer);
                 }
             }
             else
             {
-                string tn = name.TrimBSprite();
+                string trimmedName = name.TrimBSprite();
                 bool basicLayerOrNotCheck = true;
                 if (layer == 0)
                 {
-                    basicLayerOrNotCheck = !(map.Cells[tvi2.x, tvi2.y].AllowDots);
+                    basicLayerOrNotCheck = !(map.Cells[nearPos.x, nearPos.y].AllowDots);
                 }
-                if (basicLayerOrNotCheck && System.Linq.Enumerable.Any(map.Cells[tvi2.x, tvi2.y].SP, (s) => { return s.SpriteAllign == layer && (tn.Equals(s.ApproxyIDToName(map).TrimBSprite())); }))
+                if (basicLayerOrNotCheck && System.Linq.Enumerable.Any(map.Cells[nearPos.x, nearPos.y].SP, (s) => { return s.SpriteAllign == layer && (trimmedName.Equals(s.ApproxyIDToName(map).TrimBSprite())); }))
                 {
                     map.Cells[x, y].SetDir(Dirs8[i], true, layer);
-                    map.Cells[tvi2.x, tvi2.y].SetDir(InverseDir(Dirs8[i]), true, layer);
+                    map.Cells[nearPos.x, nearPos.y].SetDir(InverseDir(Dirs8[i]), true, layer);
                 }
             }
         }
     }
     internal void ClearDirs(Map map, int x, int y, string name, int layer)
     {
-        start_tvi.Set(x, y);
+        cellPos.Set(x, y);
         for (int i = 0; i < Dirs8.Length; i++)
         {
-            tvi2 = start_tvi + DirToVectorI[Dirs8[i]];
-            if (tvi2.x < 0 || tvi2.y < 0 || tvi2.x >= map.CellsWidth || tvi2.y >= map.CellsHeight)
+            nearPos = cellPos + DirToVectorI[Dirs8[i]];
+            if (nearPos.x < 0 || nearPos.y < 0 || nearPos.x >= map.CellsWidth || nearPos.y >= map.CellsHeight)
             {
                 continue;
             }
             else
             {
-                map.Cells[tvi2.x, tvi2.y].SetDir(InverseDir(Dirs8[i]), false, layer);
+                map.Cells[nearPos.x, nearPos.y].SetDir(InverseDir(Dirs8[i]), false, layer);
             }
         }
         switch (layer)
