@@ -115,9 +115,9 @@ internal class MapGenerator
 
         if (additions != 0)
         {
-            var cc = s.CurrentDifficult.DotChance.Count(c => c > 0.001f);
-            var can_add = Math.Min(s.CurrentDifficult.DotTypes_Reference.Length-1, cc + additions);
-            additions = can_add - cc;
+            var dotTypeCount = s.CurrentDifficult.DotChance.Count(c => c > 0.001f);
+            var can_add = Math.Min(s.CurrentDifficult.DotTypes_Reference.Length-1, dotTypeCount + additions);
+            additions = can_add - dotTypeCount;
 
             if (additions > 0)
             {
@@ -216,9 +216,7 @@ internal class MapGenerator
             }
         }
 
-        var THIS = SET.MapParamsStruct;
-
-        GoalType gt = THIS.goal[0];
+        GoalType gt = SET.MapParamsStruct.goal[0];
         for (int y = 0; y < SET.CellsHeight; y++)
         {
             for (int x = 0; x < SET.CellsWidth; x++)
@@ -418,12 +416,12 @@ internal class MapGenerator
     {
         for (int i = 0; i < map.MapParamsStruct.goal.Length; i++)
         {
-            if (!chech(map, map.MapParamsStruct.goal[i]))
+            if (!GoalAvailable(map, map.MapParamsStruct.goal[i]))
                 return false;
         }
         return true;
     }
-    private bool chech(Map map, GoalType goal)
+    private bool GoalAvailable(Map map, GoalType goal)
     {
         switch (goal)
         {
