@@ -45,7 +45,7 @@ class MapSkin : ICloneable
     public object Clone()
     {
         MapSkin C = (MapSkin)this.MemberwiseClone();
-        C._td = new MyDoubleList<string, MapSkinGlobalSprite>();
+        C.destroySprites = new MyDoubleList<string, MapSkinGlobalSprite>();
         C.wasInis = false;
 
         C.S_Wall = C.S_Wall.Select(s => s.Clone()).ToList();
@@ -81,7 +81,7 @@ class MapSkin : ICloneable
         get { tc.r = r; tc.g = g; tc.b = b; tc.a = a; return tc; }
         set { r = value.r; g = value.g; b = value.b; a = value.a; }
     }
-    [NonSerialized] MyDoubleList<string,MapSkinGlobalSprite> _td = new MyDoubleList<string, MapSkinGlobalSprite>();
+    [NonSerialized] MyDoubleList<string,MapSkinGlobalSprite> destroySprites = new MyDoubleList<string, MapSkinGlobalSprite>();
 
     internal class CacheDics
     {
@@ -126,12 +126,12 @@ class MapSkin : ICloneable
                 cacheDics[type].NameToSprite.Add(list[i].ApplroxyName, list[i]);
                 cacheDics[type].NameToID.Add(list[i].ApplroxyName, i);
 
-                string long_w = list[i].ApplroxyName.FastTrimBSprite();
+                string trimmedName = list[i].ApplroxyName.FastTrimBSprite();
 
-                if (!cacheDics[type].NameToSprite.ContainsKey(long_w))
+                if (!cacheDics[type].NameToSprite.ContainsKey(trimmedName))
                 {
-                    cacheDics[type].NameToSprite.Add(long_w, list[i]);
-                    cacheDics[type].NameToID.Add(long_w, i);
+                    cacheDics[type].NameToSprite.Add(trimmedName, list[i]);
+                    cacheDics[type].NameToID.Add(trimmedName, i);
                 }
             }
         }
@@ -151,45 +151,45 @@ class MapSkin : ICloneable
             case 2: return S_FG;
             case 3:
             {
-                _td.Clear();
+                destroySprites.Clear();
                 int ID = 0;
                 foreach (var item in S_Destroy)
-                    _td.Add(item.ApplroxyName, item); ;
+                    destroySprites.Add(item.ApplroxyName, item);
                 foreach (var item in StaticField<MapDataManager>.get.GetSkin(0).S_Destroy)
                 {
-                    if (!_td.ContainsKey(item.ApplroxyName))
-                        _td.Insert(ID++, item.ApplroxyName, item);
+                    if (!destroySprites.ContainsKey(item.ApplroxyName))
+                        destroySprites.Insert(ID++, item.ApplroxyName, item);
                 }
                 MapSkinGlobalSprite last = null;
-                for (int i = 0; i < _td.Count; i++)
+                for (int i = 0; i < destroySprites.Count; i++)
                 {
                     if (last != null)
-                        last.NextSprite = _td.listValues[i];
-                    last = _td.listValues[i];
-                    _td.listValues[i].NextSprite = null;
+                        last.NextSprite = destroySprites.listValues[i];
+                    last = destroySprites.listValues[i];
+                    destroySprites.listValues[i].NextSprite = null;
                 }
-                return _td.listValues;
+                return destroySprites.listValues;
             }
             case 4: return S_Global;
             default: throw new Exception("type out of range");
         }
     }
-    internal MapSkinGlobalSprite GetSpriteByID(MapSprite i, ref string[] converter)
+    internal MapSkinGlobalSprite GetSpriteByID(MapSprite mapSprite, ref string[] converter)
     {
-        if (i.ApproxyID >= converter.Length)
-            return this[i.SpriteAllign, 0];
-        string approxyName = converter[i.ApproxyID];
-        if (!cacheDics[i.SpriteAllign].NameToSprite.ContainsKey(approxyName))
+        if (mapSprite.ApproxyID >= converter.Length)
+            return this[mapSprite.SpriteAllign, 0];
+        string approxyName = converter[mapSprite.ApproxyID];
+        if (!cacheDics[mapSprite.SpriteAllign].NameToSprite.ContainsKey(approxyName))
         {
             approxyName = approxyName.FastTrimBSprite();
-            if (!cacheDics[i.SpriteAllign].NameToSprite.ContainsKey(approxyName))
+            if (!cacheDics[mapSprite.SpriteAllign].NameToSprite.ContainsKey(approxyName))
             {
-                if (i.SpriteAllign < 3)
-                    return this[i.SpriteAllign, 0];
-                return StaticField<MapDataManager>.get.GetSkin(0)[i.SpriteAllign, approxyName];
+                if (mapSprite.SpriteAllign < 3)
+                    return this[mapSprite.SpriteAllign, 0];
+                return StaticField<MapDataManager>.get.GetSkin(0)[mapSprite.SpriteAllign, approxyName];
             }
         }
-        return cacheDics[i.SpriteAllign].NameToSprite[approxyName];
+        return cacheDics[mapSprite.SpriteAllign].NameToSprite[approxyName];
     }
     internal MapSkinGlobalSprite this[int type, string appName]
     {
