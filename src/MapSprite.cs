@@ -10,10 +10,10 @@ internal class MapSprite : IEquatable<MapSprite>, ICloneable
     [SerializeField] internal byte ApproxyID;
     [NonSerialized] internal MapTile targetToWorldObject;
 
-    internal MapSprite(int align, byte approzyId, bool isDestroy, Color c)
+    internal MapSprite(int align, byte approxyId, bool isDestroy, Color c)
     {
         SpriteAllign = (byte)align;
-        ApproxyID = approzyId;
+        ApproxyID = approxyId;
         IsDestroyable = isDestroy;
         C = c;
     }
