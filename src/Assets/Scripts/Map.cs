@@ -396,8 +396,7 @@ struct MapBonusItem : IEquatable<MapBonusItem>, ICloneable
 
     public bool Equals(MapBonusItem other)
     {
-        bool b = other.CurrentValue == CurrentValue;
-        return b;
+        return other.CurrentValue == CurrentValue;
     }
 
     public object Clone()
