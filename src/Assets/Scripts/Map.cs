@@ -92,12 +92,12 @@ class Map : ICloneable, IEquatable<Map>
                 }
             }
         }
-        Dictionary<byte, byte> _idToid = new Dictionary<byte, byte>();
+        Dictionary<byte, byte> newIDs = new Dictionary<byte, byte>();
         byte curr = 0;
         IDToSkinSpriteName = new string[temp.Count];
         foreach (KeyValuePair<byte, string> s in temp)
         {
-            _idToid.Add(s.Key, curr);
+            newIDs.Add(s.Key, curr);
             IDToSkinSpriteName[curr++] = s.Value;
         }
         for (int y = 0; y < CellsHeight; y++)
@@ -106,7 +106,7 @@ class Map : ICloneable, IEquatable<Map>
             {
                 foreach (MapSprite s in Cells[x, y].SP)
                 {
-                    s.ApproxyID = _idToid[s.ApproxyID];
+                    s.ApproxyID = newIDs[s.ApproxyID];
                 }
             }
         }
@@ -256,20 +256,20 @@ struct MapWinStruct : ICloneable
             return true;
         }
         GoalType goal = StaticField<GameManager>.get.currentGame[0].map.MapParamsStruct.goal[0];
-        MapWinSegment[] gaac = new MapWinSegment[] { seg, winSegments[index] };
-        var gaac2 = gaac.Select(game => new { game, result = new { name = game.PlayerName, FirstValue = StaticField<GoalManager>.get.REC_1V(null, goal).m_setvalue((int)game.BestValue), SecondValue = StaticField<GoalManager>.get.REC_2V(null, goal).m_setvalue((int)game.SecondValue) } }).Select(a => a.result).ToArray();
-        var gaac3 = gaac2.OrderByWithDirection(arg1 => arg1.FirstValue.value, !gaac2.First().FirstValue.LowerBest)
-            .ThenByWithDirection(arg1 => arg1.SecondValue.value, !gaac2.First().SecondValue.LowerBest).ToArray();
-        var gga = gaac3.First();
-        int fff = gaac3.Count(l => (l.FirstValue.value == gga.FirstValue.value) && (l.SecondValue.value == gga.SecondValue.value));
-        if (fff>1)
+        MapWinSegment[] segments = new MapWinSegment[] { seg, winSegments[index] };
+        var results = segments.Select(segment => new { segment, result = new { name = segment.PlayerName, FirstValue = StaticField<GoalManager>.get.REC_1V(null, goal).m_setvalue((int)segment.BestValue), SecondValue = StaticField<GoalManager>.get.REC_2V(null, goal).m_setvalue((int)segment.SecondValue) } }).Select(a => a.result).ToArray();
+        var ranked = results.OrderByWithDirection(arg1 => arg1.FirstValue.value, !results.First().FirstValue.LowerBest)
+            .ThenByWithDirection(arg1 => arg1.SecondValue.value, !results.First().SecondValue.LowerBest).ToArray();
+        var best = ranked.First();
+        int bestCount = ranked.Count(l => (l.FirstValue.value == best.FirstValue.value) && (l.SecondValue.value == best.SecondValue.value));
+        if (bestCount>1)
         {
             return false;
         }
-        winSegments[index].PlayerName = gga.name;
-        winSegments[index].BestValue.Set(gga.FirstValue.value);
-        winSegments[index].SecondValue.Set(gga.SecondValue.value);
-        return gga == gaac2[0];
+        winSegments[index].PlayerName = best.name;
+        winSegments[index].BestValue.Set(best.FirstValue.value);
+        winSegments[index].SecondValue.Set(best.SecondValue.value);
+        return best == results[0];
     }
 
     public object Clone()
@@ -396,13 +396,12 @@ struct MapBonusItem : IEquatable<MapBonusItem>, ICloneable
 
     public bool Equals(MapBonusItem other)
     {
-        bool b = other.CurrentValue == CurrentValue;
-        return b;
+        return other.CurrentValue == CurrentValue;
     }
 
     public object Clone()
     {
-        return (object)MemberwiseClone();
+        return MemberwiseClone();
     }
 }
 
@@ -459,37 +458,37 @@ class MapCell : ICloneable
     }
     internal void SetDir(CellDir dir, bool value, int layer)
     {
-        byte _f = 0;
+        byte dirs = 0;
         switch (layer)
         {
             case 0:
-                _f = D;
+                dirs = D;
                 break;
             case 1:
-                _f = D1;
+                dirs = D1;
                 break;
             case 2:
-                _f = D2;
+                dirs = D2;
                 break;
         }
         if (value)
         {
-            _f |= (byte)dir;
+            dirs |= (byte)dir;
         }
         else
         {
-            _f &= (byte)~((int)dir);
+            dirs &= (byte)~((int)dir);
         }
         switch (layer)
         {
             case 0:
-                D = _f;
+                D = dirs;
                 break;
             case 1:
-                D1 = _f;
+                D1 = dirs;
                 break;
             case 2:
-                D2 = _f;
+                D2 = dirs;
                 break;
         }
     }
@@ -766,7 +765,7 @@ class MapCell : ICloneable
         map.RebuildIndexes();
     }
 
-    static VectorI start_tvi; static VectorI tvi2;
+    static VectorI cellPos; static VectorI nearPos;
     internal void RecalcDirs(Map map, int x, int y, string name, int layer)
     {
         switch (layer)
@@ -782,59 +781,59 @@ class MapCell : ICloneable
                 break;
         }
         MapBorderNear = false;
-        start_tvi.Set(x, y);
+        cellPos.Set(x, y);
         for (int i = 0; i < Dirs8.Length; i++)
         {
-            tvi2 = start_tvi + DirToVectorI[Dirs8[i]];
-            if (tvi2.x < 0 || tvi2.y < 0 || tvi2.x >= map.CellsWidth || tvi2.y >= map.CellsHeight)
+            nearPos = cellPos + DirToVectorI[Dirs8[i]];
+            if (nearPos.x < 0 || nearPos.y < 0 || nearPos.x >= map.CellsWidth || nearPos.y >= map.CellsHeight)
             {
                 map.Cells[x, y].MapBorderNear = true;
-                if (tvi2.y >= map.CellsHeight)
+                if (nearPos.y >= map.CellsHeight)
                 {
                     map.Cells[x, y].SetDir(CellDir.Up, true, layer);
                 }
-                if (tvi2.x >= map.CellsWidth)
+                if (nearPos.x >= map.CellsWidth)
                 {
                     map.Cells[x, y].SetDir(CellDir.Right, true, layer);
                 }
-                if (tvi2.y < 0)
+                if (nearPos.y < 0)
                 {
                     map.Cells[x, y].SetDir(CellDir.Down, true, layer);
                 }
-                if (tvi2.x < 0)
+                if (nearPos.x < 0)
                 {
                     map.Cells[x, y].SetDir(CellDir.Left, true, layer);
                 }
             }
             else
             {
-                string tn = name.TrimBSprite();
+                string trimmedName = name.TrimBSprite();
                 bool basicLayerOrNotCheck = true;
                 if (layer == 0)
                 {
-                    basicLayerOrNotCheck = !(map.Cells[tvi2.x, tvi2.y].AllowDots);
+                    basicLayerOrNotCheck = !(map.Cells[nearPos.x, nearPos.y].AllowDots);
                 }
-                if (basicLayerOrNotCheck && System.Linq.Enumerable.Any(map.Cells[tvi2.x, tvi2.y].SP, (s) => { return s.SpriteAllign == layer && (tn.Equals(s.ApproxyIDToName(map).TrimBSprite())); }))
+                if (basicLayerOrNotCheck && System.Linq.Enumerable.Any(map.Cells[nearPos.x, nearPos.y].SP, (s) => { return s.SpriteAllign == layer && (trimmedName.Equals(s.ApproxyIDToName(map).TrimBSprite())); }))
                 {
                     map.Cells[x, y].SetDir(Dirs8[i], true, layer);
-                    map.Cells[tvi2.x, tvi2.y].SetDir(InverseDir(Dirs8[i]), true, layer);
+                    map.Cells[nearPos.x, nearPos.y].SetDir(InverseDir(Dirs8[i]), true, layer);
                 }
             }
         }
     }
     internal void ClearDirs(Map map, int x, int y, string name, int layer)
     {
-        start_tvi.Set(x, y);
+        cellPos.Set(x, y);
         for (int i = 0; i < Dirs8.Length; i++)
         {
-            tvi2 = start_tvi + DirToVectorI[Dirs8[i]];
-            if (tvi2.x < 0 || tvi2.y < 0 || tvi2.x >= map.CellsWidth || tvi2.y >= map.CellsHeight)
+            nearPos = cellPos + DirToVectorI[Dirs8[i]];
+            if (nearPos.x < 0 || nearPos.y < 0 || nearPos.x >= map.CellsWidth || nearPos.y >= map.CellsHeight)
             {
                 continue;
             }
             else
             {
-                map.Cells[tvi2.x, tvi2.y].SetDir(InverseDir(Dirs8[i]), false, layer);
+                map.Cells[nearPos.x, nearPos.y].SetDir(InverseDir(Dirs8[i]), false, layer);
             }
         }
         switch (layer)

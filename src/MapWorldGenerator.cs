@@ -33,23 +33,23 @@ internal partial class MapWorldGenerator : MonoBehaviour
 	{
 		get
 		{
-			MapWorldGenerator.tv = this._borderMaxLocalPos;
+			MapWorldGenerator.clampPos = this._borderMaxLocalPos;
 			if (this.useNoScale)
 			{
-				if (8f > this.map.CellsWidth)
+				if (MapWorldGenerator.NOSCALE > this.map.CellsWidth)
 				{
-					float extraCells = 8f - (float)this.map.CellsWidth;
-					MapWorldGenerator.tv.x = MapWorldGenerator.tv.x - extraCells / 2f * this._borderMaxLocalPos.x / 8f;
-					MapWorldGenerator.tv.y = MapWorldGenerator.tv.y - extraCells / 2f * this._borderMaxLocalPos.y / 8f;
+					float extraCells = MapWorldGenerator.NOSCALE - (float)this.map.CellsWidth;
+					MapWorldGenerator.clampPos.x = MapWorldGenerator.clampPos.x - extraCells / 2f * this._borderMaxLocalPos.x / MapWorldGenerator.NOSCALE;
+					MapWorldGenerator.clampPos.y = MapWorldGenerator.clampPos.y - extraCells / 2f * this._borderMaxLocalPos.y / MapWorldGenerator.NOSCALE;
 				}
 			}
 			else if (this.NOTSCALE_SIZE > (float)this.map.CellsWidth)
 			{
 				float extraCells = this.NOTSCALE_SIZE - (float)this.map.CellsWidth;
-				MapWorldGenerator.tv.x = MapWorldGenerator.tv.x - extraCells / 2f * this._borderMaxLocalPos.x / this.NOTSCALE_SIZE;
-				MapWorldGenerator.tv.y = MapWorldGenerator.tv.y - extraCells / 2f * this._borderMaxLocalPos.y / this.NOTSCALE_SIZE;
+				MapWorldGenerator.clampPos.x = MapWorldGenerator.clampPos.x - extraCells / 2f * this._borderMaxLocalPos.x / this.NOTSCALE_SIZE;
+				MapWorldGenerator.clampPos.y = MapWorldGenerator.clampPos.y - extraCells / 2f * this._borderMaxLocalPos.y / this.NOTSCALE_SIZE;
 			}
-			return MapWorldGenerator.tv;
+			return MapWorldGenerator.clampPos;
 		}
 	}
 
@@ -57,23 +57,23 @@ internal partial class MapWorldGenerator : MonoBehaviour
 	{
 		get
 		{
-			MapWorldGenerator.tv = this._borderMinLocalPos;
+			MapWorldGenerator.clampPos = this._borderMinLocalPos;
 			if (this.useNoScale)
 			{
-				if (8f > this.map.CellsWidth)
+				if (MapWorldGenerator.NOSCALE > this.map.CellsWidth)
 				{
-					float extraCells = 8f - (float)this.map.CellsWidth;
-					MapWorldGenerator.tv.x = MapWorldGenerator.tv.x + extraCells / 2f * this._borderMaxLocalPos.x / 8f;
-					MapWorldGenerator.tv.y = MapWorldGenerator.tv.y + extraCells / 2f * this._borderMaxLocalPos.y / 8f;
+					float extraCells = MapWorldGenerator.NOSCALE - (float)this.map.CellsWidth;
+					MapWorldGenerator.clampPos.x = MapWorldGenerator.clampPos.x + extraCells / 2f * this._borderMaxLocalPos.x / MapWorldGenerator.NOSCALE;
+					MapWorldGenerator.clampPos.y = MapWorldGenerator.clampPos.y + extraCells / 2f * this._borderMaxLocalPos.y / MapWorldGenerator.NOSCALE;
 				}
 			}
 			else if (this.NOTSCALE_SIZE > (float)this.map.CellsWidth)
 			{
 				float extraCells = this.NOTSCALE_SIZE - (float)this.map.CellsWidth;
-				MapWorldGenerator.tv.x = MapWorldGenerator.tv.x + extraCells / 2f * this._borderMaxLocalPos.x / this.NOTSCALE_SIZE;
-				MapWorldGenerator.tv.y = MapWorldGenerator.tv.y + extraCells / 2f * this._borderMaxLocalPos.y / this.NOTSCALE_SIZE;
+				MapWorldGenerator.clampPos.x = MapWorldGenerator.clampPos.x + extraCells / 2f * this._borderMaxLocalPos.x / this.NOTSCALE_SIZE;
+				MapWorldGenerator.clampPos.y = MapWorldGenerator.clampPos.y + extraCells / 2f * this._borderMaxLocalPos.y / this.NOTSCALE_SIZE;
 			}
-			return MapWorldGenerator.tv;
+			return MapWorldGenerator.clampPos;
 		}
 	}
 
@@ -126,37 +126,37 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	internal Vector3 GetGridLocalPos(int x, int y, float ZoffsetPercent)
 	{
-		this.__nousetv3 = this.GetGridLocalPos(x, y);
-		this.__nousetv3.z += Mathf.Abs(this.borderMaxLocalPos.z) * ZoffsetPercent;
-		return this.__nousetv3;
+		this.localPos = this.GetGridLocalPos(x, y);
+		this.localPos.z += Mathf.Abs(this.borderMaxLocalPos.z) * ZoffsetPercent;
+		return this.localPos;
 	}
 
 	internal Vector3 GetGridLocalPos(int x, int y)
 	{
 		if (!this.AnchorParentedToEnviroment)
 		{
-			this.__nousetv3 = this.gridPoses[x, y];
+			this.localPos = this.gridPoses[x, y];
 		}
 		else
 		{
 			switch (this.map.MapRotation)
 			{
 			case 0:
-				this.__nousetv3 = this.gridPoses[x, y];
+				this.localPos = this.gridPoses[x, y];
 				break;
 			case 1:
-				this.__nousetv3 = this.gridPoses[this.height - 1 - y, x];
+				this.localPos = this.gridPoses[this.height - 1 - y, x];
 				break;
 			case 2:
-				this.__nousetv3 = this.gridPoses[this.width - x - 1, this.height - 1 - y];
+				this.localPos = this.gridPoses[this.width - x - 1, this.height - 1 - y];
 				break;
 			case 3:
-				this.__nousetv3 = this.gridPoses[y, this.width - x - 1];
+				this.localPos = this.gridPoses[y, this.width - x - 1];
 				break;
 			}
 		}
-		this.__nousetv3.z = this.borderMaxLocalPos.z;
-		return this.__nousetv3;
+		this.localPos.z = this.borderMaxLocalPos.z;
+		return this.localPos;
 	}
 
 	internal VectorI WorldToLocalCoord(VectorI coord, int rotation)
@@ -515,10 +515,10 @@ internal partial class MapWorldGenerator : MonoBehaviour
 			{
 				for (int m = 0; m < goalCleaningArray.CleaningExpansionVectors.Length; m++)
 				{
-					this.tvi = goalCleaningArray.CleaningExpansionVectors[m] + cleaningCell.Key;
-					if (this.TargetGame.ValidCoordiante_AllGrid(0, this.tvi) && this.map.Cells[this.tvi.x, this.tvi.y].AllowDots)
+					this.expandedCell = goalCleaningArray.CleaningExpansionVectors[m] + cleaningCell.Key;
+					if (this.TargetGame.ValidCoordiante_AllGrid(0, this.expandedCell) && this.map.Cells[this.expandedCell.x, this.expandedCell.y].AllowDots)
 					{
-						this.map.Cells[this.tvi.x, this.tvi.y].MissionaCleaningCount = Math.Max(this.map.Cells[this.tvi.x, this.tvi.y].MissionaCleaningCount, cleaningCell.Value + goalCleaningArray.CleaningExpansionMulty[m] - 1);
+						this.map.Cells[this.expandedCell.x, this.expandedCell.y].MissionaCleaningCount = Math.Max(this.map.Cells[this.expandedCell.x, this.expandedCell.y].MissionaCleaningCount, cleaningCell.Value + goalCleaningArray.CleaningExpansionMulty[m] - 1);
 					}
 				}
 			}
@@ -775,7 +775,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 		}
 	}
 
-	private void GAME_Cleaning(TextMeshIntOvveride text, MapTile gen, int x, int y)
+	private void GAME_Cleaning(TextMeshIntOvveride text, MapTile cleanTile, int x, int y)
 	{
 		this.TargetGame.uimanager.ClearAmmount[0].Set((int)this.TargetGame.uimanager.ClearAmmount[0] + 1);
 		this.map.Cells[x, y].OnSureBlast = delegate(object sender, DotEvent @event)
@@ -785,7 +785,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 			{
 				return;
 			}
-			this.DestroyCleaning(ref gen);
+			this.DestroyCleaning(ref cleanTile);
 		};
 		this.map.Cells[x, y].OnSureNearBlast = delegate(object sender, DotEvent @event)
 		{
@@ -794,7 +794,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 			{
 				return;
 			}
-			this.DestroyCleaning(ref gen);
+			this.DestroyCleaning(ref cleanTile);
 		};
 	}
 
@@ -803,20 +803,20 @@ internal partial class MapWorldGenerator : MonoBehaviour
 		return this.f_FG + 0.2f;
 	}
 
-	private void DestroyCleaning(ref MapTile gen)
+	private void DestroyCleaning(ref MapTile cleanTile)
 	{
 		this.TargetGame.uimanager.PlayParticInCell(GoalParts.ClearingDest, MapWorldGenerator.xout, MapWorldGenerator.yout);
 		this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount--;
-		this.DestroyTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, gen);
+		this.DestroyTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, cleanTile);
 		if (this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount == 0)
 		{
-			this.TargetGame.EVENTS.GoalEvents.OnCleanTargetBG.Invoke(null, EventCoordArgs.Args(MapWorldGenerator.xout, MapWorldGenerator.yout, 15, 1));
+			this.TargetGame.EVENTS.GoalEvents.OnCleanTargetBG.Invoke(null, EventCoordArgs.Args(MapWorldGenerator.xout, MapWorldGenerator.yout, BG_TYPE.GOALCLEAR, 1));
 			return;
 		}
-		string text = "CLEAN" + this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount;
-		gen = this.Instance(text, this.skin[4, text].sprite, Color.white);
-		gen.transform.localPosition = this.GetGridLocalPos(MapWorldGenerator.xout, MapWorldGenerator.yout, this.GetCleanZ(this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount));
-		this.AddToTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, gen);
+		string cleanName = "CLEAN" + this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount;
+		cleanTile = this.Instance(cleanName, this.skin[4, cleanName].sprite, Color.white);
+		cleanTile.transform.localPosition = this.GetGridLocalPos(MapWorldGenerator.xout, MapWorldGenerator.yout, this.GetCleanZ(this.map.Cells[MapWorldGenerator.xout, MapWorldGenerator.yout].MissionaCleaningCount));
+		this.AddToTempSprite(MapWorldGenerator.xout, MapWorldGenerator.yout, cleanTile);
 	}
 
 	private MapTile Instance(string spName, Sprite sprite, Color color)
@@ -872,11 +872,11 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	private MapTile GenerateSprite(int x, int y, MapSprite SpriteData)
 	{
-		MapSkinGlobalSprite offset = this.skin.GetSpriteByID(SpriteData, ref this.map.IDToSkinSpriteName);
+		MapSkinGlobalSprite skinSprite = this.skin.GetSpriteByID(SpriteData, ref this.map.IDToSkinSpriteName);
 		int dirs = 0;
 		int rotation = 0;
 		int activeCount = 0;
-		if (SpriteData.SpriteAllign < 3 && offset.ApplroxyName.EndsWith("B4"))
+		if (SpriteData.SpriteAllign < 3 && skinSprite.ApplroxyName.EndsWith("B4"))
 		{
 			for (int i = 0; i < 4; i++)
 			{
@@ -923,13 +923,13 @@ internal partial class MapWorldGenerator : MonoBehaviour
 				rotation = inactive;
 				dirs = 1;
 			}
-			offset = offset.GetOffset(dirs);
+			skinSprite = skinSprite.GetOffset(dirs);
 		}
-		MapTile mapTile = this.Instance(offset.ApplroxyName, offset.sprite, offset.color);
+		MapTile mapTile = this.Instance(skinSprite.ApplroxyName, skinSprite.sprite, skinSprite.color);
 		mapTile.dirs = dirs;
-		if (SpriteData.SpriteAllign == 1 && offset.ApplroxyName.StartsWith("TRAP"))
+		if (SpriteData.SpriteAllign == 1 && skinSprite.ApplroxyName.StartsWith("TRAP"))
 		{
-			mapTile.sprites[1].sprite = offset.GetOffset(1).sprite;
+			mapTile.sprites[1].sprite = skinSprite.GetOffset(1).sprite;
 		}
 		mapTile.transform.localPosition = this.GetGridLocalPosByType(x, y, SpriteData.SpriteAllign);
 		if (rotation != 0)
@@ -1048,7 +1048,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	private static int yout;
 
-	private Vector3 __nousetv3;
+	private Vector3 localPos;
 
 	private float f_BG = 0.9f;
 
@@ -1064,7 +1064,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	private float v;
 
-	private static Vector3 tv;
+	private static Vector3 clampPos;
 
 	private Vector2 offsetV;
 
@@ -1076,7 +1076,7 @@ internal partial class MapWorldGenerator : MonoBehaviour
 
 	private bool wasAwake;
 
-	private VectorI tvi;
+	private VectorI expandedCell;
 
 	private float NOTSCALE_SIZE = 6f;
 
