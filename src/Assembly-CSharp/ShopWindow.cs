@@ -266,7 +266,7 @@ class ShopWindow : SubMenu<ShopWindow>
         EnoughMonayHiglight2.SetActive(enum1);
         CostText.color = enum1 ? CCC : new Color(0.2f, 0.4f, 0.7f);
         UpdgadeText.color = enum1 ? upgradeTextColor : new Color(0.2f, 0.4f, 0.7f);
-        CostTextOutline.GetColor(costInd, enum1 ? upgradeCostColor : UpdgadeText.color);
+        CostTextOutline.SetColor(costInd, enum1 ? upgradeCostColor : UpdgadeText.color);
         return true;
     }
 

@@ -100,7 +100,7 @@ public class NicerOutline : BaseMeshEffect
 		return m_effects [ind].effectColor;
 	}
 
-	internal void GetColor (int ind, Color c)
+	internal void SetColor (int ind, Color c)
 	{
 		EffectStr newstr = m_effects [ind];
 		newstr.effectColor = c;

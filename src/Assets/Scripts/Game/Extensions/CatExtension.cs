@@ -98,8 +98,8 @@ class CatExtension : GameExtension_Abstract
         color.a = InfoText.color.a;
         InfoText.color = color;
 
-        niceOut.GetColor(1, color);
-        niceOut.GetColor(2, color);
+        niceOut.SetColor(1, color);
+        niceOut.SetColor(2, color);
 
         foreach (Image item in SetColors)
         {
