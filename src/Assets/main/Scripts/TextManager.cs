@@ -155,8 +155,8 @@ internal class TextManager : StaticField<TextManager>
     internal string FloatToTime(float v)
     {
         if (v < 0) return "-";
-        int _h = Mathf.FloorToInt(v / 60f);
-        int _m = (int) v % 60;
-        return _h + ":" + _m.ToString("D2");
+        int minutes = Mathf.FloorToInt(v / 60f);
+        int seconds = (int) v % 60;
+        return minutes + ":" + seconds.ToString("D2");
     }
 }
