@@ -75,21 +75,20 @@ class MenuManager : StaticField<MenuManager>
     internal bool isOpen { get { return _isOpen || fadeTime < 0.9f; } set {
             if (_isOpen == value && lateAction == null)
                 return;
-            bool valcau = value;
             if (value)
             {
                     _currentMenuState.RefrasheStates();
             }
             lateAction = () => {
 
-                if (valcau)
+                if (value)
                 {
                     RefreshWindows(-1);
                     EventsManager.get.OtherEvents.OnMenuOpen(this, null);
                 }
                 else
                     EventsManager.get.OtherEvents.OnMenuClose(this, null);
-                _isOpen = valcau; 
+                _isOpen = value; 
             };
         } }
 
