@@ -7,26 +7,26 @@ internal class DebugManager : StaticField<DebugManager>
 
 	public WindowText windowText;
 	public Text ConsoleText;
-	static string FF2log;
+	static string logPath;
 
 	private List<string> skipStrings = new List<string>();
 	int prevFrame = 0;
 
 	internal static bool ERROR = false;
 
-	static LogType LT;
+	static LogType logType;
 
 	void AwakeManual ()
 	{
-		FF2log = Application.persistentDataPath + "/_cd0x523.db";
+		logPath = Application.persistentDataPath + "/_cd0x523.db";
 		Application.logMessageReceived += HandleLog;
 
-		if (File.Exists (FF2log)) {
-			File.Delete (FF2log);
+		if (File.Exists (logPath)) {
+			File.Delete (logPath);
 		}
-		FileStream logFile = new FileStream (FF2log, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+		FileStream logFile = new FileStream (logPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
 		logFile.Close ();
-		using (StreamWriter writer = File.AppendText(FF2log)) {
+		using (StreamWriter writer = File.AppendText(logPath)) {
 			writer.WriteLine (" ");
 			writer.WriteLine ("start at " + System.DateTime.Now);
 		}
@@ -63,14 +63,14 @@ internal class DebugManager : StaticField<DebugManager>
 		
 		output = logString;
 		stack = stackTrace;
-		LT = type;
+		logType = type;
 
 		if (prevFrame != Time.frameCount) {
 			prevFrame = Time.frameCount;
 			skipStrings.Clear();     
 		}
 	
-		if (LT == LogType.Assert || LT == LogType.Error || LT == LogType.Exception) { 
+		if (logType == LogType.Assert || logType == LogType.Error || logType == LogType.Exception) { 
 		
 			if (stackTrace.Contains ("IsFinite"))
 				return;
@@ -79,13 +79,13 @@ internal class DebugManager : StaticField<DebugManager>
 		
 			ERROR = true;
 		
-			using (StreamWriter writer = File.AppendText(FF2log)) {
-				writer.WriteLine (getTime + " ) " + LT + " " + output + " | stack = " + stack);
+			using (StreamWriter writer = File.AppendText(logPath)) {
+				writer.WriteLine (getTime + " ) " + logType + " " + output + " | stack = " + stack);
 			}
 		
 			string copyPath = Application.persistentDataPath + "/_cd0x524.db";
 				
-			File.Copy (FF2log, copyPath, true);
+			File.Copy (logPath, copyPath, true);
 		
 			WriteConsoleErrorText (logString + "\n" + stackTrace);
 		}
