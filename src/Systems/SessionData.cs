@@ -70,8 +70,8 @@ internal class SessionData : EventArgs, ICloneable
         copy.map = this.map.CloneWithSameID();
         if (bonuses != null)
         {
-            var __param = copy.map.MapParamsStruct;
-            var values = __param.mapBonus;
+            var mapParams = copy.map.MapParamsStruct;
+            var values = mapParams.mapBonus;
             foreach (var bonus in bonuses)
             {
                 var cv = values.list[bonus.Key];
@@ -79,10 +79,10 @@ internal class SessionData : EventArgs, ICloneable
                 values.list[bonus.Key] = cv;
             }
 
-            __param.mapBonus
+            mapParams.mapBonus
                 = values;
 
-            copy.map.MapParamsStruct = __param;
+            copy.map.MapParamsStruct = mapParams;
         }
 
         copy.bonuses = null;
