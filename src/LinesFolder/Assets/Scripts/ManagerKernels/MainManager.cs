@@ -572,8 +572,8 @@ class MyTouchModule
         internal Vector2 position { get { return overrideTouchPosition.HasValue ? overrideTouchPosition.Value : BaseTouch.position; } }
         internal Vector2? overrideTouchPosition = null;
         internal Rect gamePixelRect;
-        static Vector2 tv2;
-        internal Vector2 CameraAncoredPosition { get { tv2.Set(gamePixelRect.x, gamePixelRect.y); return position - tv2; } }
+        static Vector2 cameraOrigin;
+        internal Vector2 CameraAncoredPosition { get { cameraOrigin.Set(gamePixelRect.x, gamePixelRect.y); return position - cameraOrigin; } }
         internal MyTouchTarget TouchTarget;
         internal int fingerId
         {
