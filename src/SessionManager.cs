@@ -495,11 +495,11 @@ public class SessionManager : StaticField<SessionManager>  {
 
             version = new Protection.intCS( 10000 );
 
-            SetCountryRegionDefault(new StreamingContext());
+            FillMissingDefaults(new StreamingContext());
         }
 
         [OnDeserialized]
-        void SetCountryRegionDefault( StreamingContext sc ) {
+        void FillMissingDefaults( StreamingContext sc ) {
             version = new Protection.intCS(10000);
            
             if( PLAYERRotate == null || PLAYERRotate.Length == 0 ) {
