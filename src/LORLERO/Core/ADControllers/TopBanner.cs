@@ -311,16 +311,11 @@ class BANNER_ADAPTER
 
     internal static BANNER_ADAPTER GenerateBanner(string id, GoogleMobileAds.Api.AdSize size, GoogleMobileAds.Api.AdPosition anchor, BANS banType)
     {
-        BANNER_ADAPTER a = new BANNER_ADAPTER(null, banType);
-
-
-        return a;
+        return new BANNER_ADAPTER(null, banType);
     }
 
     internal static BANNER_ADAPTER GetRequest()
     {
-        BANNER_ADAPTER a = null;
-
-        return a;
+        return null;
     }
 }
