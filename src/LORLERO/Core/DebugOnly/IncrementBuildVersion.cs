@@ -11,8 +11,7 @@ public class IncrementBuildVersion
     internal static string LongToBundle(long ver)
     {
         string v2 = ver.ToString();
-        string pure = ver / 1000 + "." + v2[v2.Length - 3] + "." + v2[v2.Length - 2] + "." + v2[v2.Length - 1];
-        return pure;
+        return ver / 1000 + "." + v2[v2.Length - 3] + "." + v2[v2.Length - 2] + "." + v2[v2.Length - 1];
     }
     internal static string LongToSting(long ver)
     {
