@@ -125,13 +125,13 @@ internal class CameraManager : StaticField<CameraManager>
 		float targetCameraRectHeight = (canvasRect.y - sizeOfBanner) / canvasRect.y;
 		float targetCameraOffsetY = sizeOfBanner / canvasRect.y;
 	
-		Vector2 newGETransform = StaticField<TopBanner>.@get.GAME_ERROR_BANNER.sizeDelta;
-		newGETransform.y = sizeOfBanner;
-		StaticField<TopBanner>.@get.GAME_ERROR_BANNER.sizeDelta = newGETransform;
+		Vector2 bannerSize = StaticField<TopBanner>.@get.GAME_ERROR_BANNER.sizeDelta;
+		bannerSize.y = sizeOfBanner;
+		StaticField<TopBanner>.@get.GAME_ERROR_BANNER.sizeDelta = bannerSize;
 		
-		Vector2 newGAP = StaticField<TopBanner>.@get.GAME_ERROR_BANNER.anchoredPosition;
-		newGAP.y = curentAdPosition == AdPosition.Top ? 0 : -targetCameraRectHeight / 2 * canvasRect.y;
-		StaticField<TopBanner>.@get.GAME_ERROR_BANNER.anchoredPosition = newGAP;
+		Vector2 bannerPosition = StaticField<TopBanner>.@get.GAME_ERROR_BANNER.anchoredPosition;
+		bannerPosition.y = curentAdPosition == AdPosition.Top ? 0 : -targetCameraRectHeight / 2 * canvasRect.y;
+		StaticField<TopBanner>.@get.GAME_ERROR_BANNER.anchoredPosition = bannerPosition;
 
 		switch (MainCameras.Length) {
 			case 0:
