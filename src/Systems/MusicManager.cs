@@ -10,7 +10,7 @@ internal class MusicManager : StaticField<MusicManager>
     private float[] mVolume;
     private float[] targetVolumeArray;
     private bool wasInit;
-    private float K = (0.35f);
+    private float volumeScale = (0.35f);
 
     private void AwakeManual()
     {
@@ -36,7 +36,7 @@ internal class MusicManager : StaticField<MusicManager>
     {
         if (PlayerPrefs.GetInt("SET_music") != 1) return;
 
-        K = Mathf.MoveTowards(K, GameManager.@get.PAUSE
+        volumeScale = Mathf.MoveTowards(volumeScale, GameManager.@get.PAUSE
             ? (0.35f)
             : 1, Time.deltaTime);
 
@@ -49,7 +49,7 @@ internal class MusicManager : StaticField<MusicManager>
             }
 
             targetVolumeArray[i] = Mathf.MoveTowards(targetVolumeArray[i], target, Time.deltaTime / (10 * 2));
-            musics[i].volume = targetVolumeArray[i] * K;
+            musics[i].volume = targetVolumeArray[i] * volumeScale;
 
             if (musics[i].volume > 0.01 && !musics[i].isPlaying)
             {
