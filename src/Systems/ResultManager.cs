@@ -59,17 +59,17 @@ internal class ResultManager : StaticField<ResultManager>
         {
             var goalType = winner.currentSession.ref_Map.MapParamsStruct.goal[0];
 
-            Dint fd = GoalManager.@get.MP_1V(winner, goalType);
+            Dint firstValue = GoalManager.@get.MP_1V(winner, goalType);
 
-            if (goalType == GoalType.Time) fd.Set(TextManager.@get.TIME_TEXT,
+            if (goalType == GoalType.Time) firstValue.Set(TextManager.@get.TIME_TEXT,
                 (int)winner.GameTime, true, true);
 
-            WindowsManager.@get.currentData.FirstValue = fd;
-            WindowsManager.@get.currentData.FirstValueName = fd.ValueName;
-            Dint sv = GoalManager.@get.MP_2V(winner, goalType);
+            WindowsManager.@get.currentData.FirstValue = firstValue;
+            WindowsManager.@get.currentData.FirstValueName = firstValue.ValueName;
+            Dint secondValue = GoalManager.@get.MP_2V(winner, goalType);
 
-            WindowsManager.@get.currentData.SecondValue = sv;
-            WindowsManager.@get.currentData.SecondValueName = sv.ValueName;
+            WindowsManager.@get.currentData.SecondValue = secondValue;
+            WindowsManager.@get.currentData.SecondValueName = secondValue.ValueName;
         }
         else
         {
