@@ -10,33 +10,33 @@ class BackScaler : MonoBehaviour
 
     public float targetWidth = 450;
 
-    static Vector3 tv;
-    static Vector2 tv2;
+    static Vector3 scale;
+    static Vector2 rectValue;
     void Update()
     {
         if (thisRect == null)
             return;
 
-        tv = transform.localScale;
-        tv.x = targetScaler.localScale.y;
-        transform.localScale = tv;
+        scale = transform.localScale;
+        scale.x = targetScaler.localScale.y;
+        transform.localScale = scale;
 
-        tv2 = thisRect.sizeDelta;
-        tv2.x = targetWidth / tv.x;
-        thisRect.sizeDelta = tv2;
+        rectValue = thisRect.sizeDelta;
+        rectValue.x = targetWidth / scale.x;
+        thisRect.sizeDelta = rectValue;
 
         float width = RefWidth.sizeDelta.x/2f;
 
-        tv2 = thisRect.offsetMin;
-        if (tv.x <= 0) tv2.x = -width / targetScaler.localScale.y;
-        else if (tv.x > 1f) tv2.x = 0;
-        else tv2.x = -width * (1f - tv.x) / (targetScaler.localScale.y);
-        thisRect.offsetMin = tv2;
+        rectValue = thisRect.offsetMin;
+        if (scale.x <= 0) rectValue.x = -width / targetScaler.localScale.y;
+        else if (scale.x > 1f) rectValue.x = 0;
+        else rectValue.x = -width * (1f - scale.x) / (targetScaler.localScale.y);
+        thisRect.offsetMin = rectValue;
 
-        tv2 = thisRect.offsetMax;
-        if (tv.x <= 0) tv2.x = -width / targetScaler.localScale.y;
-        else if (tv.x > 1f) tv2.x = 0;
-        else tv2.x = width * (1f - tv.x) / (targetScaler.localScale.y);
-        thisRect.offsetMax = tv2;
+        rectValue = thisRect.offsetMax;
+        if (scale.x <= 0) rectValue.x = -width / targetScaler.localScale.y;
+        else if (scale.x > 1f) rectValue.x = 0;
+        else rectValue.x = width * (1f - scale.x) / (targetScaler.localScale.y);
+        thisRect.offsetMax = rectValue;
     }
 }
