@@ -6,11 +6,11 @@ using UnityEngine.UI;
 
 class DebugDisabler : MonoBehaviour
 {
-    List<GameObject> disabled;
-    List<GameObject> disabled2;
-    List<GameObject> disabled3;
-    List<GameObject> disabled4;
-    List<Shadow> disabled6;
+    List<GameObject> disabledAdditive;
+    List<GameObject> disabledScreen;
+    List<GameObject> disabledUiAdditive;
+    List<GameObject> disabledUiOverlay;
+    List<Shadow> disabledOutlines;
     List<GameObject> disabledTile;
     List<GameObject> disabledCanvas;
 
@@ -22,96 +22,96 @@ class DebugDisabler : MonoBehaviour
     public void DisalbeAllSprtOver()
     {
         Dot.EnableRotationAllDots = !Dot.EnableRotationAllDots;
-        if (disabled == null)
+        if (disabledAdditive == null)
         {
-            disabled = new List<GameObject>();
+            disabledAdditive = new List<GameObject>();
             foreach (var sprt in ScriptExtensions.FindObjectsOfTypeAll<SpriteRenderer>().Where(s => s.sharedMaterial.shader.name.Contains("Sprites - Additive Overlay")))
                 if (sprt.gameObject.activeSelf)
                 {
-                    disabled.Add(sprt.gameObject);
+                    disabledAdditive.Add(sprt.gameObject);
                     sprt.gameObject.SetActive(false);
                 }
 
             foreach (var sprt in ScriptExtensions.FindObjectsOfTypeAll<SpriteRenderer>().Where(s => s.sharedMaterial.shader.name.ToLower().Contains("add")))
                 if (sprt.gameObject.activeSelf)
                 {
-                    disabled.Add(sprt.gameObject);
+                    disabledAdditive.Add(sprt.gameObject);
                     sprt.gameObject.SetActive(false);
                 }
 
         }
         else
         {
-            foreach (var sprt in disabled)
+            foreach (var sprt in disabledAdditive)
             {
                 if (!sprt) continue;
                 sprt.SetActive(true);
             }
-            disabled = null;
+            disabledAdditive = null;
         }
 
-        if (disabled2 == null)
+        if (disabledScreen == null)
         {
-            disabled2 = new List<GameObject>();
+            disabledScreen = new List<GameObject>();
             foreach (var sprt in ScriptExtensions.FindObjectsOfTypeAll<SpriteRenderer>().Where(s => s.sharedMaterial.shader.name.Contains("Sprites - Additive Screen")))
                 if (sprt.gameObject.activeSelf)
                 {
-                    disabled2.Add(sprt.gameObject);
+                    disabledScreen.Add(sprt.gameObject);
                     sprt.gameObject.SetActive(false);
                 }
         }
         else
         {
-            foreach (var sprt in disabled2)
+            foreach (var sprt in disabledScreen)
             {
                 if (!sprt) continue;
                 sprt.SetActive(true);
             }
-            disabled2 = null;
+            disabledScreen = null;
         }
     }
 
     public void DisalbeAlluiAdd()
     {
-        if (disabled3 == null)
+        if (disabledUiAdditive == null)
         {
-            disabled3 = new List<GameObject>();
+            disabledUiAdditive = new List<GameObject>();
             foreach (var img in ScriptExtensions.FindObjectsOfTypeAll<Image>().Where(s => s.material != null && s.material.shader.name.Contains("UI - Additive")))
                 if (img.gameObject.activeSelf)
                 {
-                    disabled3.Add(img.gameObject);
+                    disabledUiAdditive.Add(img.gameObject);
                     img.gameObject.SetActive(false);
                 }
 
         }
         else
         {
-            foreach (var sprt in disabled3)
+            foreach (var sprt in disabledUiAdditive)
             {
                 if (!sprt) continue;
                 sprt.SetActive(true);
             }
-            disabled3 = null;
+            disabledUiAdditive = null;
         }
 
-        if (disabled4 == null)
+        if (disabledUiOverlay == null)
         {
-            disabled4 = new List<GameObject>();
+            disabledUiOverlay = new List<GameObject>();
             foreach (var img in ScriptExtensions.FindObjectsOfTypeAll<Image>().Where(s => s.material != null && s.material.shader.name.Contains("UI - Overlay")))
                 if (img.gameObject.activeSelf)
                 {
-                    disabled4.Add(img.gameObject);
+                    disabledUiOverlay.Add(img.gameObject);
                     img.gameObject.SetActive(false);
                 }
         }
         else
         {
-            foreach (var sprt in disabled4)
+            foreach (var sprt in disabledUiOverlay)
             {
                 if (!sprt) continue;
                 sprt.SetActive(true);
             }
-            disabled4 = null;
+            disabledUiOverlay = null;
         }
     }
 
@@ -122,25 +122,25 @@ class DebugDisabler : MonoBehaviour
 
     public void DisableText()
     {
-        if (disabled6 == null)
+        if (disabledOutlines == null)
         {
-            disabled6 = new List<Shadow>();
+            disabledOutlines = new List<Shadow>();
             foreach (var res in ScriptExtensions.FindObjectsOfTypeAll<Outline>())
                 if (res.enabled)
                 {
-                    disabled6.Add(res);
+                    disabledOutlines.Add(res);
                     res.enabled = false;
                 }
 
         }
         else
         {
-            foreach (var res in disabled6)
+            foreach (var res in disabledOutlines)
             {
                 if (!res) continue;
                 res.enabled = true;
             }
-            disabled6 = null;
+            disabledOutlines = null;
         }
     }
 
