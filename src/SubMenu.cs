@@ -104,11 +104,11 @@ internal abstract class SubMenu<T> : StaticField<T>, ISubMenu
         }
 
         Vector2 min = thisRect.offsetMin;
-        min.x = Mathf.LerpUnclamped(0, offset, Mathf.SmoothStep(0, Math.Sign(fadeTime), (float)Math.Abs(fadeTime)));
+        min.x = Mathf.LerpUnclamped(0, offset, Mathf.SmoothStep(0, Math.Sign(fadeTime), Math.Abs(fadeTime)));
         thisRect.offsetMin = min;
 
         Vector2 max = thisRect.offsetMax;
-        max.x = Mathf.LerpUnclamped(0, offset, Mathf.SmoothStep(0, Math.Sign(fadeTime), (float)Math.Abs(fadeTime)));
+        max.x = Mathf.LerpUnclamped(0, offset, Mathf.SmoothStep(0, Math.Sign(fadeTime), Math.Abs(fadeTime)));
         thisRect.offsetMax = max;
 
 

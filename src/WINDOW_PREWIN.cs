@@ -44,11 +44,11 @@ class WINDOW_PREWIN : MonoBehaviour {
 
     private void Update() {
         var speed = System.Math.Abs(s_CurrentFirst - TargetFirst) > 50 ? 1600 : 60;
-        s_CurrentFirst.value = (int)Mathf.CeilToInt(Mathf.MoveTowards(s_CurrentFirst, TargetFirst, Time.deltaTime * speed));
+        s_CurrentFirst.value = Mathf.CeilToInt(Mathf.MoveTowards(s_CurrentFirst, TargetFirst, Time.deltaTime * speed));
         FurstValue.text = s_CurrentFirst.ToString();
 
         var s = System.Math.Abs(s_CurrentSecond - TargetSecond) > 50 ? 1600 : 60;
-        s_CurrentSecond.value = (int)Mathf.CeilToInt(Mathf.MoveTowards(s_CurrentSecond, TargetSecond, Time.deltaTime * s));
+        s_CurrentSecond.value = Mathf.CeilToInt(Mathf.MoveTowards(s_CurrentSecond, TargetSecond, Time.deltaTime * s));
         SecondValue.text = s_CurrentSecond.ToString();
 
         openTime += Time.deltaTime;

@@ -359,7 +359,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
 
             while (stagesRounds.Last() != 1)
             {
-                stagesRounds.Add(Mathf.CeilToInt((float)stagesRounds.Last() / (float)tour_data.ScreenPlayerCount));
+                stagesRounds.Add(Mathf.CeilToInt((float)stagesRounds.Last() / tour_data.ScreenPlayerCount));
             }
 
             if (tour_data.stage_data == null)

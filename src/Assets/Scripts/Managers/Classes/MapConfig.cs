@@ -55,11 +55,11 @@ class MapConfig : MonoBehaviour
         }
         if (!DropDown_SizeX.wasInit)
         {
-            DropDown_SizeX.SetValueIndex((int)states.FS_SizeIndexX);
+            DropDown_SizeX.SetValueIndex(states.FS_SizeIndexX);
         }
         if (!DropDown_SizeY.wasInit)
         {
-            DropDown_SizeY.SetValueIndex((int)states.FS_SizeIndexY);
+            DropDown_SizeY.SetValueIndex(states.FS_SizeIndexY);
         }
         if (!DropDown_Goal.wasInit)
         {
@@ -130,7 +130,7 @@ class MapConfig : MonoBehaviour
         }
         if (!DropDown_GoalVals.wasInit)
         {
-            DropDown_GoalVals.SetValueIndex((int)states.FS_GoalValIndex);
+            DropDown_GoalVals.SetValueIndex(states.FS_GoalValIndex);
         }
 
 
