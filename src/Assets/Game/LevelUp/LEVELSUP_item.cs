@@ -50,10 +50,8 @@ internal class LEVELSUP_item : MonoBehaviour, IScrollDisabler {
         float f = Mathf.Clamp01((time % 2) - 1);
         float a = Mathf.Clamp01((f - .33f) / .66f);
         float aa = Mathf.Clamp01((f) / .66f);
-        float b = 1 - a;
-        cg[sec].alpha = b;
-        float bb = aa;
-        cg[next].alpha = bb;
+        cg[sec].alpha = 1 - a;
+        cg[next].alpha = aa;
 
         for (int i = 0; i < stringSeq.Length; i++) {
             if (i == sec || i == next) { continue; }
