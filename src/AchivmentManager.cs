@@ -7,7 +7,7 @@ internal class AchivmentManager : MonoBehaviour
 {
     public AchivmentScreenLine AchivmentScreenLine;
     [SerializeField] private LocalAchiveList AchiveLIST;
-    private LocalAchive GetAchiveName(string UnityName)
+    private LocalAchive GetAchive(string UnityName)
     {
         return AchiveLIST.localAchives.First(l => string.Compare(l.UnityName, UnityName, StringComparison.OrdinalIgnoreCase) == 0);
     }
@@ -31,7 +31,7 @@ internal class AchivmentManager : MonoBehaviour
             level.targetGame.EVENTS.GameEvents.OnUIUpdate += (sender, e) =>
             {
                 if (ui.comboMulty > combo)
-                    полчитькомбу(sender, e, GetAchiveName("COMBO X" + ui.comboMulty));
+                    полчитькомбу(sender, e, GetAchive("COMBO X" + ui.comboMulty));
                 combo = ui.comboMulty;
             };
         };
