@@ -257,8 +257,8 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
         size.x = xpBarrTarget * (EXP / (float)toTarget);
         XPBAR.sizeDelta = size;
         LevelText.text = StaticField<TextManager>.@get.UP_level + " " + level;//#lang
-        int wasDEAD = loadedData.upgrades.Count == 0 ? 0 : loadedData.upgrades.SelectMany(u => u.Value).Sum(v => v.Value);
-        haveSkill = new intCS(level - wasDEAD);
+        int spentSkills = loadedData.upgrades.Count == 0 ? 0 : loadedData.upgrades.SelectMany(u => u.Value).Sum(v => v.Value);
+        haveSkill = new intCS(level - spentSkills);
         if ((int)haveSkill < 0) { haveSkill = new intCS(0); }
         foreach (GameObject i in LevelUpWasImage) {
             i.SetActive((int)haveSkill != 0);
