@@ -9,14 +9,14 @@ internal class UiGridCreator : MonoBehaviour {
     public RectTransform prefab;
     private Vector2 size = new Vector2(71.1f, 71.15f);
     private float offset = 5;
-    private Vector2 ref_prefabIze;
+    private Vector2 ref_prefabSize;
     private RectTransform[] grid;
     private Image[] gridImage;
     private string lastStr = string.Empty;
 
     private void Awake() {
         prefab.gameObject.SetActive(false);
-        ref_prefabIze = new Vector2(13, 13);
+        ref_prefabSize = new Vector2(13, 13);
     }
 
     internal string text {
@@ -40,8 +40,8 @@ internal class UiGridCreator : MonoBehaviour {
         int maxHeight = str.Count(c => c == '\n') + 1;
 
         //GET PREFFERED SIZE
-        float w = Math.Min(ref_prefabIze.x, size.x / maxWidth);
-        float h = Math.Min(ref_prefabIze.y, size.y / maxHeight);
+        float w = Math.Min(ref_prefabSize.x, size.x / maxWidth);
+        float h = Math.Min(ref_prefabSize.y, size.y / maxHeight);
         w = h = Math.Min(h, w);
 
         //GET OFFSETS TO WHOLE CONTAINED
@@ -50,9 +50,9 @@ internal class UiGridCreator : MonoBehaviour {
 
         //BUILD
         str = str.Replace("\n", string.Empty);
-        int sy = str.Count(s => s == '.');
-        grid = new RectTransform[sy];
-        gridImage = new Image[sy];
+        int cellCount = str.Count(s => s == '.');
+        grid = new RectTransform[cellCount];
+        gridImage = new Image[cellCount];
         int c = 0;
 
         for (int i = 0; i < maxHeight; i++) {
