@@ -168,15 +168,15 @@ class WIN_F : WIN_Abstract {
     public Text MapNameANdBest;
 
     internal override void SetValues(GameAbstract winner) {
-        GoalType type2 = winner.map.MapParamsStruct.goal[0];
-        int goalValue2 = winner.map.MapParamsStruct.goalValue[0];
-        GoalText.text = TextManager.get.GOAL + " " + GoalManager.get.GoalToStringAndValue(type2, goalValue2);
+        GoalType type = winner.map.MapParamsStruct.goal[0];
+        int goalValue = winner.map.MapParamsStruct.goalValue[0];
+        GoalText.text = TextManager.get.GOAL + " " + GoalManager.get.GoalToStringAndValue(type, goalValue);
 
-        var your_1V = GoalManager.get.REC_1V(winner, type2);
+        var your_1V = GoalManager.get.REC_1V(winner, type);
         YourFirstName.text = your_1V.ValueName;
         YourFirstValue.text = (string)your_1V;
 
-        var your_2V = GoalManager.get.REC_2V(winner, type2);
+        var your_2V = GoalManager.get.REC_2V(winner, type);
         YourecondName.text = your_2V.ValueName;
         YourSecondValue.text = (string)your_2V;
 
@@ -184,8 +184,8 @@ class WIN_F : WIN_Abstract {
             NOMAP.SetActive(false);
             HAVEMAP.SetActive(true);
             MapNameANdBest.text = winner.currentSession.ref_Map.DysplayName + " - " + TextManager.get.MAP;
-            MapWinSegment lastBest = winner.currentSession.ref_Map.MapWinData.GetWinSegment(type2, goalValue2);
-            BestFirstName.text = GoalManager.get.BEST_ValueName(type2);
+            MapWinSegment lastBest = winner.currentSession.ref_Map.MapWinData.GetWinSegment(type, goalValue);
+            BestFirstName.text = GoalManager.get.BEST_ValueName(type);
             your_1V.value = (int)lastBest.BestValue;
             BestFirstValue.text = (string)your_1V;
             your_2V.value = (int)lastBest.SecondValue;
