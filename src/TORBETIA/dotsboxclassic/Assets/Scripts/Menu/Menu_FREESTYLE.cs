@@ -57,13 +57,13 @@ class Menu_FREESTYLE : SubMenu<Menu_FREESTYLE>
         Dictionary<string, int> bonuses = null;
         var map = mapSelector.GetMap(ref bonuses, StaticField<SessionManager>.get.MenuStates);
         var menuStates = StaticField<SessionManager>.get.MenuStates;
-        var plauerDatas = (ActivePlayersSortData)SendData;
+        var playersData = (ActivePlayersSortData)SendData;
         var sessionData = new SessionData()
         {
 
-            PlayerNames = plauerDatas.PlayersList.Select(d => d.name).ToArray(),
-            PlayersDotSkin = plauerDatas.PlayersList.Select(d=>d.dotSkin).ToArray(),
-            PlayerRotation = menuStates.PLAYERRotate[plauerDatas.PlayersList.Length-1].Select(s=>(byte)s).ToArray(),
+            PlayerNames = playersData.PlayersList.Select(d => d.name).ToArray(),
+            PlayersDotSkin = playersData.PlayersList.Select(d=>d.dotSkin).ToArray(),
+            PlayerRotation = menuStates.PLAYERRotate[playersData.PlayersList.Length-1].Select(s=>(byte)s).ToArray(),
             PlayersCount = menuStates.DEF_PlayerCountIndex + 1,
             sessionType = SessionType.FreeStyle,
             gameType = GameType.DotsBox,

@@ -149,11 +149,11 @@ class Menu_TOUR_TYPE : SubMenu<Menu_TOUR_TYPE>
         if (lastTourData.activePlayerData == null) lastTourData.activePlayerData = new ActivePlayersSortData();
         var menuStates = StaticField<SessionManager>.get.MenuStates;
 
-        var plauerDatas = menuStates.activePlayers[lastTourData.TotalPlayerCount - 1].PlayersList.ToArray();
-        for (int i = 0; i < plauerDatas.Length; i++) plauerDatas[i].PTRtoGlobal = (byte)i;
-        Array.Sort(plauerDatas, (l, r) => l.SibildPos(plauerDatas.Length-1) - r.SibildPos(plauerDatas.Length - 1));
+        var playersData = menuStates.activePlayers[lastTourData.TotalPlayerCount - 1].PlayersList.ToArray();
+        for (int i = 0; i < playersData.Length; i++) playersData[i].PTRtoGlobal = (byte)i;
+        Array.Sort(playersData, (l, r) => l.SibildPos(playersData.Length-1) - r.SibildPos(playersData.Length - 1));
 
-        lastTourData.activePlayerData.PlayersList = plauerDatas;
+        lastTourData.activePlayerData.PlayersList = playersData;
     }
 
     public void CreateNewGame()
