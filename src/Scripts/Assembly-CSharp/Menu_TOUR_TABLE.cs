@@ -24,7 +24,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
 
         Mask thisMask;
 
-        Image thisI;
+        Image thisImage;
 
         internal int currentStage = -1;
 
@@ -37,7 +37,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
         void AwakeManual()
         {
             thisMask = GetComponent<Mask>();
-            thisI = GetComponent<Image>();
+            thisImage = GetComponent<Image>();
             Stage_Prefab.gameObject.SetActive(false);
 
             mapSelector.OnMapChanged += OnMapChanged;
@@ -96,7 +96,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
             MyTouchModule.MyTouch touch = StaticField<MainManager>.get.GetMyTouch(onDownHandlerArgs.eventData.pointerId);
             int oldStage = currentStage;
 
-            float velocity = 0f, starttTarget = targetX;
+            float velocity = 0f, startTarget = targetX;
 
             RectTransformUtility.ScreenPointToLocalPointInRectangle(onDownHandler.thisRect, touch.position, StaticField<CameraManager>.get.UICamera, out startLocal);
             Vector2 currentLocal = new Vector2(targetX, 0);
@@ -124,7 +124,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
                 () => {
                     if (oldStage == currentStage)
                     {
-                        targetX = starttTarget;
+                        targetX = startTarget;
                     }
                 },
                 CheckType.DoubleCheck);
@@ -246,7 +246,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
             }
         }
 
-        public void SetCurrentWineer(List<GameAbstract> currentGame, GameAbstract winMLines)
+        public void SetCurrentWineer(List<GameAbstract> currentGame, GameAbstract winner)
         {
             tour_data.TourWasStart = true;
 
@@ -258,7 +258,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
                 nextRound.firstValue[i] = StaticField<GoalManager>.get.MP_1V(game, nextRound.firstValueGoal[i]);
                 nextRound.secondValue[i] = StaticField<GoalManager>.get.MP_2V(game, nextRound.firstValueGoal[i]);
 
-                if (ReferenceEquals(game, winMLines))
+                if (ReferenceEquals(game, winner))
                 {
                     nextRound.winnerIndex = i;
                 }
@@ -353,7 +353,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
 
 
             thisMask.enabled = false;
-            thisI.enabled = false;
+            thisImage.enabled = false;
            
             List<int> stagesRounds = new List<int> { tour_data.TotalPlayerCount / tour_data.ScreenPlayerCount };
 
@@ -370,7 +370,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
             CheckStageData(stagesRounds);
             STAGES = new STAGE_ITEM[stagesRounds.Count];
 
-            int shned = 0;
+            int roundsBefore = 0;
 
             for (int i = 0; i < stagesRounds.Count; i++)
             {
@@ -381,7 +381,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
                 STAGES[i].thisRect.anchoredPosition = new Vector2(StaticField<MainManager>.get.canvasRect.rect.width * i, 0);
 
                 STAGES[i].StageIndex = i;
-                STAGES[i].InitializeRounds(stagesRounds[i], shned + 1);
+                STAGES[i].InitializeRounds(stagesRounds[i], roundsBefore + 1);
                 STAGES[i].StageText.text = StaticField<TextManager>.get.STAGE + " " + (i + 1);
 
                 STAGES[i].MoveState[0].gameObject.SetActive(i != 0);
@@ -407,7 +407,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
                 }
 
 
-                shned += stagesRounds[i];
+                roundsBefore += stagesRounds[i];
             }
 
             var lastNoCompleteRound = tour_data.AllRounds.FirstOrDefault(r=>!r.wasComplete);
@@ -432,12 +432,12 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
             if(maxStage == 0)
                 return 0;
 
-            float eu = Math.Abs(pos / -StaticField<MainManager>.get.canvasRect.rect.width);
+            float stagePos = Math.Abs(pos / -StaticField<MainManager>.get.canvasRect.rect.width);
 
-            if(eu < oldStage)
-                return MathFix.RoundToInt(eu, 0.9f);
+            if(stagePos < oldStage)
+                return MathFix.RoundToInt(stagePos, 0.9f);
             else
-                return MathFix.RoundToInt(eu, 0.1f);
+                return MathFix.RoundToInt(stagePos, 0.1f);
 
         }
 
@@ -662,7 +662,7 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
 
             currentStage = -1;
             thisMask.enabled = true;
-            thisI.enabled = true;
+            thisImage.enabled = true;
 
 
 
