@@ -12,7 +12,7 @@ class UIscaler : MonoBehaviour {
     public Transform[] ScaleObjects, ScaleY;
     public RectTransform thisRect;
 
-    static Vector3 tv;
+    static Vector3 scale;
     internal void SetRectScreen(Rect CameraRect) { SetRectScreen(CameraRect, 0); }
     internal void SetRectScreen(Rect CameraRect, int Rotate) {
 
@@ -48,16 +48,16 @@ class UIscaler : MonoBehaviour {
 
         mathed = Math.Min(mathed, thisRect.rect.height / TargetHeigh);
 
-        tv.Set(mathed, mathed, 1f);
+        scale.Set(mathed, mathed, 1f);
 
         foreach (var s in ScaleObjects) {
-            s.localScale = tv;
+            s.localScale = scale;
         }
 
 
-        tv.x = 1;
+        scale.x = 1;
         foreach (var s in ScaleY) {
-            s.localScale = tv;
+            s.localScale = scale;
         }
     }
 }

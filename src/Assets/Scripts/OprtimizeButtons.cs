@@ -4,9 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 internal class OprtimizeButtons : MonoBehaviour
 {
-    private static Color tc;
+    private static Color touchColor;
     private static Vector2 tv2;
-    private static Vector3 tv3;
+    private static Vector3 touchScale;
 
     public UIDotsBox uimanager;
     public OnDownHandler onDownHandler;
@@ -158,14 +158,14 @@ internal class OprtimizeButtons : MonoBehaviour
 
             for (int i = 0; i < TouchEnable.Length; i++)
             {
-                tc = TouchEnable[i].color;
-                tc.a = Mathf.Lerp(0, TouchEnableAlpha[i], touchTime);
-                TouchEnable[i].color = tc;
+                touchColor = TouchEnable[i].color;
+                touchColor.a = Mathf.Lerp(0, TouchEnableAlpha[i], touchTime);
+                TouchEnable[i].color = touchColor;
             }
             for (int i = 0; i < SizeScaler.Length; i++)
             {
-                tv3.x = tv3.y = tv3.z = Mathf.Lerp(1.00f, 1.05f, touchTime);
-                SizeScaler[i].transform.localScale = tv3;
+                touchScale.x = touchScale.y = touchScale.z = Mathf.Lerp(1.00f, 1.05f, touchTime);
+                SizeScaler[i].transform.localScale = touchScale;
             }
         }
         if (touchTime == 0 && TouchOb.activeInHierarchy)

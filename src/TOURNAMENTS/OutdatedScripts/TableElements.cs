@@ -74,7 +74,7 @@ class STAGE_ITEM : MonoBehaviour
     public GameObject EnableThenActive;
 
     static Vector2 roundScale = new Vector2(0.87f, 0.9f);
-    static Vector3 tv3;
+    static Vector3 scale;
 
 
     internal int StageIndex;
@@ -100,8 +100,8 @@ class STAGE_ITEM : MonoBehaviour
             {
                 Menu_TOUR_TABLE.get.RegistrateDragButton(pl.TouchButton);
             }
-            tv3.x = tv3.y = tv3.z =Mathf.Lerp(roundScale.y, roundScale.x,(count-1) / 3f);
-            Rounds[i].thisRect.transform.localScale = tv3;
+            scale.x = scale.y = scale.z =Mathf.Lerp(roundScale.y, roundScale.x,(count-1) / 3f);
+            Rounds[i].thisRect.transform.localScale = scale;
             Rounds[i].gameObject.SetActive(true);
             Rounds[i].RoundLocalIndex = i;
             Rounds[i].StageIndex = this.StageIndex;
@@ -111,7 +111,7 @@ class STAGE_ITEM : MonoBehaviour
             var dv2Copy = dv2;
 
 
-            var scaleK = tv3.x / roundScale.x;
+            var scaleK = scale.x / roundScale.x;
 
             if (scaleK > 1)
             {

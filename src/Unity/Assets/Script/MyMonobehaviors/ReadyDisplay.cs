@@ -11,7 +11,7 @@ internal class ReadyDisplay : MonoBehaviour , ISnapShotData
     public GameObject scaler;
     public MapFiller mapFiller;
     bool WasClick = true;
-    static Vector3 tv;
+    static Vector3 scale;
     bool wasAssingTOOther;
     int playerCount;
     static int clickCount = 0 , startCount = 0 , levelLoads = 0;
@@ -22,8 +22,8 @@ internal class ReadyDisplay : MonoBehaviour , ISnapShotData
 
     void OnDown (object sender , OnDownHandlerArgs onDownHandlerArgs)
     {
-        tv.Set (.75f , .75f , 1f);
-        scaler.transform.localScale = tv;
+        scale.Set (.75f , .75f , 1f);
+        scaler.transform.localScale = scale;
         var touch = StaticField<MainManager>.get.GetMyTouch (onDownHandlerArgs.eventData.pointerId);
         StaticField<MainManager>.get.AddPredAction (ui.TargetGame , ActionType.INPUT_EVENT , () => touch.phase == TouchPhase.Ended , () => { } , () => StartClick () , () => scaler.transform.localScale = MyVector3.one , CheckType.After);
     }

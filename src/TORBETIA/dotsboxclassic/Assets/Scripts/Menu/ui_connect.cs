@@ -19,17 +19,17 @@ internal class ui_connect : MonoBehaviour
         get { return OutPoint.position; }
         set { OutPoint.position = value; }
     }
-    static Vector3 tv = new Vector3();
-    static Vector2 tv2 = new Vector2();
+    static Vector3 scale = new Vector3();
+    static Vector2 size = new Vector2();
     void Update()
     {
         if (thisRect == null) return;
         var l = IN_POSITION - OUT_POSITION;
         var p = OUT_POSITION;
-        tv.Set(l.x > 0 ? -1 : 1, l.y < 0 ? -1 : 1, 1);
-        thisRect.localScale = tv;
+        scale.Set(l.x > 0 ? -1 : 1, l.y < 0 ? -1 : 1, 1);
+        thisRect.localScale = scale;
         OUT_POSITION= p;
-        tv2.Set(Math.Abs(OutPoint.anchoredPosition.x - thisRect.anchoredPosition.x), System.Math.Abs(OutPoint.anchoredPosition.y - thisRect.anchoredPosition.y));
-        thisRect.sizeDelta = tv2;
+        size.Set(Math.Abs(OutPoint.anchoredPosition.x - thisRect.anchoredPosition.x), System.Math.Abs(OutPoint.anchoredPosition.y - thisRect.anchoredPosition.y));
+        thisRect.sizeDelta = size;
     }
 }
