@@ -18,7 +18,7 @@ internal class MissionReady : MonoBehaviour
     public Text text;
     string videoTuts;
     bool videoAllow = true;
-    static VideoPlayed v = null;
+    static VideoPlayed videoPlayed = null;
     void AwakeManual ()
     {
         this.gameObject.SetActive (false);
@@ -39,20 +39,20 @@ internal class MissionReady : MonoBehaviour
         text.text = str;
         this.videoTuts = videoTuts;
         if (string.IsNullOrEmpty (this.videoTuts)) {
-            var mb = StaticField<GameManager>.get.currentGame [0].map.MapParamsStruct.mapBonus;
-            if (mb.list.ContainsKey ("TO_ITEM") && mb.list ["TO_ITEM"].CurrentValue > 0) {
+            var mapBonus = StaticField<GameManager>.get.currentGame [0].map.MapParamsStruct.mapBonus;
+            if (mapBonus.list.ContainsKey ("TO_ITEM") && mapBonus.list ["TO_ITEM"].CurrentValue > 0) {
                 this.videoTuts = "C_ITEMS";
             }
-            else if (mb.list.ContainsKey ("RAGE")) {
-                if (mb.list ["RAGE"].CurrentValue > 0) {
+            else if (mapBonus.list.ContainsKey ("RAGE")) {
+                if (mapBonus.list ["RAGE"].CurrentValue > 0) {
                     this.videoTuts = "C_RAGE";
                 }
             }
         }
         if (!PlayerPrefs.HasKey ("VTL")) {
-            v = new VideoPlayed ();
+            videoPlayed = new VideoPlayed ();
         } else {
-            v = (VideoPlayed) PlayerPrefs.GetString ("VTL").DESERIALIZE_SINGLE (ScriptExtensions.Compress.none);
+            videoPlayed = (VideoPlayed) PlayerPrefs.GetString ("VTL").DESERIALIZE_SINGLE (ScriptExtensions.Compress.none);
         }
     }
 
@@ -67,10 +67,10 @@ internal class MissionReady : MonoBehaviour
     {
 
         if (animator.NowOpen) {
-            if (!string.IsNullOrEmpty (videoTuts) && videoAllow && (!v.videoVas.ContainsKey (videoTuts) || v.videoVas [videoTuts] == getLevel)) {
-                if (!v.videoVas.ContainsKey (videoTuts)) {
-                    v.videoVas.Add (videoTuts , getLevel);
-                    PlayerPrefs.SetString ("VTL" , v.SERIALIZE_SINGLE (ScriptExtensions.Compress.none));
+            if (!string.IsNullOrEmpty (videoTuts) && videoAllow && (!videoPlayed.videoVas.ContainsKey (videoTuts) || videoPlayed.videoVas [videoTuts] == getLevel)) {
+                if (!videoPlayed.videoVas.ContainsKey (videoTuts)) {
+                    videoPlayed.videoVas.Add (videoTuts , getLevel);
+                    PlayerPrefs.SetString ("VTL" , videoPlayed.SERIALIZE_SINGLE (ScriptExtensions.Compress.none));
                     PlayerPrefs.Save ();
                 }
                 videoAllow = false;
