@@ -271,10 +271,10 @@ class Split_Position : MonoBehaviour
     public GameObject positionMarket;
     public ButtonOverride[] DirectionsButtons;
 
-    private ActivePlayersSortData AP { get { return ActivePlayers ?? Menu_2PLAYERS_SpleetScreen.get.activePlayers; } }
+    private ActivePlayersSortData PlayersInUse { get { return ActivePlayers ?? Menu_2PLAYERS_SpleetScreen.get.activePlayers; } }
     internal ActivePlayersSortData ActivePlayers;
 
-    private Split_Item[] I { get { return Items ?? Menu_2PLAYERS_SpleetScreen.get.items; } }
+    private Split_Item[] ItemsInUse { get { return Items ?? Menu_2PLAYERS_SpleetScreen.get.items; } }
     internal Split_Item[] Items;
     internal int currentRotation = -1;
 
@@ -373,7 +373,7 @@ class Split_Position : MonoBehaviour
                                 }
                                 lp.currentItem = position.currentItem;
                                 position.currentItem = null;
-                                lp.currentItem.nameInput.PlayerIndex.text = "P" + (this.AP.PlayersList[Array.IndexOf(I, lp.currentItem)].PTRtoGlobal + 1);
+                                lp.currentItem.nameInput.PlayerIndex.text = "P" + (this.PlayersInUse.PlayersList[Array.IndexOf(ItemsInUse, lp.currentItem)].PTRtoGlobal + 1);
 
                             }
 
@@ -381,7 +381,7 @@ class Split_Position : MonoBehaviour
 
 
                             position.currentItem = dragItem;
-                            dragItem.nameInput.PlayerIndex.text = "P" + (this.AP.PlayersList[Array.IndexOf(I, dragItem)].PTRtoGlobal + 1);
+                            dragItem.nameInput.PlayerIndex.text = "P" + (this.PlayersInUse.PlayersList[Array.IndexOf(ItemsInUse, dragItem)].PTRtoGlobal + 1);
 
 
 
