@@ -11,7 +11,7 @@ internal class OptimizeScroll : MonoBehaviour
     public float spaceY = 10;
     public float elastic = 0.02f;
     public float smooth = 0.15f;
-    Dictionary<IScrollDisabler, RectTransform> sd = new Dictionary<IScrollDisabler, RectTransform>();
+    Dictionary<IScrollDisabler, RectTransform> disablers = new Dictionary<IScrollDisabler, RectTransform>();
     bool wasInit = false;
     /// <summary>
     /// 다른 드래그 컴포넌트와의 충돌을 방지하기 위해 옛날 드래그 정보 지우기 위함.
@@ -58,7 +58,7 @@ internal class OptimizeScroll : MonoBehaviour
         wasInit = true;
         Transform t = ContentRect.transform;
         float nowY = spaceY;
-        sd.Clear();
+        disablers.Clear();
         for (int i = 0; i < t.childCount; i++)
         {
             if (!t.GetChild(i).gameObject.activeSelf || t.GetChild(i).gameObject == null)
@@ -72,7 +72,7 @@ internal class OptimizeScroll : MonoBehaviour
             nowY += spaceY;
             IScrollDisabler disabler = child.GetInterface<IScrollDisabler>();
             if (disabler != null)
-                sd.Add(disabler, child);
+                disablers.Add(disabler, child);
         }
         Vector2 p2 = ContentRect.sizeDelta;
         p2.y = nowY;
@@ -178,7 +178,7 @@ internal class OptimizeScroll : MonoBehaviour
         }
         Vector2 pos = ContentRect.anchoredPosition;
         float pos_Y = pos.y;
-        foreach (var a in sd)
+        foreach (var a in disablers)
         {
             float child_Y = -a.Value.anchoredPosition.y;
             float child_height = a.Value.rect.height;

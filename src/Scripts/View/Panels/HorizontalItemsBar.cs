@@ -21,7 +21,7 @@ internal class HorizontalItemsBar : MonoBehaviour
     private Vector2 screen;
 
     private float spaceX = 10;
-    private Dictionary<IScrollDisabler, RectTransform> sd = new Dictionary<IScrollDisabler, RectTransform>();
+    private Dictionary<IScrollDisabler, RectTransform> disablers = new Dictionary<IScrollDisabler, RectTransform>();
 
     private void AwakeManual()
     {
@@ -69,7 +69,7 @@ internal class HorizontalItemsBar : MonoBehaviour
                   (items[0].thisRect.rect.width) * (VisibleItems)) /
                  (VisibleItems);
         var curr = spaceX / 2;
-        sd.Clear();
+        disablers.Clear();
         for (var i = 0; i < items.Length; i++)
         {
             var r = items[i].thisRect;
@@ -78,7 +78,7 @@ internal class HorizontalItemsBar : MonoBehaviour
             r.anchoredPosition = ap;
             curr += r.rect.width;
             curr += spaceX;
-            sd.Add(items[i],r);
+            disablers.Add(items[i],r);
         }
 
         var v = ContentRect.sizeDelta;
@@ -181,7 +181,7 @@ internal class HorizontalItemsBar : MonoBehaviour
         ContentRect.anchoredPosition = Vector2.SmoothDamp(ContentRect.anchoredPosition, screen, ref vel, smooth, 60000,
             Time.deltaTime);
         var cury = -ContentRect.anchoredPosition.x;
-        foreach (var value in sd)
+        foreach (var value in disablers)
         {
             var xval = value.Value.anchoredPosition.x;
             var wval = value.Value.rect.width;
