@@ -23,19 +23,18 @@ class UIscaler : MonoBehaviour {
 
         var game = uimanager.TargetGame;
         Vector2 fixSize = new Vector2(MainManager.get.canvasRect.rect.width, MainManager.get.canvasRect.rect.height);
-        var rotation = Rotate;
 
         Vector2 poxXy = new Vector2((CameraRect.x + CameraRect.width / 2f) * fixSize.x, -(CameraRect.y + CameraRect.height / 2f) * fixSize.y);
         Vector2 size = new Vector2(CameraRect.width * fixSize.x, CameraRect.height * fixSize.y);
-        if (rotation % 2 == 1) {
+        if (Rotate % 2 == 1) {
             ScriptExtensions.Swap(ref size.x, ref size.y);
         }
 
-        game.uimanager.transform.rotation = Quaternion.Euler(0f, 0f, 90 * rotation);
+        game.uimanager.transform.rotation = Quaternion.Euler(0f, 0f, 90 * Rotate);
         game.uimanager.uiscaler.thisRect.anchoredPosition = poxXy;
         game.uimanager.uiscaler.thisRect.sizeDelta = size;
 
-        uimanager.TargetGame.spriteCameraFit.SetRotation(rotation);
+        uimanager.TargetGame.spriteCameraFit.SetRotation(Rotate);
 
         UpdateScreen();
     }

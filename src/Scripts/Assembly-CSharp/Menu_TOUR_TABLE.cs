@@ -759,14 +759,12 @@ internal class Menu_TOUR_TABLE : SubMenu<Menu_TOUR_TABLE>, ESCAPECALLER
             StageAnchor.anchoredPosition = anchorPos;
 
 
-            RectTransform mrt = mapSelectorAnchorRect;
-
-            Vector2 vp = mrt.offsetMin;
+            Vector2 vp = mapSelectorAnchorRect.offsetMin;
             vp.y = Mathf.LerpUnclamped(StaticField<MainManager>.get.canvasRect.rect.height/2f, 0, Mathf.SmoothStep(0, 1f, openTime));
-            mrt.offsetMin = vp;
+            mapSelectorAnchorRect.offsetMin = vp;
 
-            vp = mrt.offsetMax;
+            vp = mapSelectorAnchorRect.offsetMax;
             vp.y = Mathf.LerpUnclamped(StaticField<MainManager>.get.canvasRect.rect.height / 2f, 0, Mathf.SmoothStep(0, 1f, openTime));
-            mrt.offsetMax = vp;
+            mapSelectorAnchorRect.offsetMax = vp;
         }
     }
