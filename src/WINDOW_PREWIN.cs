@@ -47,8 +47,8 @@ class WINDOW_PREWIN : MonoBehaviour {
         s_CurrentFirst.value = Mathf.CeilToInt(Mathf.MoveTowards(s_CurrentFirst, TargetFirst, Time.deltaTime * speed));
         FurstValue.text = s_CurrentFirst.ToString();
 
-        var s = System.Math.Abs(s_CurrentSecond - TargetSecond) > 50 ? 1600 : 60;
-        s_CurrentSecond.value = Mathf.CeilToInt(Mathf.MoveTowards(s_CurrentSecond, TargetSecond, Time.deltaTime * s));
+        var secondSpeed = System.Math.Abs(s_CurrentSecond - TargetSecond) > 50 ? 1600 : 60;
+        s_CurrentSecond.value = Mathf.CeilToInt(Mathf.MoveTowards(s_CurrentSecond, TargetSecond, Time.deltaTime * secondSpeed));
         SecondValue.text = s_CurrentSecond.ToString();
 
         openTime += Time.deltaTime;

@@ -80,10 +80,10 @@ internal class BonusSequence : MonoBehaviour
         bonus = MapDataManager.instance.mapGenerator.CheckBonusKeys(bonus);
         Values.Clear();
 
-        foreach (var lmapBonusItem in bonus.list)
+        foreach (var bonusItem in bonus.list)
         {
-            Values.Add(lmapBonusItem.Key, lmapBonusItem.Value.CurrentValue);
-            SelLoopValue(lmapBonusItem.Key);
+            Values.Add(bonusItem.Key, bonusItem.Value.CurrentValue);
+            SelLoopValue(bonusItem.Key);
         }
     }
 
