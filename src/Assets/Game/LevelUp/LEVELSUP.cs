@@ -61,9 +61,9 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
         foreach (ShapeTypesItem i in shapesTypes.list) {
             string s = i.UniqueName;
             int ind = Array.IndexOf(shapesTypes.list, shapesTypes.list.First(l => l.UniqueName == s));
-            int[] nn = shapesTypes.list[ind].Bonuses.UnionThis();
-            Array.Sort(nn);
-            currentBonuses.Add(i.UniqueName, nn);
+            int[] bonuses = shapesTypes.list[ind].Bonuses.UnionThis();
+            Array.Sort(bonuses);
+            currentBonuses.Add(i.UniqueName, bonuses);
         }
     }
 
@@ -156,9 +156,9 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
                     line.ItIsNewObject.GetComponentInChildren<Text>().text = StaticField<TextShop>.@get.NEW;
                 }
 
-                int[] fi = ArrayUtility.IndexOfAll(shapesTypes.list[mainI].Bonuses, b => b == bons[ind]);
-                haveSUM += fi.Length;
-                foreach (int j in fi) {
+                int[] shapeIndexes = ArrayUtility.IndexOfAll(shapesTypes.list[mainI].Bonuses, b => b == bons[ind]);
+                haveSUM += shapeIndexes.Length;
+                foreach (int j in shapeIndexes) {
                     //COLLECT BONUSES SHOW ON THE SCREEN
                     int dx = shapesTypes.list[mainI].SizeX[j];
                     int dy = shapesTypes.list[mainI].SizeY[j];
