@@ -57,10 +57,10 @@ class WIN_M : WIN_Abstract {
 
         lined = lined.OrderByWithDirection(a => a.firstValue.value, !lined.First().firstValue.LowerBest).ThenByWithDirection(a => a.secondValue.value, !lined.First().secondValue.LowerBest).ToArray();
 
-        var s = lined.First(l => l.Game == winner);
+        var winnerLine = lined.First(l => l.Game == winner);
 
-        ArrayUtility.Remove(ref lined, s);
-        ArrayUtility.Insert(ref lined, 0, s);
+        ArrayUtility.Remove(ref lined, winnerLine);
+        ArrayUtility.Insert(ref lined, 0, winnerLine);
 
         GoalText.text = TextManager.get.GOAL + " " + GoalManager.get.GoalToStringAndValue(type, goalValue);
 
