@@ -68,8 +68,8 @@ class OnDownHandler : MonoBehaviour, IPointerDownHandler
             thisRect,
                                                 screePos,
                                                 StaticField<CameraManager>.get.UICamera,
-                                                out Vector2 tr);//Проверям есть ли внутри квадрата меню кнопки
-        return thisRect.rect.Contains(tr);
+                                                out Vector2 localPoint);//Проверям есть ли внутри квадрата меню кнопки
+        return thisRect.rect.Contains(localPoint);
     }
 }
 // Evensts Args
