@@ -90,10 +90,10 @@ class Menu_TOUR_NAMES : SubMenu<Menu_TOUR_NAMES> {
    Vector3 GetItemPosition(int index) {
       int SectionIndex = index / tour_Data.ScreenPlayerCount;
       Vector2 low = Sections[SectionIndex].anchoredPosition - new Vector2(0, Sections[SectionIndex].rect.height);
-      Vector2 higt = Sections[SectionIndex].anchoredPosition;
+      Vector2 high = Sections[SectionIndex].anchoredPosition;
       index -= SectionIndex * tour_Data.ScreenPlayerCount;
 
-      Vector2 diff = higt - low;
+      Vector2 diff = high - low;
 
       switch (tour_Data.ScreenPlayerCount) {
          case 2:
