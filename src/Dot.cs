@@ -298,8 +298,8 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
     {
         if (!DisablePerlin)
         {
-            perlinOffset.Set((FastFunctions.@get.Perlin(TargetGame.GameTime * TargetGame.Speed + _TargetLocapPosition.x, _TargetLocapPosition.y / TargetGame.Ydivider) - .5f),
-                (FastFunctions.@get.Perlin(TargetGame.GameTime * TargetGame.Speed + TargetGame.XoffsetperlinFory + _TargetLocapPosition.x, _TargetLocapPosition.y / TargetGame.Ydivider) - .5f), 0f);
+            perlinOffset.Set((FastFunctions.get.Perlin(TargetGame.GameTime * TargetGame.Speed + _TargetLocapPosition.x, _TargetLocapPosition.y / TargetGame.Ydivider) - .5f),
+                (FastFunctions.get.Perlin(TargetGame.GameTime * TargetGame.Speed + TargetGame.XoffsetperlinFory + _TargetLocapPosition.x, _TargetLocapPosition.y / TargetGame.Ydivider) - .5f), 0f);
             return _TargetLocapPosition + (perlinOffset * (TargetGame.Amplitude * (1f + (1f - timeDelay))) + m_addForce * 1.5f) * TargetGame.cellScale;
         }
         else
@@ -728,11 +728,11 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
         connectLine.Add(this, CreateLine(Color.HSVToRGB(h, s, v)));
 
         bool error = false;
-        var cam = StaticField<CameraManager>.@get.GameCamera(touch.position);
+        var cam = StaticField<CameraManager>.get.GameCamera(touch.position);
         float backTimeOut = 0; bool complete = false;
 
         VectorI[] dirs = null;
-        MainManager.@get.AddPredAction(TargetGame, ActionType.INPUT_EVENT, () => { return touch.phase == TouchPhase.Ended || error || complete; },
+        MainManager.get.AddPredAction(TargetGame, ActionType.INPUT_EVENT, () => { return touch.phase == TouchPhase.Ended || error || complete; },
             () =>
             {
                 if (WasDestroy)
@@ -784,7 +784,7 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
                 }
 
 
-                var r = cam.ScreenPointToRay(MathFix.Put(StaticField<CameraManager>.@get.GameCameraPixelRect(cam), touch.position));
+                var r = cam.ScreenPointToRay(MathFix.Put(StaticField<CameraManager>.get.GameCameraPixelRect(cam), touch.position));
 
                 connectLine.Last().Key.DrawLastline(connectLine.Last().Value, r.origin, _z, dirs);
 

@@ -119,28 +119,28 @@ public class SessionManager : StaticField<SessionManager>  {
 
 
 
-        EventsManager.@get.OtherEvents.OnSessionOpen(this, currentSessionData );
+        EventsManager.get.OtherEvents.OnSessionOpen(this, currentSessionData );
 
-        GameManager.@get.LevelConstructor( this, currentSessionData );
+        GameManager.get.LevelConstructor( this, currentSessionData );
    
     }
     internal void RestartCurrent( ) {
-        if( GameManager.@get.currentGame.Count == 0 ) {
+        if( GameManager.get.currentGame.Count == 0 ) {
             return;
         }
         ImmidisatlyCloseLevels();
 
-        EventsManager.@get.OtherEvents.OnSessionOpen(this, currentSessionData);
+        EventsManager.get.OtherEvents.OnSessionOpen(this, currentSessionData);
 
 
-        GameManager.@get.LevelConstructor( this, currentSessionData );
+        GameManager.get.LevelConstructor( this, currentSessionData );
 
     }
     public void EscapeCloseLevels() {
         if( currentSessionData == null )
             return;
 
-        MainManager.@get.LateUpdateOneFrameAction += () => {
+        MainManager.get.LateUpdateOneFrameAction += () => {
             if( currentSessionData == null )
                 return;
 
@@ -148,7 +148,7 @@ public class SessionManager : StaticField<SessionManager>  {
             SessionLaunch = false;
 
             currentSessionData = null;
-            MenuManager.@get.isOpen = true;
+            MenuManager.get.isOpen = true;
         };
        
 
@@ -156,10 +156,10 @@ public class SessionManager : StaticField<SessionManager>  {
 
     private void ImmidisatlyCloseLevels( ) {
 
-        LastTime = GameManager.@get.currentGame.Select( g => g.GameTime ).Max();
+        LastTime = GameManager.get.currentGame.Select( g => g.GameTime ).Max();
 
-        EventsManager.@get.OtherEvents.OnSessionClose(this, null );
-        GameManager.@get.LevelDestructor ();
+        EventsManager.get.OtherEvents.OnSessionClose(this, null );
+        GameManager.get.LevelDestructor ();
 
 
         SAVE_DATA_FILE();
@@ -642,7 +642,7 @@ public class SessionManager : StaticField<SessionManager>  {
 
     public void Consume( string item ) {
         string[] res = null;
-        string str = Store.@get.GetIds();
+        string str = Store.get.GetIds();
 
         if( str != "Init Ids" ) {
             res = ( (InAppStr)str.DESERIALIZE_SINGLE( ScriptExtensions.Compress.Compress ) ).strs;
@@ -663,7 +663,7 @@ public class SessionManager : StaticField<SessionManager>  {
             res = new string[0];
         }
         ArrayUtility.Add( ref res, new consume(item).SERIALIZE_SINGLE(ScriptExtensions.Compress.Compress) );
-        Store.@get.SetIds( new InAppStr {
+        Store.get.SetIds( new InAppStr {
             strs = res
         }.SERIALIZE_SINGLE( ScriptExtensions.Compress.Compress ) );
 
@@ -674,14 +674,14 @@ public class SessionManager : StaticField<SessionManager>  {
         case 1: AR = 5; break;
         case 2: AR = 7; break;
         }
-        Action<int> res1 = Store.@get.OffsetMoneyM100( Store.@get );
+        Action<int> res1 = Store.get.OffsetMoneyM100( Store.get );
         for( int i = 0; i < AR; i++ )
             res1 (1000);
     }
 
     public void DeConsume( string item ) {
         string[] res = null;
-        string str = Store.@get.GetIds();
+        string str = Store.get.GetIds();
 
         if( str != "Init Ids" ) {
             res = ( (InAppStr)str.DESERIALIZE_SINGLE( ScriptExtensions.Compress.Compress ) ).strs;
@@ -697,7 +697,7 @@ public class SessionManager : StaticField<SessionManager>  {
 
                 
         ArrayUtility.Remove( ref res, new consume (item).SERIALIZE_SINGLE (ScriptExtensions.Compress.Compress));
-        Store.@get.SetIds( new InAppStr {
+        Store.get.SetIds( new InAppStr {
             strs = res
         }.SERIALIZE_SINGLE( ScriptExtensions.Compress.Compress ) );
 
@@ -708,7 +708,7 @@ public class SessionManager : StaticField<SessionManager>  {
         case 1: AR = 5; break;
         case 2: AR = 7; break;
         }
-        Action<int> res1 = Store.@get.OffsetMoneyM100( Store.@get );
+        Action<int> res1 = Store.get.OffsetMoneyM100( Store.get );
         for( int i = 0; i < AR; i++ )
             res1 (-1000);
 
@@ -716,7 +716,7 @@ public class SessionManager : StaticField<SessionManager>  {
 
     public bool AllowConsume( string item ) {
         string[] res = null;
-        string str = Store.@get.GetIds();
+        string str = Store.get.GetIds();
 
         if( str != "Init Ids" ) {
             res = ( (InAppStr)str.DESERIALIZE_SINGLE( ScriptExtensions.Compress.Compress ) ).strs;
@@ -737,7 +737,7 @@ public class SessionManager : StaticField<SessionManager>  {
 
     public bool AllowDeConsume( string item ) {
         string[] res = null;
-        string str = Store.@get.GetIds();
+        string str = Store.get.GetIds();
 
         if( str != "Init Ids" ) {
             res = ( (InAppStr)str.DESERIALIZE_SINGLE( ScriptExtensions.Compress.Compress ) ).strs;

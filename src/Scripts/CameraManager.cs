@@ -25,9 +25,9 @@ internal class CameraManager : StaticField<CameraManager>
 
 	void AwakeManual ()
 	{
-		LocalPos = StaticField<GameManager>.@get.GetAllGames [0].gameCamera.transform.localPosition;
+		LocalPos = StaticField<GameManager>.get.GetAllGames [0].gameCamera.transform.localPosition;
 		FOV = UICamera.fieldOfView;
-		StaticField<EventsManager>.@get.OtherEvents.OnSessionOpen += OnSessionOpen;
+		StaticField<EventsManager>.get.OtherEvents.OnSessionOpen += OnSessionOpen;
 		GUILayer guilayer = UICamera.GetComponent<GUILayer> ();			
 		if (guilayer) {
 			Destroy (guilayer);
@@ -91,14 +91,14 @@ internal class CameraManager : StaticField<CameraManager>
 
 	internal float GetBannerSize (int cameraCount)
 	{
-		AdSize ad = cameraCount == 1 ? StaticField<AdsManager>.@get.TOP100_SIZE : StaticField<AdsManager>.@get.TOP50_SIZE;
-		Vector3 v1 = UICamera.WorldToScreenPoint (StaticField<TopBanner>.@get.GAME_ERROR_BANNER.TransformPoint (Vector2.zero));
-		Vector3 v2 = UICamera.WorldToScreenPoint (StaticField<TopBanner>.@get.GAME_ERROR_BANNER.TransformPoint (Vector2.zero - StaticField<TopBanner>.@get.GAME_ERROR_BANNER.sizeDelta));
+		AdSize ad = cameraCount == 1 ? StaticField<AdsManager>.get.TOP100_SIZE : StaticField<AdsManager>.get.TOP50_SIZE;
+		Vector3 v1 = UICamera.WorldToScreenPoint (StaticField<TopBanner>.get.GAME_ERROR_BANNER.TransformPoint (Vector2.zero));
+		Vector3 v2 = UICamera.WorldToScreenPoint (StaticField<TopBanner>.get.GAME_ERROR_BANNER.TransformPoint (Vector2.zero - StaticField<TopBanner>.get.GAME_ERROR_BANNER.sizeDelta));
 		float heightInUnit = Mathf.Abs (v2.y - v1.y);
 		int dp = cameraCount == 1 ? 5 : 10;
 
-		float sizeOfBanner = StaticField<TopBanner>.@get.GAME_ERROR_BANNER.sizeDelta.y * (ad.Height * Screen.dpi / 160f + dp) / heightInUnit;
-		sizeOfBanner = sizeOfBanner * Screen.height / StaticField<SetupButtons>.@get.RawResolution.y;
+		float sizeOfBanner = StaticField<TopBanner>.get.GAME_ERROR_BANNER.sizeDelta.y * (ad.Height * Screen.dpi / 160f + dp) / heightInUnit;
+		sizeOfBanner = sizeOfBanner * Screen.height / StaticField<SetupButtons>.get.RawResolution.y;
 		
 		return sizeOfBanner;
 	}
@@ -113,25 +113,25 @@ internal class CameraManager : StaticField<CameraManager>
 			shakers [i] = new ShakerAdditionalVector (UnityEngine.Random.Range (0, 100000));
 		}
 		
-		Vector2 canvasRect = new Vector2 (StaticField<MainManager>.@get.canvasRect.rect.width, StaticField<MainManager>.@get.canvasRect.rect.height);
+		Vector2 canvasRect = new Vector2 (StaticField<MainManager>.get.canvasRect.rect.width, StaticField<MainManager>.get.canvasRect.rect.height);
 
 		float sizeOfBanner = GetBannerSize (currentGame.Count);
-		AdSize ad = currentGame.Count == 1 ? StaticField<AdsManager>.@get.TOP100_SIZE : StaticField<AdsManager>.@get.TOP50_SIZE;
+		AdSize ad = currentGame.Count == 1 ? StaticField<AdsManager>.get.TOP100_SIZE : StaticField<AdsManager>.get.TOP50_SIZE;
 		AdPosition curentAdPosition = sess.PlayersCount == 1 ? AdPosition.Top : AdPosition.Center;
 
-		StaticField<TopBanner>.@get.Create_GAME_BANNER (ad, curentAdPosition);
+		StaticField<TopBanner>.get.Create_GAME_BANNER (ad, curentAdPosition);
 
 		float targetCameraRectWidth = 1f;
 		float targetCameraRectHeight = (canvasRect.y - sizeOfBanner) / canvasRect.y;
 		float targetCameraOffsetY = sizeOfBanner / canvasRect.y;
 	
-		Vector2 bannerSize = StaticField<TopBanner>.@get.GAME_ERROR_BANNER.sizeDelta;
+		Vector2 bannerSize = StaticField<TopBanner>.get.GAME_ERROR_BANNER.sizeDelta;
 		bannerSize.y = sizeOfBanner;
-		StaticField<TopBanner>.@get.GAME_ERROR_BANNER.sizeDelta = bannerSize;
+		StaticField<TopBanner>.get.GAME_ERROR_BANNER.sizeDelta = bannerSize;
 		
-		Vector2 bannerPosition = StaticField<TopBanner>.@get.GAME_ERROR_BANNER.anchoredPosition;
+		Vector2 bannerPosition = StaticField<TopBanner>.get.GAME_ERROR_BANNER.anchoredPosition;
 		bannerPosition.y = curentAdPosition == AdPosition.Top ? 0 : -targetCameraRectHeight / 2 * canvasRect.y;
-		StaticField<TopBanner>.@get.GAME_ERROR_BANNER.anchoredPosition = bannerPosition;
+		StaticField<TopBanner>.get.GAME_ERROR_BANNER.anchoredPosition = bannerPosition;
 
 		switch (MainCameras.Length) {
 			case 0:

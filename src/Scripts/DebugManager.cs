@@ -38,13 +38,13 @@ internal class DebugManager : StaticField<DebugManager>
 
 	void WriteConsoleErrorText(string s)
 	{
-		windowText.text.text = StaticField<TextManager>.@get.ErrorText;
+		windowText.text.text = StaticField<TextManager>.get.ErrorText;
 		Application.Quit();
 	} 
 
 	private string getTime {
 		get {
-			return StaticField<GameManager>.@get.currentGame.Count == 0 ? "GLOB-" + Time.time.ToString ("F2") : StaticField<GameManager>.@get.currentGame [0].GameTime.ToString ();
+			return StaticField<GameManager>.get.currentGame.Count == 0 ? "GLOB-" + Time.time.ToString ("F2") : StaticField<GameManager>.get.currentGame [0].GameTime.ToString ();
 
 		}
 	}

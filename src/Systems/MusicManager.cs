@@ -36,7 +36,7 @@ internal class MusicManager : StaticField<MusicManager>
     {
         if (PlayerPrefs.GetInt("SET_music") != 1) return;
 
-        volumeScale = Mathf.MoveTowards(volumeScale, GameManager.@get.PAUSE
+        volumeScale = Mathf.MoveTowards(volumeScale, GameManager.get.PAUSE
             ? (0.35f)
             : 1, Time.deltaTime);
 

@@ -8,8 +8,8 @@ internal class ResultManager : StaticField<ResultManager>
 
     private void AwakeManual()
     {
-        EventsManager.@get.OtherEvents.OnWin += OnWin;
-        EventsManager.@get.OtherEvents.OnSessionClose += OnSessionClose;
+        EventsManager.get.OtherEvents.OnWin += OnWin;
+        EventsManager.get.OtherEvents.OnSessionClose += OnSessionClose;
     }
 
     private void OnSessionClose(object sender, EventArgs eventArgs)
@@ -26,17 +26,17 @@ internal class ResultManager : StaticField<ResultManager>
         switch (winner.currentSession.sessionType)
         {
             case SessionType.Adventure:
-                WindowsManager.@get.WIN.currentWin =
-                    WindowsManager.@get.WIN.WIN_Windows.First(w => w is WIN_A);
+                WindowsManager.get.WIN.currentWin =
+                    WindowsManager.get.WIN.WIN_Windows.First(w => w is WIN_A);
                 break;
             case SessionType.FreeStyle:
             case SessionType.Tournament:
-                WindowsManager.@get.WIN.currentWin =
-                    WindowsManager.@get.WIN.WIN_Windows.First(w => winner.currentSession.PlayersCount == 1 ? w is WIN_F : w is WIN_M);
+                WindowsManager.get.WIN.currentWin =
+                    WindowsManager.get.WIN.WIN_Windows.First(w => winner.currentSession.PlayersCount == 1 ? w is WIN_F : w is WIN_M);
                 break;
             case SessionType.TimeChallange:
-                WindowsManager.@get.WIN.currentWin =
-                    WindowsManager.@get.WIN.WIN_Windows.First(w => w is WIN_T);
+                WindowsManager.get.WIN.currentWin =
+                    WindowsManager.get.WIN.WIN_Windows.First(w => w is WIN_T);
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -45,43 +45,43 @@ internal class ResultManager : StaticField<ResultManager>
 
         //show win menu
 
-        foreach (var w in WindowsManager.@get.WIN.WIN_Windows)
+        foreach (var w in WindowsManager.get.WIN.WIN_Windows)
         {
             w.gameObject.SetActive(false);
         }
 
-        WindowsManager.@get.WIN.currentWin.gameObject.SetActive(true);
+        WindowsManager.get.WIN.currentWin.gameObject.SetActive(true);
 
-        WindowsManager.@get.WIN.currentWin.SetValues(winner);
+        WindowsManager.get.WIN.currentWin.SetValues(winner);
 
-        WindowsManager.@get.currentData = new WindowsManagerData();
-        if (WindowsManager.@get.WIN.currentWin is WIN_M) // MULTI
+        WindowsManager.get.currentData = new WindowsManagerData();
+        if (WindowsManager.get.WIN.currentWin is WIN_M) // MULTI
         {
             var goalType = winner.currentSession.ref_Map.MapParamsStruct.goal[0];
 
-            Dint firstValue = GoalManager.@get.MP_1V(winner, goalType);
+            Dint firstValue = GoalManager.get.MP_1V(winner, goalType);
 
-            if (goalType == GoalType.Time) firstValue.Set(TextManager.@get.TIME_TEXT,
+            if (goalType == GoalType.Time) firstValue.Set(TextManager.get.TIME_TEXT,
                 (int)winner.GameTime, true, true);
 
-            WindowsManager.@get.currentData.FirstValue = firstValue;
-            WindowsManager.@get.currentData.FirstValueName = firstValue.ValueName;
-            Dint secondValue = GoalManager.@get.MP_2V(winner, goalType);
+            WindowsManager.get.currentData.FirstValue = firstValue;
+            WindowsManager.get.currentData.FirstValueName = firstValue.ValueName;
+            Dint secondValue = GoalManager.get.MP_2V(winner, goalType);
 
-            WindowsManager.@get.currentData.SecondValue = secondValue;
-            WindowsManager.@get.currentData.SecondValueName = secondValue.ValueName;
+            WindowsManager.get.currentData.SecondValue = secondValue;
+            WindowsManager.get.currentData.SecondValueName = secondValue.ValueName;
         }
         else
         {
             //get record
             var goalType = winner.currentSession.ref_Map.MapParamsStruct.goal[0];
-            WindowsManager.@get.currentData.FirstValue = GoalManager.@get.REC_1V(winner, goalType);
-            WindowsManager.@get.currentData.FirstValueName = GoalManager.@get.REC_1V(winner, goalType).ValueName;
-            WindowsManager.@get.currentData.SecondValue = GoalManager.@get.REC_2V(winner, goalType);
-            WindowsManager.@get.currentData.SecondValueName = GoalManager.@get.REC_2V(winner, goalType).ValueName;
+            WindowsManager.get.currentData.FirstValue = GoalManager.get.REC_1V(winner, goalType);
+            WindowsManager.get.currentData.FirstValueName = GoalManager.get.REC_1V(winner, goalType).ValueName;
+            WindowsManager.get.currentData.SecondValue = GoalManager.get.REC_2V(winner, goalType);
+            WindowsManager.get.currentData.SecondValueName = GoalManager.get.REC_2V(winner, goalType).ValueName;
         }
 
-        SessionManager.@get.WriteCurrentSession(winner);
+        SessionManager.get.WriteCurrentSession(winner);
 
         TakeControl = true;
     }
@@ -96,7 +96,7 @@ internal class ResultManager : StaticField<ResultManager>
             if (time < 0)
             {
                 TakeControl = false;
-                WindowsManager.@get.SHOW_PREWIN();
+                WindowsManager.get.SHOW_PREWIN();
             }
         }
     }

@@ -44,7 +44,7 @@ internal class SessionData : EventArgs, ICloneable
 
     public int GePlayerRotation => PlayerRotation[currentPlayerIndex];
 
-    internal Map ref_Map => GameManager.@get.currentGameReferenceMap[currentPlayerIndex];
+    internal Map ref_Map => GameManager.get.currentGameReferenceMap[currentPlayerIndex];
 
     public object Clone()
     {

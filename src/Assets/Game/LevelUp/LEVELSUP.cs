@@ -74,11 +74,11 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
         animator.Open();
         gameObject.SetActive(true);
 
-        StaticField<SoundManager>.@get.MenuBlast();
-        StaticField<MainManager>.@get.EventBraker(null, null);
+        StaticField<SoundManager>.get.MenuBlast();
+        StaticField<MainManager>.get.EventBraker(null, null);
 
-        sub = StaticField<MenuManager>.@get.currentMenuState;
-        StaticField<MainManager>.@get.AddEscaper(StaticField<MenuManager>.@get.currentMenuState, this);
+        sub = StaticField<MenuManager>.get.currentMenuState;
+        StaticField<MainManager>.get.AddEscaper(StaticField<MenuManager>.get.currentMenuState, this);
 
         RefreshEXP();
         RefreshCATEGORY();
@@ -88,14 +88,14 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
 
     //##
     public void BackAction() {
-        if (animator.NowOpen == false || StaticField<AdsManager>.@get.RewardOnScree) { return; }
+        if (animator.NowOpen == false || StaticField<AdsManager>.get.RewardOnScree) { return; }
         loadedData.newShapes.Clear();
-        StaticField<SessionManager>.@get.SaveLevelUp(loadedData);
+        StaticField<SessionManager>.get.SaveLevelUp(loadedData);
         RefreshEXP();
         animator.Close();
-        StaticField<SoundManager>.@get.MenuBlast();
-        StaticField<MainManager>.@get.EventBraker(null, null);
-        StaticField<MainManager>.@get.RemoveEscaper(sub, this);
+        StaticField<SoundManager>.get.MenuBlast();
+        StaticField<MainManager>.get.EventBraker(null, null);
+        StaticField<MainManager>.get.RemoveEscaper(sub, this);
     }
 
     //##
@@ -153,7 +153,7 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
                 int ind = i;
                 line.ItIsNewObject.SetActive(loadedData.newShapes.ContainsKey(s.Key) && loadedData.newShapes[s.Key].Any(x => x == ind));
                 if (line.ItIsNewObject.activeSelf) {
-                    line.ItIsNewObject.GetComponentInChildren<Text>().text = StaticField<TextShop>.@get.NEW;
+                    line.ItIsNewObject.GetComponentInChildren<Text>().text = StaticField<TextShop>.get.NEW;
                 }
 
                 int[] shapeIndexes = ArrayUtility.IndexOfAll(shapesTypes.list[mainI].Bonuses, b => b == bons[ind]);
@@ -199,23 +199,23 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
                         int jInd = k;//button lvl
                         line.buttons[k].onButtonClick += () => {
                             if ((int)haveSkill <= 0) {
-                                StaticField<WindowsManager>.@get.ShowMessageWindow(StaticField<TextManager>.@get.UP_noFreeSkills, null);
+                                StaticField<WindowsManager>.get.ShowMessageWindow(StaticField<TextManager>.get.UP_noFreeSkills, null);
                             } else {
-                                StaticField<WindowsManager>.@get.ShowConformWindow(StaticField<TextManager>.@get.UP_doYouWantUpgrade.Replace("[2]", line.NameText.text),
+                                StaticField<WindowsManager>.get.ShowConformWindow(StaticField<TextManager>.get.UP_doYouWantUpgrade.Replace("[2]", line.NameText.text),
                                     null,
                                     () => {
-                                        StaticField<SoundManager>.@get.ShopUpgrade();
+                                        StaticField<SoundManager>.get.ShopUpgrade();
                                         loadedData.upgrades[key][value]++;
                                         if (loadedData.upgrades[key][value] > 3) {
                                             loadedData.upgrades[key][value] = 3;
                                         }
-                                        StaticField<SoundManager>.@get.MULTY_Sound(0);
+                                        StaticField<SoundManager>.get.MULTY_Sound(0);
                                         partUID = uniqueName;
                                         bonI = value;
                                         butI = jInd;
                                         RefreshEXP();
                                         RefreshCATEGORY();
-                                        StaticField<Menu_ADVENTURE>.@get.UpdateUpper();
+                                        StaticField<Menu_ADVENTURE>.get.UpdateUpper();
                                     });
                             }
                         };
@@ -233,10 +233,10 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
     }
 
     internal void RefreshEXP() {
-        if (loadedData == null) { loadedData = StaticField<SessionManager>.@get.LoadLevelUp(); }
+        if (loadedData == null) { loadedData = StaticField<SessionManager>.get.LoadLevelUp(); }
         AllowNewShapeUPPER.SetActive(loadedData.newShapes.Count != 0);
         //CALC
-        int EXP = StaticField<Menu_ADVENTURE>.@get.EXP;
+        int EXP = StaticField<Menu_ADVENTURE>.get.EXP;
 
         int level = 1;
         int toTarget = 1000;
@@ -251,20 +251,20 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
             level++;
         }
 
-        ExpText.text = StaticField<Menu_ADVENTURE>.@get.EXP.ToString();
+        ExpText.text = StaticField<Menu_ADVENTURE>.get.EXP.ToString();
         TargetExpText.text = '<' + spentEXP.ToString();
         Vector2 size = XPBAR.sizeDelta;
         size.x = xpBarrTarget * (EXP / (float)toTarget);
         XPBAR.sizeDelta = size;
-        LevelText.text = StaticField<TextManager>.@get.UP_level + " " + level;//#lang
+        LevelText.text = StaticField<TextManager>.get.UP_level + " " + level;//#lang
         int spentSkills = loadedData.upgrades.Count == 0 ? 0 : loadedData.upgrades.SelectMany(u => u.Value).Sum(v => v.Value);
         haveSkill = new intCS(level - spentSkills);
         if ((int)haveSkill < 0) { haveSkill = new intCS(0); }
         foreach (GameObject i in LevelUpWasImage) {
             i.SetActive((int)haveSkill != 0);
         }
-        SkillPointsText.text = StaticField<TextManager>.@get.UP_skills + " " + haveSkill;//#lang
-        CategNameText.text = StaticField<TextManager>.@get.UP_catshapes;//#lang
+        SkillPointsText.text = StaticField<TextManager>.get.UP_skills + " " + haveSkill;//#lang
+        CategNameText.text = StaticField<TextManager>.get.UP_catshapes;//#lang
     }
 
     private int GetUpgrade(string uniqueName, int ind) {
@@ -314,6 +314,6 @@ internal class LEVELSUP : StaticField<LEVELSUP>, ESCAPECALLER {
             }
             loadedData.newShapes[i.Key] = curInd;
         }
-        StaticField<SessionManager>.@get.SaveLevelUp(loadedData);
+        StaticField<SessionManager>.get.SaveLevelUp(loadedData);
     }
 }

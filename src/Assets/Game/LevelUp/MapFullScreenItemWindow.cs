@@ -19,20 +19,20 @@ internal class MapFullScreenItemWindow : StaticField<MapFullScreenItemWindow>, E
         animator.Open();
         gameObject.SetActive(true);
 
-        StaticField<SoundManager>.@get.MenuMover();
-        StaticField<MainManager>.@get.EventBraker(null, null);
+        StaticField<SoundManager>.get.MenuMover();
+        StaticField<MainManager>.get.EventBraker(null, null);
 
-        sub = StaticField<MenuManager>.@get.currentMenuState;
-        StaticField<MainManager>.@get.AddEscaper(StaticField<MenuManager>.@get.currentMenuState, this);
+        sub = StaticField<MenuManager>.get.currentMenuState;
+        StaticField<MainManager>.get.AddEscaper(StaticField<MenuManager>.get.currentMenuState, this);
     }
 
     public void BackAction() {
         if (animator.NowOpen == false) { return; }
         animator.Close();
-        StaticField<SoundManager>.@get.MenuMover();
-        StaticField<MainManager>.@get.EventBraker(null, null);
-        StaticField<MainManager>.@get.RemoveEscaper(sub, this);
-        StaticField<MenuManager>.@get.RefreshWindows(-1);
+        StaticField<SoundManager>.get.MenuMover();
+        StaticField<MainManager>.get.EventBraker(null, null);
+        StaticField<MainManager>.get.RemoveEscaper(sub, this);
+        StaticField<MenuManager>.get.RefreshWindows(-1);
     }
 
 

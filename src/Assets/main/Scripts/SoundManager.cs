@@ -16,11 +16,11 @@ internal class SoundManager : StaticField<SoundManager>
 
     private void AwakeManual()
     {
-        StaticField<EventsManager>.@get.OtherEvents.OnMenuClose += OnMenuClose;
-        StaticField<EventsManager>.@get.OtherEvents.OnMenuOpen += OnMenuOpen;
-        StaticField<EventsManager>.@get.OtherEvents.OnSessionOpen += OnLockGrid;
-        StaticField<EventsManager>.@get.OtherEvents.OnWin += OnGoalScore;
-        StaticField<EventsManager>.@get.OtherEvents.OnLevelPreCache += (animation1, b) =>
+        StaticField<EventsManager>.get.OtherEvents.OnMenuClose += OnMenuClose;
+        StaticField<EventsManager>.get.OtherEvents.OnMenuOpen += OnMenuOpen;
+        StaticField<EventsManager>.get.OtherEvents.OnSessionOpen += OnLockGrid;
+        StaticField<EventsManager>.get.OtherEvents.OnWin += OnGoalScore;
+        StaticField<EventsManager>.get.OtherEvents.OnLevelPreCache += (animation1, b) =>
         {
             EventSubClass events = b.targetGame.EVENTS;
             events.GameEvents.OnUpdateScore += OnUpdateScore;
@@ -52,7 +52,7 @@ internal class SoundManager : StaticField<SoundManager>
             if (!source.playOnAwake) continue;
             worldAudio.Add(source);
         }
-        StaticField<SetupButtons>.@get.Refresh();
+        StaticField<SetupButtons>.get.Refresh();
     }
 
     private void OnDotGenerated(object sender, EventDotFall eventDotFall)
@@ -100,7 +100,7 @@ internal class SoundManager : StaticField<SoundManager>
     private void OnDotFalled(object sender, EventDotFall eventDotFall)
     {
         if (!EnableSound) return;
-        StaticField<SoundManager>.@get.PlayDotDrop(!eventDotFall.dot.BombEffect);
+        StaticField<SoundManager>.get.PlayDotDrop(!eventDotFall.dot.BombEffect);
     }
 
     internal void ShopUpgrade()

@@ -5,7 +5,7 @@ internal class SoundOnEnable : MonoBehaviour {
     public AudioClip[] clips;
     private void OnEnable()
     {
-        if (!StaticField<SoundManager>.@get.EnableSound) return;
+        if (!StaticField<SoundManager>.get.EnableSound) return;
         a.clip = clips[Random.Range(0, clips.Length)];
         a.Play();
     }

@@ -73,14 +73,14 @@ namespace Assets.Adventure.Sripts {
                 var mpole = this as MapPole;
                 mpole.levelName.gameObject.SetActive(IsAllow);
                 if(IsAllow) {
-                    mpole.levelName.text = StaticField<Menu_ADVENTURE>.@get.LevelsWindow.GetPoleNameText(this.name);
+                    mpole.levelName.text = StaticField<Menu_ADVENTURE>.get.LevelsWindow.GetPoleNameText(this.name);
                 }
             }
 
             if(IsAllow) {//прозрачно если небыло просмотрено
                 ACTIVE = true;//turn on if not hidden
                 for(int i = 0; i < this.NextWays.Length; i++) {
-                    int stars = StaticField<Menu_ADVENTURE>.@get.GetMinStars(this.name);
+                    int stars = StaticField<Menu_ADVENTURE>.get.GetMinStars(this.name);
                     if(this is MapNeed || this is MapLock) { stars = 3; }
                     bool ErodedWay = !IsCompleted || !NextWays[i].GetAllow(stars);
                     bool HidWay = ErodedWay && NextItems[i].isHidden;

@@ -9,7 +9,7 @@ namespace Assets.Adventure.Sripts {
         public ParticleSystem[] starsParts;
 
         internal override void SetStars(bool starFlash) {
-            int count = StaticField<Menu_ADVENTURE>.@get.GetMinStars(this.name);
+            int count = StaticField<Menu_ADVENTURE>.get.GetMinStars(this.name);
             for(int i = 0; i < stars.Length; i++) {
                 bool show = i < count;
                 if(show && starFlash && !stars[i].activeSelf) { starsParts[i].Play(true); }

@@ -12,7 +12,7 @@ namespace Assets.Adventure.Sripts {
         internal string GetName {
             get {
                 FieldInfo info = typeof(TextManager).GetField("ITEM_" + ItemID);
-                return info == null ? ItemID : (string)info.GetValue(StaticField<TextManager>.@get);
+                return info == null ? ItemID : (string)info.GetValue(StaticField<TextManager>.get);
             }
         }
     }
