@@ -239,9 +239,9 @@ internal class GameDotsBox : GameAbstract
 
     public override void Load(List<object> loadLine)
     {
-        var num = 0;
-        lastRotateTime = (float) loadLine[num++];
-        var list = (List<object>) loadLine[num++];
+        var index = 0;
+        lastRotateTime = (float) loadLine[index++];
+        var list = (List<object>) loadLine[index++];
         for (var i = 0; i < list.Count; i += 4)
         {
             var nm = list[i] as string;
@@ -254,7 +254,7 @@ internal class GameDotsBox : GameAbstract
         }
 
         var localEulerAngles = RotationAnchor.transform.localRotation.eulerAngles;
-        localEulerAngles.z = (float) loadLine[num++];
+        localEulerAngles.z = (float) loadLine[index++];
         RotationAnchor.transform.localRotation = Quaternion.Euler(localEulerAngles);
     }
 
@@ -324,14 +324,14 @@ internal class GameDotsBox : GameAbstract
         var dotTypesList = currentDifficult.DotTypesList;
         currentDotInfo.Clear();
         currentDotInfoToLocal.Clear();
-        var num = 0;
+        var localID = 0;
         foreach (var dotInfoStruct in StaticField<GameManager>.get.DotInfo)
         {
             if (dotTypesList.Contains(dotInfoStruct.Name))
             {
-                currentDotInfo.Add(num, dotInfoStruct);
-                currentDotInfoToLocal.Add(dotInfoStruct.Name, num);
-                num++;
+                currentDotInfo.Add(localID, dotInfoStruct);
+                currentDotInfoToLocal.Add(dotInfoStruct.Name, localID);
+                localID++;
             }
         }
 
@@ -349,10 +349,10 @@ internal class GameDotsBox : GameAbstract
 
         normalizeRandom = new float[currentDotInfo.Count];
         normalizeRandomExlude = new bool[currentDotInfo.Count];
-        var num2 = currentRandomChance.Sum();
+        var chanceSum = currentRandomChance.Sum();
         for (var j = 0; j < normalizeRandom.Length; j++)
         {
-            normalizeRandom[j] = currentRandomChance[j] / num2;
+            normalizeRandom[j] = currentRandomChance[j] / chanceSum;
             normalizeRandomExlude[j] = normalizeRandom[j] < 1f / normalizeRandom.Length / 2f;
         }
 
@@ -360,29 +360,29 @@ internal class GameDotsBox : GameAbstract
         height = sessData.map.CellsHeight;
         DropSpace = new int[width];
         DropSpaceSumBefore = new int[width];
-        VectorI[][] array = null;
+        VectorI[][] dirGroups = null;
         switch (currentDifficult.MoveDirectionsTarget)
         {
             case MoveDirections.M8_HVDzigzag:
-                array = _Dirs_HVDZigZag;
+                dirGroups = _Dirs_HVDZigZag;
                 break;
             case MoveDirections.M4_HVzigzag:
-                array = _Dirs_HVZigZag;
+                dirGroups = _Dirs_HVZigZag;
                 break;
             case MoveDirections.M4_Dzigzag:
-                array = _Dirs_DZigZag;
+                dirGroups = _Dirs_DZigZag;
                 break;
             case MoveDirections.M8_HVD:
-                array = _Dirs_HVD;
+                dirGroups = _Dirs_HVD;
                 break;
             case MoveDirections.M4_HV:
-                array = _Dirs_HV;
+                dirGroups = _Dirs_HV;
                 break;
             case MoveDirections.M4_D:
-                array = _Dirs_D;
+                dirGroups = _Dirs_D;
                 break;
             case MoveDirections.M2_V:
-                array = _Dirs_V;
+                dirGroups = _Dirs_V;
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -392,17 +392,17 @@ internal class GameDotsBox : GameAbstract
         VectorI.DirsKeys = new List<VectorI[]>();
         VectorI.SeparateDirsKeys = new VectorI[0];
         VectorI.DirsNegativeOnlyKeys = new List<VectorI[]>();
-        for (var i = 0; i < array.Length; i++)
+        for (var i = 0; i < dirGroups.Length; i++)
         {
-            VectorI.DirsKeys.Add(array[i]);
-            VectorI.DirsNegativeOnlyKeys.Add(array[i].Where(v => (v.x <= 0 && v.y <= 0) || (v.x == 1 && v.y == -1))
+            VectorI.DirsKeys.Add(dirGroups[i]);
+            VectorI.DirsNegativeOnlyKeys.Add(dirGroups[i].Where(v => (v.x <= 0 && v.y <= 0) || (v.x == 1 && v.y == -1))
                 .ToArray());
-            for (var k = 0; k < array[i].Length; k++)
+            for (var k = 0; k < dirGroups[i].Length; k++)
             {
-                VectorI.Dirs.Add(array[i][k], array[i]);
-                if (!VectorI.SeparateDirsKeys.Contains(array[i][k]))
+                VectorI.Dirs.Add(dirGroups[i][k], dirGroups[i]);
+                if (!VectorI.SeparateDirsKeys.Contains(dirGroups[i][k]))
                 {
-                    ArrayUtility.Add(ref VectorI.SeparateDirsKeys, array[i][k]);
+                    ArrayUtility.Add(ref VectorI.SeparateDirsKeys, dirGroups[i][k]);
                 }
             }
         }
@@ -546,15 +546,15 @@ internal class GameDotsBox : GameAbstract
 
     internal override void ManualUpdate()
     {
-        foreach (var keyValuePair in DropDotsCoordinates[map.MapRotation])
+        foreach (var drop in DropDotsCoordinates[map.MapRotation])
         {
-            dropCell.Set(keyValuePair.Key, keyValuePair.Value - 1);
+            dropCell.Set(drop.Key, drop.Value - 1);
             if (!ValidCoordiante_AllGrid(0, dropCell) || cacheGrid[dropCell.x, dropCell.y] != -1)
             {
                 continue;
             }
 
-            while (DropDot(keyValuePair.Key))
+            while (DropDot(drop.Key))
             {
             }
         }
@@ -585,8 +585,8 @@ internal class GameDotsBox : GameAbstract
 
         map.MapRotation = (map.MapRotation + 1) % 4;
         lastRotateTime = GameTime;
-        var array = grid;
-        var array2 = map.Cells;
+        var oldGrid = grid;
+        var oldCells = map.Cells;
         grid = new Dot[map.CellsWidth, map.CellsHeight];
         map.Cells = new MapCell[map.CellsWidth, map.CellsHeight];
         CurrentTypeOnScreen = new int[StaticField<GameManager>.get.DotInfo.Length];
@@ -594,16 +594,16 @@ internal class GameDotsBox : GameAbstract
         {
             for (var j = 0; j < width; j++)
             {
-                ASSIGN_GRID(i, width - j - 1, array[j, i]);
-                if (!worldGenerator.AnchorParentedToEnviroment && array[j, i] != null)
+                ASSIGN_GRID(i, width - j - 1, oldGrid[j, i]);
+                if (!worldGenerator.AnchorParentedToEnviroment && oldGrid[j, i] != null)
                 {
-                    array[j, i]._TargetLocapPosition = GetGridLocalPos(i, width - j - 1);
-                    array[j, i].IsAnimating = true;
-                    array[j, i].VelocityAdd(
-                        MathFix.Normalize_FIX(array[j, i]._TargetLocapPosition - array[j, i].localPosition) * 0.15f);
+                    oldGrid[j, i]._TargetLocapPosition = GetGridLocalPos(i, width - j - 1);
+                    oldGrid[j, i].IsAnimating = true;
+                    oldGrid[j, i].VelocityAdd(
+                        MathFix.Normalize_FIX(oldGrid[j, i]._TargetLocapPosition - oldGrid[j, i].localPosition) * 0.15f);
                 }
 
-                map.Cells[i, width - j - 1] = array2[j, i];
+                map.Cells[i, width - j - 1] = oldCells[j, i];
             }
         }
 
@@ -632,8 +632,8 @@ internal class GameDotsBox : GameAbstract
 
         map.MapRotation = (map.MapRotation + 3) % 4;
         lastRotateTime = GameTime;
-        var array = grid;
-        var array2 = map.Cells;
+        var oldGrid = grid;
+        var oldCells = map.Cells;
         grid = new Dot[map.CellsWidth, map.CellsHeight];
         map.Cells = new MapCell[map.CellsWidth, map.CellsHeight];
         CurrentTypeOnScreen = new int[StaticField<GameManager>.get.DotInfo.Length];
@@ -641,16 +641,16 @@ internal class GameDotsBox : GameAbstract
         {
             for (var j = 0; j < width; j++)
             {
-                ASSIGN_GRID(height - i - 1, j, array[j, i]);
-                if (!worldGenerator.AnchorParentedToEnviroment && array[j, i] != null)
+                ASSIGN_GRID(height - i - 1, j, oldGrid[j, i]);
+                if (!worldGenerator.AnchorParentedToEnviroment && oldGrid[j, i] != null)
                 {
-                    array[j, i]._TargetLocapPosition = GetGridLocalPos(height - i - 1, j);
-                    array[j, i].IsAnimating = true;
-                    array[j, i].VelocityAdd(
-                        MathFix.Normalize_FIX(array[j, i]._TargetLocapPosition - array[j, i].localPosition) * 0.15f);
+                    oldGrid[j, i]._TargetLocapPosition = GetGridLocalPos(height - i - 1, j);
+                    oldGrid[j, i].IsAnimating = true;
+                    oldGrid[j, i].VelocityAdd(
+                        MathFix.Normalize_FIX(oldGrid[j, i]._TargetLocapPosition - oldGrid[j, i].localPosition) * 0.15f);
                 }
 
-                map.Cells[height - i - 1, j] = array2[j, i];
+                map.Cells[height - i - 1, j] = oldCells[j, i];
             }
         }
 
@@ -684,7 +684,7 @@ internal class GameDotsBox : GameAbstract
             uimanager.PlayParticInCell(GoalParts.Bomb, coord);
         }
 
-        var num = 0;
+        var hitExtension = 0;
         for (var i = 0; i < dirs.Length; i++)
         {
             tvi = coord + dirs[i];
@@ -700,7 +700,7 @@ internal class GameDotsBox : GameAbstract
 
             if (grid[tvi.x, tvi.y].Extension != null)
             {
-                num = 1;
+                hitExtension = 1;
             }
             uimanager.PlayDestrouPartics(this, grid[tvi.x, tvi.y].transform.position - MyVector3.forward);
 
@@ -709,7 +709,7 @@ internal class GameDotsBox : GameAbstract
         }
 
         BlastFlow(GetGridLocalPos(coord.x, coord.y), 5f);
-        GameEvents.OnBombLine_USE(this, EventInt.Args(num));
+        GameEvents.OnBombLine_USE(this, EventInt.Args(hitExtension));
     }
 
     private void OnUIUpdate(object sender, EventArgs eventArgs)
