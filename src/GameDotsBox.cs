@@ -881,9 +881,9 @@ internal class GameDotsBox : GameAbstract
                 continue;
             }
 
-            var num = DropDotsCoordinates[map.MapRotation][j];
+            var dropY = DropDotsCoordinates[map.MapRotation][j];
             DropSpaceSumBefore[j] = DropSpace.Sum();
-            for (var k = num - 1; k >= 0; k--)
+            for (var k = dropY - 1; k >= 0; k--)
             {
                 if (!map.Cells[j, k].AllowDots || CellForces(j, k) == 15 || CellForces(j, k) == 2)
                 {
@@ -947,7 +947,7 @@ internal class GameDotsBox : GameAbstract
                 }
             }
 
-            var array = map.Cells;
+            var oldCells = map.Cells;
             map.Cells = new MapCell[map.CellsWidth, map.CellsHeight];
             for (var k = 0; k < map.CellsHeight; k++)
             {
@@ -956,7 +956,7 @@ internal class GameDotsBox : GameAbstract
                     int x;
                     int y;
                     worldGenerator.WorldToLocalCoord(l, k, out x, out y, map.MapRotation);
-                    map.Cells[x, y] = array[l, k];
+                    map.Cells[x, y] = oldCells[l, k];
                 }
             }
 
@@ -989,11 +989,11 @@ internal class GameDotsBox : GameAbstract
                     if (dictionary.ContainsKey(tvi))
                     {
                         var dot = dictionary[tvi];
-                        var vectorI = ForeverIDs[dot.ForeverID][1];
+                        var offset = ForeverIDs[dot.ForeverID][1];
                         dot.ResetValues();
                         ASSIGN_GRID(r, q, dot);
                         grid[r, q].IsAnimating = true;
-                        grid[r, q].SetLocalPosition(r, q, vectorI);
+                        grid[r, q].SetLocalPosition(r, q, offset);
                     }
                     else if (cacheGrid[r, q] != -1)
                     {
@@ -1023,8 +1023,8 @@ internal class GameDotsBox : GameAbstract
                         }
                         else
                         {
-                            var num2 = DropDotsCoordinates[map.MapRotation][r] - q;
-                            tvi.Set(0, num2);
+                            var fallHeight = DropDotsCoordinates[map.MapRotation][r] - q;
+                            tvi.Set(0, fallHeight);
                             CreateDot(r, q, tvi);
                         }
                     }
@@ -1097,12 +1097,12 @@ internal class GameDotsBox : GameAbstract
                                                                   map.MapParamsStruct.goalValue[0];
                         uimanager.DestrAmmount[0].Set((int)uimanager.DestrAmmount[0] +
                                                       map.Cells[l, k].MissionDestroyCountGAME);
-                        var num = map.Cells[l, k].MissionDestroyType;
-                        var result = (num == 15);
-                        if (!result && currentDotInfoToLocal.ContainsKey(StaticField<GameManager>.get.DotInfo[num].Name))
+                        var destroyType = map.Cells[l, k].MissionDestroyType;
+                        var result = (destroyType == 15);
+                        if (!result && currentDotInfoToLocal.ContainsKey(StaticField<GameManager>.get.DotInfo[destroyType].Name))
                         {
                             cacheGrid[l, k] =
-                                currentDotInfoToLocal[StaticField<GameManager>.get.DotInfo[num].Name];
+                                currentDotInfoToLocal[StaticField<GameManager>.get.DotInfo[destroyType].Name];
                         }
                         else if (exclIndexes.Length == 0)
                         {
@@ -1130,8 +1130,8 @@ internal class GameDotsBox : GameAbstract
             }
         }
 
-        var flag = mSessionLevelSnapShot == null;
-        if (!flag)
+        var generateNew = mSessionLevelSnapShot == null;
+        if (!generateNew)
         {
             try
             {
@@ -1141,11 +1141,11 @@ internal class GameDotsBox : GameAbstract
             catch (Exception ex)
             {
                 Debug.Log("ERROR LOAD SAVE " + ex.StackTrace);
-                flag = true;
+                generateNew = true;
             }
         }
 
-        if (flag)
+        if (generateNew)
         {
             for (var m = 0; m < preCacheScreens; m++)
             {
@@ -1154,39 +1154,39 @@ internal class GameDotsBox : GameAbstract
                 {
                     if (!WasMapRead && GoalHaveDestroy)
                     {
-                        for (var n = 0; n < height; n++)
-                        for (var num2 = 0; num2 < width; num2++)
+                        for (var y = 0; y < height; y++)
+                        for (var x = 0; x < width; x++)
                         {
-                            if (map.Cells[num2, n].MissionDestroyCountGAME != 0)
+                            if (map.Cells[x, y].MissionDestroyCountGAME != 0)
                             {
-                                cacheGrid[num2, n] = (cacheGrid[num2, n] * 100) + 1000 +
-                                                     map.Cells[num2, n].MissionDestroyCountGAME;
+                                cacheGrid[x, y] = (cacheGrid[x, y] * 100) + 1000 +
+                                                     map.Cells[x, y].MissionDestroyCountGAME;
                             }
                         }
                     }
 
                     if (fillStartCache != null)
                     {
-                        for (int n = 0, n1 = Math.Min(height, fillStartCache.GetLength(1)); n < n1; n++)
-                        for (int num2 = 0, n2 = Math.Min(width, fillStartCache.GetLength(0)); num2 < n2; num2++)
+                        for (int y = 0, n1 = Math.Min(height, fillStartCache.GetLength(1)); y < n1; y++)
+                        for (int x = 0, n2 = Math.Min(width, fillStartCache.GetLength(0)); x < n2; x++)
                         {
-                            if (fillStartCache[num2, n] != -1 && map.Cells[num2, n].AllowDots &&
-                                cacheGrid[num2, n] < 100)
+                            if (fillStartCache[x, y] != -1 && map.Cells[x, y].AllowDots &&
+                                cacheGrid[x, y] < 100)
                             {
-                                cacheGrid[num2, n] = fillStartCache[num2, n];
+                                cacheGrid[x, y] = fillStartCache[x, y];
                             }
                         }
                     }
                 }
             }
 
-            for (var n = 0; n < height; n++)
+            for (var y = 0; y < height; y++)
             {
-                for (var num2 = 0; num2 < width; num2++)
+                for (var x = 0; x < width; x++)
                 {
-                    if (cacheGrid[num2, n] != -1)
+                    if (cacheGrid[x, y] != -1)
                     {
-                        if (cacheGrid[num2, n] < 100)
+                        if (cacheGrid[x, y] < 100)
                         {
                             if (DotsCount == 0)
                             {
@@ -1196,33 +1196,33 @@ internal class GameDotsBox : GameAbstract
                             DotsCount--;
                         }
 
-                        if (!DropDotsCoordinates[map.MapRotation].ContainsKey(num2) ||
-                            DropSpace[num2] < DropDotsCoordinates[map.MapRotation][num2] - n)
+                        if (!DropDotsCoordinates[map.MapRotation].ContainsKey(x) ||
+                            DropSpace[x] < DropDotsCoordinates[map.MapRotation][x] - y)
                         {
-                            if (cacheGrid[num2, n] < 100)
+                            if (cacheGrid[x, y] < 100)
                             {
-                                tvi.Set(0, height - n - 1);
-                                CreateDot(num2, n, tvi);
+                                tvi.Set(0, height - y - 1);
+                                CreateDot(x, y, tvi);
                             }
                             else
                             {
                                 tvi.Set(0, 0);
-                                CreateDot(num2, n, tvi);
+                                CreateDot(x, y, tvi);
                             }
                         }
                         else
                         {
-                            var num3 = DropDotsCoordinates[map.MapRotation][num2] - n;
-                            tvi.Set(0, num3);
-                            CreateDot(num2, n, tvi);
+                            var fallHeight = DropDotsCoordinates[map.MapRotation][x] - y;
+                            tvi.Set(0, fallHeight);
+                            CreateDot(x, y, tvi);
                         }
                     }
                 }
             }
 
-            for (var num4 = 0; num4 < width; num4++)
+            for (var x = 0; x < width; x++)
             {
-                GetCacheLine(num4);
+                GetCacheLine(x);
             }
         }
 
