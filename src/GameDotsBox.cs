@@ -1231,40 +1231,40 @@ internal class GameDotsBox : GameAbstract
 
     private int[] GetScreenTypeCount(int size)
     {
-        var array = new int[size];
+        var typeCounts = new int[size];
         switch (StaticField<GameManager>.get.RandomType)
         {
             case DotGenerationType.LinearRandom:
                 for (int i = 0, n = cacheGrid.Length; i < n; i++)
                 {
-                    array[MyRandom.NextInt(currentRandomChance)]++;
+                    typeCounts[MyRandom.NextInt(currentRandomChance)]++;
                 }
 
                 break;
             case DotGenerationType.NormalizeRandom:
             {
-                var num = 0;
-                for (var j = 0; j < array.Length; j++)
+                var total = 0;
+                for (var j = 0; j < typeCounts.Length; j++)
                 {
-                    var num2 = (int) Mathf.Ceil(grid.Length * normalizeRandom[j]);
+                    var count = (int) Mathf.Ceil(grid.Length * normalizeRandom[j]);
                     if (CurrentTypeOnScreen[j] > LINE_LENGTH)
                     {
-                        num2 -= CurrentTypeOnScreen[j];
+                        count -= CurrentTypeOnScreen[j];
                     }
 
-                    if (num2 < 0)
+                    if (count < 0)
                     {
-                        num2 = 0;
+                        count = 0;
                     }
 
-                    array[j] = num2;
-                    num += array[j];
+                    typeCounts[j] = count;
+                    total += typeCounts[j];
                 }
 
-                var num3 = Math.Max((float) grid.Length / num, 1f);
-                for (var k = 0; k < array.Length; k++)
+                var scale = Math.Max((float) grid.Length / total, 1f);
+                for (var k = 0; k < typeCounts.Length; k++)
                 {
-                    array[k] = Mathf.CeilToInt(array[k] * num3);
+                    typeCounts[k] = Mathf.CeilToInt(typeCounts[k] * scale);
                 }
 
                 break;
@@ -1273,7 +1273,7 @@ internal class GameDotsBox : GameAbstract
                 throw new ArgumentOutOfRangeException();
         }
 
-        return array;
+        return typeCounts;
     }
 
     [ContextMenu("asd")]
@@ -1321,9 +1321,9 @@ internal class GameDotsBox : GameAbstract
             return false;
         }
 
-        var num = DropDotsCoordinates[map.MapRotation][coord.x];
-        var num2 = DropSpace[coord.x];
-        return coord.y < num && coord.y >= num - num2;
+        var dropY = DropDotsCoordinates[map.MapRotation][coord.x];
+        var space = DropSpace[coord.x];
+        return coord.y < dropY && coord.y >= dropY - space;
     }
 
     internal bool ValidCoordiante_AllGrid(int cacheOffset, int x, int y)
@@ -1369,8 +1369,8 @@ internal class GameDotsBox : GameAbstract
 
     private void GenerateScreenGrid(int cacheOffset)
     {
-        var array = GetScreenTypeCount(currentDotInfo.Count);
-        var num = Math.Min(LINE_COUNT,
+        var typeCounts = GetScreenTypeCount(currentDotInfo.Count);
+        var lineCount = Math.Min(LINE_COUNT,
             cacheOffset == 0 ? DropSpace.Sum() : width * height / LINE_LENGTH);
         NearLines = new Dictionary<int, List<int>>();
         PTRTypes = new Dictionary<int, int>();
@@ -1395,11 +1395,11 @@ internal class GameDotsBox : GameAbstract
 
         for (int i = LINE_LENGTH, j = 0; (i >= 2) && (j < 3); i--, j++)
         {
-            GenerateCacheLines(cacheOffset, i, num, ref array);
+            GenerateCacheLines(cacheOffset, i, lineCount, ref typeCounts);
         }
 
-        ReplacePTROnType(ref array);
-        FullFill(cacheOffset, ref array);
+        ReplacePTROnType(ref typeCounts);
+        FullFill(cacheOffset, ref typeCounts);
     }
 
     private void GenerateCacheLines(int cacheOffset, int LINE_LENGTH, int LINE_COUNT,
