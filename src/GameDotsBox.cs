@@ -1405,55 +1405,55 @@ internal class GameDotsBox : GameAbstract
     private void GenerateCacheLines(int cacheOffset, int LINE_LENGTH, int LINE_COUNT,
         ref int[] tempDotInfoTypes)
     {
-        var array = new int[0];
+        var lineStarts = new int[0];
         ControlIntList.Clear();
-        bool flag;
+        bool fullLineFound;
         do
         {
-            array = new int[0];
+            lineStarts = new int[0];
             if (cacheOffset == 0)
             {
-                for (int i = DropSpace.Sum(), j = 0; j < LINE_COUNT || array.Length == i; j++)
+                for (int i = DropSpace.Sum(), j = 0; j < LINE_COUNT || lineStarts.Length == i; j++)
                 {
                     if (ControlIntList.Count == i)
                     {
                         return;
                     }
 
-                    var num = MyRandom.RangeEx(0, i, ControlIntList);
-                    var dropSpaceColumn = GetDropSpaceColumn(num);
-                    var num2 = DropDotsCoordinates[map.MapRotation][dropSpaceColumn] - DropSpace[dropSpaceColumn] + num -
+                    var spaceIndex = MyRandom.RangeEx(0, i, ControlIntList);
+                    var dropSpaceColumn = GetDropSpaceColumn(spaceIndex);
+                    var y = DropDotsCoordinates[map.MapRotation][dropSpaceColumn] - DropSpace[dropSpaceColumn] + spaceIndex -
                                DropSpaceSumBefore[dropSpaceColumn];
-                    ArrayUtility.Add(ref array, (grid.Length * cacheOffset) + (num2 * width) + dropSpaceColumn);
-                    if (!ControlIntList.ContainsKey(num))
+                    ArrayUtility.Add(ref lineStarts, (grid.Length * cacheOffset) + (y * width) + dropSpaceColumn);
+                    if (!ControlIntList.ContainsKey(spaceIndex))
                     {
-                        ControlIntList.Add(num, 0);
+                        ControlIntList.Add(spaceIndex, 0);
                     }
                 }
             }
             else
             {
-                var num3 = grid.Length * cacheOffset;
-                var num4 = num3 + grid.Length;
+                var start = grid.Length * cacheOffset;
+                var end = start + grid.Length;
                 for (var k = 0; k < LINE_COUNT; k++)
                 {
-                    if (ControlIntList.Count == num4 - num3)
+                    if (ControlIntList.Count == end - start)
                     {
                         return;
                     }
 
-                    var num5 = MyRandom.RangeEx(num3, num4, ControlIntList);
-                    ArrayUtility.Add(ref array, num5);
-                    if (!ControlIntList.ContainsKey(num5))
+                    var index = MyRandom.RangeEx(start, end, ControlIntList);
+                    ArrayUtility.Add(ref lineStarts, index);
+                    if (!ControlIntList.ContainsKey(index))
                     {
-                        ControlIntList.Add(num5, 0);
+                        ControlIntList.Add(index, 0);
                     }
                 }
             }
 
-            flag = false;
+            fullLineFound = false;
             var count = NearLines.Count;
-            for (var l = count; l < array.Length + count; l++)
+            for (var l = count; l < lineStarts.Length + count; l++)
             {
                 if (!NearLines.ContainsKey(l))
                 {
@@ -1481,9 +1481,9 @@ internal class GameDotsBox : GameAbstract
                     if (tempList.Count > maxList.Count)
                     {
                         maxList.Clear();
-                        foreach (var keyValuePair in tempList)
+                        foreach (var cell in tempList)
                         {
-                            maxList.Add(keyValuePair.Key);
+                            maxList.Add(cell.Key);
                         }
                     }
 
@@ -1493,17 +1493,17 @@ internal class GameDotsBox : GameAbstract
                     }
 
                     var b = 0;
-                    var num6 = 0;
+                    var dirsStart = 0;
                     if (first)
                     {
-                        num6 = MyRandom.Range(0, VectorI.DirsKeys.Count);
+                        dirsStart = MyRandom.Range(0, VectorI.DirsKeys.Count);
                     }
 
                     do
                     {
                         if (first)
                         {
-                            _tempDirs = VectorI.DirsKeys[(b + num6) % VectorI.DirsKeys.Count];
+                            _tempDirs = VectorI.DirsKeys[(b + dirsStart) % VectorI.DirsKeys.Count];
                         }
 
                         var j = MyRandom.Range(0, _tempDirs.Length);
@@ -1523,51 +1523,51 @@ internal class GameDotsBox : GameAbstract
 
                     tempList.Remove(coord);
                 };
-                lineStart.Set(array[l - count] % width, array[l - count] / width);
+                lineStart.Set(lineStarts[l - count] % width, lineStarts[l - count] / width);
                 getNear(lineStart, true);
                 if (maxList.Count == LINE_LENGTH)
                 {
-                    flag = true;
+                    fullLineFound = true;
                 }
 
                 _tempDirs = maxList.Count > 1 ? GetDIRS(maxList) : VectorI.SeparateDirsKeys;
                 PTRCoords[l].AddRange(maxList);
-                for (var num7 = 0; num7 < maxList.Count; num7++)
+                for (var i = 0; i < maxList.Count; i++)
                 {
-                    cacheGrid[maxList[num7].x, maxList[num7].y] = l;
+                    cacheGrid[maxList[i].x, maxList[i].y] = l;
                     for (var m = 0; m < _tempDirs.Length; m++)
                     {
-                        if (!ValidCoordiante(cacheOffset, _tempDirs[m] + maxList[num7]))
+                        if (!ValidCoordiante(cacheOffset, _tempDirs[m] + maxList[i]))
                         {
                             continue;
                         }
 
-                        var num8 = cacheGrid[maxList[num7].x + _tempDirs[m].x, maxList[num7].y + _tempDirs[m].y];
-                        if (!NearLines.ContainsKey(num8))
+                        var nearLine = cacheGrid[maxList[i].x + _tempDirs[m].x, maxList[i].y + _tempDirs[m].y];
+                        if (!NearLines.ContainsKey(nearLine))
                         {
-                            NearLines.Add(num8, new List<int>());
-                            PTRCoords.Add(num8, new List<VectorI>());
-                            PTRTypes.Add(num8, -1);
+                            NearLines.Add(nearLine, new List<int>());
+                            PTRCoords.Add(nearLine, new List<VectorI>());
+                            PTRTypes.Add(nearLine, -1);
                         }
 
-                        if ((num8 == l) || (num8 == -1) || (num8 >= 100))
+                        if ((nearLine == l) || (nearLine == -1) || (nearLine >= 100))
                         {
                             continue;
                         }
 
-                        if (!NearLines[l].Contains(num8))
+                        if (!NearLines[l].Contains(nearLine))
                         {
-                            NearLines[l].Add(num8);
+                            NearLines[l].Add(nearLine);
                         }
 
-                        if (!NearLines[num8].Contains(l))
+                        if (!NearLines[nearLine].Contains(l))
                         {
-                            NearLines[num8].Add(l);
+                            NearLines[nearLine].Add(l);
                         }
                     }
                 }
             }
-        } while (!flag);
+        } while (!fullLineFound);
     }
 
     private VectorI[] GetDIRS(List<VectorI> connectLine)
