@@ -1589,70 +1589,70 @@ internal class GameDotsBox : GameAbstract
 
     private void ReplacePTROnType(ref int[] tempDotInfoTypes)
     {
-        foreach (var keyValuePair in PTRCoords)
+        foreach (var line in PTRCoords)
         {
-            foreach (var vectorI in keyValuePair.Value)
+            foreach (var coord in line.Value)
             {
-                if (cacheGrid[vectorI.x, vectorI.y] < 100)
+                if (cacheGrid[coord.x, coord.y] < 100)
                 {
-                    cacheGrid[vectorI.x, vectorI.y] = -1;
+                    cacheGrid[coord.x, coord.y] = -1;
                 }
             }
         }
 
-        var num = 0;
-        foreach (var keyValuePair2 in NearLines)
+        var nearCount = 0;
+        foreach (var line in NearLines)
         {
-            if (keyValuePair2.Value.Count > num)
+            if (line.Value.Count > nearCount)
             {
-                num = keyValuePair2.Value.Count;
+                nearCount = line.Value.Count;
             }
         }
 
-        for (; num >= 0; num--)
+        for (; nearCount >= 0; nearCount--)
         {
             ArrayUtility.Clear(ref excludeArray);
-            foreach (var keyValuePair3 in NearLines)
+            foreach (var line in NearLines)
             {
                 ArrayUtility.Clear(ref excludeSecond);
-                if (keyValuePair3.Value.Count != num)
+                if (line.Value.Count != nearCount)
                 {
                     continue;
                 }
 
-                if (PTRTypes[keyValuePair3.Key] != -1)
+                if (PTRTypes[line.Key] != -1)
                 {
                     continue;
                 }
 
-                var flag = false;
+                var excludeCleared = false;
                 if (excludeArray.Length == currentDotInfo.Count)
                 {
-                    flag = true;
+                    excludeCleared = true;
                     ArrayUtility.Clear(ref excludeArray);
                 }
 
                 for (var j = 0; j < tempDotInfoTypes.Length; j++)
                 {
-                    if ((tempDotInfoTypes[j] < keyValuePair3.Value.Count) && !excludeArray.Contains(j))
+                    if ((tempDotInfoTypes[j] < line.Value.Count) && !excludeArray.Contains(j))
                     {
                         ArrayUtility.Add(ref excludeArray, j);
                     }
                 }
 
-                foreach (var num2 in keyValuePair3.Value)
+                foreach (var nearLine in line.Value)
                 {
-                    if ((PTRTypes[num2] != -1) && !excludeSecond.Contains(PTRTypes[num2]) &&
-                        !excludeArray.Contains(PTRTypes[num2]))
+                    if ((PTRTypes[nearLine] != -1) && !excludeSecond.Contains(PTRTypes[nearLine]) &&
+                        !excludeArray.Contains(PTRTypes[nearLine]))
                     {
-                        ArrayUtility.Add(ref excludeSecond, PTRTypes[num2]);
+                        ArrayUtility.Add(ref excludeSecond, PTRTypes[nearLine]);
                     }
                 }
 
                 while ((excludeArray.Length != 0) && (excludeSecond.Length + excludeArray.Length >= currentDotInfo.Count))
                 {
-                    var num3 = 0;
-                    var num4 = -1;
+                    var maxCount = 0;
+                    var maxIndex = -1;
                     for (var k = 0; k < excludeArray.Length; k++)
                     {
                         if (normalizeRandomExlude[excludeArray[k]])
@@ -1660,18 +1660,18 @@ internal class GameDotsBox : GameAbstract
                             continue;
                         }
 
-                        if (num3 >= tempDotInfoTypes[excludeArray[k]])
+                        if (maxCount >= tempDotInfoTypes[excludeArray[k]])
                         {
                             continue;
                         }
 
-                        num3 = tempDotInfoTypes[excludeArray[k]];
-                        num4 = k;
+                        maxCount = tempDotInfoTypes[excludeArray[k]];
+                        maxIndex = k;
                     }
 
-                    if (num4 != -1)
+                    if (maxIndex != -1)
                     {
-                        ArrayUtility.RemoveAt(ref excludeArray, num4);
+                        ArrayUtility.RemoveAt(ref excludeArray, maxIndex);
                     }
                     else
                     {
@@ -1679,28 +1679,28 @@ internal class GameDotsBox : GameAbstract
                     }
                 }
 
-                if (flag && (excludeArray.Length == currentDotInfo.Count))
+                if (excludeCleared && (excludeArray.Length == currentDotInfo.Count))
                 {
                     break;
                 }
 
                 if (excludeArray.Length + excludeSecond.Length >= currentDotInfo.Count)
                 {
-                    PTRTypes[keyValuePair3.Key] = MyRandom.Range(0, currentDotInfo.Count);
+                    PTRTypes[line.Key] = MyRandom.Range(0, currentDotInfo.Count);
                 }
                 else
                 {
-                    PTRTypes[keyValuePair3.Key] =
+                    PTRTypes[line.Key] =
                         MyRandom.RangeEx(0, currentDotInfo.Count, excludeArray, excludeSecond);
                 }
 
-                for (var l = 0; l < PTRCoords[keyValuePair3.Key].Count; l++)
+                for (var l = 0; l < PTRCoords[line.Key].Count; l++)
                 {
-                    var vectorI2 = PTRCoords[keyValuePair3.Key][l];
-                    if (cacheGrid[vectorI2.x, vectorI2.y] == -1)
+                    var coord = PTRCoords[line.Key][l];
+                    if (cacheGrid[coord.x, coord.y] == -1)
                     {
-                        cacheGrid[vectorI2.x, vectorI2.y] = PTRTypes[keyValuePair3.Key];
-                        tempDotInfoTypes[PTRTypes[keyValuePair3.Key]]--;
+                        cacheGrid[coord.x, coord.y] = PTRTypes[line.Key];
+                        tempDotInfoTypes[PTRTypes[line.Key]]--;
                     }
                 }
             }
