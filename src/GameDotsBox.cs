@@ -1742,101 +1742,101 @@ internal class GameDotsBox : GameAbstract
     private void FullFill(int cacheOffset, ref int[] tempDotInfoTypes)
     {
         tempList.Clear();
-        var array = new int[width, height];
-        foreach (var vectorI in AllowCoordinates)
+        var groupSizes = new int[width, height];
+        foreach (var coord in AllowCoordinates)
         {
-            if ((cacheGrid[vectorI.x, vectorI.y] == -1) || (cacheGrid[vectorI.x, vectorI.y] > 99))
+            if ((cacheGrid[coord.x, coord.y] == -1) || (cacheGrid[coord.x, coord.y] > 99))
             {
                 continue;
             }
 
-            tvi.Set(vectorI.x, vectorI.y);
+            tvi.Set(coord.x, coord.y);
             if (tempList.ContainsKey(tvi))
             {
                 continue;
             }
 
             maxList.Clear();
-            FullFillGetNear(cacheOffset, tvi, cacheGrid[vectorI.x, vectorI.y], true);
-            foreach (var vectorI2 in maxList)
+            FullFillGetNear(cacheOffset, tvi, cacheGrid[coord.x, coord.y], true);
+            foreach (var cell in maxList)
             {
-                array[vectorI2.x, vectorI2.y - (height * cacheOffset)] = maxList.Count;
+                groupSizes[cell.x, cell.y - (height * cacheOffset)] = maxList.Count;
             }
         }
 
-        var array2 = new int[0];
+        var usedTypes = new int[0];
         for (var i = 0; i < tempDotInfoTypes.Length; i++)
         {
             if (tempDotInfoTypes[i] <= 0)
             {
-                ArrayUtility.Add(ref array2, i);
+                ArrayUtility.Add(ref usedTypes, i);
             }
         }
 
-        var array3 = new int[VectorI.SeparateDirsKeys.Length];
-        var array4 = new int[VectorI.SeparateDirsKeys.Length];
-        var array5 = new int[tempDotInfoTypes.Length];
-        var flag = false;
-        foreach (var vectorI3 in AllowCoordinates)
+        var nearTypes = new int[VectorI.SeparateDirsKeys.Length];
+        var nearSizes = new int[VectorI.SeparateDirsKeys.Length];
+        var typeScores = new int[tempDotInfoTypes.Length];
+        var usedCleared = false;
+        foreach (var coord in AllowCoordinates)
         {
-            if (cacheGrid[vectorI3.x, vectorI3.y] != -1)
+            if (cacheGrid[coord.x, coord.y] != -1)
             {
                 continue;
             }
 
-            tvi.Set(vectorI3.x, vectorI3.y);
+            tvi.Set(coord.x, coord.y);
             for (var j = 0; j < VectorI.SeparateDirsKeys.Length; j++)
             {
                 var coord2 = VectorI.SeparateDirsKeys[j];
                 if (!ValidCoordiante(cacheOffset, coord2 + tvi))
                 {
-                    array3[j] = -1;
-                    array4[j] = 0;
+                    nearTypes[j] = -1;
+                    nearSizes[j] = 0;
                 }
                 else
                 {
-                    array3[j] = cacheGrid[vectorI3.x + coord2.x, vectorI3.y + coord2.y];
-                    array4[j] = array[vectorI3.x + coord2.x, vectorI3.y + coord2.y - (height * cacheOffset)];
+                    nearTypes[j] = cacheGrid[coord.x + coord2.x, coord.y + coord2.y];
+                    nearSizes[j] = groupSizes[coord.x + coord2.x, coord.y + coord2.y - (height * cacheOffset)];
                 }
             }
 
-            if (array2.Length == tempDotInfoTypes.Length)
+            if (usedTypes.Length == tempDotInfoTypes.Length)
             {
-                ArrayUtility.Clear(ref array2);
-                flag = true;
+                ArrayUtility.Clear(ref usedTypes);
+                usedCleared = true;
             }
 
             for (var k = 0; k < tempDotInfoTypes.Length; k++)
             {
-                array5[k] = 0;
-                if (array2.Contains(k))
+                typeScores[k] = 0;
+                if (usedTypes.Contains(k))
                 {
-                    array5[k] = 999999;
+                    typeScores[k] = 999999;
                 }
                 else
                 {
-                    for (var l = 1; l < array3.Length; l++)
+                    for (var l = 1; l < nearTypes.Length; l++)
                     {
-                        if (array3[l] == k)
+                        if (nearTypes[l] == k)
                         {
-                            array5[k] += array4[l];
+                            typeScores[k] += nearSizes[l];
                         }
                     }
                 }
             }
 
-            var num = 0;
-            num = array5.Min();
-            var array6 = ArrayUtility.IndexOfAll(array5, e => e == num);
-            var num2 = MyRandom.Range(0, array6.Length);
-            var num3 = array6[num2];
-            tempDotInfoTypes[num3]--;
-            if (!flag && tempDotInfoTypes[num3] <= 0)
+            var minScore = 0;
+            minScore = typeScores.Min();
+            var bestTypes = ArrayUtility.IndexOfAll(typeScores, e => e == minScore);
+            var pick = MyRandom.Range(0, bestTypes.Length);
+            var type = bestTypes[pick];
+            tempDotInfoTypes[type]--;
+            if (!usedCleared && tempDotInfoTypes[type] <= 0)
             {
-                ArrayUtility.Add(ref array2, num3);
+                ArrayUtility.Add(ref usedTypes, type);
             }
 
-            cacheGrid[vectorI3.x, vectorI3.y] = num3;
+            cacheGrid[coord.x, coord.y] = type;
         }
     }
 
