@@ -1843,16 +1843,16 @@ internal class GameDotsBox : GameAbstract
     internal void BlastFlow(Vector2 localPos, float Multy = 2f)
     {
         worldGenerator.LocalPointToCoord(localPos, out tvi);
-        var num = Math.Max(0, tvi.x - 5);
-        var num2 = Math.Min(map.CellsWidth - 1, tvi.x + 5);
-        var num3 = Math.Max(0, tvi.y - 5);
-        var num4 = Math.Min(map.CellsHeight - 1, tvi.y + 5);
-        var num5 = cellHeigh * 5f;
-        num5 *= num5;
+        var minX = Math.Max(0, tvi.x - 5);
+        var maxX = Math.Min(map.CellsWidth - 1, tvi.x + 5);
+        var minY = Math.Max(0, tvi.y - 5);
+        var maxY = Math.Min(map.CellsHeight - 1, tvi.y + 5);
+        var radiusSqr = cellHeigh * 5f;
+        radiusSqr *= radiusSqr;
         blastForce.z = 0f;
-        for (var i = num3; i <= num4; i++)
+        for (var i = minY; i <= maxY; i++)
         {
-            for (var j = num; j <= num2; j++)
+            for (var j = minX; j <= maxX; j++)
             {
                 if (grid[j, i] == null)
                 {
@@ -1880,20 +1880,20 @@ internal class GameDotsBox : GameAbstract
                     a.y = -1f;
                 }
 
-                var num6 = MathFix.SqrDistanceTo32_FIX(localPos, grid[j, i].localPosition2);
-                var num7 = num6 / num5;
-                if (num7 > 1f)
+                var sqrDistance = MathFix.SqrDistanceTo32_FIX(localPos, grid[j, i].localPosition2);
+                var falloff = sqrDistance / radiusSqr;
+                if (falloff > 1f)
                 {
-                    num7 = 1f;
+                    falloff = 1f;
                 }
 
-                if (num7 < 0f)
+                if (falloff < 0f)
                 {
-                    num7 = 0f;
+                    falloff = 0f;
                 }
 
-                num7 = 1f - num7;
-                a *= num7 * num7 * num7 * num7 * 0.2f * Multy;
+                falloff = 1f - falloff;
+                a *= falloff * falloff * falloff * falloff * 0.2f * Multy;
                 blastForce.x = a.x;
                 blastForce.y = a.y;
                 grid[j, i].AddForce -= blastForce;
@@ -1920,9 +1920,9 @@ internal class GameDotsBox : GameAbstract
     private void CheckLife()
     {
         FindDotType = -1;
-        foreach (var vectorIs in VectorI.DirsNegativeOnlyKeys)
+        foreach (var dirs in VectorI.DirsNegativeOnlyKeys)
         {
-            var num = 0;
+            var groupCount = 0;
             for (int j = 0; j < height; j++)
             {
                 for (var k = 0; k < width; k++)
@@ -1933,32 +1933,32 @@ internal class GameDotsBox : GameAbstract
                     }
 
                     lifePTR[k, j] = -1;
-                    foreach (var vectorI in vectorIs)
+                    foreach (var dir in dirs)
                     {
-                        if (k + vectorI.x < 0 || j + vectorI.y < 0 || k + vectorI.x >= width ||
-                            j + vectorI.y >= height)
+                        if (k + dir.x < 0 || j + dir.y < 0 || k + dir.x >= width ||
+                            j + dir.y >= height)
                         {
                             continue;
                         }
 
-                        if (((cacheGrid[k, j] != cacheGrid[k + vectorI.x, j + vectorI.y]) || (cacheGrid[k, j] >= 100)))
+                        if (((cacheGrid[k, j] != cacheGrid[k + dir.x, j + dir.y]) || (cacheGrid[k, j] >= 100)))
                         {
                             continue;
                         }
 
-                        if ((lifePTR[k, j] != -1) && (lifePTR[k, j] != lifePTR[k + vectorI.x, j + vectorI.y]))
+                        if ((lifePTR[k, j] != -1) && (lifePTR[k, j] != lifePTR[k + dir.x, j + dir.y]))
                         {
-                            SeparatePTRS(lifePTR[k, j], lifePTR[k + vectorI.x, j + vectorI.y]);
+                            SeparatePTRS(lifePTR[k, j], lifePTR[k + dir.x, j + dir.y]);
                         }
                         else
                         {
-                            lifePTR[k, j] = lifePTR[k + vectorI.x, j + vectorI.y];
+                            lifePTR[k, j] = lifePTR[k + dir.x, j + dir.y];
                         }
                     }
 
                     if (lifePTR[k, j] == -1)
                     {
-                        lifePTR[k, j] = num++;
+                        lifePTR[k, j] = groupCount++;
                         lifeCounter[lifePTR[k, j]] = 0;
                     }
 
@@ -1967,7 +1967,7 @@ internal class GameDotsBox : GameAbstract
                 }
             }
 
-            for (var i = 0; i < num; i++)
+            for (var i = 0; i < groupCount; i++)
             {
                 if (lifeCounter[i] < LINE_LENGTH)
                 {
@@ -1978,11 +1978,11 @@ internal class GameDotsBox : GameAbstract
                 tvi.Set(lifeCounterAnyPtr[i] % width, lifeCounterAnyPtr[i] / width);
                 LifeGsearchType = grid[tvi.x, tvi.y].CompareID;
                 LifeGetNear(tvi, true);
-                foreach (var vectorI2 in ControlTempList.Keys)
+                foreach (var coord in ControlTempList.Keys)
                 {
                     maxList.Clear();
                     tempList.Clear();
-                    LifeCheckCombinations(vectorI2, true);
+                    LifeCheckCombinations(coord, true);
                     if (maxList.Count < LINE_LENGTH)
                     {
                         continue;
@@ -2018,9 +2018,9 @@ internal class GameDotsBox : GameAbstract
         if (tempList.Count > maxList.Count)
         {
             maxList.Clear();
-            foreach (var keyValuePair in tempList)
+            foreach (var cell in tempList)
             {
-                maxList.Add(keyValuePair.Key);
+                maxList.Add(cell.Key);
             }
         }
 
