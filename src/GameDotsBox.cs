@@ -215,7 +215,7 @@ internal class GameDotsBox : GameAbstract
     {
         var list = new List<object>();
         list.Add(lastRotateTime);
-        var list2 = new List<object>();
+        var dots = new List<object>();
         for (var i = 0; i < height; i++)
         {
             for (var j = 0; j < width; j++)
@@ -225,14 +225,14 @@ internal class GameDotsBox : GameAbstract
                     continue;
                 }
 
-                list2.Add(grid[j, i].CompareID > 99 ? (object) grid[j, i].CompareID : currentDotInfo[grid[j, i].CompareID].Name);
-                list2.Add(j);
-                list2.Add(i);
-                list2.Add(grid[j, i].Save());
+                dots.Add(grid[j, i].CompareID > 99 ? (object) grid[j, i].CompareID : currentDotInfo[grid[j, i].CompareID].Name);
+                dots.Add(j);
+                dots.Add(i);
+                dots.Add(grid[j, i].Save());
             }
         }
 
-        list.Add(list2);
+        list.Add(dots);
         list.Add(RotationAnchor.transform.localRotation.eulerAngles.z);
         return list;
     }
@@ -241,16 +241,16 @@ internal class GameDotsBox : GameAbstract
     {
         var index = 0;
         lastRotateTime = (float) loadLine[index++];
-        var list = (List<object>) loadLine[index++];
-        for (var i = 0; i < list.Count; i += 4)
+        var dots = (List<object>) loadLine[index++];
+        for (var i = 0; i < dots.Count; i += 4)
         {
-            var nm = list[i] as string;
-            var x = (int) list[i + 1];
-            var y = (int) list[i + 2];
-            var loadLine2 = (List<object>) list[i + 3];
-            cacheGrid[x, y] = nm == null ? (int) list[i] : currentDotInfoToLocal[nm];
+            var typeName = dots[i] as string;
+            var x = (int) dots[i + 1];
+            var y = (int) dots[i + 2];
+            var dotLine = (List<object>) dots[i + 3];
+            cacheGrid[x, y] = typeName == null ? (int) dots[i] : currentDotInfoToLocal[typeName];
             CreateDot(x, y, VectorI.zero, true);
-            grid[x, y].Load(loadLine2);
+            grid[x, y].Load(dotLine);
         }
 
         var localEulerAngles = RotationAnchor.transform.localRotation.eulerAngles;
