@@ -14,11 +14,11 @@ internal class GameTouchZone : MonoBehaviour, TouchableObject
 
 	public void OnDown(MyTouch touch)
 	{
-		Vector2 vector = TargetGame.DotRoot.transform.InverseTransformPoint(TargetGame.gameCamera.ScreenToWorldPoint(touch.position));
-		float num = TargetGame.cellHeigh * TargetGame.cellHeigh * 1.1f;
+		Vector2 touchLocalPos = TargetGame.DotRoot.transform.InverseTransformPoint(TargetGame.gameCamera.ScreenToWorldPoint(touch.position));
+		float maxSqrDistance = TargetGame.cellHeigh * TargetGame.cellHeigh * 1.1f;
 		foreach (KeyValuePair<Dot, bool> dot in dotList)
 		{
-			if (dot.Key.IsSelectable && MathFix.SqrDistanceTo32_FIX(dot.Key.localPosition2, vector) < num && Math.Abs(vector.y - dot.Key.localPosition2.y) <= TargetGame.cellHeigh / 2f && Math.Abs(vector.x - dot.Key.localPosition2.x) <= TargetGame.cellHeigh / 2f)
+			if (dot.Key.IsSelectable && MathFix.SqrDistanceTo32_FIX(dot.Key.localPosition2, touchLocalPos) < maxSqrDistance && Math.Abs(touchLocalPos.y - dot.Key.localPosition2.y) <= TargetGame.cellHeigh / 2f && Math.Abs(touchLocalPos.x - dot.Key.localPosition2.x) <= TargetGame.cellHeigh / 2f)
 			{
 				dot.Key.OnDown(touch);
 				break;
@@ -28,11 +28,11 @@ internal class GameTouchZone : MonoBehaviour, TouchableObject
 
 	internal Dot GetDotByTouch(MyTouch touch)
 	{
-		Vector2 vector = TargetGame.DotRoot.transform.InverseTransformPoint(TargetGame.gameCamera.ScreenToWorldPoint(touch.position));
-		float num = TargetGame.cellHeigh * TargetGame.cellHeigh * 1.1f;
+		Vector2 touchLocalPos = TargetGame.DotRoot.transform.InverseTransformPoint(TargetGame.gameCamera.ScreenToWorldPoint(touch.position));
+		float maxSqrDistance = TargetGame.cellHeigh * TargetGame.cellHeigh * 1.1f;
 		foreach (KeyValuePair<Dot, bool> dot in dotList)
 		{
-			if (dot.Key.IsSelectable && MathFix.SqrDistanceTo32_FIX(dot.Key.localPosition2, vector) < num && Math.Abs(vector.y - dot.Key.localPosition2.y) <= TargetGame.cellHeigh / 2f && Math.Abs(vector.x - dot.Key.localPosition2.x) <= TargetGame.cellHeigh / 2f)
+			if (dot.Key.IsSelectable && MathFix.SqrDistanceTo32_FIX(dot.Key.localPosition2, touchLocalPos) < maxSqrDistance && Math.Abs(touchLocalPos.y - dot.Key.localPosition2.y) <= TargetGame.cellHeigh / 2f && Math.Abs(touchLocalPos.x - dot.Key.localPosition2.x) <= TargetGame.cellHeigh / 2f)
 			{
 				return dot.Key;
 			}
@@ -42,29 +42,29 @@ internal class GameTouchZone : MonoBehaviour, TouchableObject
 
 	internal bool ObjectIsFar(Dot dot, Dot startDot, MyTouch touch)
 	{
-		Vector2 vector = TargetGame.DotRoot.transform.InverseTransformPoint(TargetGame.gameCamera.ScreenToWorldPoint(touch.position));
-		double num = TargetGame.cellHeigh / 2f * 0.9;
-		num *= num;
-		float num2 = MathFix.SqrDistanceTo32_FIX(startDot.localPosition2, vector);
-		double num3 = MathFix.SqrDistanceTo32_FIX(startDot.localPosition2, dot.localPosition2) + num;
-		if (num2 > num3)
+		Vector2 touchLocalPos = TargetGame.DotRoot.transform.InverseTransformPoint(TargetGame.gameCamera.ScreenToWorldPoint(touch.position));
+		double nearSqrDistance = TargetGame.cellHeigh / 2f * 0.9;
+		nearSqrDistance *= nearSqrDistance;
+		float touchSqrDistance = MathFix.SqrDistanceTo32_FIX(startDot.localPosition2, touchLocalPos);
+		double maxTouchSqrDistance = MathFix.SqrDistanceTo32_FIX(startDot.localPosition2, dot.localPosition2) + nearSqrDistance;
+		if (touchSqrDistance > maxTouchSqrDistance)
 		{
 			return false;
 		}
-		return MathFix.SqrDistanceTo32_FIX(dot.localPosition2, vector) > num;
+		return MathFix.SqrDistanceTo32_FIX(dot.localPosition2, touchLocalPos) > nearSqrDistance;
 	}
 
 	internal bool ObjectIsFar(Dot dot)
 	{
-		double num = TargetGame.cellHeigh / 2f * 0.9;
-		num *= num;
-		return MathFix.SqrDistanceTo32_FIX(dot.localPosition2, dot._TargetLocapPosition) > num;
+		double nearSqrDistance = TargetGame.cellHeigh / 2f * 0.9;
+		nearSqrDistance *= nearSqrDistance;
+		return MathFix.SqrDistanceTo32_FIX(dot.localPosition2, dot._TargetLocapPosition) > nearSqrDistance;
 	}
 
 	internal bool Contains(Dot dot, MyTouch touch)
 	{
-		Vector2 vector = TargetGame.DotRoot.transform.InverseTransformPoint(TargetGame.gameCamera.ScreenToWorldPoint(touch.position));
-		if (Math.Abs(vector.y - dot.localPosition2.y) > TargetGame.cellHeigh / 2f || Math.Abs(vector.x - dot.localPosition2.x) > TargetGame.cellHeigh / 2f)
+		Vector2 touchLocalPos = TargetGame.DotRoot.transform.InverseTransformPoint(TargetGame.gameCamera.ScreenToWorldPoint(touch.position));
+		if (Math.Abs(touchLocalPos.y - dot.localPosition2.y) > TargetGame.cellHeigh / 2f || Math.Abs(touchLocalPos.x - dot.localPosition2.x) > TargetGame.cellHeigh / 2f)
 		{
 			return false;
 		}
