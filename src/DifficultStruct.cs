@@ -69,9 +69,9 @@ public struct DifficultStruct : IEquatable<DifficultStruct>, ICloneable
 			}
 			if (DotTypes.Length < StaticField<GameManager>.get.DotInfo.Length)
 			{
-				int num = DotTypes.Length;
+				int oldLength = DotTypes.Length;
 				Array.Resize(ref DotTypes, StaticField<GameManager>.get.DotInfo.Length);
-				for (int i = num; i < DotTypes.Length; i++)
+				for (int i = oldLength; i < DotTypes.Length; i++)
 				{
 					DotTypes[i].PTR = StaticField<GameManager>.get.DotInfo[i].Name;
 					DotTypes[i].RandomChance = 0f;
@@ -99,20 +99,20 @@ public struct DifficultStruct : IEquatable<DifficultStruct>, ICloneable
 
 	public bool Equals(DifficultStruct other)
 	{
-		bool flag = DifficultTarget == other.DifficultTarget && MinLenghtLine.Equals(other.MinLenghtLine) && MinLinesCountOnStart.Equals(other.MinLinesCountOnStart) && Health.Equals(other.Health);
-		flag &= DotTypes_Reference.Length == other.DotTypes_Reference.Length;
-		if (!flag)
+		bool equal = DifficultTarget == other.DifficultTarget && MinLenghtLine.Equals(other.MinLenghtLine) && MinLinesCountOnStart.Equals(other.MinLinesCountOnStart) && Health.Equals(other.Health);
+		equal &= DotTypes_Reference.Length == other.DotTypes_Reference.Length;
+		if (!equal)
 		{
 			return false;
 		}
 		for (int i = 0; i < DotTypes.Length; i++)
 		{
-			flag &= DotTypes[i].Equals(other.DotTypes[i]);
+			equal &= DotTypes[i].Equals(other.DotTypes[i]);
 		}
-		flag &= _MoveDirectionsTarget.Equals(other._MoveDirectionsTarget);
-		flag &= RotateCountIndex.Equals(other.RotateCountIndex);
-		flag &= DestroyCountIndex.Equals(other.DestroyCountIndex);
-		return flag & DestrouSpawnTimeIndex.Equals(other.DestrouSpawnTimeIndex);
+		equal &= _MoveDirectionsTarget.Equals(other._MoveDirectionsTarget);
+		equal &= RotateCountIndex.Equals(other.RotateCountIndex);
+		equal &= DestroyCountIndex.Equals(other.DestroyCountIndex);
+		return equal & DestrouSpawnTimeIndex.Equals(other.DestrouSpawnTimeIndex);
 	}
 
 	public object Clone()
