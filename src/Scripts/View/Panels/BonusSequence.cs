@@ -27,11 +27,11 @@ internal class BonusSequence : MonoBehaviour
     {
         var ret = new Dictionary<string, int>(); // dont ref changed 
 
-        foreach (var keyValuePair in Values)
+        foreach (var bonus in Values)
         {
-            ret.Add(keyValuePair.Key, keyValuePair.Value);
-            if (keyValuePair.Key == "BLAST_SHAPE" && !ShapeAllow(map)) ret[keyValuePair.Key] = 0;
-            if (keyValuePair.Key == "RAGE" && !RageAllow(goalOverride, map)) ret[keyValuePair.Key] = 0;
+            ret.Add(bonus.Key, bonus.Value);
+            if (bonus.Key == "BLAST_SHAPE" && !ShapeAllow(map)) ret[bonus.Key] = 0;
+            if (bonus.Key == "RAGE" && !RageAllow(goalOverride, map)) ret[bonus.Key] = 0;
         }
 
         return ret;
