@@ -402,28 +402,28 @@ class UIDotsBox : UIAbstract
             }
             if (goal != GoalType.Time)
             {
-                string __startText = string.Empty;
+                string missionText = string.Empty;
                 switch (goal)
                 {
-                    case GoalType.Score: __startText += StaticField<TextManager>.get.ADV_GOAL_Score; __startText = __startText.Replace("0", StaticField<GoalManager>.get.GetGoalValueStringByValue(goal, TargetGame.map.MapParamsStruct.goalValue[0], false)); break;
-                    case GoalType.Supply: __startText += StaticField<TextManager>.get.ADV_GOAL_Basket; __startText = __startText.Replace("0", SupplyAmmount[0].ToString()); break;
-                    case GoalType.Destroy:__startText += StaticField<TextManager>.get.ADV_GOAL_Destroy; int exsits = 0; for (int i = 0; i < TargetGame.map.CellsHeight; i++) { for (int a = 0; a < TargetGame.map.CellsWidth; a++) { if (TargetGame.map.Cells[a, i].MissionDestroyCount != 0) { exsits++; } } } __startText = __startText.Replace("0", exsits.ToString()); break;
-                    case GoalType.Cleaning: __startText += StaticField<TextManager>.get.ADV_GOAL_Clean; __startText =__startText.Replace("0", ClearAmmount[0].ToString()); break;
+                    case GoalType.Score: missionText += StaticField<TextManager>.get.ADV_GOAL_Score; missionText = missionText.Replace("0", StaticField<GoalManager>.get.GetGoalValueStringByValue(goal, TargetGame.map.MapParamsStruct.goalValue[0], false)); break;
+                    case GoalType.Supply: missionText += StaticField<TextManager>.get.ADV_GOAL_Basket; missionText = missionText.Replace("0", SupplyAmmount[0].ToString()); break;
+                    case GoalType.Destroy:missionText += StaticField<TextManager>.get.ADV_GOAL_Destroy; int destroyCells = 0; for (int i = 0; i < TargetGame.map.CellsHeight; i++) { for (int a = 0; a < TargetGame.map.CellsWidth; a++) { if (TargetGame.map.Cells[a, i].MissionDestroyCount != 0) { destroyCells++; } } } missionText = missionText.Replace("0", destroyCells.ToString()); break;
+                    case GoalType.Cleaning: missionText += StaticField<TextManager>.get.ADV_GOAL_Clean; missionText =missionText.Replace("0", ClearAmmount[0].ToString()); break;
 
                 }
                 if (enableBack)
                 {
-                    string __backText = string.Empty;
+                    string backText = string.Empty;
                     switch (goalback)
                     {
-                        case GoalBack.Moves: __backText += StaticField<TextManager>.get.ADV_GOAL_moves; break;
-                        case GoalBack.Time: __backText += StaticField<TextManager>.get.ADV_GOAL_time; break;
-                        case GoalBack.Dots: __backText += StaticField<TextManager>.get.ADV_GOAL_dots; break;
+                        case GoalBack.Moves: backText += StaticField<TextManager>.get.ADV_GOAL_moves; break;
+                        case GoalBack.Time: backText += StaticField<TextManager>.get.ADV_GOAL_time; break;
+                        case GoalBack.Dots: backText += StaticField<TextManager>.get.ADV_GOAL_dots; break;
                     }
-                    __backText = __backText.Replace("0", backValue.ToString());
-                    __startText += __backText;
+                    backText = backText.Replace("0", backValue.ToString());
+                    missionText += backText;
                 }
-                readyMission.Initialize(__startText.ToUpper(), TargetGame.currentSession.videoTuts);
+                readyMission.Initialize(missionText.ToUpper(), TargetGame.currentSession.videoTuts);
             }
         }
     }
