@@ -627,7 +627,7 @@ class UIDotsBox : UIAbstract
             TargetGame.EVENTS.GameEvents.BlastLine(this, eventArgs);
         }
         int score = list.Count * lineCost.Length * ((int)comboMulty + (eventArgs.additionalMulty - 1) + (additionalMulty - 1));
-        string __text = "+" + score;
+        string scoreText = "+" + score;
         Color.RGBToHSV(list[0].Key.Sr.color, out h, out s, out v);
         s *= 1.7f; Color ScoreColor = Color.HSVToRGB(h, s, v);
         Vector3 midPos = MyVector3.zero;
@@ -643,7 +643,7 @@ class UIDotsBox : UIAbstract
                     pair.Key.DestroyEntity();
             }
             midPos /= list.Count;
-            GetScreenText.Enable(WorldToUI(midPos), ref __text, ScoreColor);
+            GetScreenText.Enable(WorldToUI(midPos), ref scoreText, ScoreColor);
             StaticField<CameraManager>.get.ShakeCamera(TargetGame.currentSession.currentPlayerIndex, 0.7f, 2f, 7f);
 
             foreach (var item in list)
@@ -667,7 +667,7 @@ class UIDotsBox : UIAbstract
                 }
             }
             midPos /= list.Count;
-            GetScreenText.Enable(WorldToUI(midPos), ref __text, ScoreColor);
+            GetScreenText.Enable(WorldToUI(midPos), ref scoreText, ScoreColor);
 
 
             GameDotsBox.SetCache(lastDestroyed.x, lastDestroyed.y, lastDestroyed.CompareID);
@@ -755,7 +755,7 @@ class UIDotsBox : UIAbstract
     {
         StaticField<CameraManager>.get.ShakeCamera(TargetGame.currentSession.currentPlayerIndex, 0.7f, 2f, 7f);
         SaveLastBlastTime();
-        string __text = "+" + addScoreCount;
+        string scoreText = "+" + addScoreCount;
         BlastArgs args = BlastArgs.Args(1);
         for (int i = 0; i < dirs.Length; i++)
         {
@@ -771,7 +771,7 @@ class UIDotsBox : UIAbstract
                 {
                     if (addScoreCount != 0)
                     {
-                        GetScreenText.Enable(WorldToUI(GameDotsBox.GRID(cell.x, cell.y).transform.position), ref __text, GameDotsBox.GRID(cell.x, cell.y).Sr.color, 1);
+                        GetScreenText.Enable(WorldToUI(GameDotsBox.GRID(cell.x, cell.y).transform.position), ref scoreText, GameDotsBox.GRID(cell.x, cell.y).Sr.color, 1);
                         AddScore(addScoreCount);
                     }
                 }
