@@ -899,13 +899,13 @@ class UIDotsBox : UIAbstract
         {
             if(enableBack)
             {
-                int __getBack = GetBackValue();
-                BackWarning.SetActive(__getBack < 10);
+                int backLeft = GetBackValue();
+                BackWarning.SetActive(backLeft < 10);
             }
             if(GameDotsBox.currentSession.sessionType == SessionType.Adventure)
             {
-                int __getBack = GetBackValue();
-                starField.Set((float)__getBack / (float)backValue, true, __getBack >= starBackBest / 2, __getBack >= starBackBest);
+                int backLeft = GetBackValue();
+                starField.Set((float)backLeft / (float)backValue, true, backLeft >= starBackBest / 2, backLeft >= starBackBest);
             }
         }
         for (int i = 0; i < CombosObject.Length; i++)
@@ -920,15 +920,15 @@ class UIDotsBox : UIAbstract
     }
     internal int GetBackValue()
     {
-        int __getBack = 0;
+        int used = 0;
         switch (goalback)
         {
 
-            case GoalBack.Moves: __getBack = Moves_count; break;
-            case GoalBack.Time: __getBack = (int)TargetGame.GameTime; break;
-            case GoalBack.Dots: __getBack = Math.Max(0,backValue-GameDotsBox.DotsCount)-GameDotsBox.LazyDysplayDots; break;
+            case GoalBack.Moves: used = Moves_count; break;
+            case GoalBack.Time: used = (int)TargetGame.GameTime; break;
+            case GoalBack.Dots: used = Math.Max(0,backValue-GameDotsBox.DotsCount)-GameDotsBox.LazyDysplayDots; break;
         }
-        return Math.Max(0, backValue - __getBack);
+        return Math.Max(0, backValue - used);
     }
     string GetMoveTextValue()
     {
