@@ -139,21 +139,21 @@ class UIDotsBox : UIAbstract
 
     public override List<object> Save()
     {
-        List<object> __temp = new List<object>();
-        __temp.Add(memoryScore);	// 0
-        __temp.Add(health);			// 1  
-        __temp.Add(comboMulty);		// 2
+        List<object> saveLine = new List<object>();
+        saveLine.Add(memoryScore);	// 0
+        saveLine.Add(health);			// 1  
+        saveLine.Add(comboMulty);		// 2
 
-        __temp.Add(DST_L_time);		// 3 
-        __temp.Add(DST_R_time);		// 4
-        __temp.Add(DST_L_count);	// 5
-        __temp.Add(DST_R_count);	// 6
+        saveLine.Add(DST_L_time);		// 3 
+        saveLine.Add(DST_R_time);		// 4
+        saveLine.Add(DST_L_count);	// 5
+        saveLine.Add(DST_R_count);	// 6
 
-        __temp.Add(ROT_L_count);	// 7
-        __temp.Add(ROT_R_count);	// 8
-        __temp.Add(Moves_count);	// 9
+        saveLine.Add(ROT_L_count);	// 7
+        saveLine.Add(ROT_R_count);	// 8
+        saveLine.Add(Moves_count);	// 9
 
-        return __temp;
+        return saveLine;
     }
     public override void Load(List<object> loadLine)
     {
