@@ -721,9 +721,9 @@ class UIDotsBox : UIAbstract
 
         if ((list.Count > comboPrevLeng) || eventArgs.targetShapeVal1 != null)
         {
-            Protection.intCS tempCombo = comboMulty;
+            Protection.intCS previousCombo = comboMulty;
             comboMulty.Set(Math.Min(comboMulty + 1, 5));
-            checkCombo += comboMulty - tempCombo;
+            checkCombo += comboMulty - previousCombo;
             comboPrevLeng.Set(Math.Max(list.Count, comboPrevLeng));
             ComboDownAudio.gameObject.SetActive(comboMulty > 2);
         }
