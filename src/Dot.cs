@@ -239,9 +239,9 @@ class Dot : Entity, ISnapShotData, IComparer<Dot>, IComparable<Dot>
         WasDestroy = (bool)loadLine[i++];
         Velocity = ((float[])loadLine[i++]).DeSerializeVector3();
         _TargetLocapPosition = ((float[])loadLine[i++]).DeSerializeVector3();
-        var vv = ((float[])loadLine[i++]).DeSerializeVector3();
-        transform.localPosition = vv;
-        localPosition = vv;
+        var localPos = ((float[])loadLine[i++]).DeSerializeVector3();
+        transform.localPosition = localPos;
+        localPosition = localPos;
         transform.localRotation = ((float[])loadLine[i++]).DeSerializeQuaternion();
         transform.localScale = ((float[])loadLine[i++]).DeSerializeVector3();
     }
