@@ -139,21 +139,21 @@ class UIDotsBox : UIAbstract
 
     public override List<object> Save()
     {
-        List<object> __temp = new List<object>();
-        __temp.Add(memoryScore);	// 0
-        __temp.Add(health);			// 1  
-        __temp.Add(comboMulty);		// 2
+        List<object> saveLine = new List<object>();
+        saveLine.Add(memoryScore);	// 0
+        saveLine.Add(health);			// 1  
+        saveLine.Add(comboMulty);		// 2
 
-        __temp.Add(DST_L_time);		// 3 
-        __temp.Add(DST_R_time);		// 4
-        __temp.Add(DST_L_count);	// 5
-        __temp.Add(DST_R_count);	// 6
+        saveLine.Add(DST_L_time);		// 3 
+        saveLine.Add(DST_R_time);		// 4
+        saveLine.Add(DST_L_count);	// 5
+        saveLine.Add(DST_R_count);	// 6
 
-        __temp.Add(ROT_L_count);	// 7
-        __temp.Add(ROT_R_count);	// 8
-        __temp.Add(Moves_count);	// 9
+        saveLine.Add(ROT_L_count);	// 7
+        saveLine.Add(ROT_R_count);	// 8
+        saveLine.Add(Moves_count);	// 9
 
-        return __temp;
+        return saveLine;
     }
     public override void Load(List<object> loadLine)
     {
@@ -402,28 +402,28 @@ class UIDotsBox : UIAbstract
             }
             if (goal != GoalType.Time)
             {
-                string __startText = string.Empty;
+                string missionText = string.Empty;
                 switch (goal)
                 {
-                    case GoalType.Score: __startText += StaticField<TextManager>.get.ADV_GOAL_Score; __startText = __startText.Replace("0", StaticField<GoalManager>.get.GetGoalValueStringByValue(goal, TargetGame.map.MapParamsStruct.goalValue[0], false)); break;
-                    case GoalType.Supply: __startText += StaticField<TextManager>.get.ADV_GOAL_Basket; __startText = __startText.Replace("0", SupplyAmmount[0].ToString()); break;
-                    case GoalType.Destroy:__startText += StaticField<TextManager>.get.ADV_GOAL_Destroy; int exsits = 0; for (int i = 0; i < TargetGame.map.CellsHeight; i++) { for (int a = 0; a < TargetGame.map.CellsWidth; a++) { if (TargetGame.map.Cells[a, i].MissionDestroyCount != 0) { exsits++; } } } __startText = __startText.Replace("0", exsits.ToString()); break;
-                    case GoalType.Cleaning: __startText += StaticField<TextManager>.get.ADV_GOAL_Clean; __startText =__startText.Replace("0", ClearAmmount[0].ToString()); break;
+                    case GoalType.Score: missionText += StaticField<TextManager>.get.ADV_GOAL_Score; missionText = missionText.Replace("0", StaticField<GoalManager>.get.GetGoalValueStringByValue(goal, TargetGame.map.MapParamsStruct.goalValue[0], false)); break;
+                    case GoalType.Supply: missionText += StaticField<TextManager>.get.ADV_GOAL_Basket; missionText = missionText.Replace("0", SupplyAmmount[0].ToString()); break;
+                    case GoalType.Destroy:missionText += StaticField<TextManager>.get.ADV_GOAL_Destroy; int destroyCells = 0; for (int i = 0; i < TargetGame.map.CellsHeight; i++) { for (int a = 0; a < TargetGame.map.CellsWidth; a++) { if (TargetGame.map.Cells[a, i].MissionDestroyCount != 0) { destroyCells++; } } } missionText = missionText.Replace("0", destroyCells.ToString()); break;
+                    case GoalType.Cleaning: missionText += StaticField<TextManager>.get.ADV_GOAL_Clean; missionText =missionText.Replace("0", ClearAmmount[0].ToString()); break;
 
                 }
                 if (enableBack)
                 {
-                    string __backText = string.Empty;
+                    string backText = string.Empty;
                     switch (goalback)
                     {
-                        case GoalBack.Moves: __backText += StaticField<TextManager>.get.ADV_GOAL_moves; break;
-                        case GoalBack.Time: __backText += StaticField<TextManager>.get.ADV_GOAL_time; break;
-                        case GoalBack.Dots: __backText += StaticField<TextManager>.get.ADV_GOAL_dots; break;
+                        case GoalBack.Moves: backText += StaticField<TextManager>.get.ADV_GOAL_moves; break;
+                        case GoalBack.Time: backText += StaticField<TextManager>.get.ADV_GOAL_time; break;
+                        case GoalBack.Dots: backText += StaticField<TextManager>.get.ADV_GOAL_dots; break;
                     }
-                    __backText = __backText.Replace("0", backValue.ToString());
-                    __startText += __backText;
+                    backText = backText.Replace("0", backValue.ToString());
+                    missionText += backText;
                 }
-                readyMission.Initialize(__startText.ToUpper(), TargetGame.currentSession.videoTuts);
+                readyMission.Initialize(missionText.ToUpper(), TargetGame.currentSession.videoTuts);
             }
         }
     }
@@ -627,7 +627,7 @@ class UIDotsBox : UIAbstract
             TargetGame.EVENTS.GameEvents.BlastLine(this, eventArgs);
         }
         int score = list.Count * lineCost.Length * ((int)comboMulty + (eventArgs.additionalMulty - 1) + (additionalMulty - 1));
-        string __text = "+" + score;
+        string scoreText = "+" + score;
         Color.RGBToHSV(list[0].Key.Sr.color, out h, out s, out v);
         s *= 1.7f; Color ScoreColor = Color.HSVToRGB(h, s, v);
         Vector3 midPos = MyVector3.zero;
@@ -643,7 +643,7 @@ class UIDotsBox : UIAbstract
                     pair.Key.DestroyEntity();
             }
             midPos /= list.Count;
-            GetScreenText.Enable(WorldToUI(midPos), ref __text, ScoreColor);
+            GetScreenText.Enable(WorldToUI(midPos), ref scoreText, ScoreColor);
             StaticField<CameraManager>.get.ShakeCamera(TargetGame.currentSession.currentPlayerIndex, 0.7f, 2f, 7f);
 
             foreach (var item in list)
@@ -667,7 +667,7 @@ class UIDotsBox : UIAbstract
                 }
             }
             midPos /= list.Count;
-            GetScreenText.Enable(WorldToUI(midPos), ref __text, ScoreColor);
+            GetScreenText.Enable(WorldToUI(midPos), ref scoreText, ScoreColor);
 
 
             GameDotsBox.SetCache(lastDestroyed.x, lastDestroyed.y, lastDestroyed.CompareID);
@@ -721,9 +721,9 @@ class UIDotsBox : UIAbstract
 
         if ((list.Count > comboPrevLeng) || eventArgs.targetShapeVal1 != null)
         {
-            Protection.intCS tempCombo = comboMulty;
+            Protection.intCS previousCombo = comboMulty;
             comboMulty.Set(Math.Min(comboMulty + 1, 5));
-            checkCombo += comboMulty - tempCombo;
+            checkCombo += comboMulty - previousCombo;
             comboPrevLeng.Set(Math.Max(list.Count, comboPrevLeng));
             ComboDownAudio.gameObject.SetActive(comboMulty > 2);
         }
@@ -755,7 +755,7 @@ class UIDotsBox : UIAbstract
     {
         StaticField<CameraManager>.get.ShakeCamera(TargetGame.currentSession.currentPlayerIndex, 0.7f, 2f, 7f);
         SaveLastBlastTime();
-        string __text = "+" + addScoreCount;
+        string scoreText = "+" + addScoreCount;
         BlastArgs args = BlastArgs.Args(1);
         for (int i = 0; i < dirs.Length; i++)
         {
@@ -771,7 +771,7 @@ class UIDotsBox : UIAbstract
                 {
                     if (addScoreCount != 0)
                     {
-                        GetScreenText.Enable(WorldToUI(GameDotsBox.GRID(cell.x, cell.y).transform.position), ref __text, GameDotsBox.GRID(cell.x, cell.y).Sr.color, 1);
+                        GetScreenText.Enable(WorldToUI(GameDotsBox.GRID(cell.x, cell.y).transform.position), ref scoreText, GameDotsBox.GRID(cell.x, cell.y).Sr.color, 1);
                         AddScore(addScoreCount);
                     }
                 }
@@ -899,13 +899,13 @@ class UIDotsBox : UIAbstract
         {
             if(enableBack)
             {
-                int __getBack = GetBackValue();
-                BackWarning.SetActive(__getBack < 10);
+                int backLeft = GetBackValue();
+                BackWarning.SetActive(backLeft < 10);
             }
             if(GameDotsBox.currentSession.sessionType == SessionType.Adventure)
             {
-                int __getBack = GetBackValue();
-                starField.Set((float)__getBack / (float)backValue, true, __getBack >= starBackBest / 2, __getBack >= starBackBest);
+                int backLeft = GetBackValue();
+                starField.Set((float)backLeft / (float)backValue, true, backLeft >= starBackBest / 2, backLeft >= starBackBest);
             }
         }
         for (int i = 0; i < CombosObject.Length; i++)
@@ -920,15 +920,15 @@ class UIDotsBox : UIAbstract
     }
     internal int GetBackValue()
     {
-        int __getBack = 0;
+        int used = 0;
         switch (goalback)
         {
 
-            case GoalBack.Moves: __getBack = Moves_count; break;
-            case GoalBack.Time: __getBack = (int)TargetGame.GameTime; break;
-            case GoalBack.Dots: __getBack = Math.Max(0,backValue-GameDotsBox.DotsCount)-GameDotsBox.LazyDysplayDots; break;
+            case GoalBack.Moves: used = Moves_count; break;
+            case GoalBack.Time: used = (int)TargetGame.GameTime; break;
+            case GoalBack.Dots: used = Math.Max(0,backValue-GameDotsBox.DotsCount)-GameDotsBox.LazyDysplayDots; break;
         }
-        return Math.Max(0, backValue - __getBack);
+        return Math.Max(0, backValue - used);
     }
     string GetMoveTextValue()
     {
